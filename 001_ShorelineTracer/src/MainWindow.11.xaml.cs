@@ -188,9 +188,9 @@ namespace Shoreline_Tracer
 
             // Each list is saved in its own try so that one failing save does not skip the others
             // or stop the shutdown.
-            try { _ = BadTiles.Save(); } catch {  }
-            try { _ = BadSolidColorTiles.Save(); } catch { }
-            try { _ = BadTransparentTiles.Save(); } catch { }
+            try { BadTiles.Save(); } catch {  }
+            try { BadSolidColorTiles.Save(); } catch { }
+            try { BadTransparentTiles.Save(); } catch { }
 
             await ClassInternet.StopWatchingInternetConnection();
             

@@ -172,8 +172,8 @@ namespace Shoreline_Tracer
 
                 // current *VESSEL* tile position
                 double tlat = lat, tlon = lon;
-                DPoint tileXY = ClassTiles.WorldToTilePos(lat, lon, (int)MP.Scale, false);
-                DPoint centerTileXY = ClassTiles.WorldToTilePos(tlat, tlon, (int)MP.Scale, false);
+                ClassTilePosition tileXY = ClassTiles.WorldToTilePos(lat, lon, (int)MP.Scale, false);
+                ClassTilePosition centerTileXY = ClassTiles.WorldToTilePos(tlat, tlon, (int)MP.Scale, false);
 
                 angle = ModelEvaluationAngle;
 

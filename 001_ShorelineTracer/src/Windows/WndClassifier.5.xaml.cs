@@ -14,7 +14,6 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.ML.Data;
 using System.Windows.Media.Effects;
 using Color = System.Windows.Media.Color;
-using Point = Shoreline_Tracer_Library.Point;
 
 namespace Shoreline_Tracer.Windows
 {
