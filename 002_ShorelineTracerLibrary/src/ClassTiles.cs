@@ -127,7 +127,7 @@ namespace Shoreline_Tracer_Library
             {
                 try
                 {
-                    ClassGlobal.CreateDirectory(Path.GetDirectoryName(file));
+                    Directory.CreateDirectory(Path.GetDirectoryName(file));
                     File.AppendAllText(file, tile + "\r\n");
                 }
                 catch (Exception e)
