@@ -623,7 +623,7 @@ namespace Shoreline_Tracer
                                         }
                                         catch (Exception ex)
                                         {
-                                            Log.Write(isError: true, "@E01.414", ex.Message);
+                                            Log.Write(severity: true, "@E01.414", ex.Message);
                                         }
                                     }
                                 }
@@ -724,7 +724,7 @@ namespace Shoreline_Tracer
                                         }
                                         catch (Exception ex)
                                         {
-                                            Log.Write(isError: true, "@E01.415", ex.Message);
+                                            Log.Write(severity: true, "@E01.415", ex.Message);
                                         }
                                     }
                                 }
@@ -783,7 +783,7 @@ namespace Shoreline_Tracer
                                         }
                                         catch (Exception ex)
                                         {
-                                            Log.Write(isError: true, "@E01.416", ex.Message);
+                                            Log.Write(severity: true, "@E01.416", ex.Message);
                                         }
                                     }
                                 }
@@ -868,7 +868,7 @@ namespace Shoreline_Tracer
                                         }
                                         catch (Exception ex)
                                         {
-                                            Log.Write(isError: true, "@E01.417", ex.Message);
+                                            Log.Write(severity: true, "@E01.417", ex.Message);
                                         }
                                     }
                                 }
@@ -940,7 +940,7 @@ namespace Shoreline_Tracer
                                         }
                                         catch (Exception ex)
                                         {
-                                            Log.Write(isError: true, "@E01.418", ex.Message);
+                                            Log.Write(severity: true, "@E01.418", ex.Message);
                                         }
                                     }
                                 }

@@ -261,10 +261,10 @@ namespace Shoreline_Tracer {
 					} catch {
 					}
 				} else {
-					Log.Write(warning: true, "@E01.152", "ClearWebView: WndWebView.webView.CoreWebView2 is null.");
+					Log.Write(severity: true, "@E01.152", "ClearWebView: WndWebView.webView.CoreWebView2 is null.");
 				}
 			} catch (Exception e) {
-				Log.Write(warning: true, "@E01.153", "ClearWebView: " + e.Message + "\r\n" + e.StackTrace);
+				Log.Write(severity: true, "@E01.153", "ClearWebView: " + e.Message + "\r\n" + e.StackTrace);
 			}
 			WndWebView.webView.Source = new Uri("about:blank/");
 		}

@@ -13,7 +13,7 @@ namespace Shoreline_Tracer_Library
     /// </summary>
     public static class ClassCalibration
     {
-        private static readonly ClassLog Log;
+        private static readonly ClassLog Log = new("ClassCalibration");
 
         /// <summary>
         /// One shared instance that GetRectangle always returns, so in WPF it can sit in only one

@@ -8,12 +8,12 @@ namespace Shoreline_Tracer_Library
     {
 
         ///<summary> Echo box 'Ok' with description and window handle </summary>
-        public static void OK(Window wnd, string message, string title)
+        public static MessageBoxResult OK(Window wnd, string message, string caption)
         {
             // Unlike OkWarning, a failure with the owner window is retried before logging.
             try
             {
-                _ = MessageBox.Show(wnd, message, title, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None);
+                return MessageBox.Show(wnd, message, caption, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None);
             }
             catch (Exception)
             {
@@ -21,15 +21,16 @@ namespace Shoreline_Tracer_Library
                 // owner window cannot host it.
                 try
                 {
-                    _ = MessageBox.Show(message, title, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None);
+                    return MessageBox.Show(message, caption, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None);
                 }
                 catch (Exception e2)
                 {
                     // Both the owner-bound and the ownerless dialog failed, so the message is
                     // logged and the user never sees it.
-                    Log.Write(true, "@E25.001", $"{title}: {message}\r\n{e2.Message}\r\n'{e2.StackTrace}'");
+                    Log.Write(true, "@E25.001", $"{caption}: {message}\r\n{e2.Message}\r\n'{e2.StackTrace}'");
                 }
             }
+            return MessageBoxResult.None;
         }
 
 
@@ -37,17 +38,17 @@ namespace Shoreline_Tracer_Library
         /// <example> if (MB.Yes(MainWindow.mainWindow, Properties.Resources.%message%, Properties.Resources.%title%))  result = true; </example>
         /// <param name="wnd"> Window Handle </param>
         /// <param name="message"> Message Box Text </param>
-        /// <param name="title"> TitleBox Text </param>
-        public static bool Yes(Window wnd, string message, string title)
+        /// <param name="caption"> TitleBox Text </param>
+        public static bool Yes(Window wnd, string message, string caption)
         {
             try
             {
                 // Yes is the default button, so pressing Enter confirms.
-                return MessageBox.Show(wnd, message, title, MessageBoxButton.YesNo, MessageBoxImage.Warning, MessageBoxResult.Yes) == MessageBoxResult.Yes;
+                return MessageBox.Show(wnd, message, caption, MessageBoxButton.YesNo, MessageBoxImage.Warning, MessageBoxResult.Yes) == MessageBoxResult.Yes;
             }
             catch (Exception e)
             {
-                Log.Write(true, "@E25.002", $"{title}: {message}\r\n{e.Message}\r\n'{e.StackTrace}'");
+                Log.Write(true, "@E25.002", $"{caption}: {message}\r\n{e.Message}\r\n'{e.StackTrace}'");
             }
             // A failed dialog counts as not confirmed, so the action guarded by 'Yes' is skipped.
             return false;
@@ -58,17 +59,17 @@ namespace Shoreline_Tracer_Library
         /// <example> if (MB.No(MainWindow.mainWindow, Properties.Resources.%message%, Properties.Resources.%title%))  result = true; </example>
         /// <param name="wnd"> Window Handle </param>
         /// <param name="message"> Message Box Text </param>
-        /// <param name="title"> TitleBox Text </param>
-        public static bool No(Window wnd, string message, string title)
+        /// <param name="caption"> TitleBox Text </param>
+        public static bool No(Window wnd, string message, string caption)
         {
             try
             {
                 // No is the default button, so pressing Enter returns true.
-                return MessageBox.Show(wnd, message, title, MessageBoxButton.YesNo, MessageBoxImage.Warning, MessageBoxResult.No) == MessageBoxResult.No;
+                return MessageBox.Show(wnd, message, caption, MessageBoxButton.YesNo, MessageBoxImage.Warning, MessageBoxResult.No) == MessageBoxResult.No;
             }
             catch (Exception e)
             {
-                Log.Write(true, "@E25.003", $"{title}: {message}\r\n{e.Message}\r\n'{e.StackTrace}'");
+                Log.Write(true, "@E25.003", $"{caption}: {message}\r\n{e.Message}\r\n'{e.StackTrace}'");
             }
             // A failed dialog also returns false here, which callers read as 'Yes' or no answer,
             // not as 'No'.
@@ -80,18 +81,18 @@ namespace Shoreline_Tracer_Library
         /// <example> if (MB.OkCancel(MainWindow.mainWindow, Properties.Resources.%message%, Properties.Resources.%title%)) result = true; </example>
         /// <param name="wnd"> Window Handle </param>
         /// <param name="message"> Message Box Text </param>
-        /// <param name="title"> TitleBox Text </param>
-        public static bool OkCancel(Window wnd, string message, string title)
+        /// <param name="caption"> TitleBox Text </param>
+        public static bool OkCancel(Window wnd, string message, string caption)
         {
             try
             {
                 // Closing the box with Escape or the close button gives Cancel, which returns
                 // false.
-                return MessageBox.Show(wnd, message, title, MessageBoxButton.OKCancel, MessageBoxImage.Warning) == MessageBoxResult.OK;
+                return MessageBox.Show(wnd, message, caption, MessageBoxButton.OKCancel, MessageBoxImage.Warning) == MessageBoxResult.OK;
             }
             catch (Exception e)
             {
-                Log.Write(true, "@E25.004", $"{title}: {message}\r\n{e.Message}\r\n'{e.StackTrace}'");
+                Log.Write(true, "@E25.004", $"{caption}: {message}\r\n{e.Message}\r\n'{e.StackTrace}'");
             }
             // A failed dialog counts as Cancel, so the guarded action does not run.
             return false;
@@ -102,17 +103,17 @@ namespace Shoreline_Tracer_Library
         /// <example> MB.OkWarning(MainWindow.mainWindow, Properties.Resources.%message%, Properties.Resources.%title%); </example>
         /// <param name="wnd"> Window Handle </param>
         /// <param name="message"> Message Box Text </param>
-        /// <param name="title"> TitleBox Text </param>
-        public static void OkWarning(Window wnd, string message, string title)
+        /// <param name="caption"> TitleBox Text </param>
+        public static void OkWarning(Window wnd, string message, string caption)
         {
             // Failures are only logged here; there is no ownerless retry as in OK.
             try
             {
-                _ = MessageBox.Show(wnd, message, title, MessageBoxButton.OK, MessageBoxImage.Warning);
+                _ = MessageBox.Show(wnd, message, caption, MessageBoxButton.OK, MessageBoxImage.Warning);
             }
             catch (Exception e)
             {
-                Log.Write(true, "@E25.005", $"{title}: {message}\r\n{e.Message}\r\n'{e.StackTrace}'");
+                Log.Write(true, "@E25.005", $"{caption}: {message}\r\n{e.Message}\r\n'{e.StackTrace}'");
             }
         }
 
@@ -121,16 +122,16 @@ namespace Shoreline_Tracer_Library
         /// <example> System.Windows.MessageBoxResult result = MB.YesNoCancel(MainWindow.mainWindow, Properties.Resources.%message%, Properties.Resources.%title%); </example>
         /// <param name="wnd"> Window Handle </param>
         /// <param name="message"> Message Box Text </param>
-        /// <param name="title"> TitleBox Text </param>
-        public static MessageBoxResult YesNoCancel(Window wnd, string message, string title)
+        /// <param name="caption"> TitleBox Text </param>
+        public static MessageBoxResult YesNoCancel(Window wnd, string message, string caption)
         {
             try
             {
-                return MessageBox.Show(wnd, message, title, MessageBoxButton.YesNoCancel, MessageBoxImage.Warning);
+                return MessageBox.Show(wnd, message, caption, MessageBoxButton.YesNoCancel, MessageBoxImage.Warning);
             }
             catch (Exception e)
             {
-                Log.Write(true, "@E25.006", $"{title}: {message}\r\n{e.Message}\r\n'{e.StackTrace}'");
+                Log.Write(true, "@E25.006", $"{caption}: {message}\r\n{e.Message}\r\n'{e.StackTrace}'");
             }
             // Cancel is returned on failure so callers treat a dialog that never showed as the
             // user backing out.

@@ -367,7 +367,7 @@ namespace Shoreline_Tracer.Windows
             catch (Exception e)
             {
                 // The error is logged and the handler falls through, so the timer is restarted.
-                Log.Write(isError:true, "@E28.040", $"WndClassifier.{nameof(Timer_UpdateControls)}: {e.Message}\r\n{e.StackTrace}");
+                Log.Write(severity:true, "@E28.040", $"WndClassifier.{nameof(Timer_UpdateControls)}: {e.Message}\r\n{e.StackTrace}");
             }
 
             timerUpdateControls.Start();
@@ -434,7 +434,7 @@ namespace Shoreline_Tracer.Windows
             }
             catch(Exception e)
             {
-                Log.Write(isError: true, "@E28.041", $"WndClassifier.{nameof(Line_Color)}: {e.Message}");
+                Log.Write(severity: true, "@E28.041", $"WndClassifier.{nameof(Line_Color)}: {e.Message}");
             } 
         }
 
@@ -453,7 +453,7 @@ namespace Shoreline_Tracer.Windows
             }
             catch (Exception e)
             {
-                Log.Write(isError: true, "@E28.042", $"WndClassifier.{nameof(Line_Color)}: {e.Message}");
+                Log.Write(severity: true, "@E28.042", $"WndClassifier.{nameof(Line_Color)}: {e.Message}");
             }
         }
 
@@ -482,7 +482,7 @@ namespace Shoreline_Tracer.Windows
             }
             catch (Exception e)
             {
-                Log.Write(isError: true, "@E28.043", $"WndClassifier.{nameof(Area_Color)}: {e.Message}");
+                Log.Write(severity: true, "@E28.043", $"WndClassifier.{nameof(Area_Color)}: {e.Message}");
             }
         }
 

@@ -159,7 +159,7 @@ namespace Shoreline_Tracer.Windows
                 }
                 catch (Exception ex)
                 {
-                    Log.Write(Local: true, "@E43.001", $"wndImageMagnifier.ShowImage.UpdateLineDrawing: {ex.Message}");
+                    Log.Write(severity: true, "@E43.001", $"wndImageMagnifier.ShowImage.UpdateLineDrawing: {ex.Message}");
                 }
                 try
                 {
@@ -202,7 +202,7 @@ namespace Shoreline_Tracer.Windows
             }
             catch (Exception ex)
             {
-                Log.Write(Local: true, "@E43.002", $"wndImageMagnifier.ShowImage.UpdateLineDrawing: {ex.Message}");
+                Log.Write(severity: true, "@E43.002", $"wndImageMagnifier.ShowImage.UpdateLineDrawing: {ex.Message}");
             }
             try
             {
@@ -243,7 +243,7 @@ namespace Shoreline_Tracer.Windows
                 }
                 catch (Exception ex)
                 {
-                    Log.Write(Local: true, "@E43.003", $"wndImageMagnifier.ShowImage.UpdateLineDrawing: {ex.Message}");
+                    Log.Write(severity: true, "@E43.003", $"wndImageMagnifier.ShowImage.UpdateLineDrawing: {ex.Message}");
                 }
             }
             else

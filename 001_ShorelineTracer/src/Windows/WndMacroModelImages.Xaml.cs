@@ -75,7 +75,7 @@ namespace Shoreline_Tracer.Windows
             }
             catch (Exception err)
             {
-                this.Log.Write(Local: true, "@E44.001", $"Keyboard_PreviewKeyDown: {err.Message}");
+                this.Log.Write(severity: true, "@E44.001", $"Keyboard_PreviewKeyDown: {err.Message}");
             }
         }
 
@@ -134,7 +134,7 @@ namespace Shoreline_Tracer.Windows
             }
             catch (Exception err)
             {
-                Log.Write(Local: true, "@E44.002", $"MainWindow.Window_Loaded: {err.Message}");
+                Log.Write(severity: true, "@E44.002", $"MainWindow.Window_Loaded: {err.Message}");
             }
 
             // A null or empty path list leaves the list and captions as they are.

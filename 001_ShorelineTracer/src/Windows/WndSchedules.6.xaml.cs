@@ -107,7 +107,7 @@ public partial class WndSchedules
 						// A stop-point entry is not traced. Its file name must still hold a valid
 						// (lat,lon), otherwise it is marked Not and the error is logged.
 						ShorelineTrace.TracingStatus = TRACING_STATUS.Not;
-						Log.Write(ShowMsg:true, "@E59.089", $"The schedule's shoreline tracing 'stop-point' (lat,lon) is invalid in: '" + ShorelineTrace.FileName + "'");
+						Log.Write(severity:true, "@E59.089", $"The schedule's shoreline tracing 'stop-point' (lat,lon) is invalid in: '" + ShorelineTrace.FileName + "'");
 					}
 					goto TheExit;
 				}
@@ -425,7 +425,7 @@ public partial class WndSchedules
 	
 			catch (Exception ex)
 			{
-				Log.Write(ShowMsg:true, "@E59.090", $"'{ClassShorelineTrace.ShorelineFile}'\r\n" + ex.Message + "\r\n" + ex.StackTrace);
+				Log.Write(severity:true, "@E59.090", $"'{ClassShorelineTrace.ShorelineFile}'\r\n" + ex.Message + "\r\n" + ex.StackTrace);
 			}
 	
 			// Output data.
@@ -458,7 +458,7 @@ public partial class WndSchedules
 
 				if (string.IsNullOrWhiteSpace(f))
 				{
-					Log.Write(ShowMsg:true, "@E59.091", "WndSchedules.SetProgress: The progress log-file is undefined.\r\nText='" + text + "'");
+					Log.Write(severity:true, "@E59.091", "WndSchedules.SetProgress: The progress log-file is undefined.\r\nText='" + text + "'");
 					return;
 				}
 
@@ -472,7 +472,7 @@ public partial class WndSchedules
 				}
 				catch (Exception ex)
 				{
-					Log.Write(ShowMsg:true, "@E59.092", $"WndSchedules.SetProgress: {ex.Message}'\r\nText='{text}'");
+					Log.Write(severity:true, "@E59.092", $"WndSchedules.SetProgress: {ex.Message}'\r\nText='{text}'");
 					return;
 				}
 
@@ -483,7 +483,7 @@ public partial class WndSchedules
 		}
 		catch (Exception ex)
 		{
-			Log.Write(ShowMsg:true, "@E59.093", $"WndSchedules.SetProgress: {ex.Message}\r\n'{GetScheduleProgressLogFile()}'\r\nText='{text}'");
+			Log.Write(severity:true, "@E59.093", $"WndSchedules.SetProgress: {ex.Message}\r\n'{GetScheduleProgressLogFile()}'\r\nText='{text}'");
 		}
 	}
 
