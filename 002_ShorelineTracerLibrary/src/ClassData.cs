@@ -150,7 +150,7 @@ namespace Shoreline_Tracer_Library
         {
             // In calibration the Z<scale> folder is created under an existing calibration folder.
             // Outside calibration it is only returned if it already exists.
-            if (ClassMode.Current == ModeType.Calibration)
+            if (ClassMode.Current == MODE.Calibration)
             {
                 string calibration = ClassCalibration.GetCalibrationFolder();
                 if (Directory.Exists(calibration))
@@ -501,7 +501,7 @@ namespace Shoreline_Tracer_Library
             if (Directory.Exists(scaleFolder))
             {
                 short useWidth, useHeight;
-                if (ClassMode.Current == ModeType.Calibration)
+                if (ClassMode.Current == MODE.Calibration)
                 {
                     useWidth = ClassCalibration.ScanWidth;
                     useHeight = ClassCalibration.ScanHeight;
@@ -518,7 +518,7 @@ namespace Shoreline_Tracer_Library
                 if (Directory.Exists(thisScanFolder)) return thisScanFolder;
                 // Only calibration creates a missing W#H# folder. Model mode requires it to exist
                 // already.
-                if (ClassMode.Current == ModeType.Calibration)
+                if (ClassMode.Current == MODE.Calibration)
                 {
                     try
                     {
@@ -1206,8 +1206,9 @@ namespace Shoreline_Tracer_Library
         /// Saves the data to a specified file.
         /// </summary>
         /// <param name="file"></param>
+        /// <returns>True if the data was modified and written.</returns>
         /// <exception cref="Exception"></exception>
-        public static async Task Save(string? file)
+        public static async Task<bool> Save(string? file)
         {
             // Nothing is written unless some setter or loader marked the data as modified. An
             // unchanged session therefore leaves the file's timestamp alone.
@@ -1275,7 +1276,9 @@ namespace Shoreline_Tracer_Library
                     IsModified = false;
                 }
                 catch (Exception ex) { throw new Exception("ClassData.Save: " + ex.Message); }
+                return true;
             }
+            return false;
         }
 
         /// <summary>
