@@ -106,7 +106,7 @@ namespace Shoreline_Tracer
                     if (Double.IsNaN(pixelsToStart))
                     {
                         if (ClassMode.Current == MODE.Schedule) wndFinishedShorelineTrace.tbSession.Text = ClassSession.Current;
-                        else wndFinishedShorelineTrace.tbSession.Text = ClassSamples.GetSampleMacroModelClassFolder();
+                        else wndFinishedShorelineTrace.tbSession.Text = ClassModels.GetMacroModelClassFolder();
                     }
                     else if (pixelsToStart < 0) wndFinishedShorelineTrace.tbSession.Text = $"The trace passed the stop-point by {pixelsToStart:F1} pixels.";    // we passed by (Direction crossed) the stop-point
                     else if (pixelsToStart == 0) wndFinishedShorelineTrace.tbSession.Text = "The traced stopped at the stop-point pixel.";                    // we stopped at the stop point.
