@@ -392,7 +392,7 @@ namespace Shoreline_Tracer.Windows
             // The angle, latitude and longitude are parsed from the file name without extension.
             // They feed both the result line and the saved image name, so the sample file name
             // format must match what GetALatLon reads.
-            if (ClassGlobal.GetALatLon(fileName, out int angle, out double lat, out double lon)) continue;
+            if (!ClassGlobal.GetALatLon(fileName, out int angle, out double lat, out double lon)) continue;
 
             if (ClassData.SaveClassifiedImages)
               {
