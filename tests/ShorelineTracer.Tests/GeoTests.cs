@@ -4,6 +4,8 @@ using Xunit;
 
 namespace ShorelineTracer.Tests;
 
+// Shares the program-wide document folder with the other tests that set it, so they never run at once.
+[Collection("Document folder")]
 public class GeoTests {
     [Fact]
     public void LatLon_GoesToTileAndBack_AtSeveralZooms_AndKnownPlacesLandInTheirTiles() {
@@ -106,6 +108,7 @@ public class GeoTests {
             ClassTiles.LoadTilesNotFoundList();
             Assert.Equal(new[] { @"18\1000\2000", @"18\1001\2000" }, ClassTiles.TilesNotFound);
         } finally {
+            ClassGlobal.SetDocumentFolder("");
             Directory.Delete(root, true);
         }
     }
