@@ -1,6 +1,5 @@
 using Microsoft.Web.WebView2.Wpf;
 using Shoreline_Tracer.Classes;
-using Shoreline_Tracer.Extensions;
 using Shoreline_Tracer_Library;
 using System;
 using System.IO;
@@ -185,7 +184,7 @@ namespace Shoreline_Tracer.Windows
                 else
                 {
                     // model selected and startpoint set
-                    spControls.IsEnabled = ClassModels.TypeModel == TypeModel.IS_TENSORFLOW;
+                    spControls.IsEnabled = ClassModels.TypeModel == TypeModel.Micro;
                     bnEditPopup.IsEnabled = true;
                     bnEditTrace.IsEnabled = true;
                     bnEditUndo.IsEnabled = true;

@@ -671,6 +671,284 @@ namespace Shoreline_Tracer.Windows
         {
             new WndBackupTrimmer() { Owner = this }.ShowDialog();
         }
+
+        #region Scan-line profiles
+
+        /// <summary>
+        /// Draws each scan-line of the profile at the view centre; with Sample checked the scan
+        /// rectangle is also stepped along it to sample the image.
+        /// </summary>
+        private async void Profile_Draw(object c, RoutedEventArgs _1)
+        {
+            bnProfileDraw.IsEnabled = false;
+            bool drawScanlineRectangle = ClassScanlines.DrawScanlineRectangle;
+            ClassScanlines.DrawScanlineRectangle = xbProfileSample.IsChecked.Value;
+            try
+            {
+                foreach (ClassScanline scanline in ClassScanlines.List)
+                {
+                    await MainWindow.Object.DrawScanlineProfile(scanline);
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Write(true, "@E28.046", "Profile_Draw: " + ex.Message);
+            }
+            ClassScanlines.DrawScanlineRectangle = drawScanlineRectangle;
+            bnProfileDraw.IsEnabled = true;
+        }
+
+        private void Popup_ProfilesOpen(object c, RoutedEventArgs _1)
+        {
+            popupScanlineProfiles.IsOpen = true;
+        }
+
+        private void Popup_ProfilesOpened(object c, EventArgs _1)
+        {
+            string file = ClassShorelineTracerData.ScanlineProfileFile;
+            tbScanlineProfilePath.Text = File.Exists(file) ? file : "Undefined scan-line file.";
+            menuScanlineProfileSave.IsEnabled = ClassScanlines.IsModified;
+        }
+
+        private void Profile_NewOpened(object c, RoutedEventArgs _1)
+        {
+            // Only the scan-lines shown can be added to the multi-scan-line list.
+            bnMultiScanlineAdd.IsEnabled = !string.IsNullOrWhiteSpace(tbScanlinePoints.Text);
+            bnMultiScanlineRemove.IsEnabled = cbMultiScanlineList.SelectedIndex > -1;
+        }
+
+        /// <summary>
+        /// Opens the scan-line profile designer, which draws a profile on a grid.
+        /// </summary>
+        private void Profile_CreateFromGrid(object c, RoutedEventArgs _1)
+        {
+            menuNewProfile.IsSubmenuOpen = false;
+            popupScanlineProfiles.IsOpen = false;
+            new WndScanlineProfileDesigner() { Owner = this }.Show();
+        }
+
+        /// <summary>
+        /// Makes a profile from the New profile row whose Create was clicked, shows it and, once it
+        /// passes the checks, asks for the file to save it in. Offsets are in pixels:
+        /// row 1, one straight scan-line from Min X to Max X in Steps steps;
+        /// row 2, one straight scan-line of Step size steps, from Min steps to Max steps;
+        /// row 3, for each radius a half circle ahead of the origin, the radius in step sizes and
+        /// its points about a step size apart;
+        /// row 4, the scan-line of row 2 for each offset, its steps stretched by the offset;
+        /// row 5, each scan-line of the multi-scan-line list for each offset, stretched by it.
+        /// </summary>
+        private void Profile_Create(object c, RoutedEventArgs _1)
+        {
+            menuNewProfile.IsSubmenuOpen = false;
+            popupScanlineProfiles.IsOpen = false;
+            IEnumerable<Point> Straight(float offset) => Enumerable.Range(minScanSteps, maxScanSteps - minScanSteps + 1).Select(i => new Point(i * offset * scanStepSize, 0));
+            string text = "";
+            if (c == bnProfileCreate1)
+            {
+                int step = (scanMaxX - scanMinX) / scanSteps;
+                text = ScanlineText(Enumerable.Range(0, scanSteps + 1).Select(i => new Point(scanMinX + i * step, 0)));
+            }
+            else if (c == bnProfileCreate2)
+            {
+                text = ScanlineText(Straight(1));
+            }
+            else if (c == bnProfileCreate3)
+            {
+                foreach (float radius in radiusList)
+                {
+                    int n = Math.Max(2, (int)Math.Round(Math.PI * radius));
+                    double r = radius * scanStepSize;
+                    text += ScanlineText(Enumerable.Range(0, n + 1).Select(i => new Point(-r * Math.Cos(Math.PI * i / n), r * Math.Sin(Math.PI * i / n))));
+                }
+            }
+            else if (c == bnProfileCreate4)
+            {
+                // The two offset boxes share offsetList, so it is read again from this row's box.
+                TextBox_OffsetListChanged(c, null);
+                foreach (float offset in offsetList)
+                {
+                    text += ScanlineText(Straight(offset));
+                }
+            }
+            else
+            {
+                TextBox_MultiScanlineOffsetChanged(c, null);
+                foreach (string scanline in cbMultiScanlineList.Items)
+                {
+                    foreach (float offset in offsetList)
+                    {
+                        text += ScanlineText(scanline.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(item => item.Split(','))
+                                                     .Select(xy => new Point(offset * int.Parse(xy[0]), offset * int.Parse(xy[1]))));
+                    }
+                }
+            }
+            SetScanlinPointsText(text);
+            if (IsValidScanlineProfile())
+            {
+                Profile_SaveAs(c, _1);
+            }
+        }
+
+        /// <summary>
+        /// One scan-line as profile text: the offsets left of the origin, "0,0", those right of it
+        /// and "END", e.g. "-16,0 -8,0 0,0 8,0 16,0 END". Offsets are rounded to whole pixels and
+        /// those on the centre line are left out.
+        /// </summary>
+        private static string ScanlineText(IEnumerable<Point> points)
+        {
+            List<(int X, int Y)> offsets = points.Select(p => ((int)Math.Round(p.X), (int)Math.Round(p.Y))).ToList();
+            return string.Join(" ", offsets.Where(p => p.X < 0).Select(p => $"{p.X},{p.Y}").Append("0,0")
+                                           .Concat(offsets.Where(p => p.X > 0).Select(p => $"{p.X},{p.Y}"))) + " END\r\n";
+        }
+
+        /// <summary>
+        /// Adds each scan-line shown, as its "x,y" offsets, to the multi-scan-line list once.
+        /// </summary>
+        private void Profile_MultiScanlineAdd(object c, RoutedEventArgs _1)
+        {
+            foreach (string scanline in tbScanlinePoints.Text.ToUpper().Split("END", StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries))
+            {
+                if (!cbMultiScanlineList.Items.Contains(scanline))
+                {
+                    cbMultiScanlineList.Items.Add(scanline);
+                }
+            }
+            cbMultiScanlineList.SelectedIndex = cbMultiScanlineList.Items.Count - 1;
+            TextBox_MultiScanlineOffsetChanged(c, null);
+        }
+
+        private void Profile_MultiScanlineRemove(object c, RoutedEventArgs _1)
+        {
+            cbMultiScanlineList.Items.Remove(cbMultiScanlineList.SelectedItem);
+            TextBox_MultiScanlineOffsetChanged(c, null);
+        }
+
+        public void Profile_Select(object c, RoutedEventArgs _1)
+        {
+            SelectScanlineProfile();
+        }
+
+        /// <summary>
+        /// Opens the profile file in Notepad and loads it again once Notepad is closed.
+        /// </summary>
+        private void Profile_Edit(object c, RoutedEventArgs _1)
+        {
+            popupScanlineProfiles.IsOpen = false;
+            string file = ClassShorelineTracerData.ScanlineProfileFile;
+            if (!File.Exists(file))
+            {
+                SetStatus("The Scan-line Profile is undefined.");
+                return;
+            }
+            try
+            {
+                System.Diagnostics.Process.Start("NotePad.exe", $@"""{file}""").WaitForExit();
+            }
+            catch (Exception ex)
+            {
+                MB.OK(this, ex.Message, "Could not open Windows NotePad");
+                return;
+            }
+            LoadScanlineProfile(file);
+        }
+
+        /// <summary>
+        /// Saves the scan-lines shown to the session's profile file, or asks for a file when the
+        /// session has none.
+        /// </summary>
+        public void Profile_Save(object c, RoutedEventArgs _1)
+        {
+            popupScanlineProfiles.IsOpen = false;
+            if (string.IsNullOrWhiteSpace(ClassShorelineTracerData.ScanlineProfileFile))
+            {
+                Profile_SaveAs(c, _1);
+                return;
+            }
+            SaveScanlineProfile(ClassShorelineTracerData.ScanlineProfileFile);
+        }
+
+        public void Profile_SaveAs(object c, RoutedEventArgs _1)
+        {
+            popupScanlineProfiles.IsOpen = false;
+            SaveScanlineProfileDialog.InitialDirectory = ClassScanlines.GetScanlineFolder();
+            SaveScanlineProfileDialog.FileName = Path.GetFileName(ClassShorelineTracerData.ScanlineProfileFile);
+            if (SaveScanlineProfileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            {
+                SaveScanlineProfile(SaveScanlineProfileDialog.FileName);
+            }
+        }
+
+        /// <summary>
+        /// Writes the scan-lines shown, once they pass the checks, to the file, makes it the
+        /// session's profile and loads it for tracing.
+        /// </summary>
+        private bool SaveScanlineProfile(string file)
+        {
+            if (!IsValidScanlineProfile())
+            {
+                return false;
+            }
+            try
+            {
+                File.WriteAllText(file, tbScanlinePoints.Text);
+            }
+            catch (Exception ex)
+            {
+                MB.OK(this, ex.Message + $"\r\n'{file}'", "Could not save the scan-line profile");
+                return false;
+            }
+            // IsValidScanlineProfile marked the tracer data modified, so it is written.
+            ClassShorelineTracerData.ScanlineProfileFile = file;
+            try
+            {
+                ClassShorelineTracerData.Save("");
+            }
+            catch (Exception ex)
+            {
+                Log.Write(true, "@E28.047", ex.Message);
+            }
+            return LoadScanlineProfile(file);
+        }
+
+        /// <summary>
+        /// Offers to save a changed profile before it is replaced or the window closes; No drops
+        /// the changes.
+        /// </summary>
+        private void ShouldSaveScanlineProfile()
+        {
+            if (ClassScanlines.IsModified)
+            {
+                if (MB.Yes(this, $"Scan-line profile file:\r\n\r\n'{ClassShorelineTracerData.ScanlineProfileFile}'\r\n\r\nDo you want to save the changes?", "The scan-line profile data has changed"))
+                {
+                    Profile_Save(null, null);
+                }
+                else
+                {
+                    ClassScanlines.IsModified = false;
+                }
+            }
+        }
+
+        private void Profile_Close(object c, RoutedEventArgs _1)
+        {
+            popupScanlineProfiles.IsOpen = false;
+            ScanlineProfileClose();
+        }
+
+        /// <summary>
+        /// Offers to save a changed profile, then leaves the session without one.
+        /// </summary>
+        public void ScanlineProfileClose()
+        {
+            ShouldSaveScanlineProfile();
+            ClassScanlines.List.Clear();
+            ClassScanlines.IsModified = false;
+            ClassShorelineTracerData.ScanlineProfileFile = "";
+            ClassShorelineTracerData.IsModified = true;
+            LoadScanlineProfile("");
+        }
+
+        #endregion Scan-line profiles
     }
 
 }

@@ -120,6 +120,7 @@ public partial class WndClassifier :  Window
             tbRadiusList.Text           = DefaultSettings.RadiusList;
 
             ClassData.MaximumBackups = DefaultSettings.MaximumBackups;
+            tbMaximumBackups.Text = $"{DefaultSettings.MaximumBackups}";
 
             ushort drawDelay;
 

@@ -3,18 +3,12 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
-using TheArtOfDev.HtmlRenderer.WPF;
 using Shoreline_Tracer_Library;
 using System.Security.Policy;
 using System.Drawing;
-using SixLabors.ImageSharp;
-using SixLabors.ImageSharp.Formats;
-using SixLabors.ImageSharp.PixelFormats;
-using Microsoft.Extensions.Configuration;
 using Microsoft.ML.Data;
 using System.Windows.Media.Effects;
 using Color = System.Windows.Media.Color;
-using Point = Shoreline_Tracer_Library.Point;
 
 namespace Shoreline_Tracer.Windows
 {
@@ -177,7 +171,7 @@ namespace Shoreline_Tracer.Windows
             // Stop point
             xbDrawStopPoint = new CheckBox { Content = "Draw stop point", Margin = new Thickness(2) };
             xbDrawStopPoint.Checked += Classifier_DrawStopPoint;
-            xbDrawStopPoint.Unchecked += Classifier_DrawStartPoints;
+            xbDrawStopPoint.Unchecked += Classifier_DrawStopPoint;
             bnSetStopPoint = CreateButton("Set stop", Classifier_SetStopPoint);
             bnGotoStopPoint = CreateButton("Go to stop", Button_GotoStopPoint);
             bnClearStopPoint = CreateButton("Clear stop", Button_ClearStopPoint);
@@ -220,7 +214,7 @@ namespace Shoreline_Tracer.Windows
             cbSaveShorelineInterval.SelectionChanged += ComboBox_SaveShorelineInterval;
             bnSaveShorelineNow = CreateButton("Save now", Button_SaveShorelineNow);
             bnDeleteBackups = CreateButton("Delete backups", Button_DeleteBackups);
-            tbMaximumBackups = CreateTextBox(null);
+            tbMaximumBackups = CreateTextBox(TextBox_MaximumBackups);
             xbSaveClassifiedImages = CreateCheckBox("Save classified images", CheckBox_SaveClassifiedImages);
             tbSaveImageMinP = CreateTextBox(TextBox_SaveImageMinPChanged);
             tbSaveImageMaxP = CreateTextBox(TextBox_SaveImageMaxPChanged);
@@ -237,8 +231,19 @@ namespace Shoreline_Tracer.Windows
             menuOptions.Items.Add(Row(bnDeleteBackups, Labeled("Maximum backups", tbMaximumBackups)));
             menuOptions.Items.Add(Row(xbSaveClassifiedImages, Labeled("Min", tbSaveImageMinP), Labeled("Max", tbSaveImageMaxP)));
             menuOptions.Items.Add(Row(bnOpenClassifiedImagesFolder, bnDeleteSavedClassifiedScannedImages, tbSavedClassifiedImages));
+            MenuItem menuHelp = new MenuItem { Header = "Help" };
+            menuHelp.SubmenuOpened += Help_MenuOpened;
+            foreach ((string header, RoutedEventHandler click) in new (string, RoutedEventHandler)[] { ("Classifier", Help_Classifier),
+                ("Document folders", Help_Document), ("Tile-cache folder", Help_TilCache), ("Trainer", Help_Trainer), ("World", Help_World),
+                ("Plot", Help_Plot), ("Tiles", Help_Tiles), ("View", Help_View), ("Content", Help_Content), ("About", Help_About) })
+            {
+                MenuItem item = new MenuItem { Header = header };
+                item.Click += click;
+                menuHelp.Items.Add(item);
+            }
             Menu menu = new Menu();
             menu.Items.Add(menuOptions);
+            menu.Items.Add(menuHelp);
 
             // Tracing and editing
             bnTestScan = CreateButton("Test scan", Classifier_TestScan);

@@ -1,5 +1,6 @@
 using Microsoft.ML;
 using Microsoft.ML.Data;
+using Microsoft.ML.Runtime;
 using Shoreline_Tracer_Library;
 using System;
 using System.Collections.Generic;
@@ -7,6 +8,7 @@ using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 
@@ -62,125 +64,124 @@ namespace Shoreline_Tracer.Windows
         private STATE state;
         protected Settings DefaultSettings;
 
-        internal StackPanel spHeader;
-        internal StackPanel spControls;
-        internal TextBox tbStatus;
-        internal TextBox tbCsvFile;
-        internal TextBox tbZipFile;
-        internal TextBlock tbShorelineCount;
-        internal TextBlock tbStepsPerSecond;
-        internal TextBlock tbKilometers;
-        internal CheckBox xbDrawStartPoint;
-        internal Button bnSetStartPoint;
-        internal Button bnGotoStartPoint;
-        internal Button bnGotoEndPoint;
-        internal TextBox tbStartPointProximity;
-        internal Border bdModelClass;
-        internal StackPanel spDrawing;
-        internal CheckBox xbDrawStopPoint;
-        internal Button bnSetStopPoint;
-        internal Button bnGotoStopPoint;
-        internal Button bnClearStopPoint;
-        internal TextBox tbStopPointProximity;
-        internal Border tbNoInternet;
-        internal CheckBox xbDownloadTiles;
-        internal Button bnSwitchToTrainer;
-        internal TextBox tbStepSize;
-        internal TextBlock tbSSmeters;
-        internal TextBlock tbTS;
-        internal TextBlock tbSS;
-        internal TextBlock tbSM;
-        internal Button bnProfileDraw;
-        internal CheckBox xbProfileSample;
-        internal Button bnProfiles;
-        internal Button bnOrient;
-        internal TextBox tbScanlineFile;
-        internal TextBlock tbScanlinePoints;
-        internal MenuItem menuOptions;
-        internal Button bnOpenTracingProgressWindow;
-        internal Button bnOpenTracingProgressLog;
-        internal CheckBox xbAutoOpenProgressTracing;
-        internal CheckBox xbKeepOpenProgressTracing;
-        internal CheckBox xbAutoOpenProgressLog;
-        internal CheckBox xbKeepOpenProgressLog;
-        internal CheckBox xbDrawAllStartPoints;
-        internal ComboBox cbSaveShorelineInterval;
-        internal Button bnSaveShorelineNow;
-        internal Button bnDeleteBackups;
-        internal TextBox tbMaximumBackups;
-        internal CheckBox xbSaveClassifiedImages;
-        internal TextBox tbSaveImageMinP;
-        internal TextBox tbSaveImageMaxP;
-        internal Button bnOpenClassifiedImagesFolder;
-        internal Button bnDeleteSavedClassifiedScannedImages;
-        internal TextBlock tbSavedClassifiedImages;
-        internal Button bnTestScan;
-        internal Button bnStartTracing;
-        internal Button bnStopTracing;
-        internal Button bnViewPopup;
-        internal Button bnEditPopup;
-        internal Button bnEditTrace;
-        internal Button bnEditUndo;
-        internal Button bnSaveShoreline;
-        internal TextBlock tbSavedScannedImageFolder;
-        internal Popup popupScanlineProfiles;
-        internal MenuItem menuNewProfile;
-        internal TextBox tbScanMinX;
-        internal TextBox tbScanMaxX;
-        internal TextBox tbScanSteps;
-        internal Button bnProfileCreate1;
-        internal TextBox tbScanStepSize;
-        internal TextBox tbMinScanSteps;
-        internal TextBox tbMaxScanSteps;
-        internal Button bnProfileCreate2;
-        internal TextBox tbRadiusList;
-        internal Button bnProfileCreate3;
-        internal TextBox tbOffsetList;
-        internal Button bnProfileCreate4;
-        internal Button bnMultiScanlineAdd;
-        internal Button bnMultiScanlineRemove;
-        internal ComboBox cbMultiScanlineList;
-        internal TextBox tbMultiScanlineOffsets;
-        internal Button bnProfileCreate5;
-        internal Button menuScanlineProfileSave;
-        internal CheckBox xbShowScanlinePoints;
-        internal TextBlock tbScanlineProfilePath;
-        internal Popup popupViewOptions;
-        internal CheckBox xbDrawScanline;
-        internal TextBox tbDrawScanlineDelay;
-        internal CheckBox xbDrawScanlineRectangle;
-        internal TextBox tbDrawScanRectangleDelay;
-        internal CheckBox xbDrawScanMagnifier;
-        internal TextBox tbDrawScanMagnifierDelay;
-        internal CheckBox xbViewPresavedImages;
-        internal CheckBox xbViewJustSavedImages;
-        internal CheckBox xbViewJustClassifiedImage;
-        internal Button bnViewScannedImages;
-        internal Button bnViewCsvFiles;
-        internal Popup popupEditOpened;
-        internal Button menuEditTraceManually;
-        internal Button menuEditAppendHidden;
-        internal Button menuEditClose;
-        internal Button menuEditEnd;
-        internal Button menuEditRetraceShorelineData;
-        internal Button menuEditRemoveStart;
-        internal Button menuEditUndoEnd;
-        internal Button menuEditUndoLast;
-        internal TextBox tbUndoCount;
-        internal Button menuEditUndoAll;
-        internal Button menuEditClear;
-        internal Button menuShorelineCut;
-        internal Button menuShorelineCopy;
-        internal Button menuShorelinePaste;
-        internal Button menuShorelineDelete;
-        internal Button menuOpenEditor;
-        internal Button menuEditReload;
-
         public static bool DrawScanMagnifier { get; private set; } = false;
         public ushort DrawScanMagnifierDelay { get; private set; } = 100;
         public ushort DrawScanRectangleDelay { get; private set; } = 100;
         public static bool ViewJustClassifiedImage { get; set; }
         public ushort DrawScanlineDelay { get; private set; } = 0;
+
+        public WndClassifier()
+        {
+            InitializeComponent();
+
+            DefaultSettings = new Settings();
+            Log = new ClassLog("WndClassifier");
+            WndClassifierProgressLog = new WndClassifierProgressLog();
+            WndDrawTracingProgress = new WndDrawTracingProgress();
+            OrientationIndexes = new();
+            SaveScanlineProfileDialog = new()
+            {
+                Filter = "Scanlines (*.profile)|*.profile|All Files(*.*)|*.*",
+                Title = "Save a scan-line profile file . . .",
+                DefaultExt = "profile"
+            };
+            openShorelineTraceFile = new();
+            saveShorelineTraceFile = new();
+            classifiedImageList = new();
+            ScannedImagesList = new();
+            offsetList = new();
+            radiusList = new();
+            // A null seed lets ML.NET pick its own, as in the trainer.
+            mlContext = new MLContext(null);
+            tTotalStart = DateTime.Now;
+
+            // The auto-save intervals, in traced points, as boxed ints; 1 (the default) is below
+            // 10 and so saves by hand only.
+            foreach (int interval in new[] { 1, 10, 20, 50, 100, 200, 500 })
+            {
+                cbSaveShorelineInterval.Items.Add(interval);
+            }
+
+            // The timer ticks once a second; Window_Loaded starts it.
+            timerUpdateControls = new() { Interval = new TimeSpan(0, 0, 1) };
+            timerUpdateControls.Tick += Timer_UpdateControls;
+        }
+
+        private void Keyboard_PreviewKeyDown(object c, KeyEventArgs e)
+        {
+            if (e.Key == Key.F1)
+            {
+                Classes.ClassHelp.Show(nameof(WndClassifier));
+                e.Handled = true;
+            }
+        }
+
+        /// <summary>
+        /// ML.NET reports each step of loading a model; only its warnings and errors are logged.
+        /// </summary>
+        private void FilterMLContextLog(object c, LoggingEventArgs e)
+        {
+            if (e.Kind == ChannelMessageKind.Error || e.Kind == ChannelMessageKind.Warning)
+            {
+                Log.Write(e.Kind == ChannelMessageKind.Error ? ClassLog.Severity.Error : ClassLog.Severity.Warning, "@E28.045", "ML.NET: " + e.Message);
+            }
+        }
+
+        /// <summary>
+        /// Enables or disables the Edit popup's manual-trace item.
+        /// </summary>
+        public void EnableManualTracing(bool enable)
+        {
+            menuEditTraceManually.IsEnabled = enable;
+        }
+
+        /// <summary>
+        /// With 'Save classified images' checked, makes the folder the classified images are saved
+        /// in and shows it; false, after a message, when it cannot be made. Unchecked, saving is
+        /// switched off and there is nothing to prepare.
+        /// </summary>
+        private bool InitializeSaveClassifiedImagesFolder()
+        {
+            ClassData.SaveClassifiedImages = xbSaveClassifiedImages.IsChecked.Value;
+            if (!ClassData.SaveClassifiedImages)
+            {
+                return true;
+            }
+
+            string folder = ClassData.GetSavedClassifiedImagesFolder();
+            if (Directory.Exists(folder))
+            {
+                tbSavedScannedImageFolder.Text = folder;
+                return true;
+            }
+
+            MB.OK(this, $"Could not create the 'Saved classified images' folder in the scan-mode folder:\r\n\r\n'{ClassData.GetScanModeFolder()}'", "Could not save the classified images");
+            return false;
+        }
+
+        /// <summary>
+        /// Applies the start-point proximity typed in its box and redraws; text that is not a
+        /// number leaves the proximity as it was. The update timer marks a proximity outside 2 to
+        /// 10 step sizes.
+        /// </summary>
+        private async Task StartPointProximityChanged()
+        {
+            if (byte.TryParse(tbStartPointProximity.Text.Trim(), out byte proximity))
+            {
+                ClassShorelineTracerData.SetStartPointProximity(proximity);
+                await MainWindow.Object.RedrawAsync();
+            }
+        }
+
+        private async Task StopPointProximityChanged()
+        {
+            if (byte.TryParse(tbStopPointProximity.Text.Trim(), out byte proximity))
+            {
+                ClassShorelineTracerData.StopProximity = proximity;
+                ClassShorelineTracerData.IsModified = true;
+                await MainWindow.Object.RedrawAsync();
+            }
+        }
 
         /// <summary>
         /// Validates the step size typed by the user; an empty or whitespace box leaves every
