@@ -7,7 +7,6 @@ using Shoreline_Tracer.Classes;
 
 using Shoreline_Tracer_Library;
 
-using static Shoreline_Tracer_Library.ClassCommand;
 using static Shoreline_Tracer_Library.ClassData;
 
 namespace Shoreline_Tracer.Windows

@@ -29,7 +29,8 @@ namespace Shoreline_Tracer.Windows
         {
             if (e.Key == Key.Escape /* ESC */)
             {
-                DialogResult = false;
+                // The window is shown modeless, so it is closed rather than given a DialogResult.
+                Close();
                 e.Handled = true;
                 return;
             }

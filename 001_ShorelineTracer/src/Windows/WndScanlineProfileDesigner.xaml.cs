@@ -193,7 +193,8 @@ namespace Shoreline_Tracer.Windows
             ClearScanlines();
             if (File.Exists(ScanlineFilePath)) {
                 try {
-                    string[] lines = File.ReadAllLines(ScanlineFilePath);
+                    // A profile file holds its "x,y" entries separated by spaces or line breaks.
+                    string[] lines = File.ReadAllText(ScanlineFilePath).Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
                     GetScanlinesFromText(lines);
                 }
                 catch (Exception e) { Log.Write(true, "@E56.001", "LoadScanlineProfile: " + e.Message); }
@@ -620,6 +621,7 @@ namespace Shoreline_Tracer.Windows
                     {
                         string filePath = Shoreline_Tracer_Library.ClassShorelineTracerData.ScanlineProfileFile;
                         if (MB.Yes(this, $"Scan-line Profile Designer file:\r\n\r\n'{filePath}'\r\n\r\nDo you want to save the changes?", "The scan-line profile data has changed")) {
+                            SetScanlineProfileText();
                             wndClassifier.Profile_Save(null, null);
                         }
                     }
@@ -795,7 +797,7 @@ namespace Shoreline_Tracer.Windows
         }
 
         private void Files_MenuOpened(object c, RoutedEventArgs _1) {
-            fileSave.IsEnabled = ClassScanlines.IsModified;
+            fileSave.IsEnabled = IsModified || ClassScanlines.IsModified;
         }
 
         /// <summary>
