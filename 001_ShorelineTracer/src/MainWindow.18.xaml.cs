@@ -227,7 +227,7 @@ namespace Shoreline_Tracer
 
                     Log.Write("Report a prior crash . . .\r\n'" + text + "'");
 
-                    WndSendCrashReport sendcrashreport = new WndSendCrashReport(reportText)
+                    WndSendCrashReport sendcrashreport = new WndSendCrashReport(text)
                     {
                         Owner = this,
                     };
