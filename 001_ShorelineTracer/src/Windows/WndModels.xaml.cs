@@ -1,0 +1,252 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Configuration;
+using System.IO;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+
+using Shoreline_Tracer.Classes;
+using Shoreline_Tracer_Library;
+
+namespace Shoreline_Tracer.Windows
+{
+    /// <summary>
+    /// The Models menu's window: selects the tile scale, the scan size 'W#H#', the scan mode
+    /// WL or WSL and the macro- or micro-model, that is the model folder
+    /// '{model class}\Z{scale}\W{w}H{h}\{WL|WSL}' the trainer and the classifier work in.
+    /// </summary>
+    public partial class WndModels : Window
+    {
+        private readonly ClassLog Log = new("WndModels");
+
+        // Set while the controls are filled from ClassData, so their handlers do not write back.
+        private bool isUpdating;
+
+        protected Settings DefaultSettings = new();
+
+        protected sealed class Settings : ApplicationSettingsBase
+        {
+            [UserScopedSetting()]
+            [DefaultSettingValue("CenterOwner")]
+            public WindowStartupLocation StartupLocation { get { return (WindowStartupLocation)this[nameof(StartupLocation)]; } set { this[nameof(StartupLocation)] = value; } }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("0")]
+            public double Top { get { return (double)this[nameof(Top)]; } set { this[nameof(Top)] = value; } }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("0")]
+            public double Left { get { return (double)this[nameof(Left)]; } set { this[nameof(Left)] = value; } }
+        }
+
+        public WndModels()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Lists the tile scales of the tile cache, its folders '{cache}\{z}', and selects the
+        /// current one.
+        /// </summary>
+        public void InitializeTileScales()
+        {
+            List<byte> scales = new();
+            foreach (string folder in Directory.GetDirectories(ClassData.GetTileCacheFolder()))
+            {
+                if (byte.TryParse(Path.GetFileName(folder), out byte scale)) scales.Add(scale);
+            }
+            scales.Sort();
+
+            isUpdating = true;
+            cbTileScale.Items.Clear();
+            foreach (byte scale in scales) cbTileScale.Items.Add(scale);
+            cbTileScale.SelectedItem = ClassData.TileScale;
+            isUpdating = false;
+        }
+
+        /// <summary>
+        /// Brings every model window up to date with the current model data.
+        /// </summary>
+        public void InitializeAllWindows()
+        {
+            MainWindow.Object.ModelSizeChanged();
+            MainWindow.Object.ClassDataChanged();
+            MainWindow.Object.ZipFileChanged();
+        }
+
+        /// <summary>
+        /// The scan sizes are the 'W#H#' folders of the model class, so they are listed again.
+        /// </summary>
+        public void TheModelClassChanged()
+        {
+            isUpdating = true;
+            cbTileScale.SelectedItem = ClassData.TileScale;
+            cbScanSize.Items.Clear();
+            string tileScaleFolder = ClassData.GetTileScaleFolder();
+            if (Directory.Exists(tileScaleFolder))
+            {
+                foreach (string folder in Directory.GetDirectories(tileScaleFolder, "W*H*"))
+                {
+                    cbScanSize.Items.Add(Path.GetFileName(folder));
+                }
+            }
+            string scanSize = $"W{ClassData.ScanWidth}H{ClassData.ScanHeight}";
+            cbScanSize.SelectedItem = cbScanSize.Items.Contains(scanSize) ? scanSize : null;
+            tbScanSize.Text = cbScanSize.SelectedItem is null ? "" : scanSize;
+            isUpdating = false;
+
+            UpdateTheModelRadioButtons();
+        }
+
+        public void ClearModel()
+        {
+            tbZipFile.Text = "The model zip-file is undefined.";
+            tbZipFile.Background = Brushes.Pink;
+        }
+
+        public void UpdateModel()
+        {
+            string zip = ClassModels.GetModelZipFile();
+            if (!File.Exists(zip)) { ClearModel(); return; }
+            tbZipFile.Text = zip;
+            tbZipFile.Background = null;
+        }
+
+        public void ClassDataChanged()
+        {
+            TheModelClassChanged();
+            UpdateModel();
+        }
+
+        /// <summary>
+        /// The trainer can train the selected model once the folder its training images go to
+        /// exists: the tile-scale folder for the macro-model, the scan-mode folder for a micro-model.
+        /// </summary>
+        public bool CanTrainModel()
+        {
+            if (ClassModels.TypeModel == TypeModel.Macro) return Directory.Exists(ClassData.GetTileScaleFolder());
+            return Directory.Exists(ClassData.GetScanModeFolder());
+        }
+
+        /// <summary>
+        /// A scan mode can be chosen where its folder exists, a micro-model where the scan-size
+        /// folder exists; the checked buttons show the current scan mode and model type.
+        /// </summary>
+        public void UpdateTheModelRadioButtons()
+        {
+            isUpdating = true;
+            string scanSizeFolder = ClassData.GetScanSizeFolder();
+            bool scanSizeExists = Directory.Exists(scanSizeFolder);
+
+            rbScanWL.IsEnabled = scanSizeExists && Directory.Exists(scanSizeFolder + "\\WL");
+            rbScanWSL.IsEnabled = scanSizeExists && Directory.Exists(scanSizeFolder + "\\WSL");
+            rbScanWL.IsChecked = ClassData.ScanMode == SCANMODE.WL;
+            rbScanWSL.IsChecked = ClassData.ScanMode == SCANMODE.WSL;
+
+            rbMicroModel.IsEnabled = scanSizeExists;
+            rbMacroModel.IsChecked = ClassModels.TypeModel == TypeModel.Macro;
+            rbMicroModel.IsChecked = ClassModels.TypeModel == TypeModel.Micro;
+            isUpdating = false;
+        }
+
+        /// <summary>
+        /// Selects the scan size 'W{w}H{h}', adding it to the list when its folder is new.
+        /// </summary>
+        public void ModelScanSizeChanged(string scanSize)
+        {
+            if (!cbScanSize.Items.Contains(scanSize)) cbScanSize.Items.Add(scanSize);
+            cbScanSize.SelectedItem = scanSize;
+        }
+
+        private void ComboBox_TileScaleChanged(object c, SelectionChangedEventArgs _1)
+        {
+            if (isUpdating || cbTileScale.SelectedItem is not byte scale) return;
+
+            ClassData.SetTileScale(scale);
+            MainWindow.Object.ClassDataChanged();
+        }
+
+        private void ComboBox_ScanSizeChanged(object c, SelectionChangedEventArgs _1)
+        {
+            if (isUpdating || cbScanSize.SelectedItem is not string scanSize) return;
+
+            // "W32H24" gives width 32 and height 24.
+            int h = scanSize.IndexOf('H');
+            if (h > 1 && short.TryParse(scanSize[1..h], out short width) && short.TryParse(scanSize[(h + 1)..], out short height))
+            {
+                ClassData.SetScanSize(width, height);
+                tbScanSize.Text = scanSize;
+                MainWindow.Object.ClassDataChanged();
+            }
+        }
+
+        private void RadioButton_ScanModeChanged(object c, RoutedEventArgs _1)
+        {
+            if (isUpdating) return;
+
+            ClassData.ScanMode = rbScanWSL.IsChecked == true ? SCANMODE.WSL : SCANMODE.WL;
+            ClassData.IsModified = true;
+            MainWindow.Object.ClassDataChanged();
+        }
+
+        private void RadioButton_ModelTypeChanged(object c, RoutedEventArgs _1)
+        {
+            if (isUpdating) return;
+
+            ClassModels.TypeModel = rbMacroModel.IsChecked == true ? TypeModel.Macro : TypeModel.Micro;
+            ClassData.IsModified = true;
+            MainWindow.Object.ModelSizeChanged();
+            MainWindow.Object.ZipFileChanged();
+        }
+
+        private void Keyboard_PreviewKeyDown(object c, KeyEventArgs e)
+        {
+            try
+            {
+                if (e.Key == Key.F1)
+                {
+                    ClassHelp.Show("WndModels");
+                    e.Handled = true;
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Write(true, "@E45.001", "Keyboard_PreviewKeyDown: " + ex.Message);
+            }
+        }
+
+        private void Button_Close(object c, RoutedEventArgs _1)
+        {
+            Close();
+        }
+
+        private void Window_Closing(object c, CancelEventArgs e)
+        {
+            // The window is reused, so closing only hides it.
+            e.Cancel = true;
+            if (IsVisible)
+            {
+                DefaultSettings.StartupLocation = WindowStartupLocation.Manual;
+                DefaultSettings.Left = Left;
+                DefaultSettings.Top = Top;
+                DefaultSettings.Save();
+            }
+            Hide();
+        }
+
+        private void Window_Loaded(object c, RoutedEventArgs _1)
+        {
+            DefaultSettings.Reload();
+
+            Left = DefaultSettings.Left;
+            Top = DefaultSettings.Top;
+            (Top, Left) = ClassGlobal.MoveInToDisplay(Top, Left, ActualWidth, ActualHeight);
+            WindowStartupLocation = DefaultSettings.StartupLocation;
+
+            ClassDataChanged();
+        }
+    }
+}
