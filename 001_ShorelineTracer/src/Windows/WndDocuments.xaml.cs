@@ -461,7 +461,7 @@ namespace Shoreline_Tracer.Windows
         /// </summary>
         /// <param name="session">The new session</param>
         /// <returns>Success</returns>
-        private async Task<bool> StartSession( string session )
+        internal async Task<bool> StartSession( string session )
         {
             try
             {
