@@ -351,7 +351,7 @@ namespace Shoreline_Tracer.Windows
 					tbStartPoint.Visibility = Visibility.Visible;
 					tbProfilePath.Visibility = Visibility.Visible;
 					tbModelClass.Visibility = Visibility.Visible;
-					tbstepsize.Visibility = Visibility.Visible;
+					tbStepSize.Visibility = Visibility.Visible;
 					tbStepSize.Visibility = Visibility.Visible;
 					tbZipFile.Visibility = Visibility.Visible;
 				}
@@ -361,7 +361,7 @@ namespace Shoreline_Tracer.Windows
 					tbProfilePath.Visibility = Visibility.Hidden;
 					tbStartPoint.Visibility = Visibility.Hidden;
 					tbModelClass.Visibility = Visibility.Hidden;
-					tbstepsize.Visibility = Visibility.Hidden;
+					tbStepSize.Visibility = Visibility.Hidden;
 					tbStepSize.Visibility = Visibility.Hidden;
 					tbZipFile.Visibility = Visibility.Hidden;
 					// bnReset is only ever hidden here, never shown, so showing it is left to

@@ -383,7 +383,7 @@ namespace Shoreline_Tracer.Windows
             pbProgressShoreline.Value = 0;
             cbShorelineFiles.SelectedIndex = 0;
             MainWindow.Object.SetPlotCenter(0, 0);
-            await MainWindow.Object.SetPlotScale(tileLevel: 1, gotoStartPoint: true);
+            await MainWindow.Object.SetPlotScale(1, true);
             tbProgressShoreline.Text = "Tracing is not started";
             updatingScheduleWait.Visibility = Visibility.Hidden;
             bnVerify.IsEnabled = true;

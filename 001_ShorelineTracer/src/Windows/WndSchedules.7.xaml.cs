@@ -724,14 +724,14 @@ namespace Shoreline_Tracer.Windows
             // After moving to the trace start, the plot zooms in to the tile scale only when it is
             // currently below it.
             if (ClassData.TileScale > MainWindow.Object.GetPlotScale())
-                await MainWindow.Object.SetPlotScale(ClassData.TileScale, asDefault: true);
+                await MainWindow.Object.SetPlotScale(ClassData.TileScale, true);
         }
 
         private async void Button_ShorelineDataGotoEnd(object c, RoutedEventArgs _1)
         {
             await MainWindow.Object.GotoTraceEndPoint();
             if (ClassData.TileScale > MainWindow.Object.GetPlotScale())
-                await MainWindow.Object.SetPlotScale(ClassData.TileScale, asDefault: true);
+                await MainWindow.Object.SetPlotScale(ClassData.TileScale, true);
         }
     }
 }

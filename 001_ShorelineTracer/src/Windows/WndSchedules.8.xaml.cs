@@ -137,7 +137,7 @@ namespace Shoreline_Tracer.Windows
         return;
       }
 
-      if (ScheduleChangeType != null)
+      if (!string.IsNullOrEmpty(ScheduleChangeType))
       {
         if (MB.Yes(this, $"'{ScheduleChangePath}'\r\n\r\nDo you want to reload the schedule now?", 
           "The schedule '" + ScheduleChangeType + "' externally"))

@@ -602,6 +602,56 @@ namespace Shoreline_Tracer.Windows
             }
         }
 
+        /// <summary>
+        /// Renames the schedule's shorelines by the rename list, a line 'oldFile' | 'newFilePath' each:
+        /// moves the old session's files (old-name.*) to the new session folder under the new name,
+        /// points the schedule's shoreline at them, deletes the old folder once it is empty, then saves
+        /// and re-opens the schedule so that its shorelines go by their new names.
+        /// </summary>
+        private async Task RenameScheduleShorelines(string renameListPath)
+        {
+            ClassSession.Close();
+
+            foreach (var line in await File.ReadAllLinesAsync(renameListPath))
+            {
+                var files = line.Split('|', StringSplitOptions.TrimEntries);
+
+                if (files.Length != 2)
+                    continue;
+
+                var oldFile = files[0].Trim('\'');
+                var newFile = files[1].Trim('\'');
+                var oldName = Path.GetFileNameWithoutExtension(oldFile);
+                var newName = Path.GetFileNameWithoutExtension(newFile);
+                var oldFolder = Path.GetDirectoryName(oldFile)!;
+                var newFolder = Path.GetDirectoryName(newFile)!;
+
+                Directory.CreateDirectory(newFolder);
+
+                foreach (var file in Directory.GetFiles(oldFolder, oldName + ".*"))
+                    File.Move(file, Path.Combine(newFolder, newName + Path.GetFileName(file)[oldName.Length..]));
+
+                foreach (var shoreline in ClassSchedules.Shorelines.Values)
+                {
+                    if (string.Equals(shoreline.FilePath, oldFile, StringComparison.InvariantCultureIgnoreCase))
+                    {
+                        shoreline.FileName = newName;
+                        shoreline.FilePath = newFile;
+                    }
+                }
+
+                if (Directory.GetFileSystemEntries(oldFolder).Length == 0)
+                    Directory.Delete(oldFolder);
+            }
+
+            ClassSchedules.IsModified = true;
+
+            if (!await ClassSchedules.Save(""))
+                throw new Exception("Could not save the revised schedule.");
+
+            await ReopenSchedule();
+        }
+
         private async void Window_VisibleChanged(object c, DependencyPropertyChangedEventArgs _1)
         {
             if (IsReady)

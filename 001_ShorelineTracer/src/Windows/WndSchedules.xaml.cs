@@ -1,6 +1,7 @@
 using Shoreline_Tracer.Classes;
 using Shoreline_Tracer_Library;
 using System;
+using System.Configuration;
 using System.IO;
 using System.Threading.Tasks;
 using System.Windows;
@@ -216,6 +217,153 @@ namespace Shoreline_Tracer.Windows
                     ClassHelp.Show("WndSchedules");
                     e.Handled = true;
                     break;
+            }
+        }
+
+        protected sealed class Settings : ApplicationSettingsBase
+        {
+            [UserScopedSetting]
+            [DefaultSettingValue("")]
+            public string ScheduleFile
+            {
+                get { return (string)this[nameof(ScheduleFile)]; }
+                set { this[nameof(ScheduleFile)] = value; }
+            }
+
+            [UserScopedSetting]
+            [DefaultSettingValue("")]
+            public string PriorScheduleFile
+            {
+                get { return (string)this[nameof(PriorScheduleFile)]; }
+                set { this[nameof(PriorScheduleFile)] = value; }
+            }
+
+            [UserScopedSetting]
+            [DefaultSettingValue("")]
+            public string SelectedSession
+            {
+                get { return (string)this[nameof(SelectedSession)]; }
+                set { this[nameof(SelectedSession)] = value; }
+            }
+
+            [UserScopedSetting]
+            [DefaultSettingValue("")]
+            public string SelectedShorelineFile
+            {
+                get { return (string)this[nameof(SelectedShorelineFile)]; }
+                set { this[nameof(SelectedShorelineFile)] = value; }
+            }
+
+            [UserScopedSetting]
+            [DefaultSettingValue("False")]
+            public bool RestoreSelected
+            {
+                get { return (bool)this[nameof(RestoreSelected)]; }
+                set { this[nameof(RestoreSelected)] = value; }
+            }
+
+            [UserScopedSetting]
+            [DefaultSettingValue("False")]
+            public bool DrawScanRectangle
+            {
+                get { return (bool)this[nameof(DrawScanRectangle)]; }
+                set { this[nameof(DrawScanRectangle)] = value; }
+            }
+
+            [UserScopedSetting]
+            [DefaultSettingValue("False")]
+            public bool DrawScanline
+            {
+                get { return (bool)this[nameof(DrawScanline)]; }
+                set { this[nameof(DrawScanline)] = value; }
+            }
+
+            [UserScopedSetting]
+            [DefaultSettingValue("False")]
+            public bool DrawStopPoint
+            {
+                get { return (bool)this[nameof(DrawStopPoint)]; }
+                set { this[nameof(DrawStopPoint)] = value; }
+            }
+
+            [UserScopedSetting]
+            [DefaultSettingValue("2")]
+            public byte MaxPasses
+            {
+                get { return (byte)this[nameof(MaxPasses)]; }
+                set { this[nameof(MaxPasses)] = value; }
+            }
+
+            [UserScopedSetting]
+            [DefaultSettingValue("0")]
+            public ushort MinShoreline
+            {
+                get { return (ushort)this[nameof(MinShoreline)]; }
+                set { this[nameof(MinShoreline)] = value; }
+            }
+
+            [UserScopedSetting]
+            [DefaultSettingValue("0")]
+            public ushort MaxShoreline
+            {
+                get { return (ushort)this[nameof(MaxShoreline)]; }
+                set { this[nameof(MaxShoreline)] = value; }
+            }
+
+            [UserScopedSetting]
+            [DefaultSettingValue("50")]
+            public int SaveShorelineInterval
+            {
+                get { return (int)this[nameof(SaveShorelineInterval)]; }
+                set { this[nameof(SaveShorelineInterval)] = value; }
+            }
+
+            [UserScopedSetting]
+            [DefaultSettingValue("5")]
+            public int SaveShorelineMinutes
+            {
+                get { return (int)this[nameof(SaveShorelineMinutes)]; }
+                set { this[nameof(SaveShorelineMinutes)] = value; }
+            }
+
+            [UserScopedSetting]
+            [DefaultSettingValue("CenterOwner")]
+            public WindowStartupLocation StartupLocation
+            {
+                get { return (WindowStartupLocation)this[nameof(StartupLocation)]; }
+                set { this[nameof(StartupLocation)] = value; }
+            }
+
+            [UserScopedSetting]
+            [DefaultSettingValue("4")]
+            public double Top
+            {
+                get { return (double)this[nameof(Top)]; }
+                set { this[nameof(Top)] = value; }
+            }
+
+            [UserScopedSetting]
+            [DefaultSettingValue("4")]
+            public double Left
+            {
+                get { return (double)this[nameof(Left)]; }
+                set { this[nameof(Left)] = value; }
+            }
+
+            [UserScopedSetting]
+            [DefaultSettingValue("700")]
+            public double Width
+            {
+                get { return (double)this[nameof(Width)]; }
+                set { this[nameof(Width)] = value; }
+            }
+
+            [UserScopedSetting]
+            [DefaultSettingValue("760")]
+            public double Height
+            {
+                get { return (double)this[nameof(Height)]; }
+                set { this[nameof(Height)] = value; }
             }
         }
 
