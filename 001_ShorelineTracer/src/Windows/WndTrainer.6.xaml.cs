@@ -361,8 +361,7 @@ namespace Shoreline_Tracer.Windows
 
                 IsClosing = true;
 
-                // The helper windows are closed for good here, so later use of these instances
-                // would fail.
+                // The helper windows only hide on Close, so the same instances can be shown again.
                 wndReviewTrainerPredictionResults.Close();
                 WndTrainerProgressLog.Close();
                 wndTrainingImageWSLCounts.Close();

@@ -1,15 +1,10 @@
 using Microsoft.Win32;
 using Shoreline_Tracer_Library;
 using System;
+using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using static Shoreline_Tracer.GlobalObjects;
-using static Shoreline_Tracer.ShorelineTracer;
-using static Shoreline_Tracer.UserInterface;
-using static Shoreline_Tracer_Library.Classes;
-using static Shoreline_Tracer_Library.Constants;
-using static Shoreline_Tracer_Library.ViewWindowFunctions;
 using MenuItem = System.Windows.Controls.MenuItem;
 using Point = System.Windows.Point;
 
@@ -17,28 +12,28 @@ namespace Shoreline_Tracer.Windows {
     public partial class WndTrainer : Window {
         #region Layout
         StackPanel topPanel = new();
-        TextBox tbStatus = new();
-        TextBox tbMacroModelClass = new();
-        TextBox tbModelZipFile = new();
-        Button bnTrainerSettings = new();
+        TextBox tbStatus = new() { IsReadOnly = true };
+        TextBox tbMacroModelClass = new() { IsReadOnly = true };
+        TextBox tbModelZipFile = new() { IsReadOnly = true };
+        Button bnTrainerSettings = new() { Content = "Settings..." };
         Border bdModelClass = new();
         TextBlock tbModelClass = new();
-        Button bnTrainMacroModel = new();
-        Button bnStopAugmenting = new();
-        TextBox tbAugmenting = new();
+        Button bnTrainMacroModel = new() { Content = "Train the macro-model..." };
+        Button bnStopAugmenting = new() { Content = "Stop augmenting" };
+        TextBox tbAugmenting = new() { IsReadOnly = true };
         StackPanel spTrainerControls = new();
-        StackPanel spControls = new();
-        Button bnOrient = new();
-        Button bnTrainerSelect = new();
-        Button bnTrainerAugment = new();
-        Button bnTrainerDelete = new();
-        Button bnView = new();
-        Button bnSwitchToClassfier = new();
-        TextBox tbTileScale = new();
-        TextBox tbScanSize = new();
-        TextBox tbScanMode = new();
-        TextBox tbStepSize = new();
-        CheckBox xbShowTrainingImageCounts = new();
+        StackPanel spControls = new() { Orientation = Orientation.Horizontal };
+        Button bnOrient = new() { Content = "Orient..." };
+        Button bnTrainerSelect = new() { Content = "Select..." };
+        Button bnTrainerAugment = new() { Content = "Augment..." };
+        Button bnTrainerDelete = new() { Content = "Delete..." };
+        Button bnView = new() { Content = "View..." };
+        Button bnSwitchToClassfier = new() { Content = "Classifier..." };
+        TextBox tbTileScale = new() { IsReadOnly = true, ToolTip = "Tile scale" };
+        TextBox tbScanSize = new() { IsReadOnly = true, ToolTip = "Scan size" };
+        TextBox tbScanMode = new() { IsReadOnly = true, ToolTip = "Scan mode" };
+        internal TextBox tbStepSize = new() { ToolTip = "Step size, 4 to 32" };
+        CheckBox xbShowTrainingImageCounts = new() { Content = "Show the training image counts" };
         Border trainingImageCounts = new();
         TextBlock tbExistingW = new();
         TextBlock tbExistingS = new();
@@ -46,114 +41,116 @@ namespace Shoreline_Tracer.Windows {
         TextBlock tbExistingM = new();
         TextBlock tbExistingU = new();
         TextBlock tbExistingT = new();
-        Button bnReviewTrainingImages = new();
-        CheckBox xbTestClassifyFinal = new();
-        Button bnTrainingStart = new();
-        Button bnOpenTracingProgressLog = new();
-        Button bnReviewPredictionErrors = new();
-        Popup popupTrainerSelect = new();
-        MenuItem traceVerticalTrainingImages = new();
-        StackPanel selectWSL = new();
-        Button bnSelectWSL = new();
-        Button bnSelectWL = new();
-        TextBox tbTraceMargin = new();
-        Button bnUndoLastWSL = new();
-        MenuItem traceAnyAngleTrainingImages = new();
-        StackPanel spSelectW = new();
-        Button bnSelectW = new();
-        Button bnClickW1 = new();
-        Button bnUndoLastW = new();
-        Button bnClearW = new();
-        StackPanel spSelectS = new();
-        Button bnSelectS = new();
-        Button bnClickS1 = new();
-        Button bnUndoLastS = new();
-        Button bnClearS = new();
-        StackPanel spSelectL = new();
-        Button bnSelectL = new();
-        Button bnClickL1 = new();
-        Button bnUndoLastL = new();
-        Button bnClearL = new();
-        Button bnCreateSelectedTrainingImages = new();
-        Button bnClearWSL = new();
-        ComboBox cbSelectedTrainingImageLocations = new();
-        Button bnCopyTrainingImageLocations = new();
-        TextBox tbNewScanWidth = new();
-        TextBox tbNewScanHeight = new();
-        TextBox tbNewScanMode = new();
-        Button bnCreateTrainingImagesFromList = new();
-        Button bnCreateTrainingImagesStop = new();
-        Button bnClearTrainingImageList = new();
-        Popup popupTrainerAugment = new();
-        CheckBox xbJitter = new();
-        CheckBox xbJitterX = new();
-        CheckBox xbJitterWL = new();
-        TextBox tbJitterList = new();
-        CheckBox xbJitterS = new();
-        CheckBox xbJitterDraw = new();
-        TextBox tbJitterDelay = new();
-        CheckBox xbRotateJittered = new();
-        CheckBox xbRotate360 = new();
-        TextBox tbRotationStepSize = new();
-        CheckBox xbRotateAngles = new();
-        TextBox tbRotateAngleList = new();
-        Button bnRotateImagesFill = new();
-        CheckBox xbFilterColors = new();
-        CheckBox xbFilterLBG = new();
-        CheckBox xbFilterLBR = new();
-        CheckBox xbFilterWRG = new();
-        CheckBox xbFilterWRB = new();
-        CheckBox xbNormalize = new();
-        CheckBox xbAugmentSince = new();
+        Button bnReviewTrainingImages = new() { Content = "Review images..." };
+        CheckBox xbTestClassifyFinal = new() { Content = "Test classify the final models" };
+        Button bnTrainingStart = new() { Content = "Start training . . ." };
+        Button bnOpenTracingProgressLog = new() { Content = "Progress..." };
+        Button bnReviewPredictionErrors = new() { Content = "Errors..." };
+        Popup popupTrainerSelect = new() { StaysOpen = false };
+        MenuItem traceVerticalTrainingImages = new() { Header = "Trace a vertical shoreline" };
+        StackPanel selectWSL = new() { Orientation = Orientation.Horizontal };
+        Button bnSelectWSL = new() { Name = "bnSelectWSL", Content = "Trace WSL" };
+        Button bnSelectWL = new() { Name = "bnSelectWL", Content = "Trace WL" };
+        TextBox tbTraceMargin = new() { ToolTip = "Trace margin, 1 to 255" };
+        Button bnUndoLastWSL = new() { Name = "bnUndoLastWSL", Content = "Undo last" };
+        MenuItem traceAnyAngleTrainingImages = new() { Header = "Select W, S or L" };
+        StackPanel spSelectW = new() { Orientation = Orientation.Horizontal };
+        Button bnSelectW = new() { Name = "bnSelectW", Content = "Trace W" };
+        Button bnClickW1 = new() { Name = "bnClickW1", Content = "Click W" };
+        Button bnUndoLastW = new() { Name = "bnUndoLastW", Content = "Undo last W" };
+        Button bnClearW = new() { Name = "bnClearW", Content = "Clear W" };
+        StackPanel spSelectS = new() { Orientation = Orientation.Horizontal };
+        Button bnSelectS = new() { Name = "bnSelectS", Content = "Trace S" };
+        Button bnClickS1 = new() { Name = "bnClickS1", Content = "Click S" };
+        Button bnUndoLastS = new() { Name = "bnUndoLastS", Content = "Undo last S" };
+        Button bnClearS = new() { Name = "bnClearS", Content = "Clear S" };
+        StackPanel spSelectL = new() { Orientation = Orientation.Horizontal };
+        Button bnSelectL = new() { Name = "bnSelectL", Content = "Trace L" };
+        Button bnClickL1 = new() { Name = "bnClickL1", Content = "Click L" };
+        Button bnUndoLastL = new() { Name = "bnUndoLastL", Content = "Undo last L" };
+        Button bnClearL = new() { Name = "bnClearL", Content = "Clear L" };
+        Button bnCreateSelectedTrainingImages = new() { Content = "Create selected training images..." };
+        Button bnClearWSL = new() { Name = "bnClearWSL", Content = "Clear the selections" };
+        internal ComboBox cbSelectedTrainingImageLocations = new() { ToolTip = "Show the selected training image locations" };
+        Button bnCopyTrainingImageLocations = new() { Content = "Copy the training image locations..." };
+        TextBox tbNewScanWidth = new() { ToolTip = "New scan width" };
+        TextBox tbNewScanHeight = new() { ToolTip = "New scan height" };
+        TextBox tbNewScanMode = new() { ToolTip = "New scan mode, WL or WSL" };
+        Button bnCreateTrainingImagesFromList = new() { Content = "Create the training images from the list..." };
+        Button bnCreateTrainingImagesStop = new() { Content = "Stop creating" };
+        Button bnClearTrainingImageList = new() { Content = "Clear the list" };
+        Popup popupTrainerAugment = new() { StaysOpen = false };
+        internal CheckBox xbJitter = new() { Content = "Jitter" };
+        internal CheckBox xbJitterX = new() { Content = "Jitter along the shore (X)" };
+        internal CheckBox xbJitterWL = new() { Content = "Jitter W and L" };
+        internal TextBox tbJitterList = new() { ToolTip = "Jitter pixels" };
+        CheckBox xbJitterS = new() { Content = "Jitter S" };
+        internal CheckBox xbJitterDraw = new() { Content = "Draw the jitter" };
+        TextBox tbJitterDelay = new() { ToolTip = "Jitter delay, 0 to 2000 ms" };
+        internal CheckBox xbRotateJittered = new() { Content = "Rotate the jittered images" };
+        internal CheckBox xbRotate360 = new() { Content = "Rotate 360°" };
+        internal TextBox tbRotationStepSize = new() { ToolTip = "Rotation step size, 1 to 90°" };
+        internal CheckBox xbRotateAngles = new() { Content = "Rotate by the angles" };
+        TextBox tbRotateAngleList = new() { ToolTip = "Rotation angles" };
+        Button bnRotateImagesFill = new() { Content = "Fill the angles" };
+        CheckBox xbFilterColors = new() { Content = "Filter the colors" };
+        CheckBox xbFilterLBG = new() { Content = "Filter land blue/green" };
+        CheckBox xbFilterLBR = new() { Content = "Filter land blue/red" };
+        CheckBox xbFilterWRG = new() { Content = "Filter water red/green" };
+        CheckBox xbFilterWRB = new() { Content = "Filter water red/blue" };
+        CheckBox xbNormalize = new() { Content = "Normalize" };
+        internal CheckBox xbAugmentSince = new() { Content = "Augment the images since (hours ago)" };
         TextBox tbAugmentSince = new();
         Border bdAugment = new();
         TextBlock tbAugment = new();
-        StackPanel spAugment = new();
-        Button bnAugmentAll = new();
-        Button bnAugmentWImages = new();
-        Button bnAugmentSImages = new();
-        Button bnAugmentLImages = new();
-        Popup popupTrainerDelete = new();
-        Button bnDeleteSelectedTrainingImages = new();
-        Popup popupTrainerSettings = new();
-        TextBox minMetricW = new();
-        TextBox minMetricS = new();
-        TextBox minMetricL = new();
-        ComboBox cbTrainingArchitecture = new();
-        TextBox tbTrainingLearningRate = new();
-        TextBox tbTrainingBatchSize = new();
-        TextBox tbTrainingEpochs = new();
-        Button bnEvaluateSettingOpen = new();
-        Popup popupEvaluateSettings = new();
-        MenuItem menuEvaluateArchitectures = new();
+        StackPanel spAugment = new() { Orientation = Orientation.Horizontal };
+        Button bnAugmentAll = new() { Name = "bnAugmentAll", Content = "Augment all" };
+        Button bnAugmentWImages = new() { Name = "bnAugmentWImages", Content = "Augment W" };
+        Button bnAugmentSImages = new() { Name = "bnAugmentSImages", Content = "Augment S" };
+        Button bnAugmentLImages = new() { Name = "bnAugmentLImages", Content = "Augment L" };
+        Popup popupTrainerDelete = new() { StaysOpen = false };
+        Button bnDeleteSelectedTrainingImages = new() { Content = "Delete the selected training images..." };
+        Popup popupTrainerSettings = new() { StaysOpen = false };
+        TextBox minMetricW = new() { ToolTip = "Minimum metric W, 0.50 to 1.00" };
+        TextBox minMetricS = new() { ToolTip = "Minimum metric S, 0.50 to 1.00" };
+        TextBox minMetricL = new() { ToolTip = "Minimum metric L, 0.50 to 1.00" };
+        ComboBox cbTrainingArchitecture = new() { ToolTip = "Architecture" };
+        TextBox tbTrainingLearningRate = new() { ToolTip = "Learning rate" };
+        TextBox tbTrainingBatchSize = new() { ToolTip = "Batch size" };
+        TextBox tbTrainingEpochs = new() { ToolTip = "Epochs" };
+        Button bnEvaluateSettingOpen = new() { Content = "Evaluate the settings..." };
+        Popup popupEvaluateSettings = new() { StaysOpen = false };
+        MenuItem menuEvaluateArchitectures = new() { Header = "Evaluate the architectures" };
         TextBox tbArchitectures = new();
-        MenuItem menuEvaluateLearningRates = new();
+        MenuItem menuEvaluateLearningRates = new() { Header = "Evaluate the learning rates" };
         TextBox tbLearningRates = new();
-        MenuItem menuEvaluateBatchSizes = new();
+        MenuItem menuEvaluateBatchSizes = new() { Header = "Evaluate the batch sizes" };
         TextBox tbBatchSizes = new();
-        MenuItem menuEvaluateEpochs = new();
+        MenuItem menuEvaluateEpochs = new() { Header = "Evaluate the epochs" };
         TextBox tbEpochs = new();
         TextBlock tbTotalEvaluationSettings = new();
-        MenuItem menuEvaluateSettings = new();
-        MenuItem menuEvaluateStart = new();
-        Button bnRetainOptions = new();
-        Popup popupRetrainOptions = new();
-        CheckBox xbRetrainModels = new();
-        TextBox tbMaxRetrainCount = new();
-        CheckBox xbSaveRetrainedModels = new();
-        CheckBox xbTestClassifyAll = new();
-        TextBox tbMinProbabilities = new();
-        Button bnTestClassifyNow = new();
-        Popup popupView = new();
-        ComboBox cbTrainingImageLocations = new();
-        CheckBox xbViewAugmentedImage = new();
-        CheckBox xbViewPresavedImage = new();
-        CheckBox xbViewJustSavedImages = new();
-        TextBox tbScanDrawDelay = new();
+        MenuItem menuEvaluateSettings = new() { Header = "Evaluate the settings" };
+        MenuItem menuEvaluateStart = new() { Header = "Start the evaluation" };
+        Button bnRetainOptions = new() { Content = "Retrain options..." };
+        Popup popupRetrainOptions = new() { StaysOpen = false };
+        CheckBox xbRetrainModels = new() { Content = "Retrain the models" };
+        TextBox tbMaxRetrainCount = new() { ToolTip = "Maximum retrain count" };
+        CheckBox xbSaveRetrainedModels = new() { Content = "Save the retrained models" };
+        CheckBox xbTestClassifyAll = new() { Content = "Test classify all models" };
+        TextBox tbMinProbabilities = new() { ToolTip = "Minimum probability" };
+        Button bnTestClassifyNow = new() { Content = "Test classify the training images" };
+        Popup popupView = new() { StaysOpen = false };
+        internal ComboBox cbTrainingImageLocations = new() { ToolTip = "Show the training image locations" };
+        internal CheckBox xbViewAugmentedImage = new() { Content = "View the augmented image" };
+        CheckBox xbViewPresavedImage = new() { Content = "View the presaved image" };
+        CheckBox xbViewJustSavedImages = new() { Content = "View the just saved images" };
+        TextBox tbScanDrawDelay = new() { ToolTip = "Scan draw delay, 0 to 2000 ms" };
 
+#if false // the fuller copy is in the other WndTrainer files
         public WndTrainer() {
             BuildLayout();
         }
+#endif
 
         private static void AddChildren(Panel panel, params UIElement[] children) {
             foreach (UIElement child in children) {
@@ -166,7 +163,7 @@ namespace Shoreline_Tracer.Windows {
             box.Unchecked += handler;
         }
 
-        private void BuildLayout() {
+        private void InitializeComponent() {
             IsVisibleChanged += Window_VisibleChanged;
             PreviewKeyDown += Keyboard_PreviewKeyDown;
             Closing += Window_Closing;
@@ -191,10 +188,10 @@ namespace Shoreline_Tracer.Windows {
             tbStepSize.TextChanged += TextBox_StepSizeChanged;
             HookToggle(xbShowTrainingImageCounts, CheckBox_ShowTrainingImageCounts);
 
-            Button bnSummary = new();
+            Button bnSummary = new() { Content = "Summary..." };
             bnSummary.Click += Button_Summary;
 
-            Button bnTrainingImageCountLocation = new();
+            Button bnTrainingImageCountLocation = new() { Content = "Counts window" };
             bnTrainingImageCountLocation.Click += Trainer_SetTrainingImageCountWindowLocation;
             StackPanel spTrainingImageCounts = new();
             AddChildren(spTrainingImageCounts, tbExistingW, tbExistingS, tbExistingL, tbExistingM, tbExistingU, tbExistingT, bnTrainingImageCountLocation);
@@ -299,26 +296,26 @@ namespace Shoreline_Tracer.Windows {
 
             // Delete pop up
             popupTrainerDelete.Opened += Trainer_DeleteOpened;
-            Button bnDeleteAllAugmented = new();
+            Button bnDeleteAllAugmented = new() { Content = "Delete all augmented images..." };
             bnDeleteAllAugmented.Click += Trainer_DeleteAllAugmentedImages;
-            Button bnDeleteAllJittered = new();
+            Button bnDeleteAllJittered = new() { Content = "Delete all jittered images..." };
             bnDeleteAllJittered.Click += Trainer_DeleteAllJitteredImages;
-            Button bnDeleteAllRotated = new();
+            Button bnDeleteAllRotated = new() { Content = "Delete all rotated images..." };
             bnDeleteAllRotated.Click += Trainer_DeleteAllRotatedImages;
-            Button bnDeleteAllFiltered = new();
+            Button bnDeleteAllFiltered = new() { Content = "Delete all filtered images..." };
             bnDeleteAllFiltered.Click += Trainer_DeleteAllFilteredImages;
-            Button bnDeleteAllFilteredC = new();
+            Button bnDeleteAllFilteredC = new() { Content = "Delete all color filtered images..." };
             bnDeleteAllFilteredC.Click += Trainer_DeleteAllFilteredC;
-            Button bnDeleteAllFilteredL = new();
+            Button bnDeleteAllFilteredL = new() { Content = "Delete all land filtered images..." };
             bnDeleteAllFilteredL.Click += Trainer_DeleteAllFilteredL;
-            Button bnDeleteAllFilteredW = new();
+            Button bnDeleteAllFilteredW = new() { Content = "Delete all water filtered images..." };
             bnDeleteAllFilteredW.Click += Trainer_DeleteAllFilteredW;
-            Button bnDeleteAllNormalized = new();
+            Button bnDeleteAllNormalized = new() { Content = "Delete all normalized images..." };
             bnDeleteAllNormalized.Click += Trainer_DeleteAllNormalizedImages;
-            Button bnDeleteAllNonNormalized = new();
+            Button bnDeleteAllNonNormalized = new() { Content = "Delete all non-normalized images..." };
             bnDeleteAllNonNormalized.Click += Trainer_DeleteAllNonNormalizedTrainingImages;
             bnDeleteSelectedTrainingImages.Click += Trainer_DeleteSelectedTrainingImages;
-            Button bnDeleteAllTraining = new();
+            Button bnDeleteAllTraining = new() { Content = "Delete all training images..." };
             bnDeleteAllTraining.Click += Trainer_DeleteAllTrainingImages;
 
             StackPanel spDeletePopup = new();
@@ -340,19 +337,19 @@ namespace Shoreline_Tracer.Windows {
 
             // Evaluate settings pop up
             menuEvaluateArchitectures.Click += Evaluate_Architectures;
-            Button bnArchitecturesReset = new();
+            Button bnArchitecturesReset = new() { Content = "Reset" };
             bnArchitecturesReset.Click += Evaluate_ArchitecturesReset;
             tbArchitectures.TextChanged += Evaluate_ArchitecturesChanged;
             menuEvaluateLearningRates.Click += Evaluate_LearningRates;
-            Button bnLearningRatesReset = new();
+            Button bnLearningRatesReset = new() { Content = "Reset" };
             bnLearningRatesReset.Click += Evaluate_LearningRatesReset;
             tbLearningRates.TextChanged += Evaluate_LearningRateChanged;
             menuEvaluateBatchSizes.Click += Evaluate_BatchSizes;
-            Button bnBatchSizesReset = new();
+            Button bnBatchSizesReset = new() { Content = "Reset" };
             bnBatchSizesReset.Click += Evaluate_BatchSizesReset;
             tbBatchSizes.TextChanged += Evaluate_BatchSizeChanged;
             menuEvaluateEpochs.Click += Evaluate_Epochs;
-            Button bnEpochsReset = new();
+            Button bnEpochsReset = new() { Content = "Reset" };
             bnEpochsReset.Click += Evaluate_EpochsReset;
             tbEpochs.TextChanged += Evaluate_EpochsChanged;
             menuEvaluateSettings.Click += Evaluate_Settings;
@@ -404,14 +401,28 @@ namespace Shoreline_Tracer.Windows {
 
         // Events
 
+#if false // the fuller copy is in the other WndTrainer files
         private void Window_VisibleChanged(object sender, DependencyPropertyChangedEventArgs e) {
         }
 
         private void Window_Closing(object? sender, System.ComponentModel.CancelEventArgs e) {
         }
+#endif
 
         #region Buttons
 
+        private async void Trainer_OrientImages(object sender, RoutedEventArgs e) {
+            // As the classifier's Orient button: a rotated plot or a set Tag turns orientation off.
+            if (MainWindow.Object.IsRotated() || bnOrient.Tag is not null) {
+                SetPlotOrientation0();
+            } else {
+                bnOrient.Background = System.Windows.Media.Brushes.Yellow;
+                bnOrient.Tag = true;
+                await MainWindow.Object.ShouldOrientImage(true);
+            }
+        }
+
+#if false // the fuller copy is in the other WndTrainer files
         private void Button_TrainMacroModel(object? sender, RoutedEventArgs e) {
             if (trainerMacroModelClassFolders == null) {
                 if (string.IsNullOrEmpty(tbAnalyzeFile.Text)) {
@@ -456,11 +467,13 @@ namespace Shoreline_Tracer.Windows {
 
             trainerMacroModelClassFolders.isAugmentationStopped = true;
         }
+#endif
 
         #endregion
 
         #region Model tracing
 
+#if false // the fuller copy is in the other WndTrainer files
         private void TextBox_StepSizeChanged(object? sender, TextChangedEventArgs e) {
             if (trainerMacroModelClassFolders is null || trainerMacroModelClassFolders.trainingImages is null || trainerMacroModelClassFolders.trainingImages.Length == 0) {
                 return;
@@ -480,11 +493,13 @@ namespace Shoreline_Tracer.Windows {
 
             UpdateMacroModelSummary();
         }
+#endif
 
         #endregion Model tracing
 
         #region Summary
 
+#if false // the fuller copy is in the other WndTrainer files
         #region Summary State
         /// <summary>
         /// Indicates whether we are running on a laptop
@@ -526,9 +541,14 @@ namespace Shoreline_Tracer.Windows {
             trainingImageCounts.Visibility = Visibility.Visible;
             trainingImageCounts.Margin = new Thickness(left, top, 0, 0);
         }
+#endif
 
         private void Trainer_ReviewTrainingImages(object sender, RoutedEventArgs e) {
-            ReviewTrainingImages();
+            try {
+                System.Diagnostics.Process.Start("Explorer.exe", $"\"{ClassData.GetTrainingImagesFolder()}\"");
+            } catch (Exception ex) {
+                MB.OK(this, ex.Message, "Could not open the Windows File Explorer");
+            }
         }
 
         #endregion
@@ -546,6 +566,7 @@ namespace Shoreline_Tracer.Windows {
         #endregion
         #region Training
 
+#if false // the fuller copy is in the other WndTrainer files
         private void CheckBox_TestClassifyFinal(object sender, RoutedEventArgs e) {
             if (isTestingTraining) {
                 return;
@@ -553,36 +574,26 @@ namespace Shoreline_Tracer.Windows {
 
             MenuItem_Click(menuTrainerTraceFinal, e);
         }
+#endif
 
-        private void Trainer_StartTraining(object sender, RoutedEventArgs e) {
-            if (isTrainingImageTracing) {
+        private async void Trainer_StartTraining(object sender, RoutedEventArgs e) {
+            if (MainWindow.Object.ImageTraceType != ImageTraceType.None) {
                 System.Windows.MessageBox.Show("Stop tracing before training.", "ERROR");
 
                 return;
             }
 
-            if (trainerMacroModelClassFolders is null) {
-                trainerMacroModelClassFolders = new(tbModelZipFile.Text,
-                    tbAnalyzeFile.Text,
-                    tbMacroModelClass.Text
-                );
-            }
-            trainerMacroModelClassFolders.TrainMacroModels();
+            await StartTraining();
         }
 
         private void Trainer_ShowProgress(object sender, RoutedEventArgs e) {
-            TracingProgressTextBox.ItemsSource = tracingProgress;
-            tbTracingProgress.Text = "";
-            imageTracingProgress.Visibility = Visibility.Visible;
-
-
-            for (int i = 0; i < tracingProgress.Count; i++) {
-                tbTracingProgress.Text += $"{i + 1}. {tracingProgress[i]}\r\n";
-            }
+            WndTrainerProgressLog.Owner = this;
+            WndTrainerProgressLog.Show();
+            WndTrainerProgressLog.Activate();
         }
 
-        private void Trainer_ReviewPredictionErrors(object sender, RoutedEventArgs e) {
-            ReviewPredictionErrors();
+        private async void Trainer_ReviewPredictionErrors(object sender, RoutedEventArgs e) {
+            await ReviewPredictionErrors();
         }
         #endregion
 
@@ -593,9 +604,7 @@ namespace Shoreline_Tracer.Windows {
         }
 
         private void Trainer_SelectOpened(object? sender, EventArgs e) {
-            xbStopSelecting.IsChecked = false;
-
-            if (trainerMacroModelClassFolders is null) {
+            if (!Directory.Exists(ClassData.GetScanModeFolder())) {
                 spSelectL.IsEnabled = false;
                 spSelectW.IsEnabled = false;
                 selectWSL.IsEnabled = false;
@@ -606,12 +615,28 @@ namespace Shoreline_Tracer.Windows {
                 selectWSL.IsEnabled = true;
                 spSelectS.IsEnabled = true;
             }
+        }
 
-            tbStopSelecting.Background = System.Windows.Media.Brushes.LightYellow;
-            tbStopSelecting.Text = "Stop selecting";
+        private async void Trainer_UndoLastSelected(object sender, RoutedEventArgs e) {
+            // bnUndoLastW, S or L removes the last location selected of its type, bnUndoLastWSL the last of each type.
+            string types = ((Button)sender).Name.Replace("bnUndoLast", "");
+            foreach ((string type, List<string> locations) in new[] { ("W", MainWindow.Object.TrainingImagePointsW.List), ("S", MainWindow.Object.TrainingImagePointsS.List), ("L", MainWindow.Object.TrainingImagePointsL.List) }) {
+                if (types.Contains(type) && locations.Count > 0) {
+                    locations.RemoveAt(locations.Count - 1);
+                }
+            }
+
+            await MainWindow.Object.RedrawAsync();
+        }
+
+        private async void Trainer_ShowSelectedTrainingImageLocations(object sender, SelectionChangedEventArgs e) {
+            if (cbSelectedTrainingImageLocations.SelectedItem is string imageType) {
+                await MainWindow.Object.ShouldDrawSelectedTrainingImageLocations(imageType);
+            }
         }
 
 
+#if false // the fuller copy is in the other WndTrainer files
         private void Trainer_ClearSelections(object sender, RoutedEventArgs e) {
             if (trainerMacroModelClassFolders is null) {
                 trainerMacroModelClassFolders = new(tbModelZipFile.Text, tbAnalyzeFile.Text, tbMacroModelClass.Text);
@@ -619,6 +644,7 @@ namespace Shoreline_Tracer.Windows {
 
             ClearTrainingImageSelection(trainerMacroModelClassFolders);
         }
+#endif
         #endregion
 
 
@@ -641,6 +667,7 @@ namespace Shoreline_Tracer.Windows {
             xbAugmentSince.IsChecked = !string.IsNullOrEmpty(tbAugmentSince.Text);
         }
 
+#if false // the fuller copy is in the other WndTrainer files
         private void Button_AugmentSince(object sender, RoutedEventArgs e) {
             if (xbAugmentSince.IsChecked == true) {
                 ExecuteAugmentSince();
@@ -650,6 +677,7 @@ namespace Shoreline_Tracer.Windows {
         private void Button_AugmentAll(object sender, RoutedEventArgs e) {
             MenuItem_Click(sender, e);
         }
+#endif
         #endregion
 
         #endregion
@@ -669,58 +697,68 @@ namespace Shoreline_Tracer.Windows {
         }
 
         private void Trainer_DeleteAllAugmentedImages(object sender, RoutedEventArgs e) {
-            DeleteAllAugmentedImages();
+            DeleteTrainingImages("*) *.png");
         }
 
         private void Trainer_DeleteAllJitteredImages(object sender, RoutedEventArgs e) {
-            DeleteAllJitteredImages();
+            DeleteTrainingImages("* J(*.png");
         }
 
         private void Trainer_DeleteAllRotatedImages(object sender, RoutedEventArgs e) {
-            DeleteAllRotatedImages();
+            DeleteTrainingImages("* R*.png");
         }
 
         private void Trainer_DeleteAllFilteredImages(object sender, RoutedEventArgs e) {
-            DeleteAllFilteredImages();
+            foreach (string type in new[] { "* C?*.png", "* L?*.png", "* W?*.png" }) DeleteTrainingImages(type);
         }
 
         private void Trainer_DeleteAllFilteredC(object sender, RoutedEventArgs e) {
-            DeleteAllFilteredCImages();
+            DeleteTrainingImages("* C?*.png");
         }
 
         private void Trainer_DeleteAllFilteredL(object sender, RoutedEventArgs e) {
-            DeleteAllFilteredLImages();
+            DeleteTrainingImages("* L?*.png");
         }
 
         private void Trainer_DeleteAllFilteredW(object sender, RoutedEventArgs e) {
-            DeleteAllFilteredWImages();
+            DeleteTrainingImages("* W?*.png");
         }
 
         private void Trainer_DeleteAllNormalizedImages(object sender, RoutedEventArgs e) {
-            DeleteAllNormalizedImages();
+            DeleteTrainingImages("* N.png");
         }
 
         private void Trainer_DeleteAllNonNormalizedTrainingImages(object sender, RoutedEventArgs e) {
-            DeleteAllNonNormalizedTrainingImages();
+            string[] files = Directory.GetFiles(ClassData.GetTrainingImagesFolder(), "*.png", SearchOption.AllDirectories).Where(f => !f.EndsWith(" N.png")).ToArray();
+            if (files.Length > 0 && MB.Yes(this, $"Do you want to delete the {files.Length} non-normalized training images now?", "Verify that you want to delete the non-normalized training images")) {
+                foreach (string file in files) {
+                    File.Delete(file);
+                }
+            }
         }
 
-        private void Trainer_DeleteSelectedTrainingImages(object sender, RoutedEventArgs e) {
-            if (trainerMacroModelClassFolders is null) {
-                System.Windows.MessageBox.Show("Initialize training folder for this macromodel before deleting training images.", "ERROR");
+        private async void Trainer_DeleteSelectedTrainingImages(object sender, RoutedEventArgs e) {
+            List<string> locations = [.. MainWindow.Object.TrainingImagePointsW.List, .. MainWindow.Object.TrainingImagePointsS.List, .. MainWindow.Object.TrainingImagePointsL.List];
+            if (locations.Count == 0) {
+                System.Windows.MessageBox.Show("Select the training image locations before deleting training images.", "ERROR");
                 return;
             }
 
-            trainerMacroModelClassFolders.DeleteSelectedTrainingImages();
+            if (MB.Yes(this, $"Do you want to delete the training images of the {locations.Count} selected locations now?", "Verify that you want to delete the selected training images")) {
+                foreach (string location in locations) {
+                    DeleteTrainingImages($"* ({location})*.png", false);
+                }
 
-            ClearTrainingImageSelection(trainerMacroModelClassFolders);
+                await MainWindow.Object.ClearSelectedTrainingImageList("WSL");
 
-            UpdateMacroModelSummary();
+                UpdateTrainingImageCount();
+            }
         }
 
         private void Trainer_DeleteAllTrainingImages(object sender, RoutedEventArgs e) {
-            DeleteAllTrainingImages();
+            DeleteTrainingImages("*.png");
 
-            UpdateMacroModelSummary();
+            UpdateTrainingImageCount();
         }
         #endregion
 
@@ -739,15 +777,8 @@ namespace Shoreline_Tracer.Windows {
         }
         private void Trainer_SettingsOpened(object? sender, EventArgs e) {
             isTrainerSettingsOpen = true;
-            if (GetTrainingWindowLocation(out Rect mainLocation) && mainWindow?.GetWindowLocation("Trainer", mainLocation) is Rect location) {
-                using System.Drawing.Bitmap? screenGrab = GetScreenBitmap(WindowsMouse.AsDrawingRect(location));
-                if (screenGrab is not null) {
-                    // Check the top-left pixel color to determine dark mode
-                    System.Drawing.Color normalColor = System.Drawing.Color.FromArgb(15, 82, 186);
-                    PopupSetColorMode(popupTrainerSettings, normalColor == screenGrab.GetPixel(0, 0));
-                }
-            }
         }
+#if false // the fuller copy is in the other WndTrainer files
         private void TextBox_MinMetricW(object sender, TextChangedEventArgs e) {
         }
 
@@ -759,14 +790,27 @@ namespace Shoreline_Tracer.Windows {
 
         private void Trainer_Architecture(object sender, SelectionChangedEventArgs e) {
         }
+#endif
 
         private void Trainer_LearningRate(object sender, TextChangedEventArgs e) {
+            if (IsReady && float.TryParse(tbTrainingLearningRate.Text, out float value) && 0 < value) {
+                ClassShorelineTracerData.LearningRate = value;
+                ClassShorelineTracerData.IsModified = true;
+            }
         }
 
         private void Trainer_BatchSize(object sender, TextChangedEventArgs e) {
+            if (IsReady && int.TryParse(tbTrainingBatchSize.Text, out int value) && 0 < value) {
+                ClassShorelineTracerData.BatchSize = value;
+                ClassShorelineTracerData.IsModified = true;
+            }
         }
 
         private void Trainer_Epochs(object sender, TextChangedEventArgs e) {
+            if (IsReady && int.TryParse(tbTrainingEpochs.Text, out int value) && 0 < value) {
+                ClassShorelineTracerData.Epochs = value;
+                ClassShorelineTracerData.IsModified = true;
+            }
         }
         #endregion
 
@@ -802,6 +846,7 @@ namespace Shoreline_Tracer.Windows {
 
         #region Evaluate settings UI
 
+#if false // the fuller copy is in the other WndTrainer files
         private void Evaluate_SettingsOpen(object sender, RoutedEventArgs e) {
             popupEvaluateSettings.IsOpen = true;
         }
@@ -855,6 +900,7 @@ namespace Shoreline_Tracer.Windows {
         private void Evaluate_EpochsChanged(object sender, TextChangedEventArgs e) {
             EpochsChanged();
         }
+#endif
 
 
         #endregion
@@ -875,22 +921,21 @@ namespace Shoreline_Tracer.Windows {
             popupRetrainOptions.IsOpen = true;
         }
 
+#if false // the fuller copy is in the other WndTrainer files
         private void CheckBox_RetrainModels(object sender, RoutedEventArgs e) {
             isRetrainModels = xbRetrainModels.IsChecked is not null && (bool)xbRetrainModels.IsChecked;
         }
+#endif
 
         private void Trainer_MaxRetrainCount(object sender, TextChangedEventArgs e) {
-            if (trainerMacroModelClassFolders is null) {
+            if (!byte.TryParse(tbMaxRetrainCount.Text, out byte nv)) {
                 return;
             }
 
-            if (!int.TryParse(tbMaxRetrainCount.Text, out int nv)) {
-                return;
-            }
-
-            trainerMacroModelClassFolders.MaxRetrainingCount = nv;
+            DefaultSettings.MaxRetrainCount = nv;
         }
 
+#if false // the fuller copy is in the other WndTrainer files
         private void CheckBox_SaveRetrainModels(object sender, RoutedEventArgs e) {
             retrainProgress = xbSaveRetrainedModels.IsChecked is not null && (bool)xbSaveRetrainedModels.IsChecked;
         }
@@ -898,21 +943,18 @@ namespace Shoreline_Tracer.Windows {
         private void CheckBox_TestClassifyAll(object sender, RoutedEventArgs e) {
             isTestingTrainingAll = xbTestClassifyAll.IsChecked is not null && (bool)xbTestClassifyAll.IsChecked;
         }
+#endif
 
         private void Trainer_MinProbabilities(object sender, TextChangedEventArgs e) {
-            if (trainerMacroModelClassFolders is null) {
-                return;
-            }
-
             if (!double.TryParse(tbMinProbabilities.Text, out double nv)) {
                 return;
             }
 
-            trainerMacroModelClassFolders.MinProbabilityTrainingImages = nv;
+            DefaultSettings.MinProbabilities = nv;
         }
 
         private void Trainer_TestClassifyNow(object sender, RoutedEventArgs e) {
-            MenuItem_Click(menuTrainerClassifyTrainingImages, e);
+            MainWindow.Object.WndClassifier.ClassifyTrainingImages();
         }
         #endregion
         #endregion
@@ -929,6 +971,7 @@ namespace Shoreline_Tracer.Windows {
             popupView.IsOpen = true;
         }
 
+#if false // the fuller copy is in the other WndTrainer files
         private void View_MenuOpened(object? sender, EventArgs e) {
 
         }
@@ -944,6 +987,7 @@ namespace Shoreline_Tracer.Windows {
         private void View_JustSavedImage(object sender, RoutedEventArgs e) {
             MenuItem_Click(sender, e);
         }
+#endif
         #endregion
         #endregion
 

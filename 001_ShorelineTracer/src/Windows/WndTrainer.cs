@@ -26,7 +26,7 @@ namespace Shoreline_Tracer.Windows
         private ClassClassifiedImageData classifiedImageData;
 
         #region Window, control and timer events
-        private readonly WndTrainerProgressLog WndTrainerProgressLog = new()
+        private readonly WndClassifierProgressLog WndTrainerProgressLog = new()
         {
             Name = "WndTrainerProgressLog",
             Title = "Trainer progress log . . ."
