@@ -587,7 +587,6 @@ namespace Shoreline_Tracer.Windows {
         }
 
         private void Trainer_ShowProgress(object sender, RoutedEventArgs e) {
-            WndTrainerProgressLog.Owner = this;
             WndTrainerProgressLog.Show();
             WndTrainerProgressLog.Activate();
         }
