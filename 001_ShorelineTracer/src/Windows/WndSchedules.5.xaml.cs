@@ -672,7 +672,7 @@ namespace Shoreline_Tracer.Windows
 
                         DrawStartPoint = true;
                         MainWindow.Object.SetPlotCenter(lat, lon);
-                        await MainWindow.Object.SetPlotScale(Shoreline_Tracer_Library.ClassData.TileScale, gotoStartPoint: false);
+                        await MainWindow.Object.SetPlotScale(Shoreline_Tracer_Library.ClassData.TileScale, false);
                         await MainWindow.Object.RedrawAllAsync();
                     }
                     catch (Exception ex)

@@ -124,7 +124,7 @@ namespace Shoreline_Tracer.Windows
                                             continue;
 
                                         MainWindow.Object.SetPlotCenter(lat, lon);
-                                        _ = await MainWindow.Object.SetPlotScale(ClassData.TileScale, true);
+                                        await MainWindow.Object.SetPlotScale(ClassData.TileScale, true);
                                         _ = MB.OK(
                                             this, $"Found the plotted 'Can Trace' resume point:\r\n\r\n'({lat:F6},{lon:F6})'",
                                             "Go to resume point"
@@ -138,7 +138,7 @@ namespace Shoreline_Tracer.Windows
                                         var p = ClassShorelineTracerData.StartPoint;
 
                                         MainWindow.Object.SetPlotCenter(p.Lat, p.Lon);
-                                        _ = await MainWindow.Object.SetPlotScale(ClassData.TileScale, true);
+                                        await MainWindow.Object.SetPlotScale(ClassData.TileScale, true);
                                         _ = MB.OK(
                                             this, $"Found the 'Can Trace' resume point:\r\n\r\n'({p.Lat:F6},{p.Lon:F6})'",
                                             "Go to resume point"

@@ -2,12 +2,10 @@ using System.Windows.Controls;
 using PixelFormat = System.Windows.Media.PixelFormat;
 using SelectionChangedEventArgs = System.Windows.Controls.SelectionChangedEventArgs;
 using Microsoft.ML.Vision;
-using static Shoreline_Tracer_Library.ClassCommon;
 using PixelFormats = System.Windows.Media.PixelFormats;
 using static Microsoft.ML.DataOperationsCatalog;
 using Shoreline_Tracer.Classes;
 using System.Windows;
-using static Shoreline_Tracer_Library.Import.ModuleImportLandsat;
 using Microsoft.ML.Data;
 using System.Configuration;
 
