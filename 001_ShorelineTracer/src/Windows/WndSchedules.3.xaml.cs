@@ -388,7 +388,7 @@ namespace Shoreline_Tracer.Windows
 
             // A case-insensitive check keeps the reset list free of duplicates that differ only in
             // letter case.
-            if (!ClassData.TracingResetList.IgnoreCase(shoreline.FileName))
+            if (!ClassContains.IgnoreCase(ClassData.TracingResetList, shoreline.FileName))
             {
                 ClassData.TracingResetList.Add(shoreline.FileName);
             }
