@@ -617,9 +617,11 @@ namespace Shoreline_Tracer.Windows {
         }
 
         private async void Trainer_UndoLastSelected(object sender, RoutedEventArgs e) {
-            // bnUndoLastW, S or L removes the last location selected of its type, bnUndoLastWSL the last of each type.
+            // bnUndoLastW, S or L removes the last location selected of its type, bnUndoLastWSL the
+            // last of each type.
             string types = ((Button)sender).Name.Replace("bnUndoLast", "");
-            foreach ((string type, List<string> locations) in new[] { ("W", MainWindow.Object.TrainingImagePointsW.List), ("S", MainWindow.Object.TrainingImagePointsS.List), ("L", MainWindow.Object.TrainingImagePointsL.List) }) {
+            foreach ((string type, List<string> locations) in new[] { ("W", MainWindow.Object.TrainingImagePointsW.List),
+                ("S", MainWindow.Object.TrainingImagePointsS.List), ("L", MainWindow.Object.TrainingImagePointsL.List) }) {
                 if (types.Contains(type) && locations.Count > 0) {
                     locations.RemoveAt(locations.Count - 1);
                 }
@@ -728,8 +730,10 @@ namespace Shoreline_Tracer.Windows {
         }
 
         private void Trainer_DeleteAllNonNormalizedTrainingImages(object sender, RoutedEventArgs e) {
-            string[] files = Directory.GetFiles(ClassData.GetTrainingImagesFolder(), "*.png", SearchOption.AllDirectories).Where(f => !f.EndsWith(" N.png")).ToArray();
-            if (files.Length > 0 && MB.Yes(this, $"Do you want to delete the {files.Length} non-normalized training images now?", "Verify that you want to delete the non-normalized training images")) {
+            string[] files = Directory.GetFiles(ClassData.GetTrainingImagesFolder(), "*.png", SearchOption.AllDirectories)
+                .Where(f => !f.EndsWith(" N.png")).ToArray();
+            if (files.Length > 0 && MB.Yes(this, $"Do you want to delete the {files.Length} non-normalized training images now?",
+                "Verify that you want to delete the non-normalized training images")) {
                 foreach (string file in files) {
                     File.Delete(file);
                 }
@@ -737,7 +741,8 @@ namespace Shoreline_Tracer.Windows {
         }
 
         private async void Trainer_DeleteSelectedTrainingImages(object sender, RoutedEventArgs e) {
-            List<string> locations = [.. MainWindow.Object.TrainingImagePointsW.List, .. MainWindow.Object.TrainingImagePointsS.List, .. MainWindow.Object.TrainingImagePointsL.List];
+            List<string> locations = [.. MainWindow.Object.TrainingImagePointsW.List, .. MainWindow.Object.TrainingImagePointsS.List,
+                .. MainWindow.Object.TrainingImagePointsL.List];
             if (locations.Count == 0) {
                 System.Windows.MessageBox.Show("Select the training image locations before deleting training images.", "ERROR");
                 return;
