@@ -40,7 +40,7 @@ namespace Shoreline_Tracer.Windows
         private readonly List<ClassTrainingSettingsEvaluationData> EvaluationSettingsList = new();
         private readonly List<string> EvaluationList = new();
 
-        public enum IMAGETYPE { L, M, S, U, W, None }
+        public enum IMAGETYPE { L, M, S, U, W, None, Unknown }
 
         public IMAGETYPE ImageType { get; private set; } = IMAGETYPE.None;
 
