@@ -10,7 +10,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Shoreline_Tracer_Library;
 using Shoreline_Tracer.Windows;
-using static Shoreline_Tracer.Settings;
 
 namespace Shoreline_Tracer
 {

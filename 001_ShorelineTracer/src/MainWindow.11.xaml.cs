@@ -65,11 +65,6 @@ namespace Shoreline_Tracer
             await Shutdown();
         }
 
-        private async void Window_Loaded(object _, RoutedEventArgs _1)
-        {
-            await LoadCurrentSessionSettings();
-        }
-
         private void Window_Unloaded(object c, RoutedEventArgs _1) { }
 
         private void Window_LocationChanged(object c, EventArgs _1) { }

@@ -526,7 +526,7 @@ namespace Shoreline_Tracer
                     catch { return; }
                 }
 
-                // Return-line state machine. SelectStopPoint picks a shoreline stop point and then
+                // Return-line state machine. GetStopPoint picks a shoreline stop point and then
                 // asks for return-line points. A start point moves to GetStopPoint. A return-line
                 // point asks for the start point. A return-path point, or any point on the path,
                 // allows either a start point or another path point. Any other state resets.
@@ -534,7 +534,7 @@ namespace Shoreline_Tracer
                 {
                     ShowMouseCursorText(); // Clear
 
-                    if (ReturnLineState == ReturnLineState.SelectStopPoint)
+                    if (ReturnLineState == ReturnLineState.GetStopPoint)
                     {
                         if (IsShorelineStopPoint(p, out string stopPoint))
                         {

@@ -195,6 +195,450 @@ namespace Shoreline_Tracer
                     this["Height"] = value;
                 }
             }
+
+            /// <summary>
+            /// One of "Never", "Monthly", "Weekly" or "Daily"; Timer_UpdateControls checks for a newer
+            /// tile version at that period.
+            /// </summary>
+            [UserScopedSetting()]
+            [DefaultSettingValue("Never")]
+            public string CheckForTileVersionChange
+            {
+                get { return ((string)this["CheckForTileVersionChange"]); }
+                set { this["CheckForTileVersionChange"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("5")]
+            public byte DownloadArraySizeX
+            {
+                get { return ((byte)this["DownloadArraySizeX"]); }
+                set { this["DownloadArraySizeX"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("5")]
+            public byte DownloadArraySizeY
+            {
+                get { return ((byte)this["DownloadArraySizeY"]); }
+                set { this["DownloadArraySizeY"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("8")]
+            public byte DownloadMaxZ
+            {
+                get { return ((byte)this["DownloadMaxZ"]); }
+                set { this["DownloadMaxZ"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("8")]
+            public byte DownloadMinZ
+            {
+                get { return ((byte)this["DownloadMinZ"]); }
+                set { this["DownloadMinZ"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("False")]
+            public bool DrawShorelineTileCentered
+            {
+                get { return ((bool)this["DrawShorelineTileCentered"]); }
+                set { this["DrawShorelineTileCentered"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("0")]
+            public int LeftOffset
+            {
+                get { return ((int)this["LeftOffset"]); }
+                set { this["LeftOffset"] = value; }
+            }
+
+            /// <summary>
+            /// At least 5; a byte caps it at 255.
+            /// </summary>
+            [UserScopedSetting()]
+            [DefaultSettingValue("100")]
+            public byte MaxDownloadErrors
+            {
+                get { return ((byte)this["MaxDownloadErrors"]); }
+                set { this["MaxDownloadErrors"] = value; }
+            }
+
+            /// <summary>
+            /// At least 5; the default is that of ClassData.MaxDownloadsNotFound.
+            /// </summary>
+            [UserScopedSetting()]
+            [DefaultSettingValue("25")]
+            public ushort MaxDownloadsNotFound
+            {
+                get { return ((ushort)this["MaxDownloadsNotFound"]); }
+                set { this["MaxDownloadsNotFound"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("22")]
+            public byte MaxZ
+            {
+                get { return ((byte)this["MaxZ"]); }
+                set { this["MaxZ"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("0")]
+            public byte MinZ
+            {
+                get { return ((byte)this["MinZ"]); }
+                set { this["MinZ"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("False")]
+            public bool NoSleep
+            {
+                get { return ((bool)this["NoSleep"]); }
+                set { this["NoSleep"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("False")]
+            public bool PackageDraw
+            {
+                get { return ((bool)this["PackageDraw"]); }
+                set { this["PackageDraw"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("False")]
+            public bool PackageDrawRectangle
+            {
+                get { return ((bool)this["PackageDrawRectangle"]); }
+                set { this["PackageDrawRectangle"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("False")]
+            public bool PackageDrawShorelineRectangles
+            {
+                get { return ((bool)this["PackageDrawShorelineRectangles"]); }
+                set { this["PackageDrawShorelineRectangles"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("Magenta")]
+            public System.Windows.Media.Color PackageRectangleColor
+            {
+                get { return ((System.Windows.Media.Color)this["PackageRectangleColor"]); }
+                set { this["PackageRectangleColor"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("1")]
+            public byte PackageRectangleLineWidth
+            {
+                get { return ((byte)this["PackageRectangleLineWidth"]); }
+                set { this["PackageRectangleLineWidth"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("Red")]
+            public System.Windows.Media.Color PackageShorelineRectangleColor
+            {
+                get { return ((System.Windows.Media.Color)this["PackageShorelineRectangleColor"]); }
+                set { this["PackageShorelineRectangleColor"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("1")]
+            public byte PackageShorelineRectangleLineWidth
+            {
+                get { return ((byte)this["PackageShorelineRectangleLineWidth"]); }
+                set { this["PackageShorelineRectangleLineWidth"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("0")]
+            public double SampleCenterLat
+            {
+                get { return ((double)this["SampleCenterLat"]); }
+                set { this["SampleCenterLat"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("0")]
+            public double SampleCenterLon
+            {
+                get { return ((double)this["SampleCenterLon"]); }
+                set { this["SampleCenterLon"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("SandyBrown")]
+            public System.Windows.Media.Color SampleLandColor
+            {
+                get { return ((System.Windows.Media.Color)this["SampleLandColor"]); }
+                set { this["SampleLandColor"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("3")]
+            public byte SampleLineWidth
+            {
+                get { return ((byte)this["SampleLineWidth"]); }
+                set { this["SampleLineWidth"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("1")]
+            public byte SamplePlotScale
+            {
+                get { return ((byte)this["SamplePlotScale"]); }
+                set { this["SamplePlotScale"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("Red")]
+            public System.Windows.Media.Color SamplePointColor
+            {
+                get { return ((System.Windows.Media.Color)this["SamplePointColor"]); }
+                set { this["SamplePointColor"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("4")]
+            public byte SamplePointSize
+            {
+                get { return ((byte)this["SamplePointSize"]); }
+                set { this["SamplePointSize"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("32")]
+            public short SampleScanHeight
+            {
+                get { return ((short)this["SampleScanHeight"]); }
+                set { this["SampleScanHeight"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("32")]
+            public short SampleScanWidth
+            {
+                get { return ((short)this["SampleScanWidth"]); }
+                set { this["SampleScanWidth"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("")]
+            public string SampleShapeFile
+            {
+                get { return ((string)this["SampleShapeFile"]); }
+                set { this["SampleShapeFile"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("26")]
+            public byte SampleStepSize
+            {
+                get { return ((byte)this["SampleStepSize"]); }
+                set { this["SampleStepSize"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("0")]
+            public byte SampleTileScale
+            {
+                get { return ((byte)this["SampleTileScale"]); }
+                set { this["SampleTileScale"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("Blue")]
+            public System.Windows.Media.Color SampleWaterColor
+            {
+                get { return ((System.Windows.Media.Color)this["SampleWaterColor"]); }
+                set { this["SampleWaterColor"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("False")]
+            public bool SamplesDrawLines
+            {
+                get { return ((bool)this["SamplesDrawLines"]); }
+                set { this["SamplesDrawLines"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("False")]
+            public bool SamplesDrawPoints
+            {
+                get { return ((bool)this["SamplesDrawPoints"]); }
+                set { this["SamplesDrawPoints"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("False")]
+            public bool ShorelineCacheDraw
+            {
+                get { return ((bool)this["ShorelineCacheDraw"]); }
+                set { this["ShorelineCacheDraw"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("False")]
+            public bool ShorelineCacheDrawRectangle
+            {
+                get { return ((bool)this["ShorelineCacheDrawRectangle"]); }
+                set { this["ShorelineCacheDrawRectangle"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("False")]
+            public bool ShorelineCacheDrawShorelineRectangles
+            {
+                get { return ((bool)this["ShorelineCacheDrawShorelineRectangles"]); }
+                set { this["ShorelineCacheDrawShorelineRectangles"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("")]
+            public string ShorelineCacheFolder
+            {
+                get { return ((string)this["ShorelineCacheFolder"]); }
+                set { this["ShorelineCacheFolder"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("False")]
+            public bool ShorelineCacheOpen
+            {
+                get { return ((bool)this["ShorelineCacheOpen"]); }
+                set { this["ShorelineCacheOpen"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("Red")]
+            public System.Windows.Media.Color ShorelineCacheRectangleColor
+            {
+                get { return ((System.Windows.Media.Color)this["ShorelineCacheRectangleColor"]); }
+                set { this["ShorelineCacheRectangleColor"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("1")]
+            public byte ShorelineCacheRectangleLineWidth
+            {
+                get { return ((byte)this["ShorelineCacheRectangleLineWidth"]); }
+                set { this["ShorelineCacheRectangleLineWidth"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("Brown")]
+            public System.Windows.Media.Color ShorelineCacheShorelineColor
+            {
+                get { return ((System.Windows.Media.Color)this["ShorelineCacheShorelineColor"]); }
+                set { this["ShorelineCacheShorelineColor"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("SandyBrown")]
+            public System.Windows.Media.Color ShorelineCacheShorelineFill
+            {
+                get { return ((System.Windows.Media.Color)this["ShorelineCacheShorelineFill"]); }
+                set { this["ShorelineCacheShorelineFill"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("1.0")]
+            public double ShorelineCacheShorelineOpacity
+            {
+                get { return ((double)this["ShorelineCacheShorelineOpacity"]); }
+                set { this["ShorelineCacheShorelineOpacity"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("Red")]
+            public System.Windows.Media.Color ShorelineCacheShorelineRectangleColor
+            {
+                get { return ((System.Windows.Media.Color)this["ShorelineCacheShorelineRectangleColor"]); }
+                set { this["ShorelineCacheShorelineRectangleColor"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("1")]
+            public byte ShorelineCacheShorelineRectangleLineWidth
+            {
+                get { return ((byte)this["ShorelineCacheShorelineRectangleLineWidth"]); }
+                set { this["ShorelineCacheShorelineRectangleLineWidth"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("1")]
+            public byte ShorelineCacheShorelineWidth
+            {
+                get { return ((byte)this["ShorelineCacheShorelineWidth"]); }
+                set { this["ShorelineCacheShorelineWidth"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("")]
+            public string ShorelinePackageFile
+            {
+                get { return ((string)this["ShorelinePackageFile"]); }
+                set { this["ShorelinePackageFile"] = value; }
+            }
+
+            /// <summary>
+            /// True only once the user has asked for the version-1 to version-2 update: the next start
+            /// then opens WndUpdateVersion1To2 first.
+            /// </summary>
+            [UserScopedSetting()]
+            [DefaultSettingValue("False")]
+            public bool ShouldUpdate1To2
+            {
+                get { return ((bool)this["ShouldUpdate1To2"]); }
+                set { this["ShouldUpdate1To2"] = value; }
+            }
+
+            /// <summary>
+            /// The default is that of ClassData.TileVersion, which Window_Loaded sets from here.
+            /// </summary>
+            [UserScopedSetting()]
+            [DefaultSettingValue("945")]
+            public string TileVersion
+            {
+                get { return ((string)this["TileVersion"]); }
+                set { this["TileVersion"] = value; }
+            }
+
+            /// <summary>
+            /// The default, DateTime.MinValue, means the tile version was never checked.
+            /// </summary>
+            [UserScopedSetting()]
+            [DefaultSettingValue("0001-01-01")]
+            public DateTime TileVersionDateTimeChecked
+            {
+                get { return ((DateTime)this["TileVersionDateTimeChecked"]); }
+                set { this["TileVersionDateTimeChecked"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("0")]
+            public int TopOffset
+            {
+                get { return ((int)this["TopOffset"]); }
+                set { this["TopOffset"] = value; }
+            }
+
+            [UserScopedSetting()]
+            [DefaultSettingValue("False")]
+            public bool ViewImageMagnifier
+            {
+                get { return ((bool)this["ViewImageMagnifier"]); }
+                set { this["ViewImageMagnifier"] = value; }
+            }
         }
 
         //---------------------------------------------------------------------

@@ -4,9 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Shapes;
 using static System.Runtime.InteropServices.JavaScript.JSType;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement.TrackBar;
-using static Shoreline_Tracer.ConstVal;
-using static Utilities.FilesClass;
-using static Utilities.RoutinesClass;
 
 namespace Shoreline_Tracer
 {
@@ -89,20 +86,6 @@ namespace Shoreline_Tracer
             Orient = 0,
             Oriented = 1,
             None = 2,
-        }
-
-        /// <summary>
-        /// Event handler.
-        /// </summary>
-        /// <param name="sender">The object generating the call.</param>
-        /// <param name="e">Event data.</param>
-        private async void Find_P2(object sender, RoutedEventArgs e)
-        {
-            // FindP2 runs on a thread-pool thread so the UI thread stays responsive while it
-            // works; any UI element it touches must be reached through the Dispatcher. Being async
-            // void, an exception it throws is not caught here.
-            await Task.Run(FindP2);
-            return;
         }
     }
 }

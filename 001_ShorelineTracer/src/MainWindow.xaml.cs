@@ -52,7 +52,7 @@ namespace Shoreline_Tracer
 		private readonly DispatcherTimer timerCheckLog;
 		private readonly DispatcherTimer timerRedraw;
 
-		private TrainingImageMode trainingImageMode = TrainingImageMode.none;
+		private TrainingImageMode trainingImageMode = TrainingImageMode.None;
 
 		private readonly FileSystemWatcher ZipFileWatcher = new ();
 
@@ -90,7 +90,7 @@ namespace Shoreline_Tracer
 		private WndGoToLatLon? wndGoToLatLon = null;
 		private readonly WndPlaceWindows? wndPlaceWindows;
 
-		private MainWindow.RetraceMode retraceMode = RetraceMode.none;
+		private MainWindow.RetraceMode retraceMode = RetraceMode.None;
 		private Point? RetraceP1 = null;
 		private Point? RetraceP2 = null;
 
@@ -98,13 +98,9 @@ namespace Shoreline_Tracer
 
 		public readonly ClassLog Log = new ();
 
-		public enum DIRECTION_ANGLE { NONE = 0, AUTO, SELECTED }
+		public DIRECTION_ANGLE DirectionType = DIRECTION_ANGLE.None;
 
-		public enum SHORELINE_EDIT { NONE = 0, EDIT, MOVE_UP, MOVE_DOWN, DELETE, MOVE_P1 }
-
-		public DIRECTION_ANGLE DirectionType = DIRECTION_ANGLE.NONE;
-
-		public SHORELINE_EDIT ShorelineEdit = SHORELINE_EDIT.NONE;
+		public SHORELINE_EDIT ShorelineEdit = SHORELINE_EDIT.None;
 		
 		private readonly List<Point> TrainingImageLocations = new ();
 
@@ -118,10 +114,8 @@ namespace Shoreline_Tracer
 
 		private readonly List<string> keyPoints = new();
 
-		private enum TRACESHORELINE { Nothing = 0, New, Backfill } // define shoreline tracing destination
-
-		private TRACESHORELINE CreateTrainingImageMode = TRACESHORELINE.Backfill; // default state of tracing and destination
-		private TRACESHORELINE TraceShoreline = TRACESHORELINE.Backfill; // default state of tracing and destination
+		private TRACESHORELINE CreateTrainingImageMode = TRACESHORELINE.None; // default state of tracing and destination
+		private TRACESHORELINE TraceShoreline = TRACESHORELINE.None; // default state of tracing and destination
 
 		// These rectangle do not move. They are used for rendering to know the location.
 		// Other elements containing rectangles are drawn first and then they are shifted
@@ -131,7 +125,7 @@ namespace Shoreline_Tracer
 		private Color TileRectangleColor = Colors.Transparent;
 		private Rectangle mouseTileSelectRectangle = new ();
 		private Rectangle selectedTileRectangle = new ();
-		private IMAGESHAPE ImageShape = IMAGESHAPE.none;
+		private IMAGESHAPE ImageShape = IMAGESHAPE.None;
 		private RotateTransform? scanRTransform = new RotateTransform();
 		private Int32Rect iModelClassR = new(0, 0, 0, 0);
 		private Int32Rect iScanR = new (0, 0, 0, 0);
@@ -235,6 +229,59 @@ namespace Shoreline_Tracer
 
 		protected Settings DefaultSettings = null!;
 		protected Shoreline_Tracer_Library.ClassSettings settings = null!;
+
+		/// <summary>
+		/// Makes what the other parts read and nothing else assigns. The settings come before
+		/// InitializeComponent, because ComboBox_CheckToForTileVersionChange already writes
+		/// DefaultSettings while the XAML loads; the windows come after it, once the controls
+		/// exist. The timers are wired and started in Window_Loaded.
+		/// </summary>
+		public MainWindow()
+		{
+			Object = this;
+
+			DefaultSettings = new ();
+			settings = new ();
+
+			// All five timers tick once a second; Timer_FlipFlop sets its own interval back to that.
+			timerUpdateControls = new () { Interval = new TimeSpan(0, 0, 1) };
+			timerLoadData = new () { Interval = new TimeSpan(0, 0, 1) };
+			timerFlipFlop = new () { Interval = new TimeSpan(0, 0, 1) };
+			timerCheckLog = new () { Interval = new TimeSpan(0, 0, 1) };
+			timerRedraw = new () { Interval = new TimeSpan(0, 0, 1) };
+
+			// Shutdown sets all three handles, whether or not a wait ever made them.
+			WaitSelectModelClassImageLocation = new EventWaitHandle(false, EventResetMode.ManualReset);
+			WaitShouldOrientImage = new EventWaitHandle(false, EventResetMode.ManualReset);
+			WaitDirection = new EventWaitHandle(false, EventResetMode.ManualReset);
+
+			TileLocationList = new ();
+			ReferenceOutline = new ();
+			MacroTrainingImageList = new ();
+			MicroTrainingImageList = new ();
+			Resume = new ();
+			DrawingData = new ();
+
+			// The default value of the enum is GetStopPoint, which would send every plot click
+			// into the return-line states.
+			ReturnLineState = ReturnLineState.None;
+
+			InitializeComponent();
+
+			wndPlaceWindows = new ();
+			WndCalibrationSettings = new ();
+			WndUpdateVersion1To2 = new ();
+			WndTrainMacroModel = new ();
+			WndFindMacroModels = new ();
+			WndFindMicroModels = new ();
+			WndClassifier = new ();
+			WndSchedules = new ();
+			WndTrainer = new ();
+
+			Application.Current.DispatcherUnhandledException += Current_DispatcherUnhandledException;
+			Application.Current.SessionEnding += Current_SessionEnding;
+			Application.Current.Exit += Current_Exit;
+		}
 
 		/// <summary>
 		/// Mainly for error logging.  This is invoked only by resizing windows and scrollbars moving when

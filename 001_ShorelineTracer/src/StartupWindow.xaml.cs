@@ -509,9 +509,9 @@ namespace Shoreline_Tracer
     }
     public async Task<bool> RecordUpdateCompleted(UPDATESTATUS updateStatus)
     {
-      // Canceled means the selected folder was judged not to need updating; only a 'Yes' clears
-      // the update flag, saves it and restarts.
-      if (updateStatus == UPDATESTATUS.Canceled)
+      // UpdateNotRequired means the selected folder was judged not to need updating; only a 'Yes'
+      // clears the update flag, saves it and restarts.
+      if (updateStatus == UPDATESTATUS.UpdateNotRequired)
       {
         // A version-2 document folder already exists
         if (MB.Yes(this, $"You selected the version-2 document folder.\r\n\r\n"
