@@ -262,9 +262,10 @@ namespace Shoreline_Tracer
 			Resume = new ();
 			DrawingData = new ();
 
-			// The default value of the enum is GetStopPoint, which would send every plot click
-			// into the return-line states.
+			// Both enums default to their first value, GetStopPoint and MacroTrace, which would
+			// send the first plot click into return-line building or macro-model tracing.
 			ReturnLineState = ReturnLineState.None;
+			ImageTraceType = ImageTraceType.None;
 
 			InitializeComponent();
 
