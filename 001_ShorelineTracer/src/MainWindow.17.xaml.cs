@@ -375,7 +375,7 @@ namespace Shoreline_Tracer
             }
 
             [UserScopedSetting()]
-            [DefaultSettingValue("SandyBrown")]
+            [DefaultSettingValue("Green")]
             public System.Windows.Media.Color SampleLandColor
             {
                 get { return ((System.Windows.Media.Color)this["SampleLandColor"]); }
@@ -439,7 +439,7 @@ namespace Shoreline_Tracer
             }
 
             [UserScopedSetting()]
-            [DefaultSettingValue("26")]
+            [DefaultSettingValue("16")]
             public byte SampleStepSize
             {
                 get { return ((byte)this["SampleStepSize"]); }
