@@ -509,8 +509,8 @@ namespace Shoreline_Tracer
     }
     public async Task<bool> RecordUpdateCompleted(UPDATESTATUS updateStatus)
     {
-      // UpdateNotRequired means the selected folder was judged not to need updating; only a 'Yes'
-      // clears the update flag, saves it and restarts.
+      // UpdateNotRequired means the selected folder was judged not to need updating; only a
+      // 'Yes' clears the update flag, saves it and restarts.
       if (updateStatus == UPDATESTATUS.UpdateNotRequired)
       {
         // A version-2 document folder already exists
