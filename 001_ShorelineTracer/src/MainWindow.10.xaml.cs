@@ -1,7 +1,6 @@
 using System.Diagnostics;
 using static Shoreline_Tracer_Library.ClassGlobal;
 using static Shoreline_Tracer_Library.ClassData;
-using static Shoreline_Tracer.ClassList;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -7,7 +7,6 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 
 using Shoreline_Tracer_Library;
-using static Shoreline_Tracer_Library.ClassImageBrowserVariables;
 
 namespace Shoreline_Tracer
 {

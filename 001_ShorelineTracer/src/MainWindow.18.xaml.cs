@@ -24,13 +24,10 @@ using Shoreline_Tracer.Classes;
 
 using Shoreline_Tracer_Library;
 
-using WndSettings;
-
 using Shoreline_Tracer.Windows;
 
 using Microsoft.VisualBasic;
 
-using Shoreline_Tracer.Model_Builder;
 using System.Windows.Media;
 using Rectangle = System.Windows.Shapes.Rectangle;
 using System.Diagnostics.Metrics;

@@ -11,8 +11,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Effects;
 using System.Windows.Shapes;
-using TableView;
-using WPFCustomMessageBox;
 
 namespace Shoreline_Tracer
 {

@@ -1,8 +1,6 @@
 using Microsoft.ML.Data;
 using Shoreline_Tracer.Windows;
 using Shoreline_Tracer_Library;
-using Shoreline_Tracer_Library.ML;
-using Shoreline_Tracer.Resources;
 
 using System;
 using System.Collections.Generic;
@@ -18,11 +16,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 
 using static Shoreline_Tracer_Library.ClassGlobal;
-using static Shoreline_Tracer_Library.ClassOSRMs;
-using static Shoreline_Tracer_Library.ClassMath;
 using static Shoreline_Tracer_Library.ClassShorelineTrace;
-using static Shoreline_Tracer_Library.ClassScale;
-using static Shoreline_Tracer_Library.ClassProgress;
 
 namespace Shoreline_Tracer
 {
