@@ -183,7 +183,7 @@ namespace Shoreline_Tracer
             //  Z - Zee - Help
             if (e.Key == Key.Z)
             {
-                _ = ClassHelp.Show("WndWebView");
+                ClassHelp.Show("WndWebView");
                 return;
             }
         }
@@ -219,9 +219,8 @@ namespace Shoreline_Tracer
             string[] servers = s.Split(' ');
             if (servers is not null && servers.Length > 0)
             {
-                // Picks a random server; the exclusive upper bound of Random.Next leaves out the
-                // last entry when there are several, and with one server it is index 0.
-                s = servers[random.Next(0, servers.Length - 1)];
+                // Picks a random server; with one server it is index 0.
+                s = servers[random.Next(0, servers.Length)];
             }
 
             if (int.TryParse(v, out int priorVersion))
@@ -537,7 +536,7 @@ namespace Shoreline_Tracer
                         shouldTerminate = true;
                         break;
 
-                    case CoreWebView2WebErrorStatus.UnreachableHost:
+                    case CoreWebView2WebErrorStatus.ServerUnreachable:
                         title = "The host is unreachable.";
                         await WaitForInternet();
                         header = "@E74.019";

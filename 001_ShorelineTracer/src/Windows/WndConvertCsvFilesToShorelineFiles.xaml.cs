@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using static Shoreline_Tracer_Library.ClassFiles;
 using static Shoreline_Tracer_Library.ClassGlobal;
 using MessageBox = System.Windows.MessageBox;
 namespace Shoreline_Tracer.Windows

@@ -18,7 +18,6 @@ using System.Windows.Forms;
 using System.Configuration.Internal;
 
 using static Shoreline_Tracer_Library.ClassGlobal;
-using static Shoreline_Tracer_Library.ClassExifImageTools;
 using Shoreline_Tracer_Library;
 
 namespace Shoreline_Tracer.Windows

@@ -126,9 +126,8 @@ namespace Shoreline_Tracer.Windows
         if (byte.TryParse(tbResetScale.Text.Trim(), out byte rz)
               && (rz >= 0 && rz <= ClassMercatorProjection.MaxScale))
         {
-          // The plot is rescaled before the value is stored; the result of SetPlotScale is
-          // ignored.
-          _ = await MainWindow.Object.SetPlotScale(rz, true);
+          // The plot is rescaled before the value is stored.
+          await MainWindow.Object.SetPlotScale(rz, true);
           ClassData.EndPointResetPlotScale = rz;
 
           DefaultSettings.ResetScale = rz;

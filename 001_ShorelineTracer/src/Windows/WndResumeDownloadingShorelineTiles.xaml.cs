@@ -83,7 +83,7 @@ namespace Shoreline_Tracer.Windows
               _ = ClassShorelineTrace.Load(this, path);
 
               // Reset the shoreline and point lengths
-              _ = MainWindow.Object.GetShorelineLength();
+              MainWindow.Object.GetShorelineLength();
               // This uses the current ShorelineIndex in the new file. If the new file has fewer
               // shorelines, the indexer throws and the catch reverts the choice.
               MaxPoints     = ClassShorelineTrace.Shorelines[ShorelineIndex].Points.Count;

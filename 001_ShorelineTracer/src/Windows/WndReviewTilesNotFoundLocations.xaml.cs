@@ -12,7 +12,6 @@ namespace Shoreline_Tracer.Windows
     using System.Windows.Controls;
     using System.Windows.Input;
     using System.Windows.Media;
-    using static Shoreline_Tracer_Library.ClassHighwaterMarkExportImage;
     using static Shoreline_Tracer_Library.MB;
 
     /// <summary>

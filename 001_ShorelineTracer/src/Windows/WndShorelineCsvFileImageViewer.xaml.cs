@@ -45,6 +45,26 @@ public partial class WndShorelineCsvFileImageViewer : Window
     private bool ShouldTerminate { get; set; }
 
     /// <summary>
+    /// The members come before InitializeComponent, because the handlers the XAML hooks use them.
+    /// The zoom rectangle stays hidden until drawn; timerRedraw defers a resize to one redraw.
+    /// </summary>
+    public WndShorelineCsvFileImageViewer()
+    {
+        DefaultSettings = new ();
+
+        zoomRectangle = new () { Visibility = Visibility.Hidden };
+        timerRedraw = new () { Interval = new TimeSpan(0, 0, 1) };
+        Log = new ("WndShorelineCsvFileImageViewer");
+        Shorelines = new ();
+        MP = new ();
+        DrawingData = new ();
+
+        timerRedraw.Tick += Timer_Redraw;
+
+        InitializeComponent();
+    }
+
+    /// <summary>
     /// Centers and scales the main window's plot to this view before downloading, so the downloaded
     /// tiles cover what is shown here.
     /// </summary>
