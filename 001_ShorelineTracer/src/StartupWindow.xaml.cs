@@ -1,6 +1,5 @@
 using Microsoft.Web.WebView2.Core;
 using Shoreline_Tracer_Library;
-using Shoreline_Tracer_Library.Beta;
 using Shoreline_Tracer;
 using System;
 using System.Collections.Generic;
@@ -19,7 +18,6 @@ using System.Windows.Shapes;
 using static Shoreline_Tracer.ReturnLineState;
 using Shoreline_Tracer.Windows;
 using System.IO;
-using Shoreline_Tracer_Library.Windows;
 using static Shoreline_Tracer.MainWindow;
 using System.Windows.Media.Effects;
 using Microsoft.ML.Data;
@@ -30,7 +28,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Interop;
 using static System.Net.Mime.MediaTypeNames;
 using Microsoft.AppCenter;
-using Shoreline_Tracer_Library.ImageMagick;
 using System.Windows.Threading;
 using static System.Formats.Asn1.AsnWriter;
 using System.Security.Cryptography;
@@ -509,9 +506,9 @@ namespace Shoreline_Tracer
     }
     public async Task<bool> RecordUpdateCompleted(UPDATESTATUS updateStatus)
     {
-      // Canceled means the selected folder was judged not to need updating; only a 'Yes' clears
-      // the update flag, saves it and restarts.
-      if (updateStatus == UPDATESTATUS.Canceled)
+      // UpdateNotRequired means the selected folder was judged not to need updating; only a
+      // 'Yes' clears the update flag, saves it and restarts.
+      if (updateStatus == UPDATESTATUS.UpdateNotRequired)
       {
         // A version-2 document folder already exists
         if (MB.Yes(this, $"You selected the version-2 document folder.\r\n\r\n"

@@ -18,7 +18,6 @@ using System.Windows.Forms;
 using System.Configuration.Internal;
 
 using static Shoreline_Tracer_Library.ClassGlobal;
-using static Shoreline_Tracer_Library.ClassExifImageTools;
 using Shoreline_Tracer_Library;
 
 namespace Shoreline_Tracer.Windows
@@ -461,7 +460,7 @@ namespace Shoreline_Tracer.Windows
         /// </summary>
         /// <param name="session">The new session</param>
         /// <returns>Success</returns>
-        private async Task<bool> StartSession( string session )
+        internal async Task<bool> StartSession( string session )
         {
             try
             {
