@@ -218,8 +218,8 @@ namespace Shoreline_Tracer
                 try
                 {
                     // Limit the Congif menu based on mode since the Samples folder might not be there.
-                    menuModels.IsEnabled = ClassMode.Current == MODE.TRAINING || ClassMode.Current == MODE.TESTING || ClassMode.Current == MODE.TRACING;
-                    menuSamples.IsEnabled = ClassMode.Current == MODE.TRAINING;
+                    menuModels.IsEnabled = ClassMode.Current == MODE.Samples || ClassMode.Current == MODE.Calibration || ClassMode.Current == MODE.Sessions;
+                    menuSamples.IsEnabled = ClassMode.Current == MODE.Samples;
                     if (menuSamples.IsEnabled)
                         { menuSamples.Background = Brushes.Cyan; }
 
@@ -375,7 +375,7 @@ namespace Shoreline_Tracer
                 // repeated calls.
                 SaveShorelines();
 
-                if (ClassMode.Current == MODE.TRAINING)
+                if (ClassMode.Current == MODE.Samples)
                 {
                     string samplesPath = ClassSamples.GetSamplesFolder();
 

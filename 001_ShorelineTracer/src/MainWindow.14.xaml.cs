@@ -433,7 +433,7 @@ namespace Shoreline_Tracer
                     ClearResumeMessages(); // Back door remove
                 }
 
-                if (Shoreline_Tracer_Library.ClassShorelineTrace.Mode == ClassShorelineTrace.MODE.Continuous)
+                if (Shoreline_Tracer_Library.ClassShorelineTrace.Mode == ClassShorelineTrace.MODE.HIDDEN)
                 {
                     // Process manual shoreline path
                     if (!GetTileXYfromWorldPoint(p, out tpx, out tpy)) return;
@@ -443,10 +443,10 @@ namespace Shoreline_Tracer
                     byte lx = (byte)((int)ht % 256), ly = (byte)((int)wd % 256);
                     tilexy.Text = $"({lx},{ly})";
                     ShowMouseCursorText(); // Clear
-                    // Points are stored as "lat,lon" with six decimals. In continuous mode " Hide"
+                    // Points are stored as "lat,lon" with six decimals. In hidden mode " Hide"
                     // is appended to the stored line.
                     string sLine = $"{lat.ToString("F6")},{lon.ToString("F6")}";
-                    if (Shoreline_Tracer_Library.ClassShorelineTrace.Mode == ClassShorelineTrace.MODE.Continuous) sLine += " Hide";
+                    if (Shoreline_Tracer_Library.ClassShorelineTrace.Mode == ClassShorelineTrace.MODE.HIDDEN) sLine += " Hide";
                     // A dot is drawn only when the point was accepted by the trace list.
                     if (ClassShorelineTrace.ShorelineTraceAdd(sLine))
                     {
@@ -482,20 +482,20 @@ namespace Shoreline_Tracer
                     return;
                 }
 
-                // In single and pattern modes the click only ends the mode and returns to
-                // browsing.
-                if (Shoreline_Tracer_Library.ClassShorelineTrace.Mode == ClassShorelineTrace.MODE.Single)
+                // In overwrite (manual) and samples tracing the button release ends the mode and returns
+                // to browsing.
+                if (Shoreline_Tracer_Library.ClassShorelineTrace.Mode == ClassShorelineTrace.MODE.OVERWRITE)
                 {
-                    Shoreline_Tracer_Library.ClassShorelineTrace.Mode = ClassShorelineTrace.MODE.Browse;
+                    Shoreline_Tracer_Library.ClassShorelineTrace.Mode = ClassShorelineTrace.MODE.NONE;
                     WndClassifier.IsManuallyTracing(false);
                     await WndClassifier.UpdateProgress(true);
                     ShowMouseCursorText(); // Clear
                     return;
                 }
 
-                if (Shoreline_Tracer_Library.ClassShorelineTrace.Mode == ClassShorelineTrace.MODE.Pattern)
+                if (Shoreline_Tracer_Library.ClassShorelineTrace.Mode == ClassShorelineTrace.MODE.Samples)
                 {
-                    Shoreline_Tracer_Library.ClassShorelineTrace.Mode = ClassShorelineTrace.MODE.Browse;
+                    Shoreline_Tracer_Library.ClassShorelineTrace.Mode = ClassShorelineTrace.MODE.NONE;
                     ((System.Windows.Controls.Button)bnSampleTracingEnable).Background = Brushes.LightGreen;
                     ((System.Windows.Controls.ContentControl)bnSampleTracingEnable).Content = "Enable tracing";
                     ((System.Windows.FrameworkElement)bnSampleTracingEnable).Tag = null;
@@ -668,8 +668,8 @@ namespace Shoreline_Tracer
                 {
                     try
                     {
-                        // The return path is cleared on each click, so it holds only the latest
-                        // clicked point.
+                        // The return path is cleared on each click; AddReturnPath rebuilds it
+                        // from all the points of the current return path item.
                         ClassReturnPaths.ReturnPath.Clear();
                         if (!GetTileXYfromWorldPoint(p, out tpx, out tpy)) return; // Get tile value at (x,y).
                         ClassCoordinate rrc = ClassTiles.TileToWorldPos(tpx, tpy, MP.Scale);

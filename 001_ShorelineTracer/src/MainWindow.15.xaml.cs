@@ -38,7 +38,7 @@ namespace Shoreline_Tracer
             // Non-short-circuit '&' is used on two bools, so both sides are evaluated. With
             // calibration locked at (0,0), the reported position is pinned to the plot centre
             // rather than the pointer, and the hint is drawn beside the centre.
-            if ((ClassMode.Current == MODE.Calibrate & WndCalibrationSettings.IsVisible) && ClassCalibration.Is00Locked)
+            if ((ClassMode.Current == MODE.Calibration & WndCalibrationSettings.IsVisible) && ClassCalibration.Is00Locked)
             {
                 // The copied mouse point is overwritten on both axes, so only its type matters
                 // here.
@@ -407,7 +407,7 @@ namespace Shoreline_Tracer
                                 // Calibration uses its own scan size. While the calibration view
                                 // is rotated, no capture is made, but the method still returns, so
                                 // no later hint is shown.
-                                if (ClassMode.Current == MODE.Calibrate && WndCalibrationSettings.IsVisible && ClassCalibration.ShowScanR)
+                                if (ClassMode.Current == MODE.Calibration && WndCalibrationSettings.IsVisible && ClassCalibration.ShowScanR)
                                 {
                                     if (!WndCalibrationSettings.IsRotated)
                                     {
@@ -663,11 +663,11 @@ namespace Shoreline_Tracer
                                 }
                             }
                         }
-                        else if (ClassShorelineTrace.Mode == Shoreline_Tracer_Library.ClassShorelineTrace.MODE.Resume)
+                        else if (ClassShorelineTrace.Mode == Shoreline_Tracer_Library.ClassShorelineTrace.MODE.HIDDEN)
                         {
                             ShowMouseCursorText(new Point?(position), "Append hidden line\r\nshoreline points.");
                         }
-                        else if (ClassShorelineTrace.Mode == Shoreline_Tracer_Library.ClassShorelineTrace.MODE.Trace)
+                        else if (ClassShorelineTrace.Mode == Shoreline_Tracer_Library.ClassShorelineTrace.MODE.OVERWRITE)
                         {
                             if (e.LeftButton == MouseButtonState.Pressed)
                             {
@@ -734,7 +734,7 @@ namespace Shoreline_Tracer
                                 ShowMouseCursorText(new Point?(position), "Trace shoreline\r\nDrag pen down.");
                             }
                         }
-                        else if (ClassShorelineTrace.Mode == Shoreline_Tracer_Library.ClassShorelineTrace.MODE.Sample)
+                        else if (ClassShorelineTrace.Mode == Shoreline_Tracer_Library.ClassShorelineTrace.MODE.Samples)
                         {
                             if (e.LeftButton == MouseButtonState.Pressed)
                             {

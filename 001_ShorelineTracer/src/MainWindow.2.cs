@@ -105,7 +105,7 @@ namespace Shoreline_Tracer
                     // folder is shown instead of a distance.
                     if (Double.IsNaN(pixelsToStart))
                     {
-                        if (ClassMode.Current == MODE.Schedule) wndFinishedShorelineTrace.tbSession.Text = ClassSession.Current;
+                        if (ClassMode.Current == MODE.Schedules) wndFinishedShorelineTrace.tbSession.Text = ClassSession.Current;
                         else wndFinishedShorelineTrace.tbSession.Text = ClassModels.GetMacroModelClassFolder();
                     }
                     else if (pixelsToStart < 0) wndFinishedShorelineTrace.tbSession.Text = $"The trace passed the stop-point by {pixelsToStart:F1} pixels.";    // we passed by (Direction crossed) the stop-point
@@ -121,7 +121,7 @@ namespace Shoreline_Tracer
                     while (wndFinishedShorelineTrace is not null && !ShouldTerminate) await ClassGlobal.Delay("@D01.203", 500);
 
                     // Mark it as completed (and ended).
-                    if (ClassMode.Current == MODE.AutoClassify)
+                    if (ClassMode.Current == MODE.Schedules)
                     {
                         WndSchedules.MarkAsCompletedAndEnded();
                         await WndClassifier.CloseTheShorelinePath();

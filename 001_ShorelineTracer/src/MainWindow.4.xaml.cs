@@ -604,7 +604,7 @@ namespace Shoreline_Tracer
 			if (ShouldTerminate || IsCancelled() || DrawScheduleShorelines) return;
 			if (WndDocuments.WndReturnPaths.IsVisible) return;
 
-			if (ClassShorelineTracerData.ShouldDrawStartPoint || ClassMode.Current == MODE.GeneratingDescriptions)
+			if (ClassShorelineTracerData.ShouldDrawStartPoint || ClassMode.Current == MODE.Calibration)
 			{ 
 				try
 				{
@@ -612,7 +612,7 @@ namespace Shoreline_Tracer
 					double lon;
 					ClassShorelineStartPoint? csp;
 
-					if (ClassMode.Current == MODE.GeneratingDescriptions)
+					if (ClassMode.Current == MODE.Calibration)
 					{
 						if (ClassCalibration.StartPoint is null) return;
 
@@ -652,7 +652,7 @@ namespace Shoreline_Tracer
 
 						// The proximity circle is only drawn when it is larger than the
 						// start-point dot, since a smaller circle would be hidden under the dot.
-						if (ClassMode.Current != MODE.GeneratingDescriptions && ClassShorelineTracerData.StartProximity > csp.Ellipse.Width)
+						if (ClassMode.Current != MODE.Calibration && ClassShorelineTracerData.StartProximity > csp.Ellipse.Width)
 						{
 							// The proximity circle has a diameter of twice the proximity radius.
 							// It is resized only when that value changes, so an unchanged shape is
@@ -690,10 +690,10 @@ namespace Shoreline_Tracer
 							}
 						}
 
-						// The direction line is shown while describing, or while fewer than two
+						// The direction line is shown in calibration mode, or while fewer than two
 						// points are traced and the angle is a normal number. NaN, infinity, zero
 						// and subnormal angles hide it.
-						if (ClassMode.Current == MODE.GeneratingDescriptions ||
+						if (ClassMode.Current == MODE.Calibration ||
 							(ClassShorelineTrace.Shoreline.Points.Count < 2 && double.IsNormal(csp.Angle))
 							)
 						{
@@ -734,7 +734,7 @@ namespace Shoreline_Tracer
 		}
 		private void DrawShorelineStopPoint()
 		{
-			if (ClassMode.Current == MODE.GeneratingDescriptions) return;
+			if (ClassMode.Current == MODE.Calibration) return;
 
 			if (WndSchedules.IsVisible)
 			{
@@ -775,7 +775,7 @@ namespace Shoreline_Tracer
 			if (ShouldTerminate || IsCancelled()) return;
 			// A closed shoreline has nowhere to resume, so no direction is drawn for it.
 			if (ClassShorelineTrace.Shoreline.IsClosed()) return;
-			if (ClassMode.Current == MODE.GeneratingDescriptions) return;
+			if (ClassMode.Current == MODE.Calibration) return;
 			if (ClassData.IsClassifying) return;
 			if (WndSchedules.IsStarted) return;
 

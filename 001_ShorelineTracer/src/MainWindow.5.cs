@@ -113,7 +113,7 @@ namespace Shoreline_Tracer
 					return;
 				}
 
-				if (ClassShorelineTrace.Mode == ClassShorelineTrace.MODE.SHORELINE)
+				if (ClassShorelineTrace.Mode == ClassShorelineTrace.MODE.OVERWRITE)
 				{
 					MousePoint = GetRotatedPosition(e, canvasTiles);
 
@@ -180,7 +180,7 @@ namespace Shoreline_Tracer
 						}
 					}
 				}
-				else if (ClassShorelineTrace.Mode == ClassShorelineTrace.MODE.TRAINING)
+				else if (ClassShorelineTrace.Mode == ClassShorelineTrace.MODE.Samples)
 				{
 					MousePoint = GetRotatedPosition(e, canvasTiles);
 

@@ -67,7 +67,7 @@ public partial class MainWindow : Window
                         }
                         ClassSession.SetSession("Calibration", path);
                     }
-                    else if (ClassMode.Current == MODE.CollectSamples)
+                    else if (ClassMode.Current == MODE.Samples)
                     {
                         string path = strPathFolder + @"\Samples";
 
@@ -1163,7 +1163,7 @@ public partial class MainWindow : Window
                             goto FIN;
                         }
 
-                        if (ClassMode.Current == MODE.CollectSamples)
+                        if (ClassMode.Current == MODE.Samples)
                         {
                             try
                             {

@@ -558,7 +558,7 @@ namespace Shoreline_Tracer
         public void UpdateTrainerClassifierMenus()
         {
             // Calibration mode leaves the menu state as it is.
-            if (ClassMode.Current == MODE.CALIBRATION)
+            if (ClassMode.Current == MODE.Calibration)
             {
                 return;
             }
@@ -650,7 +650,7 @@ namespace Shoreline_Tracer
             }
 
             // In Samples mode there must be sample coordinates before a point can be picked.
-            if (ClassMode.Current == MODE.SAMPLES)
+            if (ClassMode.Current == MODE.Samples)
             {
                 if (ClassSamples.Coordinates.Count == 0)
                 {
@@ -804,8 +804,8 @@ namespace Shoreline_Tracer
             try
             {
                 //  default settings use in the past are maintained
-                DefaultSettings.CurrentMode = MODE.CALIBRATION;
-                ClassMode.Current = MODE.CALIBRATION;
+                DefaultSettings.CurrentMode = MODE.Calibration;
+                ClassMode.Current = MODE.Calibration;
 
                 ClassData.SetDownloadTiles(false);
                 menuTilesHide.IsChecked = true;
@@ -927,7 +927,7 @@ namespace Shoreline_Tracer
             try
             {
                 //  default settings use in the past are maintained
-                DefaultSettings.CurrentMode = MODE.SCHEDULES;
+                DefaultSettings.CurrentMode = MODE.Schedules;
 
                 menuShorelines.IsEnabled = false;
                 menuTilesHide.IsChecked = false;

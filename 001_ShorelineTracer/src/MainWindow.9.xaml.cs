@@ -38,7 +38,7 @@ namespace Shoreline_Tracer
             WndDocuments.IsEnabled = false;
             try
             {
-                DefaultSettings.CurrentMode = MODE.Session;
+                DefaultSettings.CurrentMode = MODE.Sessions;
                 menuShorelines.IsEnabled = true;
                 menuTilesHide.IsChecked = false;
                 menuPackages.IsEnabled = true;
@@ -549,12 +549,12 @@ namespace Shoreline_Tracer
             var pid = Environment.ProcessId;
             var session = ClassSession.Current;
             // The version and process id are fixed into the title; the mode is shown in every mode
-            // except Biome.
+            // except None.
             var t = $"Shoreline Tracer 2.0.0.0 (PID {pid})";
             if (string.IsNullOrWhiteSpace(session)) { SetStatus("Session: undefined", true); session = "'undefined session'"; }
             else { SetStatus("Session: '" + session + "'"); }
 
-            if (ClassMode.Current == MODE.Biome) { Title = t + ", '" + session + "'"; }
+            if (ClassMode.Current == MODE.None) { Title = t + ", '" + session + "'"; }
             else { Title = t + $", '{ClassMode.Current}', '{session}'"; }
         }
 

@@ -73,9 +73,9 @@ namespace Shoreline_Tracer
 
                 // validate the scan-size dimensions
                 short scanWidth, scanHeight;
-                // Camera mode takes the scan size from calibration; other modes take it from the
+                // Calibration mode takes the scan size from calibration; other modes take it from the
                 // data settings.
-                if(ClassMode.Current == Shoreline_Tracer_Library.MODE.CAMERA) 
+                if(ClassMode.Current == Shoreline_Tracer_Library.MODE.Calibration) 
                 {
                     scanWidth = (short)ClassCalibration.ScanWidth;
                     scanHeight = (short)ClassCalibration.ScanHeight;
@@ -307,10 +307,10 @@ namespace Shoreline_Tracer
                         try
                         {
                             nW = nS = nL = 0;
-                            // In test-scan or camera mode every point on both sides is cut and
+                            // In test-scan or calibration mode every point on both sides is cut and
                             // evaluated one by one, and the scanline goes straight to scoring
                             // without the left/right search below.
-                            if (WndClassifier.TestScanStarted || ClassMode.Current == Shoreline_Tracer_Library.MODE.CAMERA )
+                            if (WndClassifier.TestScanStarted || ClassMode.Current == Shoreline_Tracer_Library.MODE.Calibration )
                             {
                                 // just create Left and Right images for each point along the scanline...
                                 classifierScoreW = classifierScoreL = "";

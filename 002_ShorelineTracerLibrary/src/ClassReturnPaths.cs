@@ -13,14 +13,31 @@ namespace Shoreline_Tracer_Library
     public static class ClassReturnPaths
     {
         private const string Header = "Shoreline Tracer Return Path Data Version 1.0";
+        private static bool createReturnPath = false;
 
         public static Dictionary<string, ClassReturnPathItem> ReturnPathItems { get; } = new();
         /// <summary> The item being created or selected; null when there is none. </summary>
         public static ClassReturnPathItem? ReturnPathItem { get; private set; }
         /// <summary> The points of the current item's return path, as drawn and hit-tested. </summary>
         public static List<ClassCoordinate> ReturnPath { get; } = new();
-        /// <summary> True while the map clicks add return path points. </summary>
-        public static bool CreateReturnPath { get; set; } = false;
+        /// <summary>
+        /// True while the map clicks add return path points. Setting it true starts a new item,
+        /// which becomes the current one.
+        /// </summary>
+        public static bool CreateReturnPath
+        {
+            get { return createReturnPath; }
+            set
+            {
+                createReturnPath = value;
+                if (value)
+                {
+                    ReturnPathItem = new ClassReturnPathItem();
+                    ReturnPathItems[$"Return path {ReturnPathItems.Count + 1}"] = ReturnPathItem;
+                    ReturnPath.Clear();
+                }
+            }
+        }
         public static string SelectedStopPoint { get; set; } = "";
         public static string PriorReturnLinePoint { get; set; } = "";
         public static string LastReturnLinePoint { get; set; } = "";
@@ -43,6 +60,7 @@ namespace Shoreline_Tracer_Library
         /// </summary>
         public static void Clear()
         {
+            createReturnPath = false;
             ReturnPathItems.Clear();
             ReturnPathItem = null;
             ReturnPath.Clear();
@@ -52,16 +70,12 @@ namespace Shoreline_Tracer_Library
         }
 
         /// <summary>
-        /// Appends a point to the current item's return path, starting a new item when there is
-        /// none, and rebuilds ReturnPath from it.
+        /// Appends a point to the current item's return path and rebuilds ReturnPath from it.
         /// </summary>
+        /// <exception cref="Exception">There is no current item.</exception>
         public static void AddReturnPath(double lat, double lon)
         {
-            if (ReturnPathItem == null)
-            {
-                ReturnPathItem = new ClassReturnPathItem();
-                ReturnPathItems[$"Return path {ReturnPathItems.Count + 1}"] = ReturnPathItem;
-            }
+            if (ReturnPathItem == null) throw new Exception("ClassReturnPaths.AddReturnPath: There is no return path.");
             ReturnPathItem.ReturnPathPoints.Add(new ClassCoordinate(lat, lon));
             ReturnPath.Clear();
             ReturnPath.AddRange(ReturnPathItem.ReturnPathPoints);

@@ -58,12 +58,17 @@ namespace Shoreline_Tracer_Library
         public static Color AreaColor { get => ToColor(areaColor); set => areaColor = ToArgb(value); }
 
         /// <summary>
-        /// The session's data file, "'session folder'\'session'.stdf"; "" without a session.
+        /// The session's data file, beside its ClassData file: "'session'.stdf". In Samples mode it
+        /// is "Shoreline tracer data file.stdf" in the samples folder. "" without a session.
         /// </summary>
         public static string GetShorelineTracerDataFile()
         {
-            if (string.IsNullOrWhiteSpace(ClassSession.Current) || string.IsNullOrWhiteSpace(ClassSession.SessionFolder)) return "";
-            return Path.Combine(ClassSession.SessionFolder, ClassSession.Current + ".stdf");
+            if (ClassMode.Current == MODE.Samples)
+            {
+                return string.IsNullOrWhiteSpace(ClassSession.SessionFolder) ? "" : Path.Combine(ClassSession.SessionFolder, "Shoreline tracer data file.stdf");
+            }
+            string dataFile = ClassSession.GetSessionDataFile();
+            return string.IsNullOrWhiteSpace(dataFile) ? "" : Path.ChangeExtension(dataFile, ".stdf");
         }
 
         /// <summary>

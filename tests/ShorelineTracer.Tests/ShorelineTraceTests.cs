@@ -116,6 +116,7 @@ public class ShorelineTraceTests : IDisposable {
     public void ReturnPath_IsSavedAndReloaded() {
         string rpd = Path.Combine(folder, "shared.rpd");
         ClassReturnPaths.Clear();
+        ClassReturnPaths.CreateReturnPath = true;
         ClassReturnPaths.AddReturnPath(1.5, 2.5);
         ClassReturnPaths.AddReturnPath(1.6, 2.6);
         ClassReturnPaths.AddClosureLinePoint("(1.000000,2.000000)", 1.55, 2.55);

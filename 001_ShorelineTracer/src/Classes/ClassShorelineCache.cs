@@ -196,7 +196,6 @@ namespace Shoreline_Tracer.Classes
                Log.Write("");
                Log.Write("Source: '" + srcFileName + "'");
 
-               // Index 0 is never read: both the scan below and the write loop start at index 1.
                if(fileLines.Length > 0)
                {
                   // We won't know the 'shoreline count' until we first
@@ -204,7 +203,7 @@ namespace Shoreline_Tracer.Classes
 
                   int nShorelines = 0;  // The number of 'end's found in the src file.
                   string[] xx;
-                  int i1 = 1;  // Prior line index
+                  int i1 = 0;  // Prior line index
 
                   int c = 0;  // Coordinate count
 
@@ -215,7 +214,7 @@ namespace Shoreline_Tracer.Classes
 
                   // First pass only checks and measures, so a bad line throws before any cache
                   // file is created.
-                  for(int i = 1; i < fileLines.Length; ++i)
+                  for(int i = 0; i < fileLines.Length; ++i)
                   {
                      //--------- Scan file to find boundary and shoreline count -----------
 
@@ -223,7 +222,7 @@ namespace Shoreline_Tracer.Classes
                      {
                         if(fileLines[i].Trim().ToUpper()=="END")
                         {
-                           // i1 stays at 1, so only an END that matches line 1 counts as a path
+                           // i1 stays at 0, so only an END that matches line 0 counts as a path
                            // with no points. Such an END is blanked so the write loop skips it
                            // too.
                            if(fileLines[i1].Trim().ToUpper() == "END")
@@ -355,7 +354,7 @@ namespace Shoreline_Tracer.Classes
                         // Cast to byte, so a count above 255 is stored modulo 256.
                         bw.Write((byte)nShorelines);
 
-                        for(int s = 1; s < fileLines.Length; ++s)
+                        for(int s = 0; s < fileLines.Length; ++s)
                         {
                            string a = fileLines[s];
 

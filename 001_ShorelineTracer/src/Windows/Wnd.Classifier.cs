@@ -125,7 +125,7 @@ namespace Shoreline_Tracer.Windows
                     UndefinedCsvFile();
                     count = 0;
                 }
-                else if (ClassMode.Current == MODE.IS_CALIBRATING)
+                else if (ClassMode.Current == MODE.Calibration)
                 {
                     // In calibration mode the file shown is the traced sample file, not the
                     // shoreline file.
@@ -142,7 +142,7 @@ namespace Shoreline_Tracer.Windows
 
                 // Classifying takes priority over the file text set above. Because of this, the
                 // file-existence check is skipped during a test scan.
-                if (ClassMode.Current == MODE.IS_CLASSIFYING)
+                if (TestScanStarted)
                 {
                     tbCsvFile.Text = "Calibration test scan ...";
                     tbCsvFile.Background = Brushes.Pink;
@@ -231,7 +231,7 @@ namespace Shoreline_Tracer.Windows
                     {
                         menuEditRemoveStart.IsEnabled = true;
                         bnSetStartPoint.IsEnabled = false;
-                        bnSetStopPoint.IsEnabled = ClassMode.Current == MODE.IS_STOP_POINT;
+                        bnSetStopPoint.IsEnabled = ClassMode.Current == MODE.Sessions;
                     }
 
                     // zip-file
@@ -275,7 +275,7 @@ namespace Shoreline_Tracer.Windows
                         else
                         {
                             // has startpoint
-                            bnSetStopPoint.IsEnabled = ClassMode.Current == MODE.IS_STOP_POINT;
+                            bnSetStopPoint.IsEnabled = ClassMode.Current == MODE.Sessions;
 
                             if (count == 0)
                             {
@@ -344,7 +344,7 @@ namespace Shoreline_Tracer.Windows
                 }
 
                 // stop point
-                if (ClassMode.Current == MODE.IS_STOP_POINT)
+                if (ClassMode.Current == MODE.Sessions)
                 {
                     // maybe set-button
                     tbStopPointProximity.IsEnabled = ClassShorelineTracerData.StopPoint == null;
@@ -475,6 +475,10 @@ namespace Shoreline_Tracer.Windows
                 {
                     // transparent
                     ClassShorelineTracerData.AreaColor = ClassShorelineTracerData.LANDA;
+                }
+                else
+                {
+                    ClassShorelineTracerData.AreaColor = color;
                 }
                 
                 ClassShorelineTracerData.IsModified = true;
@@ -823,7 +827,7 @@ namespace Shoreline_Tracer.Windows
                 if ( s != null)
                 {
                     // halted
-                    s.TracingStatus = TRACING_STATUS.HALTED;
+                    s.TracingStatus = TRACING_STATUS.Stopped;
                 }
 
                 ClassShorelineTrace.Mode = ClassShorelineTrace.MODE.OVERWRITE;

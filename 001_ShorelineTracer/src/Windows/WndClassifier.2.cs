@@ -380,12 +380,12 @@ namespace Shoreline_Tracer.Windows
             return false;
         }
         /// <summary>
-        /// Works only in edit mode. Closing repeats the first vertex as the last and appends "END",
+        /// Works only in schedules mode. Closing repeats the first vertex as the last and appends "END",
         /// which needs at least three vertices to enclose an area.
         /// </summary>
         public async Task CloseTheShorelinePath()
         {
-            if (ClassMode.Current == MODE.Edit)
+            if (ClassMode.Current == MODE.Schedules)
             {
                 IsManuallyTracing(false);
                 popupEditOpened.IsOpen = false;

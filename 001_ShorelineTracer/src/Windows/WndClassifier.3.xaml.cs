@@ -65,7 +65,7 @@ public partial class WndClassifier :  Window
             {
                 Title = "Classifier: Undefined Shorelines";
             }
-            else if (ClassMode.Current == MODE.TrainScanlines)
+            else if (ClassMode.Current == MODE.Samples)
             {
                 // The training-samples check comes before the Exists check, so it wins even when
                 // the session exists. If no branch matches, the previous title is kept.
@@ -75,7 +75,7 @@ public partial class WndClassifier :  Window
             {
                 Title = "Classifier: " + ClassSession.Current + " Shorelines";
             }
-            else if (ClassMode.Current == MODE.TrainSchedules)
+            else if (ClassMode.Current == MODE.Schedules)
             {
                 Title = "Classifier: " + ClassSession.Current + " Schedules";
             }
@@ -233,7 +233,7 @@ public partial class WndClassifier :  Window
                 // Tile downloading is shown as on only when a session exists or schedules are
                 // being trained, even if the stored setting is on.
                 xbDownloadTiles.IsChecked = ClassData.DownloadTiles
-                                          && (ClassSession.Exists() || ClassMode.Current == MODE.TrainSchedules);
+                                          && (ClassSession.Exists() || ClassMode.Current == MODE.Schedules);
 
                 xbDrawStartPoint.IsChecked =
                             ClassShorelineTracerData.ShouldDrawStartPoint;
@@ -241,8 +241,8 @@ public partial class WndClassifier :  Window
                 // The stop point applies only to shoreline tracing. In other modes it is unchecked
                 // and disabled.
                 xbDrawStopPoint.IsChecked = ClassShorelineTracerData.ShouldDrawStopPoint
-                                          && ClassMode.Current == MODE.TraceShoreline;
-                xbDrawStopPoint.IsEnabled = ClassMode.Current == MODE.TraceShoreline;
+                                          && ClassMode.Current == MODE.Sessions;
+                xbDrawStopPoint.IsEnabled = ClassMode.Current == MODE.Sessions;
                 
                 tbStepSize.Text = ClassData.GetClassifierStepSize().ToString();
 
@@ -254,7 +254,7 @@ public partial class WndClassifier :  Window
 
                 // In scan-line training the samples shape file is shown. Otherwise the shoreline
                 // trace file is shown, and the undefined state is used if the file is missing.
-                if (ClassMode.Current == MODE.TrainScanlines)
+                if (ClassMode.Current == MODE.Samples)
                 {
                     if (File.Exists(ClassSamples.ShapeFile))
                     {

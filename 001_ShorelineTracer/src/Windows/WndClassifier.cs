@@ -444,10 +444,10 @@ namespace Shoreline_Tracer.Windows
                         ClassShorelineStartPoint? start;
                         ClassShorelineStopPoint? stop;
 
-                        // In automatic mode the calibration start point is used with no stop
+                        // In calibration mode the calibration start point is used with no stop
                         // point; otherwise the user's start and stop points are used, and either
                         // may be null.
-                        if (ClassMode.Current == MODE.AUTO)
+                        if (ClassMode.Current == MODE.Calibration)
                         {
                             start = ClassCalibration.StartPoint;
                             stop = null;

@@ -930,7 +930,7 @@ namespace Shoreline_Tracer.Windows
             if ( UpdatingForm ) return false;
 
             // Valid mode
-            if ( ClassMode.Current == MODE.calibration ) return false;
+            if ( ClassMode.Current == MODE.Calibration ) return false;
 
             // The path to the calibration session
             string calibrationFolder = ClassCalibration.GetCalibrationFolder();
@@ -1079,8 +1079,8 @@ namespace Shoreline_Tracer.Windows
             }
 
             // If a session exists, chech the session
-            if ( ClassMode.Current != MODE.samples &&
-                ClassMode.Current == MODE.sessions &&
+            if ( ClassMode.Current != MODE.Samples &&
+                ClassMode.Current == MODE.Sessions &&
                 ClassData.IsCreatingShorelinePackage )
             {
                 // Check if the session folder exists
@@ -1287,7 +1287,7 @@ namespace Shoreline_Tracer.Windows
         /// <param name="_1">Ignored</param>
         private async void Mode_Calibration(object c, RoutedEventArgs _1)
         {
-            // Every mode handler first hides this window and resets to MODE.none before setting
+            // Every mode handler first hides this window and resets to MODE.None before setting
             // its own mode, so no two modes are active together.
             Hide();
 
@@ -1298,7 +1298,7 @@ namespace Shoreline_Tracer.Windows
             await MainWindow.Object.WndSchedules.ScheduleClose();
        
             // The current mode is the calibration mode
-            ClassMode.Current = MODE.calibration;
+            ClassMode.Current = MODE.Calibration;
 
             // Set the session mode
             await MainWindow.Object.SetModeCalibration();
@@ -1323,7 +1323,7 @@ namespace Shoreline_Tracer.Windows
             await MainWindow.Object.WndSchedules.ScheduleClose();
 
             // The current mode is the samples mode
-            ClassMode.Current = MODE.samples;
+            ClassMode.Current = MODE.Samples;
 
             // Set the session mode
             await MainWindow.Object.SetModeSamples();
@@ -1348,7 +1348,7 @@ namespace Shoreline_Tracer.Windows
             await MainWindow.Object.WndSchedules.ScheduleClose();
 
             // The current mode is the sessions mode
-            ClassMode.Current = MODE.sessions;
+            ClassMode.Current = MODE.Sessions;
 
             // Set up the session selector Wnd
             wndDocumentShorelineSessions.Owner = this;
@@ -1375,7 +1375,7 @@ namespace Shoreline_Tracer.Windows
                 ModeClear();
 
                 // The current mode is the schedules mode
-                ClassMode.Current = MODE.schedules;
+                ClassMode.Current = MODE.Schedules;
 
                 // Close the session selector. Set the mode 'none'
                 await wndDocumentShorelineSessions.CloseSession( true );
@@ -1399,7 +1399,7 @@ namespace Shoreline_Tracer.Windows
         {
             // The mode is set to none before the other windows are cleared, so their handlers see
             // no active mode.
-            ClassMode.Current = MODE.none;
+            ClassMode.Current = MODE.None;
 
             // Hide the calibration settings Wnd
             MainWindow.Object.WndCalibrationSettings.Hide();

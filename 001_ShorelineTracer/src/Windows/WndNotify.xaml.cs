@@ -134,9 +134,9 @@ namespace Shoreline_Tracer.Windows
         {
             if (IsVisible)
             {
-                // Only the full windowed mode restores the per-session saved bounds; other modes
+                // Only the None mode, with no session, restores the saved bounds; other modes
                 // use the user-scoped Settings defaults.
-                if (ClassMode.Current == MODE.WindowedFull)
+                if (ClassMode.Current == MODE.None)
                 {
                     // Load the previously saved window position or center on the owner.
                     try
@@ -219,9 +219,9 @@ namespace Shoreline_Tracer.Windows
 
         private void Window_Closing(object c, CancelEventArgs _)
         {
-            // Saves only while still visible, in full windowed mode, and when no session is
+            // Saves only while still visible, in the None mode, and when no session is
             // current, so one session's bounds do not overwrite another's.
-            if ((IsVisible == true) && (ClassMode.Current == MODE.WindowedFull) && !ClassSession.Exists())
+            if ((IsVisible == true) && (ClassMode.Current == MODE.None) && !ClassSession.Exists())
             {
                 // Save the current window size and position.
                 settings.SetWindowStartupLocation(WindowStartupLocation.Manual);
@@ -255,7 +255,7 @@ namespace Shoreline_Tracer.Windows
 
         /// <summary>
         /// User-scoped defaults for this window, persisted by the .NET settings provider; they
-        /// apply when the mode is not the full windowed mode.
+        /// apply when the mode is not the None mode.
         /// </summary>
         protected sealed class Settings : ApplicationSettingsBase
         {

@@ -47,7 +47,7 @@ namespace Shoreline_Tracer.Windows
             int iPass = 0;
             Shoreline_Tracer_Library.ClassSchedules.IsTracing = true;
             ClassData.TracingResetList.Clear();
-            ClassMode.Current = MODE.SCHEDULE;
+            ClassMode.Current = MODE.Schedules;
             ClassData.InvalidStartPoints.Clear();
             pbProgressShoreline.Value = 0;
             pbProgressShoreline.Maximum = ClassSchedules.Shorelines.Count;
@@ -239,12 +239,12 @@ namespace Shoreline_Tracer.Windows
                     {
                         Log.Write(true, "@E59.006", "WndSchedules.Schedule_Start: key='" + shorelineName + "' returned an empty schedule.");
                     }
-                    else if (scheduleShoreline.TracingStatus == TRACING_STATUS.START)
+                    else if (scheduleShoreline.TracingStatus == TRACING_STATUS.CanTrace)
                     {
-                        if (scheduleShoreline.State == SHORELINE_STATE.CLOSED)
+                        if (scheduleShoreline.State == SHORELINE_STATE.IsClosed)
                         {
                             string message = $"Status: shoreline {iShoreline} of {nShorelines}, {shorelineName} << Tracing has ended. Close path.";
-                            scheduleShoreline.TracingStatus = TRACING_STATUS.ENDED;
+                            scheduleShoreline.TracingStatus = TRACING_STATUS.IsClosed;
                             // Setting this to NaN clears any stored resume direction, so a later
                             // trace of this shoreline does not reuse it.
                             ClassShorelineTracerData.ResumeTracingAngle = double.NaN;
@@ -258,7 +258,7 @@ namespace Shoreline_Tracer.Windows
                         }
                         else if (!Directory.Exists(ClassSession.SessionFolder))
                         {
-                            scheduleShoreline.TracingStatus = TRACING_STATUS.STOPPED;
+                            scheduleShoreline.TracingStatus = TRACING_STATUS.Stopped;
                             ClassShorelineTracerData.ResumeTracingAngle = double.NaN;
                             ShouldReset(scheduleShoreline);
                             string message = $"Status: shoreline {iShoreline} of {nShorelines}, {shorelineName} << Stopped tracing.\r\nCould not find the sesson folder: '{ClassSession.SessionFolder}'";
@@ -272,7 +272,7 @@ namespace Shoreline_Tracer.Windows
                             string model = ClassModels.MicroModelZipFile;
                             if (!File.Exists(model))
                             {
-                                scheduleShoreline.TracingStatus = TRACING_STATUS.STOPPED;
+                                scheduleShoreline.TracingStatus = TRACING_STATUS.Stopped;
                                 ClassShorelineTracerData.ResumeTracingAngle = double.NaN;
                                 ShouldReset(scheduleShoreline);
                                 string message = $"Status: shoreline {iShoreline} of {nShorelines}, {shorelineName} << Stopped tracing.\r\nCould not find the model: {model}";
@@ -283,7 +283,7 @@ namespace Shoreline_Tracer.Windows
                             }
                             else if (File.Exists(ClassShorelineTracerData.ScanlineProfileFile) && !MainWindow.Object.WndClassifier.LoadScanlineProfile(ClassShorelineTracerData.ScanlineProfileFile))
                             {
-                                scheduleShoreline.TracingStatus = TRACING_STATUS.STOPPED;
+                                scheduleShoreline.TracingStatus = TRACING_STATUS.Stopped;
                                 ClassShorelineTracerData.ResumeTracingAngle = double.NaN;
                                 ShouldReset(scheduleShoreline);
                                 Log.Write(true, "@E59.010", $"Shoreline {iShoreline} of {nShorelines}, {shorelineName}. Could not the scan-line profile '{ClassShorelineTracerData.ScanlineProfileFile}'");
@@ -308,7 +308,7 @@ namespace Shoreline_Tracer.Windows
                                     }
                                     catch (Exception ex)
                                     {
-                                        scheduleShoreline.TracingStatus = TRACING_STATUS.STOPPED;
+                                        scheduleShoreline.TracingStatus = TRACING_STATUS.Stopped;
                                         ClassShorelineTracerData.ResumeTracingAngle = double.NaN;
                                         ShouldReset(scheduleShoreline);
                                         string message = $"Status: shoreline {iShoreline} of {nShorelines}, {shorelineName} << Stopped tracing.\r\n{ex.Message}";
@@ -415,7 +415,7 @@ namespace Shoreline_Tracer.Windows
                                     {
                                         break;
                                     }
-                                    scheduleShoreline.TracingStatus = TRACING_STATUS.STOPPED;
+                                    scheduleShoreline.TracingStatus = TRACING_STATUS.Stopped;
                                     ClassShorelineTracerData.ResumeTracingAngle = double.NaN;
                                     ShouldReset(scheduleShoreline);
                                     string message5 = $"Status: shoreline {iShoreline} of {nShorelines}:  {shorelineName} << Stopped tracing.";
@@ -494,7 +494,7 @@ namespace Shoreline_Tracer.Windows
                 {
                     // The name may no longer be a key in Shorelines. The exception is ignored, and
                     // the skip is still logged and saved.
-                    ClassSchedules.Shorelines[ClassSchedules.ShorelineName].TracingStatus = TRACING_STATUS.STOPPED;
+                    ClassSchedules.Shorelines[ClassSchedules.ShorelineName].TracingStatus = TRACING_STATUS.Stopped;
                 }
                 catch
                 {

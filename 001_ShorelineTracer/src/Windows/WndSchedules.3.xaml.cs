@@ -59,7 +59,7 @@ namespace Shoreline_Tracer.Windows
                             $"{nameof(WndSchedules)}.{nameof(CheckStartPoint)}: " +
                             $"Invalid start-point. The shoreline start-point '{firstPoint}' does not match "+
                             $"'{shorelineStartPoint}' in the scheduled shoreline: '{scheduleShoreline.FileName}'");
-                        scheduleShoreline.TracingStatus = TRACING_STATUS.NotStarted;
+                        scheduleShoreline.TracingStatus = TRACING_STATUS.Invalid;
                         return;
                     }
 
@@ -104,7 +104,7 @@ namespace Shoreline_Tracer.Windows
                     // Recording the shoreline as having an invalid start point keeps it NotStarted
                     // and lets the user pick a point by hand with the buttons re-enabled.
                     ClassData.InvalidStartPointAdd(scheduleShoreline.FileName);
-                    scheduleShoreline.TracingStatus = TRACING_STATUS.NotStarted;
+                    scheduleShoreline.TracingStatus = TRACING_STATUS.Invalid;
                     bnUseShorelineStartPoint.IsEnabled = UseShorelineTracerStartPoint();
                     bnSetStartPoint.IsEnabled = CanSetStartPoint();
                     return;
@@ -126,7 +126,7 @@ namespace Shoreline_Tracer.Windows
                     }
                     
                     ClassData.InvalidStartPointAdd(scheduleShoreline.FileName);
-                    scheduleShoreline.TracingStatus = TRACING_STATUS.NotStarted;
+                    scheduleShoreline.TracingStatus = TRACING_STATUS.Invalid;
                     bnUseShorelineStartPoint.IsEnabled = UseShorelineTracerStartPoint();
                     bnSetStartPoint.IsEnabled = CanSetStartPoint();
                     return;
@@ -185,7 +185,7 @@ namespace Shoreline_Tracer.Windows
                     Log.Write(true, "@E59.030",
                         $"{nameof(WndSchedules)}.{nameof(CheckStartPoint)}: " +
                         $"The shoreline start-point '{point}' is invalid in the 'Shoreline Tracer Data File' (*.stdf)");
-                    scheduleShoreline.TracingStatus = TRACING_STATUS.NotStarted;
+                    scheduleShoreline.TracingStatus = TRACING_STATUS.Invalid;
                     return;
                 }
                 // Both sides are formatted with F6 before comparing, so points that differ only
@@ -206,7 +206,7 @@ namespace Shoreline_Tracer.Windows
                         scheduleLatLon + $"' << the point in the file name.\r\n" +
                         "in the 'Shoreline Tracer Data File' (*.stdf)\r\n'" +
                         scheduleShoreline.FilePath + "'");
-                    scheduleShoreline.TracingStatus = TRACING_STATUS.NotStarted;
+                    scheduleShoreline.TracingStatus = TRACING_STATUS.Invalid;
                     return;
                 }
             }
@@ -214,7 +214,7 @@ namespace Shoreline_Tracer.Windows
             {
                 // Out of range or zero coordinates are treated like a missing start point.
                 ClassData.InvalidStartPointAdd(scheduleShoreline.FileName);
-                scheduleShoreline.TracingStatus = TRACING_STATUS.NotStarted;
+                scheduleShoreline.TracingStatus = TRACING_STATUS.Invalid;
                 bnUseShorelineStartPoint.IsEnabled = UseShorelineTracerStartPoint();
                 bnSetStartPoint.IsEnabled = CanSetStartPoint();
             }
@@ -230,7 +230,7 @@ namespace Shoreline_Tracer.Windows
         {
             // A closed shoreline cannot be traced further, so the option is hidden and also
             // unchecked so a stale check cannot take effect.
-            if (scheduleShoreline.TracingStatus == TRACING_STATUS.Closed)
+            if (scheduleShoreline.TracingStatus == TRACING_STATUS.IsClosed)
             {
                 bdAutoCloseTrace.Visibility = Visibility.Hidden;
                 xbAutoCloseTrace.IsEnabled = false;
@@ -807,7 +807,7 @@ namespace Shoreline_Tracer.Windows
                                                 tbProgressShoreline.Text = "The shoreline is closed and cannot be traced.";
                                                 // Setting the state to Closed blocks further tracing
                                                 // of this shoreline.
-                                                scheduleShoreline.State = SHORELINE_STATE.Closed;
+                                                scheduleShoreline.State = SHORELINE_STATE.IsClosed;
                                                 bdAutoCloseTrace.Visibility = Visibility.Hidden;
                                                 gbShorelineData.Visibility = Visibility.Hidden;
                                                 tbProgressShoreline.Background = Brushes.Yellow;

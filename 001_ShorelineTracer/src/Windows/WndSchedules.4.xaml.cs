@@ -480,7 +480,7 @@ namespace Shoreline_Tracer.Windows
 			// refers to the selected shoreline.
 			if (scheduleShoreline == Shoreline_Tracer_Library.ClassSchedules.GetSelectedShoreline() && scheduleShoreline is not null)
 			{
-				scheduleShoreline.TracingStatus = Shoreline_Tracer_Library.TRACING_STATUS.idle;
+				scheduleShoreline.TracingStatus = Shoreline_Tracer_Library.TRACING_STATUS.CanTrace;
 
 				if (Shoreline_Tracer_Library.ClassContains.IgnoreCase(Shoreline_Tracer_Library.ClassData.InvalidStartPoints, scheduleShoreline.FileName) == true)
 				{
@@ -577,7 +577,7 @@ namespace Shoreline_Tracer.Windows
 
 			if (scheduleShoreline == Shoreline_Tracer_Library.ClassSchedules.GetSelectedShoreline() && scheduleShoreline is not null)
 			{
-				scheduleShoreline.TracingStatus = Shoreline_Tracer_Library.TRACING_STATUS.idle;
+				scheduleShoreline.TracingStatus = Shoreline_Tracer_Library.TRACING_STATUS.CanTrace;
 
 				if (Shoreline_Tracer_Library.ClassContains.IgnoreCase(Shoreline_Tracer_Library.ClassData.TracingResetList, scheduleShoreline.FileName) == true)
 				{

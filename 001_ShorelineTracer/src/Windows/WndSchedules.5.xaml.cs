@@ -776,7 +776,7 @@ namespace Shoreline_Tracer.Windows
             {
                 // NaN means there is no direction to resume, because this shoreline is finished.
                 Shoreline_Tracer_Library.ClassShorelineTracerData.ResumeTracingAngle = double.NaN;
-                scheduleShoreline.TracingStatus = Shoreline_Tracer_Library.TRACING_STATUS.ENDED_SUCCESS;
+                scheduleShoreline.TracingStatus = Shoreline_Tracer_Library.TRACING_STATUS.IsClosed;
                 MainWindow.Object.SaveShorelines();
                 SetProgress($"Completed tracing..");
             }

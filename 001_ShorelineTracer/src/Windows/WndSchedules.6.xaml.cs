@@ -106,7 +106,7 @@ public partial class WndSchedules
 					{
 						// A stop-point entry is not traced. Its file name must still hold a valid
 						// (lat,lon), otherwise it is marked Not and the error is logged.
-						ShorelineTrace.TracingStatus = TRACING_STATUS.Not;
+						ShorelineTrace.TracingStatus = TRACING_STATUS.Invalid;
 						Log.Write(severity:true, "@E59.089", $"The schedule's shoreline tracing 'stop-point' (lat,lon) is invalid in: '" + ShorelineTrace.FileName + "'");
 					}
 					goto TheExit;
@@ -121,7 +121,7 @@ public partial class WndSchedules
 			
 				// The status is set to Ready first and every failed check below lowers it to Not.
 				// The switch at the end therefore reports Ready only when no check failed.
-				ShorelineTrace.TracingStatus = TRACING_STATUS.Ready;
+				ShorelineTrace.TracingStatus = TRACING_STATUS.CanTrace;
 	
 				// Check if the shoreline data is defined.
 				if (File.Exists(ShorelineTrace.FilePath))
@@ -134,7 +134,7 @@ public partial class WndSchedules
 				else
 				{
 					tbShorelineStatus.Text                = "Could not find the shoreline csv-file.";
-					ShorelineTrace.TracingStatus          = TRACING_STATUS.Not;
+					ShorelineTrace.TracingStatus          = TRACING_STATUS.Invalid;
 					tbShorelineStatus.Background          = Brushes.Pink;
 				}
 	
@@ -145,8 +145,8 @@ public partial class WndSchedules
 					// A closed shoreline exits before the start point, model and profile checks,
 					// and those fields stay in their pink default state.
 					tbProgressShoreline.Text              = "The shoreline is closed and cannot be traced.";
-					ShorelineTrace.TracingStatus          = TRACING_STATUS.Closed;
-					ShorelineTrace.State                  = SHORELINE_STATE.Closed;
+					ShorelineTrace.TracingStatus          = TRACING_STATUS.IsClosed;
+					ShorelineTrace.State                  = SHORELINE_STATE.IsClosed;
 					bdAutoCloseTrace.Visibility           = Visibility.Collapsed;
 					gbShorelineData.Visibility            = Visibility.Collapsed;
 					tbProgressShoreline.Background        = Brushes.Yellow;
@@ -206,7 +206,7 @@ public partial class WndSchedules
 							SetStartPointData             (lat, lon, double.NaN);
 	
 							// Because an automatic re-tracing will occur, the tracing status is reset.
-							ShorelineTrace.TracingStatus  = TRACING_STATUS.Not;
+							ShorelineTrace.TracingStatus  = TRACING_STATUS.Invalid;
 							bnUseShorelineStartPoint.IsEnabled = false;
 							bnSetStartPoint         .IsEnabled = false;
 	
@@ -219,13 +219,13 @@ public partial class WndSchedules
 							// UseShorelineTracerStartPoint decides the state.
 							bnUseShorelineStartPoint.IsEnabled  = UseShorelineTracerStartPoint();
 							ClassData.InvalidStartPointAdd(ShorelineTrace.FileName);
-							ShorelineTrace.TracingStatus   = TRACING_STATUS.Not;
+							ShorelineTrace.TracingStatus   = TRACING_STATUS.Invalid;
 							ShouldReset(ShorelineTrace);
 						}
 					}
 					else
 					{
-						ShorelineTrace.TracingStatus      = TRACING_STATUS.Not;
+						ShorelineTrace.TracingStatus      = TRACING_STATUS.Invalid;
 						ClassData.InvalidStartPointAdd(ShorelineTrace.FileName);
 	
 						bnUseShorelineStartPoint.IsEnabled = UseShorelineTracerStartPoint();
@@ -257,7 +257,7 @@ public partial class WndSchedules
 							{
 								 bnUseShorelineStartPoint.IsEnabled = UseShorelineTracerStartPoint();
 								ClassData.InvalidStartPointAdd(ShorelineTrace.FileName);
-								 ShorelineTrace.TracingStatus  = TRACING_STATUS.Not;
+								 ShorelineTrace.TracingStatus  = TRACING_STATUS.Invalid;
 								 bnSetStartPoint.IsEnabled = CanSetStartPoint();
 							 bnSetStartingAngle.Background     = Brushes.Pink;
 							}
@@ -273,7 +273,7 @@ public partial class WndSchedules
 					}
 					else
 					{
-						ShorelineTrace.TracingStatus  = TRACING_STATUS.Not;
+						ShorelineTrace.TracingStatus  = TRACING_STATUS.Invalid;
 						ClassData.InvalidStartPointAdd(ShorelineTrace.FileName);
 
 						bnUseShorelineStartPoint.IsEnabled = UseShorelineTracerStartPoint();
@@ -292,7 +292,7 @@ public partial class WndSchedules
 				TheModelClassChanged();
 	
 				if (!Directory.Exists(ClassModels.GetMacroModelClassFolder())) 
-					ShorelineTrace.TracingStatus = TRACING_STATUS.Not;
+					ShorelineTrace.TracingStatus = TRACING_STATUS.Invalid;
 	
 				// Micro-model.
 				string fileZipTrain = ClassModels.MicroModelZipFile;
@@ -331,7 +331,7 @@ public partial class WndSchedules
 				else
 				{
 					tbProgressShoreline.Text = "Undefined 'Micro-Model' image-classifier zip-file.";
-					ShorelineTrace.TracingStatus      = TRACING_STATUS.Not;
+					ShorelineTrace.TracingStatus      = TRACING_STATUS.Invalid;
 					ClearModel();
 				}
 	
@@ -345,7 +345,7 @@ public partial class WndSchedules
 				}
 				else
 				{
-					ShorelineTrace.TracingStatus      = TRACING_STATUS.Not;
+					ShorelineTrace.TracingStatus      = TRACING_STATUS.Invalid;
 				}
 	
 				// Tracing step-size.
@@ -354,7 +354,7 @@ public partial class WndSchedules
 				if (stepSize < ClassData.MinStepSize || ClassData.MaxStepSize < stepSize)
 				{
 					tbStepSize               .Background = Brushes.Pink;
-					ShorelineTrace.TracingStatus  = TRACING_STATUS.Not;
+					ShorelineTrace.TracingStatus  = TRACING_STATUS.Invalid;
 				}
 				else
 				{
@@ -367,19 +367,19 @@ public partial class WndSchedules
 				{
 					tbShorelineStatus.Text        = "Status: The shoreline path is closed.";
 					tbShorelineStatus.Background  = Brushes.Yellow;
-					ShorelineTrace.State          = SHORELINE_STATE.Closed;
+					ShorelineTrace.State          = SHORELINE_STATE.IsClosed;
 					ClassSchedules.IsModified     = true;
 					goto TheExit;
 				}
-				else if (ShorelineTrace.State == SHORELINE_STATE.Closed)
+				else if (ShorelineTrace.State == SHORELINE_STATE.IsClosed)
 				{
 					tbShorelineStatus.Text        = "Status: The shoreline path is closed.";
 					tbShorelineStatus.Background  = Brushes.Yellow;
-					ShorelineTrace.State          = SHORELINE_STATE.Closed;
+					ShorelineTrace.State          = SHORELINE_STATE.IsClosed;
 					ClassSchedules.IsModified     = true;
 					goto TheExit;
 				}
-				else if (ShorelineTrace.State == SHORELINE_STATE.Open)
+				else if (ShorelineTrace.State == SHORELINE_STATE.CanClose)
 				{
 					tbShorelineStatus.Text        = "Status: The shoreline path can closed.";
 					tbShorelineStatus.Background  = Brushes.Yellow;
@@ -389,19 +389,19 @@ public partial class WndSchedules
 				// Tracing status.
 				switch (ShorelineTrace.TracingStatus)
 				{
-					case TRACING_STATUS.Not:
+					case TRACING_STATUS.Invalid:
 						tbShorelineStatus.Text       = "Status: The shoreline data is not valid.";
 						tbShorelineStatus.Background = Brushes.Pink;
 						break;
 
-					case TRACING_STATUS.Closed:
+					case TRACING_STATUS.IsClosed:
 						tbShorelineStatus.Text       = "Status: The shoreline is path is closed.";
 						tbShorelineStatus.Background = Brushes.Yellow;
-						ShorelineTrace.State         = SHORELINE_STATE.Closed;
+						ShorelineTrace.State         = SHORELINE_STATE.IsClosed;
 						ClassSchedules.IsModified    = true;
 						goto TheExit;
 
-					case TRACING_STATUS.Ready:
+					case TRACING_STATUS.CanTrace:
 						tbShorelineStatus.Text       = "Status: Can trace.";
 						tbShorelineStatus.Background = null;
 						break;

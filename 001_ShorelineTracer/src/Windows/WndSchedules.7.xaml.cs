@@ -58,7 +58,7 @@ namespace Shoreline_Tracer.Windows
             string FileName = ReturnPathDataFileName.Text.Trim();
             // The box is neutral when empty, and the Clear button is enabled only when the named
             // file exists in the return-paths folder.
-            if (File.Exists(ClassReturnPaths.GetFolder() + @"\" + FileName))
+            if (File.Exists(ClassReturnPaths.GetFolder() + @"\" + FileName + ".rpd"))
             {
                 bnReturnPathClear.IsEnabled = true;
                 return;

@@ -200,7 +200,7 @@ namespace Shoreline_Tracer.Windows
 
         MainWindow.Object.UpdateTrainerClassifierMenus();
 
-        if (scheduleShoreline.State == STATE_CLOSED)
+        if (scheduleShoreline.State == SHORELINE_STATE.IsClosed)
         {
           bdAutoCloseTrace.Visibility = Visibility.Collapsed;
           gbShorelineData.Visibility = Visibility.Collapsed;
@@ -213,7 +213,7 @@ namespace Shoreline_Tracer.Windows
         bdStopPoint.Visibility = Visibility.Collapsed;
         UpdateShorelineDataGroup();
 
-        if (scheduleShoreline.TracingStatus == STATUS_COMPLETE)
+        if (scheduleShoreline.TracingStatus == TRACING_STATUS.IsClosed)
         {
           bnReset.Visibility = Visibility.Collapsed;
         }

@@ -71,28 +71,28 @@ namespace Shoreline_Tracer.Windows
                     while (ShorelineChangeBusy)
                         await Delay("@D59.102", 100);
 
-                    shoreline.State = SHORELINE_STATE.UNDEFINED;
+                    shoreline.State = SHORELINE_STATE.None;
 
                     await Verify();
 
-                    if (ClassSchedules.Shorelines[shorelineFile].State == SHORELINE_STATE.COMPLETED) // This can occur if Verify() detects that the shoreline is closed.
+                    if (ClassSchedules.Shorelines[shorelineFile].State == SHORELINE_STATE.IsClosed) // This can occur if Verify() detects that the shoreline is closed.
                     {
-                        shoreline.TracingStatus = TRACING_STATUS.COMPLETED;
+                        shoreline.TracingStatus = TRACING_STATUS.IsClosed;
                     }
                     else
                     {
-                        if (shoreline.TracingStatus == TRACING_STATUS.COMPLETED)
-                            shoreline.State = SHORELINE_STATE.COMPLETED;
+                        if (shoreline.TracingStatus == TRACING_STATUS.IsClosed)
+                            shoreline.State = SHORELINE_STATE.IsClosed;
                         else if
                         (
-                            shoreline.TracingStatus != TRACING_STATUS.UNDEFINED &&
-                            shoreline.TracingStatus != TRACING_STATUS.TRACING_FAILED
+                            shoreline.TracingStatus != TRACING_STATUS.Invalid &&
+                            shoreline.TracingStatus != TRACING_STATUS.Stopped
                         )
                         {
-                            if (shoreline.State == SHORELINE_STATE.UNDEFINED)
-                                shoreline.TracingStatus = TRACING_STATUS.INCOMPLETE;
+                            if (shoreline.State == SHORELINE_STATE.None)
+                                shoreline.TracingStatus = TRACING_STATUS.CanTrace;
 
-                            if (shoreline.TracingStatus == TRACING_STATUS.INCOMPLETE)
+                            if (shoreline.TracingStatus == TRACING_STATUS.CanTrace)
                             {
                                 while (ShorelineChangeBusy)
                                     await Delay("@D59.103", 100);
@@ -112,7 +112,7 @@ namespace Shoreline_Tracer.Windows
 
                                 await Verify();
 
-                                if (shoreline.TracingStatus == TRACING_STATUS.INCOMPLETE && ClassData.ShorelineFile.Contains(shorelineFile, StringComparison.InvariantCultureIgnoreCase))
+                                if (shoreline.TracingStatus == TRACING_STATUS.CanTrace && ClassData.ShorelineFile.Contains(shorelineFile, StringComparison.InvariantCultureIgnoreCase))
                                 {
                                     var n = ClassShorelineTrace.Shoreline.Points.Count;
 
@@ -608,7 +608,7 @@ namespace Shoreline_Tracer.Windows
             {
                 if (IsVisible)
                 {
-                    ClassMode.Current = MODE.CLASSIFYING;
+                    ClassMode.Current = MODE.Schedules;
 
                     MainWindow.Object.WndModels.Hide();
                     ClassData.TracingResetList.Clear();
@@ -667,7 +667,7 @@ namespace Shoreline_Tracer.Windows
                     {
                         var shoreline = (string)cbShorelineFiles.Items[i];
 
-                        if (ClassSchedules.Shorelines[shoreline].TracingStatus != TRACING_STATUS.COMPLETED)
+                        if (ClassSchedules.Shorelines[shoreline].TracingStatus != TRACING_STATUS.IsClosed)
                         {
                             cbShorelineFiles.SelectedIndex = i; // This SELECTION also triggers a call to Verify() !!!
                             break;

@@ -730,17 +730,19 @@ public partial class WndShorelineCsvFileImageViewer : Window
                             throw;
                         }
                     }
-                }
 
-                // Points left over after the last line form one more shoreline even though they
-                // never returned to their start; IsClosed decides how it is counted.
-                if (Coordinates.Count > 0)
-                {
-                    if (IsClosed(Coordinates)) { closedCount++; } else { openCount++; }
+                    // Points left over at an END, or after the last line, form one more shoreline
+                    // even though they never returned to their start; IsClosed decides how it is
+                    // counted.
+                    if (Coordinates.Count > 0)
+                    {
+                        if (IsClosed(Coordinates)) { closedCount++; } else { openCount++; }
 
-                    Shorelines.Add(Coordinates);
-                    Coordinates = new ();
-                    totalCount++;
+                        Shorelines.Add(Coordinates);
+                        Coordinates = new ();
+                        Plat = Plon = double.NaN;
+                        totalCount++;
+                    }
                 }
 
                 // In check mode, a * after Open or Empty flags the count that raised the warning.
@@ -1326,9 +1328,9 @@ public partial class WndShorelineCsvFileImageViewer : Window
 
             string[] csvs;
 
-            // In KML mode the files come from the models folder; in SESSION and CLASSIFY_SINGLES
+            // In Samples mode the files come from the models folder; in Sessions and Schedules
             // mode they come from the sessions folder. Any other mode leaves the window empty.
-            if (Shoreline_Tracer_Library.ClassMode.Current == Shoreline_Tracer_Library.MODE.KML)
+            if (Shoreline_Tracer_Library.ClassMode.Current == Shoreline_Tracer_Library.MODE.Samples)
             {
                 csvs = Directory.GetFiles(Shoreline_Tracer_Library.ClassModels.GetMacroModelClassesFolder(), "*.csv", SearchOption.AllDirectories);
 
@@ -1340,7 +1342,7 @@ public partial class WndShorelineCsvFileImageViewer : Window
                 xbDrawAreas.IsChecked = DefaultSettings.DrawAreas;
                 xbDrawLines.IsChecked = DefaultSettings.DrawLines;
 
-                // In KML mode an empty list closes the window; in session mode it falls through to
+                // In Samples mode an empty list closes the window; in session mode it falls through to
                 // the status message.
                 if (csvs.Length == 0) {
                     Shoreline_Tracer_Library.MB.OK(this, "Could not find any 'Samples' csv-files.", "Could not open the shoreline csv-file viewer");
@@ -1349,7 +1351,7 @@ public partial class WndShorelineCsvFileImageViewer : Window
                     
                     return; }
             }
-            else if (Shoreline_Tracer_Library.ClassMode.Current == Shoreline_Tracer_Library.MODE.SESSION || Shoreline_Tracer_Library.ClassMode.Current == Shoreline_Tracer_Library.MODE.CLASSIFY_SINGLES)
+            else if (Shoreline_Tracer_Library.ClassMode.Current == Shoreline_Tracer_Library.MODE.Sessions || Shoreline_Tracer_Library.ClassMode.Current == Shoreline_Tracer_Library.MODE.Schedules)
             {
                 csvs = Directory.GetFiles(Shoreline_Tracer_Library.ClassData.GetSessionsFolder(), "*.csv", SearchOption.AllDirectories);
 

@@ -427,8 +427,8 @@ namespace Shoreline_Tracer.Windows
                 TrainingImageWatcher.Renamed += new RenamedEventHandler(TrainingImageWatcher_Renamed);
                 TrainingImageWatcher.Error += new ErrorEventHandler(TrainingImageWatcher_Error);
 
-                if (ClassMode.Current == MODE.CALIBRATION) Title = "Trainer: Session '" + ClassSession.Current + "' Calibration Model";
-                else if (ClassMode.Current == MODE.SAMPLES) Title = "Trainer: Session '" + ClassSession.Current + "' Samples Model";
+                if (ClassMode.Current == MODE.Calibration) Title = "Trainer: Session '" + ClassSession.Current + "' Calibration Model";
+                else if (ClassMode.Current == MODE.Samples) Title = "Trainer: Session '" + ClassSession.Current + "' Samples Model";
                 else Title = "Trainer: Session '" + ClassSession.Current + "' Shorelines Model";
                 WndTrainerProgressLog.Title = "Trainer progress: Session '" + ClassSession.Current + "' model";
 
