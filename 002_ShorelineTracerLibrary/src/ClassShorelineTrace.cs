@@ -114,7 +114,8 @@ namespace Shoreline_Tracer_Library
         /// <summary>
         /// Writes all paths to ShorelineFile. The first save after a load keeps the file as it was
         /// loaded as a backup beside it, "name yyyy-MM-dd HH-mm-ss.bak"; the backup trimmer deletes
-        /// those beyond ClassData.MaximumBackups.
+        /// those beyond ClassData.MaximumBackups. The owner is the calling window; faults are
+        /// thrown for it to report.
         /// </summary>
         /// <exception cref="Exception">The file is undefined or cannot be written.</exception>
         public static void Save(object owner)
