@@ -124,7 +124,7 @@ namespace Shoreline_Tracer.Windows
                     UndefinedCsvFile();
                     count = 0;
                 }
-                else if (ClassMode.Current == MODE.IS_CALIBRATING)
+                else if (ClassMode.Current == MODE.Calibration)
                 {
                     // In calibration mode the file shown is the traced sample file, not the
                     // shoreline file.
@@ -141,7 +141,7 @@ namespace Shoreline_Tracer.Windows
 
                 // Classifying takes priority over the file text set above. Because of this, the
                 // file-existence check is skipped during a test scan.
-                if (ClassMode.Current == MODE.IS_CLASSIFYING)
+                if (TestScanStarted)
                 {
                     tbCsvFile.Text = "Calibration test scan ...";
                     tbCsvFile.Background = Brushes.Pink;
@@ -230,7 +230,7 @@ namespace Shoreline_Tracer.Windows
                     {
                         menuEditRemoveStart.IsEnabled = true;
                         bnSetStartPoint.IsEnabled = false;
-                        bnSetStopPoint.IsEnabled = ClassMode.Current == MODE.IS_STOP_POINT;
+                        bnSetStopPoint.IsEnabled = ClassMode.Current == MODE.Sessions;
                     }
 
                     // zip-file
@@ -274,7 +274,7 @@ namespace Shoreline_Tracer.Windows
                         else
                         {
                             // has startpoint
-                            bnSetStopPoint.IsEnabled = ClassMode.Current == MODE.IS_STOP_POINT;
+                            bnSetStopPoint.IsEnabled = ClassMode.Current == MODE.Sessions;
 
                             if (count == 0)
                             {
@@ -343,7 +343,7 @@ namespace Shoreline_Tracer.Windows
                 }
 
                 // stop point
-                if (ClassMode.Current == MODE.IS_STOP_POINT)
+                if (ClassMode.Current == MODE.Sessions)
                 {
                     // maybe set-button
                     tbStopPointProximity.IsEnabled = ClassShorelineTracerData.StopPoint == null;
@@ -474,6 +474,10 @@ namespace Shoreline_Tracer.Windows
                 {
                     // transparent
                     ClassShorelineTracerData.AreaColor = ClassShorelineTracerData.LANDA;
+                }
+                else
+                {
+                    ClassShorelineTracerData.AreaColor = color;
                 }
                 
                 ClassShorelineTracerData.IsModified = true;
@@ -822,7 +826,7 @@ namespace Shoreline_Tracer.Windows
                 if ( s != null)
                 {
                     // halted
-                    s.TracingStatus = TRACING_STATUS.HALTED;
+                    s.TracingStatus = TRACING_STATUS.Stopped;
                 }
 
                 ClassShorelineTrace.Mode = ClassShorelineTrace.MODE.OVERWRITE;
