@@ -150,7 +150,7 @@ namespace Shoreline_Tracer_Library
         {
             // In calibration the Z<scale> folder is created under an existing calibration folder.
             // Outside calibration it is only returned if it already exists.
-            if (ClassMode.Current == ModeType.Calibration)
+            if (ClassMode.Current == MODE.Calibration)
             {
                 string calibration = ClassCalibration.GetCalibrationFolder();
                 if (Directory.Exists(calibration))
@@ -501,7 +501,7 @@ namespace Shoreline_Tracer_Library
             if (Directory.Exists(scaleFolder))
             {
                 short useWidth, useHeight;
-                if (ClassMode.Current == ModeType.Calibration)
+                if (ClassMode.Current == MODE.Calibration)
                 {
                     useWidth = ClassCalibration.ScanWidth;
                     useHeight = ClassCalibration.ScanHeight;
@@ -518,7 +518,7 @@ namespace Shoreline_Tracer_Library
                 if (Directory.Exists(thisScanFolder)) return thisScanFolder;
                 // Only calibration creates a missing W#H# folder. Model mode requires it to exist
                 // already.
-                if (ClassMode.Current == ModeType.Calibration)
+                if (ClassMode.Current == MODE.Calibration)
                 {
                     try
                     {
