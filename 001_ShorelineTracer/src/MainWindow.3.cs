@@ -563,9 +563,9 @@ public partial class MainWindow : Window
 
   private void Button_InternetToolTip(object c, MouseEventArgs _)
   {
-    if (Shoreline_Tracer_Library.ClassModels.TypeModel == Shoreline_Tracer_Library.TypeModel.Ignore) bnI.ToolTip = "Internet status. When evaluating models, the program will not use the Internet. Pink=Not available.";
+    if (Shoreline_Tracer_Library.ClassData.EvaluateModels) bnI.ToolTip = "Internet status. When evaluating models, the program will not use the Internet. Pink=Not available.";
     else
-      if (Shoreline_Tracer_Library.ClassModels.TypeModel == Shoreline_Tracer_Library.TypeModel.Ignore) bnI.ToolTip = "Internet status. When using 'Samples', the program will not use the Internet. Pink=Not available.";
+      if (Shoreline_Tracer_Library.ClassMode.Current == Shoreline_Tracer_Library.MODE.Samples) bnI.ToolTip = "Internet status. When using 'Samples', the program will not use the Internet. Pink=Not available.";
       else 
       if (Shoreline_Tracer_Library.ClassMode.Current == Shoreline_Tracer_Library.MODE.Calibration) bnI.ToolTip = "Internet status. During 'Calibration', the program will not use the Internet. Pink=Not available.";
       else bnI.ToolTip = "Internet status. Green=Okay, Pink=Not available. Downloads: Orange=DoNotWait, Yellow=Waiting.";

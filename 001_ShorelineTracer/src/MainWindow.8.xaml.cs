@@ -295,7 +295,7 @@ namespace Shoreline_Tracer
             }
 
             //  images folder: ...\image
-            string folder = ClassModels.GetMicroModelTrainingImageFolder();
+            string folder = ClassModels.GetMicroModelTrainingImagesFolder();
 
             try
             {

@@ -812,7 +812,7 @@ namespace Shoreline_Tracer
         {
             // With no model type, the scan size is forced to 255 x 255 and saved to ClassData
             // before the range check.
-            if (ClassModels.TypeModel == TypeModel.Undefined) { W = H = 255; ClassData.SetScanSize((short)W, (short)H); }
+            if (ClassModels.TypeModel == TypeModel.None) { W = H = 255; ClassData.SetScanSize((short)W, (short)H); }
 
             var minScanSize = ClassData.MinScanSize;
             var maxScanSize = ClassData.MaxScanSize;

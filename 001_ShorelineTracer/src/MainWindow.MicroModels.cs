@@ -454,10 +454,10 @@ namespace Shoreline_Tracer
                                 goto CONTINUE;
                             }
 
-                            // ScanS walks outward, switching between the left and right point
+                            // WSL scanning walks outward, switching between the left and right point
                             // lists based on each label, until it finds shore or has seen both
                             // water and land.
-                            if (ClassData.ScanMode == SCANMODE.ScanS)
+                            if (ClassData.ScanMode == SCANMODE.WSL)
                             {
                                 isL = -1;
                                 isR = -1;
@@ -682,9 +682,9 @@ namespace Shoreline_Tracer
                                 goto CONTINUE;
                             }
 
-                            // ScanWL only looks for one water and one land result; water turns the
+                            // WL scanning only looks for one water and one land result; water turns the
                             // search right and land turns it left.
-                            if (ClassData.ScanMode == SCANMODE.ScanWL)
+                            if (ClassData.ScanMode == SCANMODE.WL)
                             {
                                 isL = -1;
                                 isR = -1;
@@ -950,7 +950,7 @@ namespace Shoreline_Tracer
                                         bestProb = prob;
                                     }
 
-                                    if (ClassData.ScanMode == SCANMODE.ScanS)
+                                    if (ClassData.ScanMode == SCANMODE.WSL)
                                     {
                                         switch (W_L_S)
                                         {
@@ -988,7 +988,7 @@ namespace Shoreline_Tracer
                                         continue;
                                     }
 
-                                    if (ClassData.ScanMode == SCANMODE.ScanWL)
+                                    if (ClassData.ScanMode == SCANMODE.WL)
                                     {
                                         switch (W_L_S)
                                         {
@@ -1043,7 +1043,7 @@ namespace Shoreline_Tracer
                             // When no shore was usable in ScanS, a fallback angle is built from
                             // the first water angle and first land angle, with their mean given
                             // full confidence 1.0.
-                            if (bestProb == 0.0 || ClassData.ScanMode == SCANMODE.ScanWL)
+                            if (bestProb == 0.0 || ClassData.ScanMode == SCANMODE.WL)
                             {
                                 // This code is used to analyze scans in any direction where
                                 // only a W and L result is found.
@@ -1091,7 +1091,7 @@ namespace Shoreline_Tracer
                                     }
                                 }
 
-                                if (ClassData.ScanMode == SCANMODE.ScanS)
+                                if (ClassData.ScanMode == SCANMODE.WSL)
                                 {
                                     if (!double.IsNaN(angleW) && !double.IsNaN(angleL))
                                     {
@@ -1156,7 +1156,7 @@ namespace Shoreline_Tracer
 
                                 if (double.TryParse(sAngle, out double d1))
                                 {
-                                    if (ClassData.ScanMode == SCANMODE.ScanS)
+                                    if (ClassData.ScanMode == SCANMODE.WSL)
                                     {
                                         // Only shore results matching the highest probability on
                                         // this scanline set the angle, so ties are averaged.
@@ -1176,9 +1176,9 @@ namespace Shoreline_Tracer
                                         continue;
                                     }
 
-                                    if (ClassData.ScanMode == SCANMODE.ScanWL)
+                                    if (ClassData.ScanMode == SCANMODE.WL)
                                     {
-                                        // In ScanWL the latest water angle replaces the sum; the
+                                        // In WL scanning the latest water angle replaces the sum; the
                                         // first land after it is added and the count set to 2,
                                         // giving the mid angle. Example: water 20 and land 40 give
                                         // 30.
@@ -1224,7 +1224,7 @@ namespace Shoreline_Tracer
                         await DelayFor("@D01.221", 9);
 
                         // must have both shorline & land found if in mode SCAN_W_L
-                        if (ClassData.ScanMode == SCANMODE.ScanWL)
+                        if (ClassData.ScanMode == SCANMODE.WL)
                         {
                             if (iW == 0 || iL == 0)
                             {

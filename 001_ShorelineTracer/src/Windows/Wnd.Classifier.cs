@@ -185,7 +185,7 @@ namespace Shoreline_Tracer.Windows
                 else
                 {
                     // model selected and startpoint set
-                    spControls.IsEnabled = ClassModels.TypeModel == TypeModel.IS_TENSORFLOW;
+                    spControls.IsEnabled = ClassModels.TypeModel == TypeModel.Micro;
                     bnEditPopup.IsEnabled = true;
                     bnEditTrace.IsEnabled = true;
                     bnEditUndo.IsEnabled = true;

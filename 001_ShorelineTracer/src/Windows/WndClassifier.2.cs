@@ -62,7 +62,7 @@ namespace Shoreline_Tracer.Windows
             // Macro models read from the reference image folder; every other model type reads from
             // the scanned images folder, whose lookup can throw and is rewrapped with this
             // method's context.
-            if (ClassModels.TypeModel == TypeModel.MacroModel)
+            if (ClassModels.TypeModel == TypeModel.Macro)
             {
                 ModelFolder = ClassModels.GetMacroModelReferenceImageFolder();
             }

@@ -413,7 +413,7 @@ namespace Shoreline_Tracer.Windows
 
             classifierResults.Add(classifierResult);
 
-            if (ClassData.ScanMode == SCANMODE.Point && label == "S")
+            if (ClassData.ScanMode == SCANMODE.WSL && label == "S")
               {
               maxS += $" {label}={p:F3} A={angle:D3} ";
               }
@@ -546,7 +546,7 @@ namespace Shoreline_Tracer.Windows
             // Example: W=3, L=3, S=0 stops here.
             if (nW > 2 && nL > 2 && nS == 0)
               {
-              if (ClassData.ScanMode == SCANMODE.Point)
+              if (ClassData.ScanMode == SCANMODE.WSL)
                 {
                 SetProgress($"W={nW}, S={nS}, L={nL}, * W-to-L * implied");
                 }
@@ -557,7 +557,7 @@ namespace Shoreline_Tracer.Windows
               // When classified images are not being saved, a line scan stops as soon as it has at
               // least two water and two land labels. Example: W=2, L=2 returns without classifying
               // the rest.
-              if (ClassData.ScanMode == SCANMODE.Line && nW > 1 && nL > 1)
+              if (ClassData.ScanMode == SCANMODE.WL && nW > 1 && nL > 1)
                 {
                 if (!string.IsNullOrWhiteSpace(maxS))
                   {
@@ -600,7 +600,7 @@ namespace Shoreline_Tracer.Windows
           {
           if (nW > 0 && nL > 0 && nS == 0)
             {
-            if (ClassData.ScanMode == SCANMODE.Point)
+            if (ClassData.ScanMode == SCANMODE.WSL)
               {
               SetProgress($"W={nW}, S={nS}, L={nL}, * W-to-L * implied");
               }
@@ -608,7 +608,7 @@ namespace Shoreline_Tracer.Windows
           }
         else
           {
-          if (ClassData.ScanMode == SCANMODE.Line)
+          if (ClassData.ScanMode == SCANMODE.WL)
             {
             SetProgress($"W={nW}, L={nL}, {maxS}");
             }
@@ -675,13 +675,13 @@ namespace Shoreline_Tracer.Windows
           // the seaward-limit upland model, more than one M and more than one U end the scan.
           if (nW > 2 && nL > 2 && nS == 0)
             {
-            if (ClassData.ScanMode == SCANMODE.Point)
+            if (ClassData.ScanMode == SCANMODE.WSL)
               {
               SetProgress($"W={nW}, S={nS}, L={nL}, * W-to-L * implied");
               }
             return;
             }
-          else if (ClassModels.TypeModel == TypeModel.SeawardLimitUpland && nM > 1 && nU > 1)
+          else if (ClassModels.TypeModel == TypeModel.Macro && nM > 1 && nU > 1)
             {
             if (!string.IsNullOrWhiteSpace(scanResult))
               {
@@ -689,7 +689,7 @@ namespace Shoreline_Tracer.Windows
               }
             return;
             }
-          else if (ClassData.ScanMode == SCANMODE.Line && nW > 1 && nL > 1)
+          else if (ClassData.ScanMode == SCANMODE.WL && nW > 1 && nL > 1)
             {
             if (!string.IsNullOrWhiteSpace(scanResult))
               {
@@ -725,11 +725,11 @@ namespace Shoreline_Tracer.Windows
           }
         else if (string.IsNullOrWhiteSpace(scanResult))
           {
-          if (ClassModels.TypeModel == TypeModel.SeawardLimitUpland)
+          if (ClassModels.TypeModel == TypeModel.Macro)
             {
             if (nM > 0 && nU > 0)
               {
-              if (ClassData.ScanMode == SCANMODE.Point)
+              if (ClassData.ScanMode == SCANMODE.WSL)
                 {
                 SetProgress($"M={nM}, U={nU}, * M-to-U * implied");
                 }
@@ -738,7 +738,7 @@ namespace Shoreline_Tracer.Windows
             }
           else if (nW > 0 && nL > 0 && nS == 0)
             {
-            if (ClassData.ScanMode == SCANMODE.Point)
+            if (ClassData.ScanMode == SCANMODE.WSL)
               {
               SetProgress($"W={nW}, S={nS}, L={nL}, * W-to-L * implied");
               }
@@ -747,11 +747,11 @@ namespace Shoreline_Tracer.Windows
           }
         else
           {
-          if (ClassModels.TypeModel == TypeModel.SeawardLimitUpland)
+          if (ClassModels.TypeModel == TypeModel.Macro)
             {
             SetProgress($"M={nM}, U={nU}, {scanResult}");
             }
-          else if (ClassData.ScanMode == SCANMODE.Line)
+          else if (ClassData.ScanMode == SCANMODE.WL)
             {
             SetProgress($"W={nW}, L={nL}, {scanResult}");
             }
@@ -814,7 +814,7 @@ namespace Shoreline_Tracer.Windows
       int nL = 0;
       int nW = 0;
       string plural = (n == 1 ? "" : "s");
-      string labels = "W | L"; if (ClassData.ScanMode == SCANMODE.Point) labels = "W | S | L";
+      string labels = "W | L"; if (ClassData.ScanMode == SCANMODE.WSL) labels = "W | S | L";
       WndClassifierProgressLog.Show();
       SetProgress("");
       SetProgress($"Classifying the '{labels} Training Images'");
@@ -915,7 +915,7 @@ namespace Shoreline_Tracer.Windows
           }
         if (!stopped)
           {
-          if (ClassData.ScanMode == SCANMODE.Line)
+          if (ClassData.ScanMode == SCANMODE.WL)
             {
             SetProgress($"W={nW}, L={nL}");
             }

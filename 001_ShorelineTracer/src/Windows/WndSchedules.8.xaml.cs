@@ -120,7 +120,7 @@ namespace Shoreline_Tracer.Windows
       WindowStartupLocation = DefaultSettings.StartupLocation;
 
       // Ensure we're in the schedules window
-      ClassModels.TypeModel = MODEL_SCHEDULES;
+      ClassModels.TypeModel = Micro;
 
       IsReady = true;
       // Hide then Show makes the window appear with the size and position just applied.

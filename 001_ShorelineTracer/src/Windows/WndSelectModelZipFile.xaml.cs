@@ -102,7 +102,7 @@ namespace Shoreline_Tracer.Windows
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {   // Display Macro-Model-Class folder
             this.tbMacroModelClass.Text = this.MacroModelClassFolder;
-            if (Shoreline_Tracer_Library.ClassModels.TypeModel == Shoreline_Tracer_Library.TypeModel.MacroModel)
+            if (Shoreline_Tracer_Library.ClassModels.TypeModel == Shoreline_Tracer_Library.TypeModel.Macro)
                 this.tbSelectText.Text = "Select the 'Macro-Model' zip-file:";
             else
                 this.tbSelectText.Text = "Select the 'Micro-Model' zip-file:";

@@ -99,9 +99,9 @@ namespace Shoreline_Tracer.Windows
             bool rotateJittered = xbRotateJittered.IsChecked!.Value;
             xbRotateJittered.IsChecked = false;
 
-            // Colour filtering is offered only in AUTO scan mode; in other modes the box is also
+            // Colour filtering is offered only in WL scan mode; in other modes the box is also
             // unchecked.
-            xbFilterColors.IsEnabled = ClassData.ScanMode == SCANMODE.AUTO;
+            xbFilterColors.IsEnabled = ClassData.ScanMode == SCANMODE.WL;
             if (!xbFilterColors.IsEnabled)
             {
                 xbFilterColors.IsChecked = false;
@@ -138,8 +138,8 @@ namespace Shoreline_Tracer.Windows
                 int count = Directory.GetFiles(folder, "Image A* (*,*).png", SearchOption.AllDirectories).Length;
                 if (count > 0)
                 {
-                    // Augmenting S images is allowed only in SEMI_AUTO scan mode.
-                    bnAugmentSImages.IsEnabled = ClassData.ScanMode == SCANMODE.SEMI_AUTO;
+                    // Augmenting S images is allowed only in WSL scan mode.
+                    bnAugmentSImages.IsEnabled = ClassData.ScanMode == SCANMODE.WSL;
                     xbRotateJittered.IsChecked = rotateJittered;
                     bnAugmentWImages.IsEnabled = true;
                     bnAugmentLImages.IsEnabled = true;
@@ -196,7 +196,7 @@ namespace Shoreline_Tracer.Windows
         {
             // Margins are set only for models other than micro_model; for micro_model the tracing
             // margin and scan size stay as they are.
-            if (ClassModels.TypeModel != TypeModel.micro_model)
+            if (ClassModels.TypeModel != TypeModel.Micro)
             {
                 short jitterMargin = 0;
                 foreach (int jitter in ClassData.JitterList)

@@ -60,7 +60,7 @@ public partial class WndTrainer : Window
       {
         // In the macro model only M and U are counted here. L and W are still counted below in
         // every mode.
-        if (ClassModels.TypeModel == TypeModel.macro)
+        if (ClassModels.TypeModel == TypeModel.Macro)
         { if (Directory.Exists(folder + @"\M")) { nM = Directory.GetFiles(folder + @"\M", "*.png", SearchOption.TopDirectoryOnly).Length; }
           if (Directory.Exists(folder + @"\U")) { nU = Directory.GetFiles(folder + @"\U", "*.png", SearchOption.TopDirectoryOnly).Length; }
         }
@@ -83,7 +83,7 @@ public partial class WndTrainer : Window
     tbExistingM.Visibility = Visibility.Collapsed;
     tbExistingU.Visibility = Visibility.Collapsed;
 
-    if (ClassModels.TypeModel == TypeModel.macro)
+    if (ClassModels.TypeModel == TypeModel.Macro)
     { wndTrainingImageMUCounts.UpdateCounts(nM, nU);
       tbExistingM.Visibility = Visibility.Visible;
       tbExistingM.Text = "M = " + nM.ToString();

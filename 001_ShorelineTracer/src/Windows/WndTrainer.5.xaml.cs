@@ -271,7 +271,7 @@ namespace Shoreline_Tracer.Windows
 
                             MainWindow.Object.WndModels.rbMicroModel.IsEnabled = true;
                             MainWindow.Object.WndModels.rbMicroModel.IsChecked = true;
-                            ClassModels.TypeModel = TypeModel.MICRO;
+                            ClassModels.TypeModel = TypeModel.Micro;
 
                             // Selects the new scan size in the Models window using the same
                             // "W{width}H{height}" text as the folder names.

@@ -218,10 +218,10 @@ namespace Shoreline_Tracer.Windows
                 bnSwitchToClassfier.IsEnabled = File.Exists(ClassModels.GetModelZipFile());
 
                 // The scan controls apply only to the micro model.
-                spControls.IsEnabled = (ClassModels.TypeModel == TypeModel.MICRO_MODEL);
+                spControls.IsEnabled = (ClassModels.TypeModel == TypeModel.Micro);
 
                 // If in macro-mode then MacroModelFolder must exist
-                if (ClassModels.TypeModel == TypeModel.MACRO_MODEL && !Directory.Exists(ClassModels.GetMacroModelClassFolder()))
+                if (ClassModels.TypeModel == TypeModel.Macro && !Directory.Exists(ClassModels.GetMacroModelClassFolder()))
                 {
                     MB.OK(this,
                      $"The 'Macro-Model' folder is undefined.\r\n\r\n" +
@@ -248,7 +248,7 @@ namespace Shoreline_Tracer.Windows
                 await ScheduledShorelineChanged();
 
                 String folder;
-                if (ClassModels.TypeModel == TypeModel.MACRO_MODEL)
+                if (ClassModels.TypeModel == TypeModel.Macro)
                     folder = ClassModels.GetMacroModelFolder();
                 else
                     folder = ClassData.GetScanModeFolder();
@@ -271,7 +271,7 @@ namespace Shoreline_Tracer.Windows
                         // The shown folder depends on the model type: the macro-model folder, or
                         // the scan-mode folder for micro models. An empty path is replaced by a
                         // readable message.
-                        if (ClassModels.TypeModel == TypeModel.MACRO_MODEL)
+                        if (ClassModels.TypeModel == TypeModel.Macro)
                         {
                             if (String.IsNullOrWhiteSpace(folder)) folder = "The 'Macro-Model' folder is undefined.";
                             MB.OK(this,
@@ -594,7 +594,7 @@ namespace Shoreline_Tracer.Windows
 
                 cbTrainingArchitecture.Items.Clear();
                 tbTileScale.Text = $"Z{ClassData.TileScale:D2}";
-                if (ClassModels.TypeModel == TypeModel.MACRO_MODEL)
+                if (ClassModels.TypeModel == TypeModel.Macro)
                 {
                     tbScanSize.Text = "W256H256";
                 }

@@ -68,10 +68,10 @@ namespace Shoreline_Tracer.Windows
         private readonly Dictionary<byte, uint> ProbabilitiesU = new();
 
         /// <summary>
-        /// The three class labels the trainer predicts. Counts for M and U images are kept
-        /// separately.
+        /// The class labels of the evaluated model in confusion-matrix order, read by GetMetrics
+        /// from the model's label keys: "L", "S", "W" (WSL), "L", "W" (WL) or "M", "U" (macro).
         /// </summary>
-        private readonly string[] labels = { "L", "S", "W" };
+        private string[] labels = { "L", "S", "W" };
         private string trainingImageFolder = "";
 
         private string NewScanMode = "";

@@ -117,6 +117,11 @@ namespace Shoreline_Tracer.Windows
             SetProgress("l . . .");
 
             IDataView predictionsDataView = trainedModel.Transform(testDataset);
+            // The label keys are sorted by value and only hold the classes trained on, so the
+            // confusion matrix classes are named from them.
+            Microsoft.ML.Data.VBuffer<ReadOnlyMemory<char>> keys = default;
+            predictionsDataView.Schema["LabelAsKey"].Annotations.GetValue("KeyValues", ref keys);
+            labels = keys.DenseValues().Select(key => key.ToString()).ToArray();
             Microsoft.ML.Data.MulticlassClassificationMetrics metrics 
                 = await Task.Run(() => mlContext.MulticlassClassification.Evaluate(
                     predictionsDataView, "LabelAsKey", "Score", "PredictedLabel", 0));
@@ -239,6 +244,170 @@ namespace Shoreline_Tracer.Windows
 
             // We've completed training
             IsTrainingImageModified = false;
+        }
+
+        /// <summary>
+        /// Trains the image classifier on the training images of the class folders (W, S, L or M,
+        /// U). Each listed settings evaluation, or else the training settings, trains a model,
+        /// which ShouldRetrain evaluates, saves and has retrained; the last model is saved too.
+        /// The models go to a new 'Models {date time}' folder below the macro-model or scan-mode
+        /// folder, and the training images are then test-classified with them. A stop takes effect
+        /// when the running fit ends.
+        /// </summary>
+        /// <param name="done">Reports the status text.</param>
+        /// <param name="step">Reports the test classification progress in percent.</param>
+        /// <returns>The training seconds and passes, the images trained per second, the validation
+        /// seconds and passes, and true if training was not stopped.</returns>
+        private async Task<(double totalSecondsTraining, int timesTraining, double trainingRate, double totalSecondsValidation, int timesValidation, bool trainingCompleted)> StartTrainer(IProgress<string> done, IProgress<int> step)
+        {
+            double totalSecondsTraining = 0, totalSecondsValidation = 0;
+            int timesTraining = 0, timesValidation = 0;
+            ProgressText = done;
+            ProgressInt = step;
+
+            // A new run needs a token source that is not yet cancelled.
+            tokenSource = new();
+            trainingStartTime = DateTime.Now;
+            totalTrainingSeconds = priorSeconds = 0;
+            try
+            {
+                trainingImageFolder = ClassData.GetTrainingImagesFolder();
+                images.Clear();
+                if (Directory.Exists(trainingImageFolder))
+                {
+                    images.AddRange(ClassFileUtils.LoadImagesFromDirectory(trainingImageFolder, true).Select(x => new ClassTrainingImageData(x.imagePath, x.label)));
+                }
+                if (images.Count == 0)
+                {
+                    SetProgress($"Could not find any training images in the folder:\r\n'{trainingImageFolder}'");
+                    return (0, 0, 0, 0, 0, false);
+                }
+
+                string modelFolder = ClassModels.TypeModel == TypeModel.Macro ? ClassModels.GetMacroModelFolder() : ClassData.GetScanModeFolder();
+                modelFolder += $"\\Models {DateTime.Now:yyyy-MM-dd HH.mm.ss}";
+                _ = Directory.CreateDirectory(modelFolder);
+
+                // Settings evaluation trains each listed combination once; a plain training run
+                // uses the training settings.
+                bool isEvaluating = EvaluationSettingsList.Count > 0;
+                List<ClassTrainingSettingsEvaluationData> settingsList = new(EvaluationSettingsList);
+                EvaluationSettingsList.Clear();
+                if (!isEvaluating)
+                {
+                    _ = Enum.TryParse(ClassShorelineTracerData.Architecture, out Microsoft.ML.Vision.ImageClassificationTrainer.Architecture architecture);
+                    settingsList.Add(new() { Architecture = architecture, LearningRate = ClassShorelineTracerData.LearningRate, BatchSize = ClassShorelineTracerData.BatchSize, Epochs = ClassShorelineTracerData.Epochs });
+                }
+                nSettings = settingsList.Count;
+
+                timerReportProgress.Start();
+                for (iSettings = 0; iSettings < nSettings && ClassData.IsTraining && !ShouldTerminate; iSettings++)
+                {
+                    ClassTrainingSettingsEvaluationData settings = settingsList[iSettings];
+                    SetProgress($"Settings {iSettings + 1} of {nSettings}: {settings.Architecture} {settings.LearningRate:F5} {settings.BatchSize:D4} {settings.Epochs:D4}");
+                    IEstimator<ITransformer> pipeline = ClassModels.GetTrainingPipeline(mlContext, settings, ClassData.ScanWidth, ClassData.ScanHeight);
+
+                    // Each settings has its own retrain budget and prediction results.
+                    retrainCount = 0;
+                    precision = "";
+                    predictionErrors.Clear();
+                    predictionWarnings.Clear();
+                    int firstModel = modelPathList.Count;
+                    ITransformer trainedModel;
+                    IDataView trainDataView;
+                    bool retrain, isSaved = false;
+                    do
+                    {
+                        // Every pass shuffles anew and keeps a fifth of the images for evaluation.
+                        var split = mlContext.Data.TrainTestSplit(mlContext.Data.ShuffleRows(mlContext.Data.LoadFromEnumerable(images)), 0.2);
+                        trainDataView = split.TrainSet;
+                        done.Report($"Training with {images.Count} images . . . please wait");
+                        t0 = DateTime.Now;
+                        Task<ITransformer> fit = Task.Run(() => pipeline.Fit(split.TrainSet));
+                        TrainToFit = fit;
+                        trainedModel = await fit;
+                        totalSecondsTraining += (DateTime.Now - t0).TotalSeconds;
+                        totalTrainingSeconds = (int)totalSecondsTraining;
+                        timesTraining++;
+                        if (!ClassData.IsTraining || ShouldTerminate) break;
+
+                        DateTime t1 = DateTime.Now;
+                        int savedModels = modelPathList.Count;
+                        retrain = await ShouldRetrain(mlContext, split.TrainSet, split.TestSet, trainedModel, modelFolder);
+                        isSaved = modelPathList.Count > savedModels;
+                        totalSecondsValidation += (DateTime.Now - t1).TotalSeconds;
+                        timesValidation++;
+                    }
+                    while (retrain && DefaultSettings.RetrainModels && ClassData.IsTraining && !ShouldTerminate);
+                    if (!ClassData.IsTraining || ShouldTerminate) break;
+
+                    // ShouldRetrain saves accepted models only; the last one is kept all the same.
+                    if (!isSaved)
+                    {
+                        string zipFile = $"{modelFolder}\\Image Classifier Model #{retrainCount:D2} {precision.Trim()}.zip".Replace("\t", " ").Replace("  ", " ");
+                        await SaveModel(mlContext, trainDataView, trainedModel, zipFile);
+                    }
+
+                    // The final model, or every model saved with these settings, classifies the
+                    // training images as the classifier would.
+                    if (DefaultSettings.TestClassifyAll)
+                    {
+                        foreach (string zipFile in modelPathList.Skip(firstModel).ToList())
+                            await TestClassifyTrainingImages(mlContext.Model.Load(zipFile, out _));
+                    }
+                    else if (DefaultSettings.TestClassifyFinal)
+                    {
+                        await TestClassifyTrainingImages(trainedModel);
+                    }
+
+                    // The review reads the warning list whenever the error list exists.
+                    if (predictionErrors.Count > 0 || predictionWarnings.Count > 0)
+                    {
+                        await File.WriteAllLinesAsync(ClassData.GetPredictionErrorListFile(), predictionErrors);
+                        await File.WriteAllLinesAsync(ClassData.GetPredictionWarningListFile(), predictionWarnings);
+                        if (isEvaluating)
+                        {
+                            await File.WriteAllLinesAsync(ClassData.GetEvaluationPredictionErrorListFile(iSettings), predictionErrors);
+                            await File.WriteAllLinesAsync(ClassData.GetEvaluationPredictionWarningListFile(iSettings), predictionWarnings);
+                        }
+                    }
+                }
+
+                double trainingRate = totalSecondsTraining > 0 ? images.Count * timesTraining / totalSecondsTraining : 0;
+                if (trainingRate > 0) ClassData.RunningAverageTrainingImagesPerSecond(trainingRate);
+                return (totalSecondsTraining, timesTraining, trainingRate, totalSecondsValidation, timesValidation, ClassData.IsTraining && !ShouldTerminate);
+            }
+            finally
+            {
+                timerReportProgress.Stop();
+                TrainToFit = null;
+                ClassData.IsTraining = false;
+            }
+        }
+
+        /// <summary>
+        /// Classifies every training image with the model, through a prediction engine as the
+        /// classifier does. A class other than the image's folder is recorded as an ERROR, a
+        /// probability below MinProbabilities as a WARNING.
+        /// </summary>
+        private async Task TestClassifyTrainingImages(ITransformer model)
+        {
+            SetProgress($"Test classifying the {images.Count} training images . . .");
+            using PredictionEngine<ImageItem, ClassClassifiedImageData> predictionEngine = mlContext.Model.CreatePredictionEngine<ImageItem, ClassClassifiedImageData>(model);
+            int count = 0;
+            foreach (ClassTrainingImageData image in images)
+            {
+                if (!ClassData.IsTraining || ShouldTerminate) return;
+                classifiedImageData = await Task.Run(() => predictionEngine.Predict(new ImageItem(Array.Empty<byte>(), image.Label, image.ImagePath)));
+                if (classifiedImageData.PredictedLabel != image.Label)
+                {
+                    RecordInvalidPredictionResults(image.ImagePath, "ERROR");
+                }
+                else if (classifiedImageData.Score.Max() < DefaultSettings.MinProbabilities)
+                {
+                    RecordInvalidPredictionResults(image.ImagePath, "WARNING");
+                }
+                ProgressInt.Report(100 * ++count / images.Count);
+            }
         }
 
         /// <summary>
@@ -553,8 +722,7 @@ namespace Shoreline_Tracer.Windows
 
                 for (int i = 0; i < metrics.ConfusionMatrix.NumberOfClasses; i++)
                 {
-                    // labels must be in the same order as the confusion matrix classes. A mismatch
-                    // compares each precision against another class's minimum.
+                    // labels holds the confusion matrix classes in order (see GetMetrics).
                     string labelValue = labels[i];
                     double precisionValue = metrics.ConfusionMatrix.PerClassPrecision[i];
 
@@ -582,8 +750,8 @@ namespace Shoreline_Tracer.Windows
                 }
                 else
                 {
-                    // SWL mode also checks S. Every other scan mode checks only L and W.
-                    if (ClassData.ScanMode == SCANMODE.SWL)
+                    // WSL mode also checks S. Every other scan mode checks only L and W.
+                    if (ClassData.ScanMode == SCANMODE.WSL)
                     {
                         if (!(LPrecision && SPrecision && WPrecision) || !(metrics.LogLoss < 0.6))
                         {
@@ -613,7 +781,7 @@ namespace Shoreline_Tracer.Windows
                 }
                 else
                 {
-                    if (ClassData.ScanMode == SCANMODE.SWL)
+                    if (ClassData.ScanMode == SCANMODE.WSL)
                     { SetProgress("##:\t Macro\t Micro\t Loss\t Loss1\t Loss2\t Loss3\t L\t S\t W"); }
                     else
                     { SetProgress("##:\t Macro\t Micro\t Loss\t Loss1\t Loss2\t L\t W"); }
@@ -638,7 +806,7 @@ namespace Shoreline_Tracer.Windows
                 }
                 else
                 {
-                    if (ClassData.ScanMode == SCANMODE.SWL)
+                    if (ClassData.ScanMode == SCANMODE.WSL)
                     {
                         if ((LPrecision && SPrecision && WPrecision) && metrics.LogLoss < 0.6)
                         {
@@ -676,7 +844,7 @@ namespace Shoreline_Tracer.Windows
                     wndTrainingImageMUCounts.Activate();
                     wndTrainingImageMUCounts.Show();
                 }
-                else if (ClassData.ScanMode == SCANMODE.SWL)
+                else if (ClassData.ScanMode == SCANMODE.WSL)
                 {
                     wndTrainingImageWSLCounts.Owner = this;
                     wndTrainingImageWSLCounts.Activate();
