@@ -1206,8 +1206,9 @@ namespace Shoreline_Tracer_Library
         /// Saves the data to a specified file.
         /// </summary>
         /// <param name="file"></param>
+        /// <returns>True if the data was modified and written.</returns>
         /// <exception cref="Exception"></exception>
-        public static async Task Save(string? file)
+        public static async Task<bool> Save(string? file)
         {
             // Nothing is written unless some setter or loader marked the data as modified. An
             // unchanged session therefore leaves the file's timestamp alone.
@@ -1275,7 +1276,9 @@ namespace Shoreline_Tracer_Library
                     IsModified = false;
                 }
                 catch (Exception ex) { throw new Exception("ClassData.Save: " + ex.Message); }
+                return true;
             }
+            return false;
         }
 
         /// <summary>
