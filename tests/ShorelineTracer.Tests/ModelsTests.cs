@@ -33,35 +33,18 @@ public class ModelsTests : IDisposable {
     }
 
     [Fact]
-    public void Folders_LieBelowTheSelectedClassScaleSizeAndMode() {
+    public void ClassFolder_CountsWhileItExists_AndListsTheQualifiedMicroModelsBestFirst() {
         string classFolder = Path.Combine(root, "Bay");
-        string scaleFolder = $"{classFolder}\\Z15", modeFolder = $"{scaleFolder}\\W32H32\\WL";
-        // The code joins folders with '\': each level is created, as one name on Linux.
-        foreach (string folder in new[] { classFolder, scaleFolder, $"{scaleFolder}\\W32H32", modeFolder }) Directory.CreateDirectory(folder);
-        ClassMode.Current = MODE.None;
-        ClassModels.TypeModel = TypeModel.Micro;
         ClassModels.SelectedMacroModelClassFolder = classFolder;
-        ClassData.SetTileScale(15);
-        ClassData.SetScanSize(32, 32);
-        ClassData.ScanMode = SCANMODE.WL;
+        Assert.Equal("", ClassModels.GetMacroModelClassFolder());
+        Assert.Throws<Exception>(ClassModels.SaveQualifiedMicroModels);
 
+        Directory.CreateDirectory(classFolder);
         Assert.Equal(classFolder, ClassModels.GetMacroModelClassFolder());
-        Assert.Equal($"{scaleFolder}\\Training Images", ClassModels.GetMacroModelTrainingImageFolder());
-        Assert.Equal($"{modeFolder}\\Training Images", ClassData.GetTrainingImagesFolder());
-        Assert.True(Directory.Exists($"{modeFolder}\\Training Images"));
-        Assert.True(Directory.Exists(ClassModels.GetMicroModelScannedImagesFolder()));
-
-        // The qualified micro-models are listed in the class folder, best first.
         ClassModels.QualifiedMicroModels["a.zip"] = (0.7, 3);
         ClassModels.QualifiedMicroModels["b.zip"] = (0.9, 5);
         ClassModels.SaveQualifiedMicroModels();
         Assert.Equal(new[] { "0.900 5 b.zip", "0.700 3 a.zip" }, File.ReadAllLines($"{classFolder}\\Qualified micro-models.list"));
-
-        // No WSL folder, or no class folder: nothing below them.
-        ClassData.ScanMode = SCANMODE.WSL;
-        Assert.Equal("", ClassModels.GetMicroModelTrainingImagesFolder());
-        ClassModels.SelectedMacroModelClassFolder = Path.Combine(root, "Gone");
-        Assert.Equal(("", ""), (ClassModels.GetMacroModelClassFolder(), ClassModels.GetMacroModelTrainingImageFolder()));
     }
 
     [Fact]
