@@ -471,7 +471,7 @@ namespace Shoreline_Tracer {
             // The menu and resize mode are not touched while bad tiles are being found or while
             // training runs.
             if(!FindingBadTiles && !ClassData.IsTraining) {
-                UpdateMenu();
+                UpdateTrainerClassifierMenus();
                 if(trainingImageMode == TrainingImageMode.Oriented) {
                     ResizeMode = ResizeMode.NoResize;
                 } else if(CreateTrainingImageMode != TRACESHORELINE.None) {

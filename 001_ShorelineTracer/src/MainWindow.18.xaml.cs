@@ -393,7 +393,7 @@ namespace Shoreline_Tracer
             if (Directory.Exists(tilecachefolder))
             {
                 WndModels.InitializeTileScales();
-                UpdateMenu();
+                UpdateTrainerClassifierMenus();
             }
             else
                 Log.Write(true, "@E01.329", "Could not find the tile-cache folder: '" + tilecachefolder + "'");

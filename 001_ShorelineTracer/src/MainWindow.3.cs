@@ -521,7 +521,7 @@ public partial class MainWindow : Window
                 // fetched at zoom z.
                 await SetPlotScale(z, true); 
                 SetActivityNotification($"Downloading z='{z}' at: '({lat:F6},{lon:F6})'.", 1);
-                _ = await DownloadTiles(lat, lon, xSteps, ySteps);
+                await DownloadTiles(lat, lon, xSteps, ySteps);
               }
             }
           }
