@@ -1,7 +1,6 @@
 using System.Diagnostics;
 using static Shoreline_Tracer_Library.ClassGlobal;
 using static Shoreline_Tracer_Library.ClassData;
-using static Shoreline_Tracer.ClassList;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,7 +9,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Shoreline_Tracer_Library;
 using Shoreline_Tracer.Windows;
-using static Shoreline_Tracer.Settings;
 
 namespace Shoreline_Tracer
 {
