@@ -124,7 +124,7 @@ namespace Shoreline_Tracer
                     ImageTraceType = ImageTraceType.None;
                     try
                     {
-                        await CreateMacroTracedTrainingImages();
+                        await CreateMacroModelTrainingImages();
                         return;
                     }
                     catch { return; }

@@ -533,7 +533,7 @@ namespace Shoreline_Tracer
                             ShowMouseCursorText(new Point?(position), "Samples\\Shapes\r\nCreate ellipse within rectangle.");
                             DrawImageShapeSizeRectangle(e);
                         }
-                        else if (DirectionType == DIRECTION_ANGLE.None || DirectionType == DIRECTION_ANGLE.ResumePoint || DirectionType == DIRECTION_ANGLE.Test)
+                        else if (DirectionType == DIRECTION_ANGLE.StartPoint || DirectionType == DIRECTION_ANGLE.ResumePoint || DirectionType == DIRECTION_ANGLE.Test)
                         {
                             // The direction line always runs from the plot centre to the pointer.
                             // The click that follows takes its angle as the start, resume or test
@@ -541,7 +541,7 @@ namespace Shoreline_Tracer
                             double varX = centerX;
                             double varY = centerY;
                             DrawStartDirectionLine(varX, varY, position.X, position.Y);
-                            if (DirectionType == DIRECTION_ANGLE.None)
+                            if (DirectionType == DIRECTION_ANGLE.StartPoint)
                             {
                                 ShowMouseCursorText(new Point?(position), "Click the start direction");
                             }

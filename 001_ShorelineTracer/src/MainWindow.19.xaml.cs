@@ -39,7 +39,8 @@ namespace Shoreline_Tracer
             Triangle = 1,
             Diamond = 2,
             Ellipse = 3,
-            None = 4,
+            Cross = 4,
+            None = 5,
         }
 
         /// <summary>
@@ -73,7 +74,8 @@ namespace Shoreline_Tracer
             ClickTrainingImageLocations = 3,
             ClickingTrainingImageLocations = 4,
             CreatingShorelineImages = 5,
-            None = 6,
+            CreateTrainingImage = 6,
+            None = 7,
         }
 
         public enum TRAINING_IMAGE_CLASSES

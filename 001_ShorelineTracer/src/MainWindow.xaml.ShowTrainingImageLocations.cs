@@ -11,7 +11,7 @@ namespace Shoreline_Tracer
     public partial class MainWindow : Window
     {
         /// <summary>
-        /// Rebuilds the list of training-image locations for W, S, L, "All" or "none" and then
+        /// Rebuilds the list of training-image locations for W, S, L, "all" or "none" and then
         /// redraws. "none" just clears the list.
         /// </summary>
         public async Task ShouldDrawSelectedTrainingImageLocations(string imageType)
@@ -26,7 +26,7 @@ namespace Shoreline_Tracer
 
             try
             {
-                if (imageType == "All" || imageType == "W")
+                if (imageType == "all" || imageType == "W")
                     foreach (string file in TrainingImagePointsW.List)
                     {
                         if (ClassGlobal.GetLatLon(Path.GetFileNameWithoutExtension(file), out double lat, out double lon))
@@ -43,7 +43,7 @@ namespace Shoreline_Tracer
                         }
                     }
 
-                if (imageType == "All" || imageType == "S")
+                if (imageType == "all" || imageType == "S")
                     foreach (string file in TrainingImagePointsS.List)
                     {
                         if (ClassGlobal.GetLatLon(Path.GetFileNameWithoutExtension(file), out double lat, out double lon))
@@ -57,7 +57,7 @@ namespace Shoreline_Tracer
                         }
                     }
 
-                if (imageType == "All" || imageType == "L")
+                if (imageType == "all" || imageType == "L")
                     foreach (string file in TrainingImagePointsL.List)
                     {
                         if (ClassGlobal.GetLatLon(Path.GetFileNameWithoutExtension(file), out double lat, out double lon))

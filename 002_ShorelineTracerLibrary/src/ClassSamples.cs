@@ -109,6 +109,29 @@ namespace Shoreline_Tracer_Library
             IsModified = false;
         }
 
+        /// <summary>
+        /// Reads a shape file as Save writes it, in place of the shape: a last vertex repeating
+        /// the first closes the path. Throws when the file cannot be read or a line is not a
+        /// coordinate.
+        /// </summary>
+        public static void Load(string file)
+        {
+            List<ClassCoordinate> coordinates = new();
+            foreach (string line in File.ReadAllLines(file))
+            {
+                if (string.IsNullOrWhiteSpace(line)) continue;
+                if (!ClassGlobal.GetLatLon(line, out double lat, out double lon)) throw new Exception($"ClassSamples.Load: Invalid (lat,lon) '{line}' in '{file}'");
+                coordinates.Add(new ClassCoordinate(lat, lon));
+            }
+            isClosedPath = coordinates.Count > 3 && coordinates[0].lat == coordinates[^1].lat && coordinates[0].lon == coordinates[^1].lon;
+            if (isClosedPath) coordinates.RemoveAt(coordinates.Count - 1);
+            Coordinates.Clear();
+            Coordinates.AddRange(coordinates);
+            ShapeFile = file;
+            IsOpen = true;
+            IsModified = false;
+        }
+
         /// <summary> The bounds of the shape's vertices; not valid without vertices. </summary>
         public static ClassLatLonRectangle GetRectangle()
         {

@@ -322,7 +322,7 @@ namespace Shoreline_Tracer.Windows
             // to the drawing call.
             string fileName = (string)((Selector)cbTrainingImageLocations).SelectedItem;
 
-            await MainWindow.Object.ShouldDrawTrainingImageLocations(fileName);
+            await MainWindow.Object.ShouldDrawSelectedTrainingImageLocations(fileName);
         }
         /// <summary>
         /// Accepts 0 to 2000 inclusive; for example "1500" is stored, while "2500", "-1" or "abc"
