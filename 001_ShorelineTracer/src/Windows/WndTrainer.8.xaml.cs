@@ -143,7 +143,7 @@ namespace Shoreline_Tracer.Windows {
         internal ComboBox cbTrainingImageLocations = new() { ToolTip = "Show the training image locations" };
         internal CheckBox xbViewAugmentedImage = new() { Content = "View the augmented image" };
         CheckBox xbViewPresavedImage = new() { Content = "View the presaved image" };
-        CheckBox xbViewJustSavedImages = new() { Content = "View the just saved images" };
+        internal CheckBox xbViewJustSavedImages = new() { Content = "View the just saved images" };
         TextBox tbScanDrawDelay = new() { ToolTip = "Scan draw delay, 0 to 2000 ms" };
 
 #if false // the fuller copy is in the other WndTrainer files
