@@ -123,7 +123,7 @@ namespace Shoreline_Tracer
                     ImageTraceType = ImageTraceType.None;
                     try
                     {
-                        await CreateMacroTracedTrainingImages();
+                        await CreateMacroModelTrainingImages();
                         return;
                     }
                     catch { return; }
