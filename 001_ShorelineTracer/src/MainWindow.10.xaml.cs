@@ -30,7 +30,7 @@ namespace Shoreline_Tracer
 
             // Only Volume mode lists shoreline 'S' images. The other modes report just W and L,
             // although all three lists are still passed to CreateTrainingImages.
-            if (ClassData.ScanMode is SCANMODE.Volume)
+            if (ClassData.ScanMode is SCANMODE.WSL)
             {
                 verifyImages += $"{TrainingImagePointsW.List.Count} 'W' water images,\r\n";
                 verifyImages += $"{TrainingImagePointsS.List.Count} 'S' shoreline images,\r\n";

@@ -24,9 +24,8 @@ namespace Shoreline_Tracer {
         #region MenuTiles
 
         async private void Tiles_DeleteSolidColorTiles(object c, RoutedEventArgs _1) {
-            // Solid-color tile entries are "|"-separated and count only when they split into
-            // exactly three fields; the second field, trimmed, is the tile's path under the cache
-            // folder without the ".png" extension.
+            // Solid-color tile entries count only when they hold no "|"; the entry, trimmed, is the
+            // tile's "z\x\y" path under the cache folder without the ".png" extension.
             var deleted = 0;
             var count = BadSolidColorTiles.Count();
             var s = (count == 1 ? "" : "s");
@@ -40,8 +39,8 @@ namespace Shoreline_Tracer {
             while(BadSolidColorTiles.Count() > 0) {
                 var next = BadSolidColorTiles.List[0];
                 var words = next.Split('|');
-                if(words.Length == 3) {
-                    var name = words[1].Trim();
+                if(words.Length == 1) {
+                    var name = words[0].Trim();
                     var path = $"{folder}\\{name}.png";
                     var error = 0;
                     // A failed delete is tried up to five times in a row with no pause. The fifth
@@ -107,8 +106,8 @@ namespace Shoreline_Tracer {
             while(BadTiles.Count() > 0) {
                 var next = BadTiles.List[0];
                 var words = next.Split('|');
-                if(words.Length == 3) {
-                    var name = words[1].Trim();
+                if(words.Length == 1) {
+                    var name = words[0].Trim();
                     var path = $"{folder}\\{name}.png";
                     var error = 0;
                     while(true) {

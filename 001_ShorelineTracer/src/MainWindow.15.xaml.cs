@@ -292,7 +292,7 @@ namespace Shoreline_Tracer
                     {
                     }
                 }
-                else if (trainingImageMode == IMAGEMODE.None)
+                else if (trainingImageMode == TrainingImageMode.None)
                 {
                     ShowMouseCursorText(new Point?(position), "Orient the shoreline vertical\r\nDrag point around (0,0)\r\nWater | Land");
                     // In model-class orientation, the scan overlay is cleared and the ModelClassR
@@ -793,7 +793,7 @@ namespace Shoreline_Tracer
                                 ShowMouseCursorText(new Point?(position), "Trace sample\r\nDrag pen down.");
                             }
                         }
-                        else if (ImageTraceType == Shoreline_Tracer.ImageTraceType.None)
+                        else if (ImageTraceType == Shoreline_Tracer.ImageTraceType.MacroTrace)
                         {
                             Cursor = Cursors.Cross;
                             // Macro tracing previews a fixed 256×256 area, one tile's width,
@@ -1072,7 +1072,7 @@ namespace Shoreline_Tracer
                                             {
                                                 await ShowScanWSL(isWater: false, isShoreline: false, isLand: true, 0);
                                             }
-                                            else if (ClassData.ScanMode == SCANMODE.Train)
+                                            else if (ClassData.ScanMode == SCANMODE.WSL)
                                             {
                                                 await ShowScanWSL(isWater: true, isShoreline: true, isLand: true, margin);
                                             }
@@ -1165,7 +1165,7 @@ namespace Shoreline_Tracer
                                         await ShowScanWSL(isWater: false, isShoreline: false, isLand: true, 0);
                                         return;
                                     }
-                                    else if (ClassData.ScanMode == Shoreline_Tracer_Library.SCANMODE.Train)
+                                    else if (ClassData.ScanMode == Shoreline_Tracer_Library.SCANMODE.WSL)
                                     {
                                         Shoreline_Tracer.Windows.WndTrainer.IMAGETYPE imageType = Shoreline_Tracer.Windows.WndTrainer.IMAGETYPE.S;
                                         wndImageMagnifier.SetDescription("Manually traced image", imageType);

@@ -230,12 +230,24 @@ namespace Shoreline_Tracer
         public double GetWorldPointY(double y) { return DrawingData.GetWorldCenterY() + y; }
 
         /// <summary>
+        /// Hides the magnified image and turns its menu check and settings off, the reverse of
+        /// opening it from the View menu.
+        /// </summary>
+        private void WndImageMagnifierViewClose()
+        {
+            settings.SetBool("MagnifyCursorPosition", false);
+            DefaultSettings.ViewImageMagnifier = false;
+            viewMagnifiedImage.IsChecked = false;
+            wndImageMagnifier.Hide();
+        }
+
+        /// <summary>
         /// The plot point in tile units at the plot scale; false with NaN off the plot or off the
         /// world.
         /// </summary>
         public bool GetTileXYfromWorldPoint(Point p, out double tileX, out double tileY)
         {
-            return DrawingData.GetTileXY(MP, p.X, p.Y, out tileX, out tileY);
+            return DrawingData.GetTileXY(MP, canvasTiles.ActualWidth, canvasTiles.ActualHeight, p.X, p.Y, out tileX, out tileY);
         }
 
         /// <summary>
@@ -596,6 +608,32 @@ namespace Shoreline_Tracer
             catch (Exception e)
             {
                 Log.Write(true, "@E01.429", e.Message);
+            }
+        }
+
+        /// <summary>
+        /// Outlines each listed tile, a "z\x\y" key of a bad-tile list, at its size in the plot's
+        /// scale; keys that don't read as a tile are passed over.
+        /// </summary>
+        private void DrawScaledTileLocations(List<string> list)
+        {
+            foreach (string key in list.ToArray())
+            {
+                string[] zxy = key.Split('\\', StringSplitOptions.TrimEntries);
+                if (zxy.Length != 3 || !byte.TryParse(zxy[0], out byte z) || !int.TryParse(zxy[1], out int tx) || !int.TryParse(zxy[2], out int ty))
+                {
+                    continue;
+                }
+
+                ClassCoordinate nw = ClassTiles.TileToWorldPos(tx, ty, z);
+                ClassCoordinate se = ClassTiles.TileToWorldPos(tx + 1, ty + 1, z);
+                if (GetCanvasXY(nw.lat, nw.lon, 0, 0, out double x1, out double y1) && GetCanvasXY(se.lat, se.lon, 0, 0, out double x2, out double y2))
+                {
+                    Rectangle r = new() { Width = Math.Max(2, x2 - x1), Height = Math.Max(2, y2 - y1), Stroke = Brushes.Red, StrokeThickness = 1 };
+                    Canvas.SetLeft(r, x1);
+                    Canvas.SetTop(r, y1);
+                    canvasOverlay.Children.Add(r);
+                }
             }
         }
 

@@ -994,6 +994,28 @@ namespace Shoreline_Tracer
             }
         }
 
+        /// <summary>
+        /// Writes the oriented example image under the model-class rectangle into the folder, named
+        /// by its (lat,lon) as the other model images are.
+        /// </summary>
+        private async Task CreateMacroModelImage(string folder, double lat, double lon)
+        {
+            try
+            {
+                ClassGlobal.CreateDirectory(folder);
+                CroppedBitmap? bitmap = RenderScannedImage(iModelClassR);
+                if (bitmap is not null)
+                {
+                    _ = await SaveImage(bitmap, $@"{folder}\Image ({lat:F6},{lon:F6}).png", false);
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Write(true, "@E01.504", ex.Message);
+                MB.OK(this, ex.Message, "Could not create the Model-Class image");
+            }
+        }
+
         #endregion
 
         #region Samples

@@ -493,7 +493,7 @@ namespace Shoreline_Tracer
           return;
         }
 
-        if (i.FileType == ClassDrawingSequenceItem.FILETYPE.TileMap)
+        if (i.FileType == Classes.FILETYPE.ImageTileCache)
         {
           DrawImageTile(i);
         }
@@ -650,7 +650,7 @@ namespace Shoreline_Tracer
           {
             bi = null;
 
-            if (i.FileType == ClassDrawingSequenceItem.FILETYPE.TileMap)
+            if (i.FileType == Classes.FILETYPE.ImageTileCache)
             {
               string FilePath;
 

@@ -699,7 +699,7 @@ namespace Shoreline_Tracer
 						{
 							// The line is never shorter than 50 pixels. It grows with the start
 							// proximity so that it reaches past the proximity circle.
-							double lineLength = Math.Max(50, ClassShorelineTracerData.StartProximity);
+							double lineLength = Math.Max(50.0, ClassShorelineTracerData.StartProximity);
 							double D2R = Math.PI / 180;
 
 							double sinAngle = Math.Sin(D2R * csp.Angle); // dLon
@@ -804,7 +804,7 @@ namespace Shoreline_Tracer
 
 							// The line is never shorter than 50 pixels, so the direction stays
 							// visible when the start proximity is small.
-							double lineLength = Math.Max(50, ClassShorelineTracerData.StartProximity);
+							double lineLength = Math.Max(50.0, ClassShorelineTracerData.StartProximity);
 							double D2R = Math.PI / 180;
 							double sinAngle = Math.Sin(D2R * angle); // dLon
 							double cosAngle = Math.Cos(D2R * angle); // dLat

@@ -84,7 +84,7 @@ namespace Shoreline_Tracer
 					return;
 				}
 
-				if (ImageTraceType == ImageTraceType.TrainingModel)
+				if (ImageTraceType == ImageTraceType.MacroTrace)
 				{
 					if (e.LeftButton == MouseButtonState.Pressed)
 						MousePoint = e.GetPosition(canvasTiles);

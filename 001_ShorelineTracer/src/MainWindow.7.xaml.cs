@@ -765,7 +765,7 @@ public partial class MainWindow : Window
                                 ScanClear();
                                 goto evaluateScores;
                             }
-                            else if (ClassData.ScanMode == SCANMODE.LeastCost)
+                            else if (ClassData.ScanMode == SCANMODE.WSL)
                             {
                                 w = -1;
                                 isR = -1;
@@ -976,7 +976,7 @@ public partial class MainWindow : Window
                                 ShouldTerminate = true;
                                 goto FIN;
                             }
-                            else if (ClassData.ScanMode == SCANMODE.RightToLeft)
+                            else if (ClassData.ScanMode == SCANMODE.WL)
                             {
                                 w = -1;
                                 isR = -1;
@@ -1285,7 +1285,7 @@ public partial class MainWindow : Window
                                     }
 
 
-                                    if (ClassData.ScanMode == SCANMODE.LeastCost)
+                                    if (ClassData.ScanMode == SCANMODE.WSL)
                                     {
                                         if (sLabel == "S")
                                         {
@@ -1373,7 +1373,7 @@ public partial class MainWindow : Window
                                             // Found shoreline point
                                             break;
                                         }
-                                        else if (ClassData.ScanMode == SCANMODE.RightToLeft 
+                                        else if (ClassData.ScanMode == SCANMODE.WL 
                                             && nL2 == 1)
                                         {
                                             break;
@@ -1391,7 +1391,7 @@ public partial class MainWindow : Window
                                 goto FIN;
                             }
 
-                            if (ClassData.ScanMode == SCANMODE.LeastCost)
+                            if (ClassData.ScanMode == SCANMODE.WSL)
                             {
                                 if (angleCollect.Count == 0)
                                 {
@@ -1445,7 +1445,7 @@ public partial class MainWindow : Window
                                         }
 
                                         // Assessing detection results best effort.
-                                        if (ClassData.ScanMode == SCANMODE.LeastCost
+                                        if (ClassData.ScanMode == SCANMODE.WSL
                                             && double.IsNaN(aW) == false
                                             && double.IsNaN(aL) == false)
                                         {
@@ -1538,7 +1538,7 @@ public partial class MainWindow : Window
                                     goto FIN;
                                 }
                             }
-                            else if (ClassData.ScanMode == SCANMODE.RightToLeft)
+                            else if (ClassData.ScanMode == SCANMODE.WL)
                             {
                                 if (angleCollect.Count == 0)
                                 {
@@ -1596,7 +1596,7 @@ public partial class MainWindow : Window
                                     if (double.TryParse(sValue, out dValue)
                                         && double.TryParse(sAngle, out angle3))
                                     {
-                                        if (ClassData.ScanMode == SCANMODE.LeastCost)
+                                        if (ClassData.ScanMode == SCANMODE.WSL)
                                         {
                                             if (sLabel == "S")
                                             {
@@ -1623,7 +1623,7 @@ public partial class MainWindow : Window
                                                 break;
                                             }
                                         }
-                                        else if (ClassData.ScanMode == SCANMODE.RightToLeft)
+                                        else if (ClassData.ScanMode == SCANMODE.WL)
                                         {
                                             if (sLabel == "W")
                                             {
@@ -1647,7 +1647,7 @@ public partial class MainWindow : Window
                                 }
                             }
 
-                            if (ClassData.ScanMode == SCANMODE.RightToLeft)
+                            if (ClassData.ScanMode == SCANMODE.WL)
                             {
                                 // Right-to-left mode needs both a water and a land angle. With
                                 // only one of them, the midpoint is undefined.

@@ -854,7 +854,7 @@ namespace Shoreline_Tracer
                     {
                         //  reset to Z21, it will need to be done in any case for the create
                         await SetPlotScale(21, false);
-                        WndModels.cbTileScale.SelectedItem = 21;
+                        WndModels.cbTileScale.SelectedItem = (byte)21;
                         ClassData.SetTileScale(21);
                         ClassData.PlotScale = 21;
                     }

@@ -434,7 +434,7 @@ namespace Shoreline_Tracer
 
         public async Task RedrawAsync()
         {
-            await Redraw();
+            await Redraw(false);
 
             try
             {

@@ -23,6 +23,7 @@ namespace Shoreline_Tracer {
 			string path = Environment.ProcessPath;
 			string path2;
 			int binIndex;
+			int num2;
 			while (true) {
 				// When running from the build output, the project folder is taken as everything
 				// before "\bin\". Otherwise the user is asked to pick the folder.
@@ -46,7 +47,7 @@ namespace Shoreline_Tracer {
 					MB.OK(this, "The selected folder does not contain any cs-files", "Could not renumber the message ##.### codes");
 					return;
 				}
-				int num2 = 0;
+				num2 = 0;
 				if (MB.Yes(this, $"The program will renumber the error codes\r\nin the {num} cs-files of:\r\n\r\n'{path2}'\r\n\r\nIs this the correct 'Shoreline Tracer' project path?'", "Verify: The 'Shoreline Tracer' project path")) {
 					try {
 						ShouldTerminate = false;

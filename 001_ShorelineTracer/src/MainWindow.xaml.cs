@@ -269,6 +269,13 @@ namespace Shoreline_Tracer
 
 			InitializeComponent();
 
+			// The download zoom boxes hold the scales 0 to MaxScale, so an index is its scale.
+			for (byte z = 0; z <= ClassMercatorProjection.MaxScale; z++)
+			{
+				cbMinZ.Items.Add(z);
+				cbMaxZ.Items.Add(z);
+			}
+
 			wndPlaceWindows = new ();
 			WndCalibrationSettings = new ();
 			WndUpdateVersion1To2 = new ();

@@ -260,6 +260,30 @@ namespace Shoreline_Tracer_Library
         public double GetWorldCenterX() { return ViewedWorldX - ViewCenterX; }
         public double GetWorldCenterY() { return ViewedWorldY - ViewCenterY; }
 
+        /// <summary>
+        /// The canvas point in tile units at the projection's scale, wrapped east-west into the
+        /// world; false with NaN off a canvas of the given size or off the world. Tiles are 256
+        /// pixels square, so world pixel 600 gives tile coordinate 2.34375.
+        /// </summary>
+        public bool GetTileXY(ClassMercatorProjection MP, double width, double height, double x, double y, out double tileX, out double tileY)
+        {
+            tileX = tileY = double.NaN;
+
+            if (x < 0 || width <= x || y < 0 || height <= y) { return false; }
+
+            double px = GetWorldCenterX() + x;
+            double py = GetWorldCenterY() + y;
+
+            if (px < 0.0) { px = MP.MaximumPixels + px % MP.MaximumPixels; }
+            else if (px > MP.MaximumPixels) { px %= MP.MaximumPixels; }
+
+            if (py < 0 || py > MP.MaximumPixels) { return false; }
+
+            tileX = px / 256.0;
+            tileY = py / 256.0;
+            return true;
+        }
+
         #endregion
     }
 }

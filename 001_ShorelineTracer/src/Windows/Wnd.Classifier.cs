@@ -816,7 +816,7 @@ namespace Shoreline_Tracer.Windows
                 if (MainWindow.Object.IsRotated())
                 {
                     // The map is oriented back to 0 without asking, before manual tracing starts.
-                    await MainWindow.Object.ShouldOrientImage(shouldConfirm: false);
+                    await MainWindow.Object.ShouldOrientImage(orient: false);
                 }
 
                 // startpoint
@@ -860,7 +860,7 @@ namespace Shoreline_Tracer.Windows
             {
                 if ( MainWindow.Object.IsRotated())
                 {
-                    await MainWindow.Object.ShouldOrientImage(shouldConfirm: false);
+                    await MainWindow.Object.ShouldOrientImage(orient: false);
                 }
                 ClassShorelineTrace.Mode = ClassShorelineTrace.MODE.HIDDEN;
                 menuEditAppendHidden.Background = Brushes.Yellow;

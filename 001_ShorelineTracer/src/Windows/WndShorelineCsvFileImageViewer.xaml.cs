@@ -261,26 +261,7 @@ public partial class WndShorelineCsvFileImageViewer : Window
     /// </summary>
     private bool GetTileXYfromWorldPoint(Point p, out double tpx, out double tpy)
     {
-        tpx = tpy = double.NaN; // Default result
-
-        if (p.X < 0 || canvasTiles.ActualWidth <= p.X) { return false; }
-        if (p.Y < 0 || canvasTiles.ActualHeight <= p.Y) { return false; }
-
-        // World coordinates
-        double px = GetWorldPointX(p.X);
-        double py = GetWorldPointY(p.Y);
-
-        // MOD
-        px = GetMod(px);
-
-        if (px < 0 || px > MP.MaximumPixels) { return false; }
-        if (py < 0 || py > MP.MaximumPixels) { return false; }
-
-        // Tiles are 256 pixels square, so world pixel 600 gives tile coordinate 2.34375.
-        tpx = px / 256.0;
-        tpy = py / 256.0;
-
-        return true;
+        return DrawingData.GetTileXY(MP, canvasTiles.ActualWidth, canvasTiles.ActualHeight, p.X, p.Y, out tpx, out tpy);
     }
     
     /// <summary>
