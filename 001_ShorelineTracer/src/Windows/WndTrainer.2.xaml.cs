@@ -89,7 +89,7 @@ namespace Shoreline_Tracer.Windows
                     catch (Exception ex)
                     {
                         MainWindow.Object.Show();
-                        if (!IsTracing)
+                        if (!Shoreline_Tracer_Library.ClassSchedules.IsTracing)
                         {
                             WndNotify wndError = new("Error: Training the model", ex.Message, true, false)
                             {
@@ -135,7 +135,7 @@ namespace Shoreline_Tracer.Windows
                         "For details, check the 'Progress'.\r\n" +
                         "If [Lg] is enabled, check the trainer-log.";
                     
-                    if (!IsTracing)
+                    if (!Shoreline_Tracer_Library.ClassSchedules.IsTracing)
                     {
                         WndNotify wndFinish = new("Training the model finished", report, showErrorDetails, false)
                         {
