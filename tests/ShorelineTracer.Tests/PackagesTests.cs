@@ -3,6 +3,7 @@ using Xunit;
 
 namespace ShorelineTracer.Tests;
 
+[Collection("Document folder")]
 public class PackagesTests : IDisposable {
     readonly string folder = Directory.CreateTempSubdirectory("packages").FullName;
 

@@ -3,6 +3,7 @@ using Xunit;
 
 namespace ShorelineTracer.Tests;
 
+[Collection("Document folder")]
 public class SchedulesTests : IDisposable {
     readonly string folder = Directory.CreateTempSubdirectory("schedules").FullName;
 
