@@ -22,7 +22,8 @@ namespace Shoreline_Tracer_Library
         public string FileName { get; set; }
         public string FilePath { get; set; }
         public bool IsStopPoint { get; set; }
-        public SHORELINE_STATE State { get; set; }
-        public TRACING_STATUS TracingStatus { get; set; }
+        // A new shoreline's path state is undefined and its tracing has not started.
+        public SHORELINE_STATE State { get; set; } = SHORELINE_STATE.None;
+        public TRACING_STATUS TracingStatus { get; set; } = TRACING_STATUS.Invalid;
     }
 }
