@@ -26,7 +26,7 @@ namespace Shoreline_Tracer.Windows
         private ClassClassifiedImageData classifiedImageData;
 
         #region Window, control and timer events
-        private readonly WndTrainerProgressLog WndTrainerProgressLog = new()
+        private readonly WndClassifierProgressLog WndTrainerProgressLog = new()
         {
             Name = "WndTrainerProgressLog",
             Title = "Trainer progress log . . ."
@@ -40,7 +40,7 @@ namespace Shoreline_Tracer.Windows
         private readonly List<ClassTrainingSettingsEvaluationData> EvaluationSettingsList = new();
         private readonly List<string> EvaluationList = new();
 
-        public enum IMAGETYPE { L, M, S, U, W, None }
+        public enum IMAGETYPE { L, M, S, U, W, None, Unknown }
 
         public IMAGETYPE ImageType { get; private set; } = IMAGETYPE.None;
 
