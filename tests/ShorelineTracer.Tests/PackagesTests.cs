@@ -12,7 +12,10 @@ public class PackagesTests : IDisposable {
         Directory.Delete(folder, true);
     }
 
-    /// <summary> A closed square shoreline-file at zoom z, written the way ClassShorelineCache writes it. </summary>
+    /// <summary>
+    /// A closed square shoreline-file at zoom z, written the way ClassShorelineCache writes it: its own
+    /// writer can't run here, as loading the class loads its WPF colours (PresentationCore).
+    /// </summary>
     string WriteShoreline(string cache, byte z, double north, double west, double south, double east, string source) {
         int n = (int)(north * 1e6), w = (int)(west * 1e6), s = (int)(south * 1e6), e = (int)(east * 1e6);
         string name = $"Z{z} {n} {w} {s} {e}";

@@ -45,7 +45,7 @@ public partial class WndSchedules
 	
 				// Shoreline File lack of 
 				if (ClassSchedules.Shorelines.Count == 0) tbProgressShoreline.Text = "Status: Cannot start. Scheduled shorelines 0.";
-				else if (ClassSchedules.GetSelectedShoreline == null) tbProgressShoreline.Text = "Status: No shoreline is currently selected.";
+				else if (ClassSchedules.GetSelectedShoreline() == null) tbProgressShoreline.Text = "Status: No shoreline is currently selected.";
 				else if (ClassSchedules.GetSelectedShoreline().IsStopPoint) tbProgressShoreline.Text = "Status: At the schedule's stop-point.";
 				else tbProgressShoreline.Text = $"Status: Scheduled shorelines {ClassSchedules.Shorelines.Count}.";
 	
