@@ -36,8 +36,7 @@ namespace Shoreline_Tracer
             Triangle = 1,
             Diamond = 2,
             Ellipse = 3,
-            Cross = 4,
-            None = 5,
+            None = 4,
         }
 
         /// <summary>

@@ -74,8 +74,8 @@ namespace Shoreline_Tracer
       // Check if the conversion activity is ongoing
       if ((string)bnShorelineCacheConvertShorelines.Content == "Stop converting to shoreline-files...")
       {
-        // Sets the flag that the running conversion loop is meant to poll. The button text below
-        // is used as the signal that the conversion has finished.
+        // Sets the flag that the running conversion loop polls before each file. The button text
+        // below is used as the signal that the conversion has finished.
         ShouldTerminate = true;
 
         // Wait until the operation terminates
@@ -188,9 +188,13 @@ namespace Shoreline_Tracer
       // Starts the flip-flop timer for the duration of the conversion. Nothing in the loop below
       // ever stops it.
       timerFlipFlop.Start();
+      ShouldTerminate = false;
 
       for (int i = 0; i < nSelectedFiles; i++)
       {
+        // A click on the stop button ends the conversion before the next file.
+        if (ShouldTerminate) break;
+
         // Sets the wait cursor again on every pass, because the error prompt further down switches
         // it back to the arrow.
         Cursor = Cursors.Wait;

@@ -114,7 +114,7 @@ namespace Shoreline_Tracer
             ShowScanR();
           }
 
-          // Tile images, the world background and the package layer are rebuilt only on a full
+          // Tile images and the world background are rebuilt only on a full
           // redraw. Otherwise the canvasTiles children from the last full redraw are kept.
           if (RedrawAll == true)
           {
@@ -137,7 +137,6 @@ namespace Shoreline_Tracer
             DrawClear();
             DrawWorld();
             DrawSequence();
-            DrawPackage();
 
             if (ShouldTerminate == true)
             {
@@ -358,6 +357,7 @@ namespace Shoreline_Tracer
           DrawTrainingImageLocations();
           DrawSampleLandShape();
           DrawShorelineCache();
+          DrawPackage();
 
           // These repeat calls draw the bad-tile lists again after DrawScaledTileLocations. A
           // failure here is ignored so the remaining layers still draw.

@@ -76,7 +76,7 @@ namespace Shoreline_Tracer
 					return;
 				}
 
-				if (ZR || ImageShape == IMAGESHAPE.Cross || ImageShape == IMAGESHAPE.Triangle || ImageShape == IMAGESHAPE.Diamond || ImageShape == IMAGESHAPE.Ellipse)
+				if (ZR || ImageShape == IMAGESHAPE.Rectangle || ImageShape == IMAGESHAPE.Triangle || ImageShape == IMAGESHAPE.Diamond || ImageShape == IMAGESHAPE.Ellipse)
 				{
 					// In zoom-rectangle or shape mode the press only records the first anchor
 					// corner.

@@ -60,7 +60,7 @@ namespace Shoreline_Tracer
 		private readonly System.Windows.Forms.FolderBrowserDialog ShorelineCacheFolderBrowser = new ();
 		private readonly System.Windows.Forms.OpenFileDialog OpenSampleImageFileDialog = new ();
 		private readonly System.Windows.Forms.SaveFileDialog SaveSampleImageFileDialog = new ();
-		private readonly System.Windows.Forms.OpenFileDialog OpenShorelineCacheFileDialog = new ();
+		private readonly System.Windows.Forms.OpenFileDialog OpenShorelineCacheFileDialog = new () { Multiselect = true };
 		private readonly System.Windows.Forms.SaveFileDialog SaveShorelinesFileDialog = new ();
 		private readonly System.Windows.Forms.OpenFileDialog OpenPackageFileDialog = new ();
 

@@ -200,8 +200,8 @@ namespace Shoreline_Tracer.Windows
         }
 
         /// <summary>
-        /// Fits the points "lat,lon" of the selected csv-file, and with toStop the session's stop
-        /// point too, to the view.
+        /// Fits the points "lat,lon" and "lat,lon Hide" of the selected csv-file, and with toStop
+        /// the session's stop point too, to the view.
         /// </summary>
         private async Task FitToView(bool toStop)
         {
@@ -211,7 +211,7 @@ namespace Shoreline_Tracer.Windows
             {
                 foreach (string line in File.ReadAllLines(tbCsvFile.Text))
                 {
-                    if (!ClassGlobal.GetLatLon(line, out double lat, out double lon)) continue;
+                    if (!ClassGlobal.GetLatLon(line.Replace("HIDE", "", StringComparison.InvariantCultureIgnoreCase), out double lat, out double lon)) continue;
                     north = Math.Max(north, lat); south = Math.Min(south, lat);
                     west = Math.Min(west, lon); east = Math.Max(east, lon);
                     ++count;

@@ -941,7 +941,7 @@ public partial class WndShorelineCsvFileImageViewer : Window
     
     /// <summary>
     /// Grows Boundary to the lat/lon box around all shorelines. It is skipped when points, lines
-    /// and areas are all off, which leaves Boundary null after GetShorelines.
+    /// and areas are all off in the settings, which leaves Boundary null after GetShorelines.
     /// </summary>
     private bool GetBoundary()
     {
@@ -951,7 +951,7 @@ public partial class WndShorelineCsvFileImageViewer : Window
         {
             foreach (List<Shoreline_Tracer_Library.ClassShorelineCoordinate> Coordinates in Shorelines)
             {
-                if (bPoints || bLines || bAreas)
+                if (DefaultSettings.DrawPoints || DefaultSettings.DrawLines || DefaultSettings.DrawAreas)
                 {
                     if (Coordinates.Count > 0)
                     {
