@@ -77,7 +77,7 @@ public partial class MainWindow : Window
       try
       {
         Color was = DefaultSettings.SampleLandColor;
-        DefaultSettings.SampleLandColor = Shoreline_Tracer.Classes.ClassChooseColorDialog.Show(was);
+        Shoreline_Tracer_Library.ClassSamples.LandColor = DefaultSettings.SampleLandColor = Shoreline_Tracer.Classes.ClassChooseColorDialog.Show(was);
         await RedrawAllAsync();
       }
       catch (Exception ex) { Log.Write(true, "@E01.319", "Samples_SetLandColor: " + ex.Message); }
@@ -90,7 +90,7 @@ public partial class MainWindow : Window
       try
       {
         Color was = DefaultSettings.SampleWaterColor;
-        DefaultSettings.SampleWaterColor = Shoreline_Tracer.Classes.ClassChooseColorDialog.Show(was);
+        Shoreline_Tracer_Library.ClassSamples.WaterColor = DefaultSettings.SampleWaterColor = Shoreline_Tracer.Classes.ClassChooseColorDialog.Show(was);
          await RedrawAllAsync();
       }
       catch (Exception ex) { Log.Write(true, "@E01.320", "Samples_SampleWaterColor: " + ex.Message); }
