@@ -173,9 +173,10 @@ namespace Shoreline_Tracer.Windows
 
             #endregion Set the start and stop points
 
-            // Each pass traces the inclusive index range MinShoreline..MaxShoreline. The outer
-            // loop stops after MaxPasses passes, or sooner when tracing is cleared or the schedule
-            // is no longer started.
+            // Each pass traces the inclusive index range MinShoreline..MaxShoreline, up to the last
+            // shoreline (a MaxShoreline of 0 stands for the shoreline count). The outer loop stops
+            // after MaxPasses passes, or sooner when tracing is cleared or the schedule is no
+            // longer started.
             tbSchedulePasses.Text = $"Pass 0 of {MaxPasses}.  Shoreline {MinShoreline} of {MaxShoreline}.";
             while (ClassSchedules.IsTracing && IsStarted && iPass < MaxPasses)
             {
@@ -200,7 +201,7 @@ namespace Shoreline_Tracer.Windows
                 pbProgressShoreline.Value = 0;
                 pbProgressShoreline.IsIndeterminate = true;
 
-                for (iShoreline = MinShoreline; iShoreline <= MaxShoreline; iShoreline++)
+                for (iShoreline = MinShoreline; iShoreline <= MaxShoreline && iShoreline < nShorelines; iShoreline++)
                 {
                     await SetSchedulePassText(iPass, "");
                     if (!ClassSchedules.IsTracing)
