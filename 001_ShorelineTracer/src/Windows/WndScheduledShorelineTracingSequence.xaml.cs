@@ -359,8 +359,9 @@ namespace Shoreline_Tracer.Windows
                                 // Create session data
                                 ClassSession.Close();
                                 // The session must be switched before the trace file is made, so
-                                // the new data does not land in the previous session.
-                                MainWindow.Object.SetSession(session);
+                                // the new data does not land in the previous session. In the
+                                // schedule's group folder its data files lie beside the csv-file.
+                                MainWindow.Object.SetSession(session, folder);
                                 ClassShorelineTrace.ShorelinesClear();
                                 // The new file starts empty; the single start point below is
                                 // written by SaveShorelines.
@@ -374,13 +375,16 @@ namespace Shoreline_Tracer.Windows
                                 // The false argument is passed through to AddShoreline unchanged.
                                 ClassShorelineTrace.AddShoreline(Shoreline, false);
                                 MainWindow.Object.SaveShorelines();
-                                // The modified flag is set so that Save below writes the data.
-                                ClassShorelineTracerData.IsModified = true;
+                                // The new start point, with no angle yet, marks the data modified
+                                // so that Save below writes it.
+                                ClassShorelineTracerData.SetStartPoint(coordinate.lat, coordinate.lon);
                                 try
                                 {
-                                    // If saving the tracer data fails it is logged only, so the
-                                    // csv still gets added to the schedule.
+                                    // If saving the tracer or session data fails it is logged
+                                    // only, so the csv still gets added to the schedule.
                                     ClassShorelineTracerData.Save();
+                                    ClassData.IsModified = true;
+                                    await ClassData.Save(ClassSession.GetSessionDataFile());
                                 }
                                 catch (Exception ex)
                                 {
