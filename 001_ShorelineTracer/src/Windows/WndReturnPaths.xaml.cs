@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Configuration;
+using System.IO;
 using System.Windows;
 using System.Windows.Input;
 
@@ -11,8 +12,8 @@ namespace Shoreline_Tracer.Windows
 {
     /// <summary>
     /// The schedule's return-path form: creates the multi-shoreline shared return path and adds
-    /// the shoreline closure lines on the plot. While it is shown the schedule's shorelines are
-    /// drawn only when asked for.
+    /// the shoreline closure lines on the plot, and saves them to an rpd-file. While it is shown
+    /// the schedule's shorelines are drawn only when asked for.
     /// </summary>
     public partial class WndReturnPaths : Window
     {
@@ -59,6 +60,34 @@ namespace Shoreline_Tracer.Windows
         private void Button_AddShorelineClosureLines(object c, RoutedEventArgs _1)
         {
             MainWindow.Object.AddShorelineClosureLines();
+        }
+
+        /// <summary>
+        /// Writes the return paths and their closure lines to an rpd-file of the 'Return Paths'
+        /// folder, which the schedule can then select.
+        /// </summary>
+        private void Button_Save(object c, RoutedEventArgs _1)
+        {
+            System.Windows.Forms.SaveFileDialog sfd = new()
+            {
+                Title = "Save the 'Shared Return Path Data' rpd-file . . .",
+                Filter = "Return paths (*.rpd)|*.rpd|All Files(*.*)|*.*",
+                InitialDirectory = ClassReturnPaths.GetFolder(),
+                DefaultExt = "rpd",
+                FileName = Path.GetFileName(ClassSchedules.ReturnPathDataFile)
+            };
+
+            if (sfd.ShowDialog() != System.Windows.Forms.DialogResult.OK) return;
+
+            try
+            {
+                ClassReturnPaths.Save(sfd.FileName);
+            }
+            catch (Exception ex)
+            {
+                Log.Write(true, "@E53.002", "Button_Save: " + ex.Message);
+                MB.OK(this, ex.Message, "Could not save the return paths");
+            }
         }
 
         private void Keyboard_PreviewKeyDown(object c, KeyEventArgs e)
