@@ -383,7 +383,7 @@ namespace Shoreline_Tracer
             }
           }
 
-          if (menuDisplaySolidColorTileLocations.IsChecked == true)
+          if (menuDisplayBadTileLocations.IsChecked == true)
           {
             try
             {
@@ -481,8 +481,8 @@ namespace Shoreline_Tracer
     }
 
     /// <summary>
-    /// Draws the tile-map layers in sequence order. A later item paints over earlier ones, so list
-    /// order gives the stacking order.
+    /// Draws the tile-map layers checked to draw, in sequence order. A later item paints over
+    /// earlier ones, so list order gives the stacking order.
     /// </summary>
     private void DrawSequence()
     {
@@ -493,7 +493,7 @@ namespace Shoreline_Tracer
           return;
         }
 
-        if (i.FileType == Classes.FILETYPE.ImageTileCache)
+        if (i.Draw == true && i.FileType == Classes.FILETYPE.ImageTileCache)
         {
           DrawImageTile(i);
         }
@@ -534,9 +534,9 @@ namespace Shoreline_Tracer
           Canvas.SetLeft(Rectangle, 0);
           canvasTiles.Children.Add(Rectangle);
 
-          // The render target is recreated only when the canvas size in whole pixels has changed.
-          // Otherwise the existing bitmap is cleared and reused.
-          if (renderedCanvas.Width != (int)canvasTiles.ActualWidth || renderedCanvas.Height != (int)canvasTiles.ActualHeight)
+          // The render target is made on the first full redraw and recreated only when the canvas
+          // size in whole pixels has changed. Otherwise the existing bitmap is cleared and reused.
+          if (renderedCanvas == null || renderedCanvas.Width != (int)canvasTiles.ActualWidth || renderedCanvas.Height != (int)canvasTiles.ActualHeight)
           {
             renderedCanvas = new RenderTargetBitmap((int)canvasTiles.ActualWidth, (int)canvasTiles.ActualHeight, 96, 96, PixelFormats.Default);
           }
