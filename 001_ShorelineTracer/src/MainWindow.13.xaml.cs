@@ -80,6 +80,8 @@ namespace Shoreline_Tracer
     // @F02.104
     private async void Plot_LevelChanged(object c, System.Windows.Controls.SelectionChangedEventArgs e)
     {
+      // Window_Loaded clears the list before filling it with the levels; an empty list has no level.
+      if (cbTZ.Items.Count == 0) { return; }
       cbTZ.IsEnabled = false;
       // Waits for any drawing in progress to finish before changing the scale. The combo box is
       // disabled meanwhile so the level cannot change again during the wait.

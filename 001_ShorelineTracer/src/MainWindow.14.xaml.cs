@@ -44,7 +44,7 @@ namespace Shoreline_Tracer
                 if (ZR) // Zoom rectangle
                 {
                     await ClassifierStop();
-                    ZoomIn(zoomP1, p);
+                    await ZoomIn(zoomP1, p);
                     HideZR(false);
                     return;
                 }
