@@ -726,6 +726,9 @@ namespace Shoreline_Tracer
 
             canvasSelectTileRectangle.IsChecked = menuSelectTileRectangles.IsChecked;
 
+            // One scan of the tile cache for bad tiles runs at a time.
+            menuFindAllBadTiles.IsEnabled = !FindingBadTiles;
+
             // Replacement download is enabled if any of the three bad-tile lists is non-empty.
             // Each header shows the count only when it is above zero.
             menuDownloadReplacementTiles.IsEnabled = false;
