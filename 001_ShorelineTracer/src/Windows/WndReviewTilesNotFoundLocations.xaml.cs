@@ -164,7 +164,7 @@ namespace Shoreline_Tracer.Windows
                                             _ = ClassTiles.TilesNotFound.Remove(item);
                                             // Returning true tells Button_Start not to advance its
                                             // counter, because the list has shrunk under it.
-                                            lbTileNotFound.Items.Remove(item);
+                                            lbTileNotFound.Items.Remove(xx);
 
                                             return true;
                                         }
