@@ -224,6 +224,8 @@ namespace Shoreline_Tracer.Windows
         {
             if (IsVisible == false) return;
 
+            // Each showing starts without a move, so a caller never reads an earlier one's.
+            IsOkay = false;
 
         }
         private void Window_Loaded(object sender, RoutedEventArgs args)
