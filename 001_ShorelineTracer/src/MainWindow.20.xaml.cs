@@ -416,10 +416,12 @@ namespace Shoreline_Tracer
 
         /// <summary>
         /// Downloads the missing tiles of the plot view and waits until they are in; false when
-        /// the download was stopped.
+        /// the download was stopped. The view is drawn first, as DownloadAllNow reads its tiles
+        /// from the last drawing and the caller has just moved the centre.
         /// </summary>
         public async Task<bool> DownloadAndWait()
         {
+            await RedrawAllAsync();
             await DownloadAllNow();
 
             return !ShouldTerminate;
