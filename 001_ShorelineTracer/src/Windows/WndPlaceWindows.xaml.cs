@@ -60,7 +60,7 @@ namespace Shoreline_Tracer.Windows
             {
                 try
                 {
-                    // The button's caption, "1" to "7", is passed as the layout to apply.
+                    // The button's caption is the key of the layout or magnifier to place.
                     int place = await MainWindow.Object.PlaceWindows((string) button.Content);
                     if (place == 0)
                     {
