@@ -58,6 +58,23 @@ public class GeoTests {
     }
 
     [Fact]
+    public void CanvasPoint_InTileUnits_WrapsEastWest_AndMissesOffTheWorldOrCanvas() {
+        // Before any drawing the canvas origin is world pixel (0,0); at scale 1 the world is 512 pixels.
+        var mp = new ClassMercatorProjection();
+        mp.SetScale(1);
+        var drawing = new ClassDrawingData();
+        Assert.True(drawing.GetTileXY(mp, 600, 600, 384, 128, out double tx, out double ty));
+        Assert.Equal((1.5, 0.5), (tx, ty));
+        ClassCoordinate c = ClassTiles.TileToWorldPos(tx, ty, mp.Scale);
+        Assert.Equal((66.513260, 90.0), (c.lat, c.lon));
+        Assert.True(drawing.GetTileXY(mp, 600, 600, 520, 0, out tx, out _));
+        Assert.Equal(8 / 256.0, tx);
+        Assert.False(drawing.GetTileXY(mp, 600, 600, 10, 520, out tx, out ty));
+        Assert.True(double.IsNaN(tx) && double.IsNaN(ty));
+        Assert.False(drawing.GetTileXY(mp, 600, 600, 600, 10, out _, out _));
+    }
+
+    [Fact]
     public void Rectangle_TakesCornersEitherWayRound_AndRejectsUnsetCorners() {
         var nwse = new ClassLatLonRectangle(40, -10, 30, 5, "");
         var swne = new ClassLatLonRectangle(30, -10, 40, 5, "");
