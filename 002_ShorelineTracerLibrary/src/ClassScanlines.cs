@@ -101,7 +101,8 @@ namespace Shoreline_Tracer_Library
         /// <summary>
         /// Sets the scan angle of each offset: the direction, in degrees from North (up) towards
         /// East, from the traced point, one step below the scan origin, to the offset. With step
-        /// size 16 the offset (16,0) gives 45 and (-16,0) gives 315.
+        /// size 16 the offset (16,0) gives 45 and (-16,0) gives -45, so the tracer can average the
+        /// angles of the water (left) and land (right) sides.
         /// </summary>
         public static void GetScanlineAngles(ClassScanline scanline, byte stepSize)
         {
@@ -113,8 +114,7 @@ namespace Shoreline_Tracer_Library
 
         private static double GetAngle(Point p, byte stepSize)
         {
-            double angle = Math.Atan2(p.X, p.Y + stepSize) * 180 / Math.PI;
-            return angle < 0 ? angle + 360 : angle;
+            return Math.Atan2(p.X, p.Y + stepSize) * 180 / Math.PI;
         }
 
         private static string GetScanlineTextLines()

@@ -145,11 +145,13 @@ namespace Shoreline_Tracer.Windows
             bnScan.IsEnabled = false;
             ClassCalibration.ClearStartPoint();
             ClassCalibration.GetStartPoint = true;
+            MainWindow.Object.SetStartPoint = true;
             MainWindow.Object.Activate();
         }
 
         /// <summary>
-        /// Scans at the start point; while this window is shown the trace rescans that point.
+        /// Scans at the start point; while this window is shown the trace rescans that point. The
+        /// trace scans only while tracing is on; stopping the trace turns it off.
         /// </summary>
         private async void Button_Scan(object c, RoutedEventArgs _1)
         {
@@ -157,6 +159,7 @@ namespace Shoreline_Tracer.Windows
 
             bnScan.IsEnabled = false;
             ClassCalibration.TileScale = ClassData.TileScale;
+            ClassData.IsTracing = true;
             await MainWindow.Object.StartTracingShoreline(ClassCalibration.StartPoint, null);
             bnScan.IsEnabled = true;
         }

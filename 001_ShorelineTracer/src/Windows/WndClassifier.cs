@@ -94,6 +94,8 @@ namespace Shoreline_Tracer.Windows
             // A null seed lets ML.NET pick its own, as in the trainer.
             mlContext = new MLContext(null);
             tTotalStart = DateTime.Now;
+            // A test scan with no view option asks first, until the user answers No.
+            AskToRunTestScan = true;
 
             // The auto-save intervals, in traced points, as boxed ints; 1 (the default) is below
             // 10 and so saves by hand only.

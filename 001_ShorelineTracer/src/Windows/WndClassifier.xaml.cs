@@ -43,7 +43,7 @@ namespace Shoreline_Tracer.Windows
         ClassData.IsClassifying = false;
         EvaluateModelStarted = false;
         }
-      StopTestScanBusy = false;
+      StopTestScanModelBusy = false;
       }
     #endregion
 
