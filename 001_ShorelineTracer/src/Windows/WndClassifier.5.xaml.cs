@@ -267,12 +267,14 @@ namespace Shoreline_Tracer.Windows
             spControls.Children.Add(Row(bnProfileDraw, xbProfileSample, bnProfiles, bnOrient,
                 Labeled("Scanline", tbScanlineFile), tbScanlinePoints));
             spControls.Children.Add(menu);
-            spControls.Children.Add(Row(bnTestScan, bnStartTracing, bnStopTracing, bnViewPopup, bnEditPopup,
-                bnEditTrace, bnEditUndo, bnSaveShoreline));
             spControls.Children.Add(tbSavedScannedImageFolder);
 
+            // The tracing buttons sit outside spControls, which the update timer disables while
+            // tracing: it enables Stop and the others one by one.
             spHeader = new StackPanel { Orientation = Orientation.Vertical };
             spHeader.Children.Add(spControls);
+            spHeader.Children.Add(Row(bnTestScan, bnStartTracing, bnStopTracing, bnViewPopup, bnEditPopup,
+                bnEditTrace, bnEditUndo, bnSaveShoreline));
 
             // Scanline profiles popup
             Button bnProfileCreateFromGrid = CreateButton("Create from grid", Profile_CreateFromGrid);
