@@ -427,7 +427,11 @@ namespace Shoreline_Tracer {
         #region Private
 
         private void SelectTileRectangle(bool show) {
-            canvasSelectTileRectangle.IsChecked = show;
+            // The checked radio button calls this while the window is still loading, before the
+            // canvas menu item exists; the canvas menu takes its check from the main menu when it opens.
+            if(canvasSelectTileRectangle != null) {
+                canvasSelectTileRectangle.IsChecked = show;
+            }
             menuSelectTileRectangles.IsChecked = show;
             SelectTiles(show);
         }

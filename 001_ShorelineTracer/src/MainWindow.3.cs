@@ -240,6 +240,8 @@ public partial class MainWindow : Window
 
   private void Samples_TracingStepSizeChanged(object c, TextChangedEventArgs _)
   {
+    // The handler fires while the window is still loading, before the tracing button exists.
+    if (bnSampleTracingEnable == null) return;
     // The tracing button stays disabled until the text parses as a step of 2 to 32; an empty box
     // leaves it disabled without marking an error.
     bnSampleTracingEnable.IsEnabled = false;
