@@ -62,6 +62,9 @@ namespace Shoreline_Tracer
                 return;
             }
 
+            // Stops the timers and saves the settings, the startup data and the session data.
+            await OnWindowClosing();
+
             await Shutdown();
         }
 
