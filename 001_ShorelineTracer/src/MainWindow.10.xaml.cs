@@ -926,7 +926,7 @@ namespace Shoreline_Tracer
             if (Byte.TryParse(tbPackageRectangleWidth.Text.Trim(), out byte r) is true
                 && r < 10)
             {
-                DefaultSettings.PackageShorelineRectangleLineWidth = r;
+                DefaultSettings.PackageRectangleLineWidth = r;
                 await RedrawAsync();
             }
 
