@@ -377,6 +377,10 @@ namespace Shoreline_Tracer
             try
             {
                 await DrawingSequence.Initialize(this);
+
+                // The Plot menu's Drawing Sequence command, which the XAML starts disabled, opens
+                // the drawing sequence once it is initialized.
+                menuPlotDrawingSequence.IsEnabled = true;
             }
             catch (Exception ex)
             {
