@@ -29,7 +29,7 @@ namespace Shoreline_Tracer
                 if (imageType == "all" || imageType == "W")
                     foreach (string file in TrainingImagePointsW.List)
                     {
-                        if (ClassGlobal.GetLatLon(Path.GetFileNameWithoutExtension(file), out double lat, out double lon))
+                        if (ClassGlobal.GetLatLon(file, out double lat, out double lon))
                         {
                             // Locations are compared using 6 decimals, so samples of one place
                             // that appear in several classes or files are added once.
@@ -46,7 +46,7 @@ namespace Shoreline_Tracer
                 if (imageType == "all" || imageType == "S")
                     foreach (string file in TrainingImagePointsS.List)
                     {
-                        if (ClassGlobal.GetLatLon(Path.GetFileNameWithoutExtension(file), out double lat, out double lon))
+                        if (ClassGlobal.GetLatLon(file, out double lat, out double lon))
                         {
                             string label = $"{lat:F6},{lon:F6}";
                             if (!ClassContains.IgnoreCase(labels, label))
@@ -60,7 +60,7 @@ namespace Shoreline_Tracer
                 if (imageType == "all" || imageType == "L")
                     foreach (string file in TrainingImagePointsL.List)
                     {
-                        if (ClassGlobal.GetLatLon(Path.GetFileNameWithoutExtension(file), out double lat, out double lon))
+                        if (ClassGlobal.GetLatLon(file, out double lat, out double lon))
                         {
                             string label = $"{lat:F6},{lon:F6}";
                             if (!ClassContains.IgnoreCase(labels, label))
