@@ -910,7 +910,7 @@ namespace Shoreline_Tracer.Windows
             else
             { tbTotalEvaluationSettings.Text = "Total evaluation settings: 0."; }
 
-            menuEvaluateStart.IsEnabled = !ClassData.IsTraining && EvaluateSettings && IsValidEvaluation;
+            menuEvaluateStart.IsEnabled = !ClassData.IsTraining && menuEvaluateSettings.IsChecked && IsValidEvaluation;
         }
 
         private async void SetPlotOrientation0()
