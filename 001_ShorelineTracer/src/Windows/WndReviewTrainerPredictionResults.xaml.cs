@@ -84,24 +84,20 @@ namespace Shoreline_Tracer.Windows
         }
 
         /// <summary>
-        /// Takes a reviewed image off the list and leaves the rest in the list file; once none is
-        /// left, the list file is deleted, which tells the trainer that all are resolved.
+        /// Takes a reviewed image off the list and leaves the rest in the list file. The trainer
+        /// reads both list files while the error list file exists, so both are deleted only once
+        /// neither list holds any image, which tells the trainer that all are resolved.
         /// </summary>
         private void Resolve(string file)
         {
             results.Remove(file);
             lbResults.Items.Refresh();
 
-            if (results.Count > 0)
-            {
-                File.WriteAllLines(IsErrorList ? ClassData.GetPredictionErrorListFile() : ClassData.GetPredictionWarningListFile(), results);
-            }
-            else if (IsErrorList)
+            File.WriteAllLines(IsErrorList ? ClassData.GetPredictionErrorListFile() : ClassData.GetPredictionWarningListFile(), results);
+            string otherListFile = IsErrorList ? ClassData.GetPredictionWarningListFile() : ClassData.GetPredictionErrorListFile();
+            if (results.Count == 0 && (!File.Exists(otherListFile) || File.ReadAllLines(otherListFile).Length == 0))
             {
                 ClassData.DeleteErrorListFile();
-            }
-            else
-            {
                 ClassData.DeleteWarningListFile();
             }
         }
