@@ -27,8 +27,6 @@ namespace Shoreline_Tracer.Windows
         /// </summary>
         public byte MaximumScanlines { get; private set; }
 
-        private readonly List<(string Zipfile, double Score, int Scanlines)> qualifiedModels = new();
-
         protected Settings DefaultSettings = new();
 
         protected sealed class Settings : ApplicationSettingsBase
@@ -57,17 +55,16 @@ namespace Shoreline_Tracer.Windows
         }
 
         /// <summary>
-        /// Ranks the zip-file by its score, best first; a zip-file evaluated again replaces its
-        /// entry.
+        /// Records the zip-file's score in ClassModels.QualifiedMicroModels, which
+        /// SaveQualifiedMicroModels writes out, and lists them best first; a zip-file evaluated
+        /// again replaces its entry.
         /// </summary>
         public void RecordQualifiedScore(string zipfile, double score, int scanlines)
         {
-            qualifiedModels.RemoveAll(m => m.Zipfile == zipfile);
-            qualifiedModels.Add((zipfile, score, scanlines));
-            qualifiedModels.Sort((a, b) => b.Score.CompareTo(a.Score));
+            ClassModels.QualifiedMicroModels[zipfile] = (score, scanlines);
 
             lbQualifiedModels.Items.Clear();
-            foreach (var m in qualifiedModels) { lbQualifiedModels.Items.Add($"{m.Score:F3}  {m.Scanlines}  '{m.Zipfile}'"); }
+            foreach (var m in ClassModels.QualifiedMicroModels.OrderByDescending(m => m.Value.Score)) { lbQualifiedModels.Items.Add($"{m.Value.Score:F3}  {m.Value.Scanlines}  '{m.Key}'"); }
         }
 
         private void Models_Trace(object c, RoutedEventArgs _1)
@@ -105,11 +102,14 @@ namespace Shoreline_Tracer.Windows
                 return;
             }
 
+            // The evaluation traces only while classifying, as the classifier's test scan does.
+            ClassData.IsClassifying = true;
             for (int i = 0; i < zipfiles.Length; i++)
             {
                 tbStatus.Text = $"Evaluating {i + 1} of {zipfiles.Length}: '{Path.GetFileName(zipfiles[i])}'";
                 if (!await MainWindow.Object.GetMicroModelEvaluationScore(zipfiles[i])) { break; }
             }
+            ClassData.IsClassifying = false;
             tbStatus.Text = "";
         }
 
