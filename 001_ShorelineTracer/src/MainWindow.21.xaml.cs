@@ -915,7 +915,10 @@ namespace Shoreline_Tracer
 
             if (WndTrainer.xbJitter.IsChecked == true)
             {
+                // The jitter runs only while augmenting, as it does from the trainer's Augment.
+                ClassData.IsAugmenting = true;
                 await WndTrainer.CreateJitteredImages(pointsW.Count > 0, pointsS.Count > 0, pointsL.Count > 0);
+                ClassData.IsAugmenting = false;
             }
 
             // The angles are those of the trainer's augmentation: its list, or every step of the
@@ -996,7 +999,7 @@ namespace Shoreline_Tracer
 
         /// <summary>
         /// Writes the oriented example image under the model-class rectangle into the folder, named
-        /// by its (lat,lon) as the other model images are.
+        /// 'Shoreline Class (lat,lon).png', as the schedules' macro-model images view reads them.
         /// </summary>
         private async Task CreateMacroModelImage(string folder, double lat, double lon)
         {
@@ -1006,7 +1009,7 @@ namespace Shoreline_Tracer
                 CroppedBitmap? bitmap = RenderScannedImage(iModelClassR);
                 if (bitmap is not null)
                 {
-                    _ = await SaveImage(bitmap, $@"{folder}\Image ({lat:F6},{lon:F6}).png", false);
+                    _ = await SaveImage(bitmap, $@"{folder}\Shoreline Class ({lat:F6},{lon:F6}).png", false);
                 }
             }
             catch (Exception ex)

@@ -545,13 +545,13 @@ namespace Shoreline_Tracer
 
             List<string> skipList = new();
             string label;
-            // The class label comes from the first of \W, \S or \L found in the path. It only
-            // matters for the water/land side filter.
-            if (folder.Contains("\\W"))
+            // The class label is the folder's name, \W, \S or \L at the end of the path (the path
+            // above it holds \W#H#\WL too). It only matters for the water/land side filter.
+            if (folder.EndsWith("\\W"))
                 label = "W";
-            else if (folder.Contains("\\S"))
+            else if (folder.EndsWith("\\S"))
                 label = "S";
-            else if (folder.Contains("\\L"))
+            else if (folder.EndsWith("\\L"))
                 label = "L";
             else
             {
