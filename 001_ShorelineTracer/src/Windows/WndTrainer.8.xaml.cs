@@ -614,6 +614,8 @@ namespace Shoreline_Tracer.Windows {
                 selectWSL.IsEnabled = true;
                 spSelectS.IsEnabled = true;
             }
+            // Clearing the list disables these; a list copied since enables them again.
+            bnCreateTrainingImagesFromList.IsEnabled = bnClearTrainingImageList.IsEnabled = trainingImageList.Count > 0;
         }
 
         private async void Trainer_UndoLastSelected(object sender, RoutedEventArgs e) {
