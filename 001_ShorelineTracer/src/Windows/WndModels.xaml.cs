@@ -78,11 +78,19 @@ namespace Shoreline_Tracer.Windows
         }
 
         /// <summary>
-        /// The scan sizes are the 'W#H#' folders of the model class, so they are listed again.
+        /// The model classes are the folders of 'Model-Classes' and the scan sizes the 'W#H#'
+        /// folders of the model class, so they are listed again.
         /// </summary>
         public void TheModelClassChanged()
         {
             isUpdating = true;
+            cbModelClass.Items.Clear();
+            string classesFolder = ClassModels.GetMacroModelClassesFolder();
+            if (Directory.Exists(classesFolder))
+            {
+                foreach (string folder in Directory.GetDirectories(classesFolder)) { cbModelClass.Items.Add(Path.GetFileName(folder)); }
+            }
+            cbModelClass.SelectedItem = Path.GetFileName(ClassModels.GetMacroModelClassFolder());
             cbTileScale.SelectedItem = ClassData.TileScale;
             cbScanSize.Items.Clear();
             string tileScaleFolder = ClassData.GetTileScaleFolder();
@@ -161,6 +169,20 @@ namespace Shoreline_Tracer.Windows
             cbScanSize.SelectedItem = scanSize;
         }
 
+        /// <summary>
+        /// Selects the model class '{Doc}\Model-Classes\{class}'; the zip-files of another class
+        /// do not belong to it, so both are cleared.
+        /// </summary>
+        private void ComboBox_ModelClassChanged(object c, SelectionChangedEventArgs _1)
+        {
+            if (isUpdating || cbModelClass.SelectedItem is not string modelClass) return;
+
+            ClassModels.SelectedMacroModelClassFolder = $"{ClassModels.GetMacroModelClassesFolder()}\\{modelClass}";
+            ClassModels.MacroModelZipFile = ClassModels.MicroModelZipFile = "";
+            MainWindow.Object.UpdateUndefinedModelZipFileChange();
+            MainWindow.Object.TheModelClassChanged();
+        }
+
         private void ComboBox_TileScaleChanged(object c, SelectionChangedEventArgs _1)
         {
             if (isUpdating || cbTileScale.SelectedItem is not byte scale) return;
@@ -216,6 +238,18 @@ namespace Shoreline_Tracer.Windows
             {
                 Log.Write(true, "@E45.001", "Keyboard_PreviewKeyDown: " + ex.Message);
             }
+        }
+
+        private void Button_FindMacroModels(object c, RoutedEventArgs _1)
+        {
+            MainWindow.Object.WndFindMacroModels.Show();
+            MainWindow.Object.WndFindMacroModels.Activate();
+        }
+
+        private void Button_FindMicroModels(object c, RoutedEventArgs _1)
+        {
+            MainWindow.Object.WndFindMicroModels.Show();
+            MainWindow.Object.WndFindMicroModels.Activate();
         }
 
         private void Button_Close(object c, RoutedEventArgs _1)
