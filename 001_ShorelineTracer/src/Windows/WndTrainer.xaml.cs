@@ -370,6 +370,12 @@ namespace Shoreline_Tracer.Windows
                             await File.WriteAllLinesAsync(ClassData.GetEvaluationPredictionWarningListFile(iSettings), predictionWarnings);
                         }
                     }
+                    else
+                    {
+                        // The lists of earlier settings would otherwise stand for these settings'.
+                        ClassData.DeleteErrorListFile();
+                        ClassData.DeleteWarningListFile();
+                    }
                 }
 
                 double trainingRate = totalSecondsTraining > 0 ? images.Count * timesTraining / totalSecondsTraining : 0;
