@@ -370,6 +370,12 @@ namespace Shoreline_Tracer.Windows
                             await File.WriteAllLinesAsync(ClassData.GetEvaluationPredictionWarningListFile(iSettings), predictionWarnings);
                         }
                     }
+                    else
+                    {
+                        // The lists of earlier settings would otherwise stand for these settings'.
+                        ClassData.DeleteErrorListFile();
+                        ClassData.DeleteWarningListFile();
+                    }
                 }
 
                 double trainingRate = totalSecondsTraining > 0 ? images.Count * timesTraining / totalSecondsTraining : 0;
@@ -910,7 +916,7 @@ namespace Shoreline_Tracer.Windows
             else
             { tbTotalEvaluationSettings.Text = "Total evaluation settings: 0."; }
 
-            menuEvaluateStart.IsEnabled = !ClassData.IsTraining && EvaluateSettings && IsValidEvaluation;
+            menuEvaluateStart.IsEnabled = !ClassData.IsTraining && menuEvaluateSettings.IsChecked && IsValidEvaluation;
         }
 
         private async void SetPlotOrientation0()
