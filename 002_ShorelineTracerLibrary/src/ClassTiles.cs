@@ -106,7 +106,7 @@ namespace Shoreline_Tracer_Library
             }
             catch (Exception e)
             {
-                Log.Write(true, "@E11.001", $"Could not load the 'Tiles not found' list-file. {e.Message} '{file}'");
+                Log.Write(true, "@E12.001", $"Could not load the 'Tiles not found' list-file. {e.Message} '{file}'");
             }
         }
 
@@ -132,7 +132,7 @@ namespace Shoreline_Tracer_Library
                 }
                 catch (Exception e)
                 {
-                    Log.Write(true, "@E11.002", $"Could not append '{tile}' to the 'Tiles not found' list-file. {e.Message} '{file}'");
+                    Log.Write(true, "@E12.002", $"Could not append '{tile}' to the 'Tiles not found' list-file. {e.Message} '{file}'");
                 }
             }
 
