@@ -14,14 +14,12 @@ namespace Shoreline_Tracer_Library
             South = Math.Min(lat1, lat2);
             West = Math.Min(lon1, lon2);
             East = Math.Max(lon1, lon2);
-            Name = name;
         }
 
         public double North { get; }
         public double South { get; }
         public double West { get; }
         public double East { get; }
-        public string Name { get; }
 
         /// <summary>
         /// False when any edge is NaN or out of range; a box built from corners that were never set

@@ -163,11 +163,11 @@ namespace Shoreline_Tracer_Library
         public static List<ClassLatLonRectangle> GetShorelineBoundaries()
         {
             List<ClassLatLonRectangle> list = new();
-            using SqliteCommand command = Command("SELECT North, West, South, East, FileName FROM Shorelines ORDER BY Id");
+            using SqliteCommand command = Command("SELECT North, West, South, East FROM Shorelines ORDER BY Id");
             using SqliteDataReader reader = command.ExecuteReader();
             while (reader.Read())
                 list.Add(new ClassLatLonRectangle(reader.GetInt32(0) / 1000000.0, reader.GetInt32(1) / 1000000.0,
-                    reader.GetInt32(2) / 1000000.0, reader.GetInt32(3) / 1000000.0, reader.GetString(4)));
+                    reader.GetInt32(2) / 1000000.0, reader.GetInt32(3) / 1000000.0, ""));
             return list;
         }
 

@@ -18,7 +18,7 @@ namespace Shoreline_Tracer_Library
         public static bool DrawScanlineRectangle { get; set; } = false;
         public static bool IsModified { get; set; } = false;
         /// <summary>
-        /// The profile file last loaded or saved.
+        /// The profile file last loaded.
         /// </summary>
         public static string FilePath { get; private set; } = "";
         /// <summary>
@@ -71,17 +71,6 @@ namespace Shoreline_Tracer_Library
             List.AddRange(scanlines);
             FilePath = file;
             ScanlineTextLines = GetScanlineTextLines();
-            IsModified = false;
-        }
-
-        /// <summary>
-        /// Saves List as a profile file.
-        /// </summary>
-        public static void Save(string file)
-        {
-            ScanlineTextLines = GetScanlineTextLines();
-            File.WriteAllText(file, ScanlineTextLines);
-            FilePath = file;
             IsModified = false;
         }
 
