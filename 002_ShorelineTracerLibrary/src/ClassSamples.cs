@@ -41,12 +41,10 @@ namespace Shoreline_Tracer_Library
             return Path.Combine(ClassGlobal.GetDocumentFolder(), "Samples");
         }
 
-        /// <summary> {Doc}\Samples\Shapes, created if missing; throws if it cannot be. </summary>
+        /// <summary> {Doc}\Samples\Shapes, the folder of the shape files; it may not exist yet. </summary>
         public static string GetShapesFolder()
         {
-            string folder = Path.Combine(GetSamplesFolder(), "Shapes");
-            ClassGlobal.CreateDirectory(folder);
-            return folder;
+            return Path.Combine(GetSamplesFolder(), "Shapes");
         }
 
         /// <summary> The traced sample shoreline, named after the "Samples" session in its folder as a session's trace is. </summary>
