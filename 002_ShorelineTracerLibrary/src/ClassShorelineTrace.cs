@@ -280,9 +280,7 @@ namespace Shoreline_Tracer_Library
         /// </summary>
         internal static bool GetLatLon(string point, out double lat, out double lon)
         {
-            lat = lon = double.NaN;
-            string[] latLon = point.Replace("HIDE", "", StringComparison.InvariantCultureIgnoreCase).Split(',', StringSplitOptions.TrimEntries);
-            return latLon.Length == 2 && ClassGlobal.GetLatLon(latLon[0], latLon[1], out lat, out lon);
+            return ClassGlobal.GetLatLon(point.Replace("HIDE", "", StringComparison.InvariantCultureIgnoreCase), out lat, out lon);
         }
     }
 }
