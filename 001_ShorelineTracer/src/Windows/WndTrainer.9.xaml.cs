@@ -55,13 +55,8 @@ namespace Shoreline_Tracer.Windows
                 set { this["ViewJustSavedImage"] = value; }
             }
 
-            /// <summary>
-            /// DefaultSettingValue is empty for a bool setting; a blank serialized value has no
-            /// bool parsing, so behaviour when no stored value exists depends on how
-            /// ApplicationSettingsBase handles the conversion, not on a plain default.
-            /// </summary>
             [UserScopedSetting]
-            [DefaultSettingValue("")]
+            [DefaultSettingValue("False")]
             public bool ViewAugmentImage
             {
                 get { return ((bool)(this["ViewAugmentImage"])); }
@@ -440,12 +435,8 @@ namespace Shoreline_Tracer.Windows
                 set { this["WndTrainerProgressLog"] = value; }
             }
 
-            /// <summary>
-            /// Same empty default as ViewAugmentImage; the getter casts straight to bool, so the
-            /// stored value must be a valid bool for the cast to succeed.
-            /// </summary>
             [UserScopedSetting]
-            [DefaultSettingValue("")]
+            [DefaultSettingValue("False")]
             public bool WndTrainingImageWSLCounts
             {
                 get { return ((bool)(this["WndTrainingImageWSLCounts"])); }
@@ -453,7 +444,7 @@ namespace Shoreline_Tracer.Windows
             }
 
             [UserScopedSetting]
-            [DefaultSettingValue("")]
+            [DefaultSettingValue("False")]
             public bool WndTrainingImageWLCounts
             {
                 get { return ((bool)(this["WndTrainingImageWLCounts"])); }
@@ -461,7 +452,7 @@ namespace Shoreline_Tracer.Windows
             }
 
             [UserScopedSetting]
-            [DefaultSettingValue("")]
+            [DefaultSettingValue("False")]
             public bool WndTrainingImageMUCounts
             {
                 get { return ((bool)(this["WndTrainingImageMUCounts"])); }
