@@ -168,7 +168,7 @@ namespace Shoreline_Tracer_Library
             if (classFolder == "") throw new Exception("ClassModels.SaveQualifiedMicroModels: The model-class folder is undefined.");
             File.WriteAllLines($"{classFolder}\\Qualified micro-models.list",
                 QualifiedMicroModels.OrderByDescending(model => model.Value.Score)
-                                    .Select(model => $"{model.Value.Score:F3} {model.Value.Scanlines} {model.Key}"));
+                                    .Select(model => string.Create(System.Globalization.CultureInfo.InvariantCulture, $"{model.Value.Score:F3} {model.Value.Scanlines} {model.Key}")));
         }
 
         /// <summary>

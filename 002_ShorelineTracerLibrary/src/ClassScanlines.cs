@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows;
@@ -53,7 +54,7 @@ namespace Shoreline_Tracer_Library
                 foreach (string item in text.Split((char[])null, StringSplitOptions.RemoveEmptyEntries))
                 {
                     string[] xy = item.Split(',');
-                    if (xy.Length != 2 || !short.TryParse(xy[0], out short x) || !short.TryParse(xy[1], out short y))
+                    if (xy.Length != 2 || !short.TryParse(xy[0], NumberStyles.Integer, CultureInfo.InvariantCulture, out short x) || !short.TryParse(xy[1], NumberStyles.Integer, CultureInfo.InvariantCulture, out short y))
                     {
                         throw new Exception($"ClassScanlines.Load: Invalid (dx,dy) '{item}'.\r\n'{file}'");
                     }
@@ -120,7 +121,7 @@ namespace Shoreline_Tracer_Library
         private static string GetScanlineTextLines()
         {
             return string.Concat(List.Select(scanline =>
-                string.Join(" ", scanline.Left.Append(new Point(0, 0)).Concat(scanline.Right).Select(p => $"{(int)p.X},{(int)p.Y}")) + " END\r\n"));
+                string.Join(" ", scanline.Left.Append(new Point(0, 0)).Concat(scanline.Right).Select(p => string.Create(CultureInfo.InvariantCulture, $"{(int)p.X},{(int)p.Y}"))) + " END\r\n"));
         }
     }
 }

@@ -243,7 +243,7 @@ namespace Shoreline_Tracer_Library
                     : [];
                 if (latLon.Length == 2 && ClassGlobal.GetLatLon(latLon[0], latLon[1], out double lat, out double lon))
                 {
-                    string session = $"({lat:F6},{lon:F6})";
+                    string session = string.Create(System.Globalization.CultureInfo.InvariantCulture, $"({lat:F6},{lon:F6})");
                     string newFilePath = $"{SessionGroupFolder}\\{session}\\{session}.csv";
                     if (newFilePath != shoreline.FilePath) lines.Add($"'{shoreline.FilePath}' | '{newFilePath}'");
                 }
