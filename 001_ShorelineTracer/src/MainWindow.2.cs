@@ -200,6 +200,9 @@ namespace Shoreline_Tracer
 
                 try
                 {
+                    // The new start reads the mode from the saved settings.
+                    DefaultSettings.Save();
+
                     // Startup data is written before launch; if writing fails, no process is
                     // started.
                     ClassSession.WriteStartupData(documentFolder, session);

@@ -558,6 +558,10 @@ namespace Shoreline_Tracer
         {
           try
           {
+            // The settings go first, as the shutdown below saves none: the new start reads the mode
+            // the documents window set from them.
+            DefaultSettings.Save();
+
             // Startup data is written before the new process starts, so a failure here aborts the
             // restart and keeps this instance running.
             ClassSession.WriteStartupData(ClassGlobal.GetDocumentFolder(), session);
