@@ -1041,9 +1041,9 @@ namespace Shoreline_Tracer.Windows
             if ( !Directory.Exists( GetDocumentFolder() ) )
             {
                 base.Activate();
-                // The OK button shuts the program down here, while Cancel only sets ShouldRestart;
-                // the caller decides what follows.
-                if ( MB.OkCancel( this , "The Shoreline Tracer's document folder ?\r\n" +
+                // Cancel shuts the program down, while OK only sets ShouldRestart; the caller
+                // decides what follows.
+                if ( !MB.OkCancel( this , "The Shoreline Tracer's document folder ?\r\n" +
                     "The folder has been deleted or renamed.\r\n\r\n" +
                     "'" + ClassGlobal.GetDocumentFolder() + "'\r\n\r\n" +
                     "Select:\r\n OK to restart the application.\r\n Cancel to shut down." ,
