@@ -224,6 +224,36 @@ namespace Shoreline_Tracer.Windows
             MainWindow.Object.ZipFileChanged();
         }
 
+        /// <summary>
+        /// Lists the zip-files of the model type in use, macro-models in the tile-scale folder's
+        /// 'Models' folders and micro-models below the scan-mode folder, for the user to pick one.
+        /// </summary>
+        private void Button_SelectModelZipFile(object c, RoutedEventArgs _1)
+        {
+            try
+            {
+                bool isMacro = ClassModels.TypeModel == TypeModel.Macro;
+                string folder = isMacro ? ClassModels.GetMacroModelFolder() : ClassData.GetScanModeFolder();
+                WndSelectModelZipFile wnd = new() { Owner = this, MacroModelClassFolder = ClassModels.GetMacroModelClassFolder() };
+                if (Directory.Exists(folder))
+                {
+                    foreach (string modelsFolder in isMacro ? Directory.GetDirectories(folder, "Models *") : new[] { folder })
+                    {
+                        foreach (string zip in Directory.GetFiles(modelsFolder, "*.zip", isMacro ? SearchOption.TopDirectoryOnly : SearchOption.AllDirectories))
+                        {
+                            wnd.LBZipFiles.Items.Add(new ListBoxItem { Content = Path.GetFileName(zip), Tag = zip });
+                        }
+                    }
+                }
+                _ = wnd.ShowDialog();
+            }
+            catch (Exception ex)
+            {
+                Log.Write(true, "@E45.002", ex.Message);
+                MB.OK(this, ex.Message, "Could not select the model zip-file");
+            }
+        }
+
         private void Keyboard_PreviewKeyDown(object c, KeyEventArgs e)
         {
             try
