@@ -33,18 +33,6 @@ namespace Shoreline_Tracer.Windows
             [UserScopedSetting()]
             [DefaultSettingValue("")]
             public string Provider { get { return (string)this[nameof(Provider)]; } set { this[nameof(Provider)] = value; } }
-
-            [UserScopedSetting()]
-            [DefaultSettingValue("CenterOwner")]
-            public WindowStartupLocation StartupLocation { get { return (WindowStartupLocation)this[nameof(StartupLocation)]; } set { this[nameof(StartupLocation)] = value; } }
-
-            [UserScopedSetting()]
-            [DefaultSettingValue("0")]
-            public double Top { get { return (double)this[nameof(Top)]; } set { this[nameof(Top)] = value; } }
-
-            [UserScopedSetting()]
-            [DefaultSettingValue("0")]
-            public double Left { get { return (double)this[nameof(Left)]; } set { this[nameof(Left)] = value; } }
         }
 
         public WndScanTileLocations()
@@ -127,19 +115,8 @@ namespace Shoreline_Tracer.Windows
             if (IsVisible)
             {
                 DefaultSettings.Provider = cbProvider.SelectedItem as string ?? "";
-                DefaultSettings.StartupLocation = WindowStartupLocation.Manual;
-                DefaultSettings.Left = Left;
-                DefaultSettings.Top = Top;
                 DefaultSettings.Save();
             }
-        }
-
-        private void Window_Loaded(object c, RoutedEventArgs _1)
-        {
-            Left = DefaultSettings.Left;
-            Top = DefaultSettings.Top;
-            (Top, Left) = ClassGlobal.MoveInToDisplay(Top, Left, ActualWidth, ActualHeight);
-            WindowStartupLocation = DefaultSettings.StartupLocation;
         }
     }
 }

@@ -131,8 +131,6 @@ namespace Shoreline_Tracer.Windows
 
         private void Window_Closing(object c, CancelEventArgs e)
         {
-            // Closing through the title bar counts as 'Shut down'.
-            DialogResult ??= false;
             if (IsVisible)
             {
                 DefaultSettings.StartupLocation = WindowStartupLocation.Manual;
