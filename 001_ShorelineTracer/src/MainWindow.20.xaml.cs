@@ -184,21 +184,15 @@ namespace Shoreline_Tracer
             ClassCoordinate c1 = ClassTiles.TileToWorldPos(x1, y1, MP.Scale);
             ClassCoordinate c2 = ClassTiles.TileToWorldPos(x2, y2, MP.Scale);
 
-            byte scale = MP.Scale;
-            zoomStack.Push(new ClassZoomData { Lat = MP.CenterLat, Lon = MP.CenterLon, Z = scale });
+            zoomStack.Push(new ClassZoomData { Lat = MP.CenterLat, Lon = MP.CenterLon, Z = MP.Scale });
 
+            // FitToView redraws, with the fitted view or with the one it restores.
             if (!await FitToView(new ClassLatLonRectangle(c1.lat, c1.lon, c2.lat, c2.lon, "")))
             {
                 _ = zoomStack.Pop();
             }
 
             UpdateZoomControls();
-
-            // SetPlotScale redraws only when the scale changed; the centre has moved in any case.
-            if (MP.Scale == scale)
-            {
-                await RedrawAllAsync();
-            }
         }
 
         /// <summary>

@@ -153,14 +153,11 @@ namespace Shoreline_Tracer
         }
 
         /// <summary>
-        /// Renders the image at the rectangle and shows it in the image magnifier, when that is
-        /// open, under the description the caller has set.
+        /// Renders the image at the rectangle; the caller shows it where it wants it.
         /// </summary>
         public CroppedBitmap? RenderScannedImage(int x, int y, int w, int h)
         {
-            CroppedBitmap? image = RenderScannedImage(new Int32Rect(x, y, w, h));
-            if (image != null) { wndImageMagnifier.ShowImage(image); }
-            return image;
+            return RenderScannedImage(new Int32Rect(x, y, w, h));
         }
 
         /// <summary>
@@ -866,7 +863,7 @@ namespace Shoreline_Tracer
             if (e.LeftButton != MouseButtonState.Pressed) return;
 
             Point p = GetRotatedPosition(e, canvasVertical);
-            zoomRectangle.Stroke ??= Brushes.Red;
+            zoomRectangle.Stroke = Brushes.Red;
             zoomRectangle.StrokeThickness = 1;
             zoomRectangle.Width = Math.Abs(p.X - zoomP1.X);
             zoomRectangle.Height = Math.Abs(p.Y - zoomP1.Y);
