@@ -356,23 +356,19 @@ namespace Shoreline_Tracer
         }
 
         /// <summary>
-        /// Shows the trainer in place of the classifier.
+        /// Shows the trainer in place of the classifier, as the Trainer menu does.
         /// </summary>
         public void SwitchToTrainer()
         {
-            WndClassifier.Hide();
-            WndTrainer.Show();
-            WndTrainer.Activate();
+            Trainer_Open(this, null);
         }
 
         /// <summary>
-        /// Shows the classifier in place of the trainer.
+        /// Shows the classifier in place of the trainer, as the Classifier menu does.
         /// </summary>
         public void SwitchToClassifier()
         {
-            WndTrainer.Hide();
-            WndClassifier.Show();
-            WndClassifier.Activate();
+            Classifier_Open(this, null);
         }
 
         #endregion
