@@ -460,7 +460,7 @@ namespace Shoreline_Tracer
         /// <summary>
         /// Draws one shoreline path: its area when it is closed (its last point on its first), its
         /// line and its point dots. A hidden point is part of the area and the line, but gets no
-        /// dot. Each dot keeps its (lon,lat) in its Tag, for picking points on the plot.
+        /// dot.
         /// </summary>
         private void DrawShoreline(List<ClassShorelineCoordinate> coordinates, bool drawPoints, double pointSize, Color pointColor,
             bool drawLines, double lineWidth, Color lineColor, bool drawAreas, Color areaColor)
@@ -468,12 +468,12 @@ namespace Shoreline_Tracer
             if (coordinates.Count == 0 || ShouldTerminate || IsCancelled()) return;
 
             PointCollection points = new();
-            List<(ClassShorelineCoordinate Coordinate, Point Point)> dots = new();
+            List<Point> dots = new();
             foreach (ClassShorelineCoordinate coordinate in coordinates)
             {
                 if (!DrawingData.GetXY(coordinate.Lat, coordinate.Lon, MP.Scale, out double x, out double y)) continue;
                 points.Add(new Point(x, y));
-                if (coordinate.Stroke) { dots.Add((coordinate, new Point(x, y))); }
+                if (coordinate.Stroke) { dots.Add(new Point(x, y)); }
             }
             points.Freeze();
 
@@ -491,11 +491,11 @@ namespace Shoreline_Tracer
             if (!drawPoints) return;
 
             Brush pointBrush = new SolidColorBrush(pointColor);
-            foreach ((ClassShorelineCoordinate coordinate, Point point) in dots)
+            foreach (Point point in dots)
             {
                 if (point.X < 0 || point.Y < 0 || point.X > canvasTiles.ActualWidth || point.Y > canvasTiles.ActualHeight) continue;
 
-                Ellipse dot = new() { Fill = pointBrush, Width = pointSize, Height = pointSize, Tag = new Point(coordinate.Lon, coordinate.Lat) };
+                Ellipse dot = new() { Fill = pointBrush, Width = pointSize, Height = pointSize };
                 Canvas.SetLeft(dot, point.X - pointSize / 2);
                 Canvas.SetTop(dot, point.Y - pointSize / 2);
                 canvasOverlay.Children.Add(dot);
