@@ -153,14 +153,11 @@ namespace Shoreline_Tracer
         }
 
         /// <summary>
-        /// Renders the image at the rectangle and shows it in the image magnifier, when that is
-        /// open, under the description the caller has set.
+        /// Renders the image at the rectangle; the caller shows it where it wants it.
         /// </summary>
         public CroppedBitmap? RenderScannedImage(int x, int y, int w, int h)
         {
-            CroppedBitmap? image = RenderScannedImage(new Int32Rect(x, y, w, h));
-            if (image != null) { wndImageMagnifier.ShowImage(image); }
-            return image;
+            return RenderScannedImage(new Int32Rect(x, y, w, h));
         }
 
         /// <summary>
@@ -359,23 +356,19 @@ namespace Shoreline_Tracer
         }
 
         /// <summary>
-        /// Shows the trainer in place of the classifier.
+        /// Shows the trainer in place of the classifier, as the Trainer menu does.
         /// </summary>
         public void SwitchToTrainer()
         {
-            WndClassifier.Hide();
-            WndTrainer.Show();
-            WndTrainer.Activate();
+            Trainer_Open(this, null);
         }
 
         /// <summary>
-        /// Shows the classifier in place of the trainer.
+        /// Shows the classifier in place of the trainer, as the Classifier menu does.
         /// </summary>
         public void SwitchToClassifier()
         {
-            WndTrainer.Hide();
-            WndClassifier.Show();
-            WndClassifier.Activate();
+            Classifier_Open(this, null);
         }
 
         #endregion
@@ -467,7 +460,7 @@ namespace Shoreline_Tracer
         /// <summary>
         /// Draws one shoreline path: its area when it is closed (its last point on its first), its
         /// line and its point dots. A hidden point is part of the area and the line, but gets no
-        /// dot. Each dot keeps its (lon,lat) in its Tag, for picking points on the plot.
+        /// dot.
         /// </summary>
         private void DrawShoreline(List<ClassShorelineCoordinate> coordinates, bool drawPoints, double pointSize, Color pointColor,
             bool drawLines, double lineWidth, Color lineColor, bool drawAreas, Color areaColor)
@@ -475,12 +468,12 @@ namespace Shoreline_Tracer
             if (coordinates.Count == 0 || ShouldTerminate || IsCancelled()) return;
 
             PointCollection points = new();
-            List<(ClassShorelineCoordinate Coordinate, Point Point)> dots = new();
+            List<Point> dots = new();
             foreach (ClassShorelineCoordinate coordinate in coordinates)
             {
                 if (!DrawingData.GetXY(coordinate.Lat, coordinate.Lon, MP.Scale, out double x, out double y)) continue;
                 points.Add(new Point(x, y));
-                if (coordinate.Stroke) { dots.Add((coordinate, new Point(x, y))); }
+                if (coordinate.Stroke) { dots.Add(new Point(x, y)); }
             }
             points.Freeze();
 
@@ -498,11 +491,11 @@ namespace Shoreline_Tracer
             if (!drawPoints) return;
 
             Brush pointBrush = new SolidColorBrush(pointColor);
-            foreach ((ClassShorelineCoordinate coordinate, Point point) in dots)
+            foreach (Point point in dots)
             {
                 if (point.X < 0 || point.Y < 0 || point.X > canvasTiles.ActualWidth || point.Y > canvasTiles.ActualHeight) continue;
 
-                Ellipse dot = new() { Fill = pointBrush, Width = pointSize, Height = pointSize, Tag = new Point(coordinate.Lon, coordinate.Lat) };
+                Ellipse dot = new() { Fill = pointBrush, Width = pointSize, Height = pointSize };
                 Canvas.SetLeft(dot, point.X - pointSize / 2);
                 Canvas.SetTop(dot, point.Y - pointSize / 2);
                 canvasOverlay.Children.Add(dot);
@@ -866,7 +859,7 @@ namespace Shoreline_Tracer
             if (e.LeftButton != MouseButtonState.Pressed) return;
 
             Point p = GetRotatedPosition(e, canvasVertical);
-            zoomRectangle.Stroke ??= Brushes.Red;
+            zoomRectangle.Stroke = Brushes.Red;
             zoomRectangle.StrokeThickness = 1;
             zoomRectangle.Width = Math.Abs(p.X - zoomP1.X);
             zoomRectangle.Height = Math.Abs(p.Y - zoomP1.Y);
