@@ -33,6 +33,12 @@ namespace Shoreline_Tracer_Library
         /// <summary> Cleared while the web view window is moved or resized, so its core is not started then. </summary>
         public static bool CanInitializeWebViewCore { get; set; } = true;
 
+        /// <summary> The program's own folder outside the document folder, for what is needed before the document folder is known. </summary>
+        public static string GetAppDataFolder()
+        {
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "Shoreline Tracer");
+        }
+
         /// <summary> The document folder, root of Calibration, Samples, Sessions, Logs and the caches; "" until set. </summary>
         public static string GetDocumentFolder()
         {

@@ -18,10 +18,10 @@ namespace Shoreline_Tracer_Library
         public static List<ClassLog> Logs { get; } = new();
 
         /// <summary> Used before the document folder is known. </summary>
-        private static readonly string FallbackFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "Shoreline Tracer", "Logs");
+        private static string FallbackFolder => Path.Combine(ClassGlobal.GetAppDataFolder(), "Logs");
 
         /// <summary> Plain text, one ignored text a line; kept outside the Logs folder so deleting the logs keeps it. </summary>
-        private static readonly string IgnoreFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "Shoreline Tracer", "Ignored messages.list");
+        private static string IgnoreFile => Path.Combine(ClassGlobal.GetAppDataFolder(), "Ignored messages.list");
 
         private static List<string> ignored = null;
 

@@ -14,7 +14,7 @@ namespace Shoreline_Tracer_Library
         private static string activeSession = "";
 
         /// <summary> Read at start-up before the document folder is known, so it lives outside it. </summary>
-        private static readonly string StartupDataFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "Shoreline Tracer", "Startup.data");
+        private static string StartupDataFile => Path.Combine(ClassGlobal.GetAppDataFolder(), "Startup.data");
 
         public static string Current { get; private set; } = "";
 

@@ -29,7 +29,7 @@ namespace Shoreline_Tracer_Library
         {
             string docFolder = ClassGlobal.GetDocumentFolder();
             string folder = !string.IsNullOrWhiteSpace(docFolder) && Directory.Exists(docFolder) ? Path.Combine(docFolder, "Settings")
-                : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "Shoreline Tracer", "Settings");
+                : Path.Combine(ClassGlobal.GetAppDataFolder(), "Settings");
             file = Path.Combine(folder, string.IsNullOrWhiteSpace(session) ? "Undefined session" : session, name + ".settings");
             Items.Clear();
             if (!File.Exists(file)) return;
