@@ -41,9 +41,10 @@ namespace Shoreline_Tracer_Library
             }
         }
 
-        /// <summary> Writes the items to the file chosen by Load; throws on failure. </summary>
+        /// <summary> Writes the items to the file chosen by Load; does nothing before a Load; throws on failure. </summary>
         public void Save()
         {
+            if (file == "") return;
             List<string> lines = new() { Header };
             foreach (KeyValuePair<string, string> item in Items) lines.Add($"{item.Key} = {item.Value}");
             lines.Add("END");

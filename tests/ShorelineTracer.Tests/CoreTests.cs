@@ -70,6 +70,7 @@ public class CoreTests : IDisposable {
     [Fact]
     public void Settings_Saved_For_A_Window_Read_Back_In_A_New_Instance() {
         var settings = new ClassSettings();
+        settings.Save(); // No file chosen yet: nothing is written, nothing throws.
         settings.Load("(1.000000,2.000000)", "WndTest");
         settings.SetDouble("Left", 12.25);
         settings.SetDouble("Height", double.NaN);
