@@ -801,7 +801,7 @@ namespace Shoreline_Tracer
                     return;
                 }
 
-                if (trainingImageMode == TrainingImageMode.None)
+                if (trainingImageMode == TrainingImageMode.Orient)
                 {
                     ShowMouseCursorText(); // Clear
                     OrientShorelineImage = false;

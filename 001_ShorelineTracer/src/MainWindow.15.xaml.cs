@@ -292,7 +292,7 @@ namespace Shoreline_Tracer
                     {
                     }
                 }
-                else if (trainingImageMode == TrainingImageMode.None)
+                else if (trainingImageMode == TrainingImageMode.Orient)
                 {
                     ShowMouseCursorText(new Point?(position), "Orient the shoreline vertical\r\nDrag point around (0,0)\r\nWater | Land");
                     // In model-class orientation, the scan overlay is cleared and the ModelClassR
