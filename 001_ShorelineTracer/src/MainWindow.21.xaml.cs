@@ -153,11 +153,14 @@ namespace Shoreline_Tracer
         }
 
         /// <summary>
-        /// Renders the image at the rectangle; the caller shows it where it wants it.
+        /// Renders the image at the rectangle and shows it in the image magnifier, when that is
+        /// open, under the description the caller has set.
         /// </summary>
         public CroppedBitmap? RenderScannedImage(int x, int y, int w, int h)
         {
-            return RenderScannedImage(new Int32Rect(x, y, w, h));
+            CroppedBitmap? image = RenderScannedImage(new Int32Rect(x, y, w, h));
+            if (image != null) { wndImageMagnifier.ShowImage(image); }
+            return image;
         }
 
         /// <summary>
