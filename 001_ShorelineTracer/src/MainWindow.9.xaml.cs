@@ -668,9 +668,9 @@ namespace Shoreline_Tracer
 
                     if (viewWidth < M || viewHeight < N) { continue; }
 
-                    // One level lower leaves a margin around the region. When the fit is at scale
-                    // 0 the byte wraps, and SetPlotScale clamps the result to MaxScale.
-                    await SetPlotScale((byte)(s - 1));
+                    // One level lower leaves a margin around the region; a fit at scale 0 stays
+                    // at scale 0.
+                    await SetPlotScale((byte)Math.Max(0, s - 1));
                     return true;
                 }
             }
