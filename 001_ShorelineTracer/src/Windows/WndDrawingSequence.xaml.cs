@@ -460,7 +460,7 @@ namespace Shoreline_Tracer.Windows
         {
             if (e.Key == Key.Escape)
             {
-                DialogResult = false;
+                Close();
                 e.Handled = true;
             }
             else

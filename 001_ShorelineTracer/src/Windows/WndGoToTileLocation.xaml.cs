@@ -39,7 +39,7 @@ namespace Shoreline_Tracer.Windows
         {
             if (e.Key == Key.Escape /* ESC */)
             {
-                DialogResult = false;
+                Close();
                 e.Handled = true;
                 return;
             }
