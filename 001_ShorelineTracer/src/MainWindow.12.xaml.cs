@@ -380,8 +380,8 @@ namespace Shoreline_Tracer {
         private void Tiles_GotoTileLocation(object c, RoutedEventArgs _1) {
             var folder = ClassData.GetTileCacheFolder();
             if(Directory.Exists(folder)) {
-                Point p = Mouse.GetPosition(canvasVertical);
-                GetPlotLatLon(p.X, p.Y, out var lat, out var lon);
+                // WLL holds the lat/lon under the right-click that opened the canvas menu.
+                ClassGlobal.GetLatLon(WLL, out var lat, out var lon);
                 // The tile X index at the current scale names the column folder:
                 // <cache>\<scale>\<x>.
                 var xy = ClassTiles.WorldToTilePos(lat, lon, (int)MP.Scale);
