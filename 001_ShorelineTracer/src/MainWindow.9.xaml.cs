@@ -758,8 +758,8 @@ namespace Shoreline_Tracer
         // MARKING AN ARBITRARY SHORELINE SEGMENT AS INCORRECT.
         public void RetraceShorelineData(bool enabled)
         {
-            if (enabled) { SetActivityNotification("Select shoreline retrace start and end points.", 1); WndClassifier.menuEditRetraceShorelineData.Background = Brushes.Yellow; WndClassifier.menuEditRetraceShorelineData.Content = "Stop retracing"; canvasVertical.ContextMenu = null; retraceMode = RetraceMode.P1; Activate(); Focus(); }
-            else { WndClassifier.menuEditRetraceShorelineData.Background = Brushes.LightGreen; WndClassifier.menuEditRetraceShorelineData.Content = "Retrace section..."; canvasVertical.ContextMenu = canvasMenu; retraceMode = RetraceMode.None; SetActivityNotification(""); }
+            if (enabled) { SetActivityNotification("Select shoreline retrace start and end points.", 1); WndClassifier.menuEditRetraceShorelineData.Background = Brushes.Yellow; WndClassifier.menuEditRetraceShorelineData.Content = "Stop retracing"; canvasContextMenu.ContextMenu = null; retraceMode = RetraceMode.P1; Activate(); Focus(); }
+            else { WndClassifier.menuEditRetraceShorelineData.Background = Brushes.LightGreen; WndClassifier.menuEditRetraceShorelineData.Content = "Retrace section..."; canvasContextMenu.ContextMenu = canvasMenu; retraceMode = RetraceMode.None; SetActivityNotification(""); }
         }
         /// <summary>
         /// Finds the first overlay ellipse whose center lies within ±4 px of p and returns the
