@@ -313,9 +313,10 @@ public partial class MainWindow : Window
     }
   }
 
-  private void Samples_UndoLast(object c, RoutedEventArgs _)
+  private async void Samples_UndoLast(object c, RoutedEventArgs _)
   {
     Shoreline_Tracer_Library.ClassSamples.Undo();
+    await RedrawAllAsync();
   }
 
   private void Samples_Save(object c, RoutedEventArgs _)
