@@ -89,6 +89,26 @@ public partial class MainWindow : Window
                 }
             }
 
+            // A trace begun with no file gets its session's file, which ClassData.Save records
+            // for the next start: Samples mode's traced sample file, or a session's
+            // {Sessions}\{session}\{session}.csv. An existing one is loaded, not emptied.
+            if (string.IsNullOrWhiteSpace(ClassShorelineTrace.ShorelineFile) && !ShouldTestScan
+                && (ClassMode.Current == MODE.Sessions || ClassMode.Current == MODE.Samples))
+            {
+                string file = ClassMode.Current == MODE.Samples ? ClassSamples.GetTracedSampleFile()
+                    : $"{ClassData.GetSessionShorelinesFolder()}\\{ClassSession.Current}.csv";
+                try
+                {
+                    if (File.Exists(file)) ClassShorelineTrace.Load(this, file);
+                    else ClassShorelineTrace.CreateFile(file);
+                    ClassData.IsModified = true;
+                }
+                catch (Exception ex)
+                {
+                    MB.OK(this, ex.Message, "Could not trace the shoreline"); ShouldTerminate = true; goto FIN;
+                }
+            }
+
             SetStatus("Initializing the image classifier . . . please wait");
 
             // Initialize classifier to use scanned images model.

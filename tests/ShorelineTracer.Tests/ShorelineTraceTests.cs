@@ -3,6 +3,7 @@ using Xunit;
 
 namespace ShorelineTracer.Tests;
 
+[Collection("Document folder")]
 public class ShorelineTraceTests : IDisposable {
     private readonly string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
 
@@ -56,6 +57,30 @@ public class ShorelineTraceTests : IDisposable {
         Assert.Single(Directory.GetFiles(folder, "*.bak"));
         File.AppendAllText(csv, "12.5;22.5\r\n");
         Assert.Throws<Exception>(() => ClassShorelineTrace.Load(null!, csv));
+    }
+
+    [Fact]
+    public async Task NewSessionTrace_GivenItsSessionCsv_IsSavedThere_AndTheSessionDataNamesItForTheNextStart() {
+        const string session = "(10.000000,20.000000)";
+        ClassSession.SetSession(session, Path.Combine(folder, "Sessions", session));
+        string csv = Path.Combine(ClassSession.SessionFolder, session + ".csv");
+        ClassShorelineTrace.ClearShorelineFilePath();
+        ClassShorelineTrace.ShorelinesClear();
+        Assert.True(ClassShorelineTrace.ShorelineTraceAdd("10.000000,20.000000"));
+        Assert.Throws<Exception>(() => ClassShorelineTrace.Save(null!));   // no file: the trace is lost
+
+        // As StartTracingShoreline gives a trace begun with no file its file, and the shutdown saves.
+        ClassShorelineTrace.CreateFile(csv);
+        Assert.True(ClassShorelineTrace.ShorelineTraceAdd("10.001000,20.000000"));
+        ClassShorelineTrace.Save(null!);
+        ClassData.IsModified = true;
+        Assert.True(await ClassData.Save(ClassSession.GetSessionDataFile()));
+        ClassSession.SetSession("", "");
+
+        Assert.Contains($"ShorelineFile = {csv}", File.ReadAllLines(Path.Combine(folder, "Sessions", session, session + ".data")));
+        ClassShorelineTrace.ShorelinesClear();
+        Assert.True(ClassShorelineTrace.Load(null!, csv));
+        Assert.Equal(new[] { "10.000000,20.000000", "10.001000,20.000000" }, ClassShorelineTrace.Shoreline.Points);
     }
 
     [Fact]
