@@ -250,7 +250,8 @@ public partial class MainWindow : Window
                 // Calibration mode uses the start point with angle zero.
                 angle = 0;
             }
-            else if (ClassShorelineTrace.CanResume())
+            // A test scan starts at its clicked point, never at the resume point.
+            else if (!ShouldTestScan && ClassShorelineTrace.CanResume())
             {
                 SetStatus("Getting the resume point . . .");
 
