@@ -739,8 +739,13 @@ namespace Shoreline_Tracer.Classes
             try
             {
                 // LoadFile clears the attribution list first and only logs read errors, so a
-                // partly read file still counts as loaded.
-                ClassDataProviderAttributions.LoadFile(installation_path);
+                // partly read file still counts as loaded. Without a list in the document folder
+                // it is saved there, as the start-up's later Load reads (and first clears) it.
+                if (ClassDataProviderAttributions.Load(ClassGlobal.GetDocumentFolder()) == false)
+                {
+                    ClassDataProviderAttributions.LoadFile(installation_path);
+                    ClassDataProviderAttributions.Save(ClassGlobal.GetDocumentFolder());
+                }
             }
             catch
             {
