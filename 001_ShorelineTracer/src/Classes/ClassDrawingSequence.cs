@@ -408,7 +408,7 @@ namespace Shoreline_Tracer.Classes
 
                 try
                 {
-                    data = "*Drawing Sequence\r\n";
+                    data = "*Drawing Sequence 1.0\r\n";
                     // The second header line names the column order that ImportFile reads back:
                     // Draw, TNF, Opacity, Name, FileType, FilePath.
                     data += "*Format: (bool) Draw | (bool) Tile not found " +
