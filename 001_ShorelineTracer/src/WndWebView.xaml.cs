@@ -27,11 +27,11 @@ namespace Shoreline_Tracer
         private bool busyWait = false;
         private bool IsBlank = false;
 
-        private readonly string[] servers = new string[] { "0", "1", "2", "3" };
+        private string[] servers = new string[] { "0", "1", "2", "3" };
         private string serverList = "";
         private byte serverIndex = 0;
 
-        private readonly string uriSource = "";
+        private string uriSource = "";
         private string uriFormat = "";
 
         private string tileVersion = "";
@@ -785,6 +785,12 @@ namespace Shoreline_Tracer
                 return false;
             }
 
+            // The address is built from the current settings, so edits in the Tiles menu and a
+            // newer tile version reach the next download.
+            uriSource = ClassData.GetTileURL();
+            tileVersion = ClassData.TileVersion;
+            servers = ClassData.GetTileServers().Split(' ');
+
             if (servers is null || servers.Length == 0)
             {
                 Log.Write("Could not download the tiles. Undefined server list.");
@@ -796,14 +802,14 @@ namespace Shoreline_Tracer
             string server;
 
             // With several servers they are used in turn; serverIndex wraps to 0 after the last
-            // one, e.g. four servers give 0, 1, 2, 3, 0.
+            // one, e.g. four servers give 0, 1, 2, 3, 0, and a shortened list wraps at once.
             if (servers.Length == 1)
             {
                 server = servers[0].Trim();
             }
             else
             {
-                server = servers[serverIndex].Trim();
+                server = servers[serverIndex % servers.Length].Trim();
             }
             if (servers.Length <= ++serverIndex)
             {
