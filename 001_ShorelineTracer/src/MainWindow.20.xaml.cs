@@ -392,14 +392,14 @@ namespace Shoreline_Tracer
             int cx = (int)center.X;
             int cy = (int)center.Y;
 
-            for (int y = cy - ySteps; y <= cy + ySteps && !ShouldTerminate && !ClassData.NotifyMaximumTilesNotFound; y++)
+            for (int y = cy - ySteps; y <= cy + ySteps && !ShouldTerminate; y++)
             {
                 if (y < 0 || y >= extent)
                 {
                     continue;
                 }
 
-                for (int x = cx - xSteps; x <= cx + xSteps && !ShouldTerminate && !ClassData.NotifyMaximumTilesNotFound; x++)
+                for (int x = cx - xSteps; x <= cx + xSteps && !ShouldTerminate; x++)
                 {
                     _ = await ShouldDownloadTile(folder, z, ((x % extent) + extent) % extent, y);
                 }
