@@ -104,6 +104,10 @@ public class GeoTests {
             var loaded = new ClassBadTiles { ListFile = tiles.ListFile };
             loaded.Open();
             Assert.Equal(new[] { @"12\5\7", @"14\20\28" }, loaded.List);
+            // A list emptied by Delete or Replace is saved empty, not left whole on disk.
+            loaded.Clear();
+            loaded.Save();
+            Assert.Equal("", File.ReadAllText(tiles.ListFile));
         } finally {
             if (Directory.Exists(folder)) Directory.Delete(folder, true);
         }

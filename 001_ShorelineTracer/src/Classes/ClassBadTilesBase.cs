@@ -141,13 +141,14 @@ namespace Shoreline_Tracer.Classes
         }
 
         /// <summary>
-        /// Rewrites the whole file from the list. Nothing is written while the list is empty.
+        /// Rewrites the whole file from the list; an emptied list leaves an empty file. Nothing is
+        /// written while ListFile is blank.
         /// </summary>
         public void Save()
         {
             try
             {
-                if (List.Count > 0)
+                if (!string.IsNullOrWhiteSpace(ListFile))
                 {
                     var xFolder = Path.GetDirectoryName(ListFile);
                     try
