@@ -363,10 +363,12 @@ namespace Shoreline_Tracer
                 catch { }
 
             // The three bad-tile lists always live under the document folder's "Bad tile lists"
-            // subfolder. Failing to open any one of them is ignored.
+            // subfolder, made here so that a new document folder's first bad tile can be added.
+            // Failing to open any one of them is ignored.
             BadTransparentTiles.ListFile = documentFolderPath + @"\Bad tile lists\Bad transparent tiles.list";
             BadSolidColorTiles.ListFile = documentFolderPath + @"\Bad tile lists\Bad solid color tiles.list";
             BadTiles.ListFile = documentFolderPath + @"\Bad tile lists\Bad tiles.list";
+            try { ClassGlobal.CreateDirectory(documentFolderPath + @"\Bad tile lists"); } catch { }
 
             try { BadTransparentTiles.Open(); } catch { }
 
