@@ -333,19 +333,19 @@ namespace Shoreline_Tracer
     {
       gridDownloadCounts.Visibility = System.Windows.Visibility.Visible;
 
-      tbDownloadRequests.Text = $"R {WndWebView.CurrentTileRequests:N0}/{WndWebView.CurrentTileRequests:N0}";
-      tbDownloadCounts.Text = $"D {WndWebView.CurrentTileDownloads:N0}/{WndWebView.CurrentTileDownloads:N0}";
+      tbDownloadRequests.Text = $"R {WndWebView.CurrentTileRequests:N0}/{WndWebView.TotalTileRequests:N0}";
+      tbDownloadCounts.Text = $"D {WndWebView.CurrentTileDownloads:N0}/{WndWebView.TotalTileDownloads:N0}";
       if (WndWebView.CurrentTilesNotFound > 0)
       {
-        tbTilesNotFound.Text = $"NF {WndWebView.CurrentTilesNotFound:N0}/{WndWebView.CurrentTilesNotFound:N0}";
+        tbTilesNotFound.Text = $"NF {WndWebView.CurrentTilesNotFound:N0}/{WndWebView.TotalTilesNotFound:N0}";
       }
       if (WndWebView.CurrentTileErrors > 0)
       {
-        tbDownloadErrors.Text = $"E {WndWebView.CurrentTileErrors:N0}/{WndWebView.CurrentTileErrors:N0}";
+        tbDownloadErrors.Text = $"E {WndWebView.CurrentTileErrors:N0}/{WndWebView.TotalTileErrors:N0}";
       }
       if (WndWebView.CurrentTileBads > 0)
       {
-        tbDownloadBads.Text = $"B {WndWebView.CurrentTileBads:N0}/{WndWebView.CurrentTileBads:N0}";
+        tbDownloadBads.Text = $"B {WndWebView.CurrentTileBads:N0}/{WndWebView.TotalTileBads:N0}";
       }
       if (WndWebView.RecentTileRequests > 0)
       {
