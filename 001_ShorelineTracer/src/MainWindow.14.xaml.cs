@@ -738,6 +738,7 @@ namespace Shoreline_Tracer
                         }
                         // The web view is cleared before the download, which may use it.
                         await ClearWebView();
+                        WndWebView.ShouldTerminate = false;
                         if (await ShouldDownloadTile(fnb, MP.Scale, x, y))
                         {
                             ShouldTerminate = false;

@@ -493,6 +493,7 @@ public partial class MainWindow : Window
                                                    "\r\n" + "Do you want to download the tile now?", "Verify: Download traced shoreline tiles"))
         {
           bnDownloadTracedTiles.Tag = true;
+          WndWebView.ShouldTerminate = false;
           bnDownloadListClear.IsEnabled = false;
           bnDownloadTracedTiles.Background = Brushes.Pink;
           bnDownloadTracedTiles.Content = "Stop downloading tiles";

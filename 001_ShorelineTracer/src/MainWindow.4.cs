@@ -358,6 +358,7 @@ namespace Shoreline_Tracer
                 long totalShorelinePoints = 0;
 
                 this.WndWebView.ClearDownloadCounts();
+                this.WndWebView.ShouldTerminate = false;
 
                 ClassData.IsDownloadingShorelineMissingTiles = true;
 
@@ -936,6 +937,7 @@ namespace Shoreline_Tracer
             this.menuTileShowIndexes.IsChecked = true;
 
             this.ShouldTerminate = false;
+            this.WndWebView.ShouldTerminate = false;
 
             await this.RedrawAllAsync();
 

@@ -205,6 +205,7 @@ namespace Shoreline_Tracer
     public async Task DownloadAllNow()
     {
       ShouldTerminate = false;
+      WndWebView.ShouldTerminate = false;
       canvasMenu.IsOpen = false;
       ClassData.DownloadTilesNow = true;
 

@@ -108,7 +108,7 @@ namespace Shoreline_Tracer
             }
         }
 
-        private bool ShouldTerminate { get; set; } = false;
+        public bool ShouldTerminate { get; set; } = false;
         public bool IsDownloadBusy { get; private set; } = false;
         public bool ConnectionStopped { get; set; } = false;
         public bool IsClosed { get; private set; } = false;

@@ -258,6 +258,7 @@ namespace Shoreline_Tracer.Windows
                     {
                         string item = (string)lbItem.Content;
 
+                        MainWindow.Object.WndWebView.ShouldTerminate = false;
                         await ProcessItem(tileCacheFolder, item, lbTileNotFound.SelectedIndex, lbTileNotFound.Items.Count);
                     }
 
@@ -309,6 +310,7 @@ namespace Shoreline_Tracer.Windows
             bnStop.IsEnabled = true;
 
             ShouldTerminate = false;
+            MainWindow.Object.WndWebView.ShouldTerminate = false;
 
             do
             {
