@@ -588,8 +588,7 @@ namespace Shoreline_Tracer.Classes
             {
                var cc = filtered[s];
 
-               // The point that changes the stroke state is not added to the new run here. events
-               // starts the next run empty.
+               // The point that changes the stroke state starts the next run.
                if(currentStroke == cc.Stroke)
                {
                   events.Add(cc);
@@ -609,6 +608,7 @@ namespace Shoreline_Tracer.Classes
                   }
 
                   events.Clear();
+                  events.Add(cc);
 
                   currentStroke = cc.Stroke;
                }
@@ -616,7 +616,7 @@ namespace Shoreline_Tracer.Classes
 
             // Save the remaining events.
 
-            if(events.Count > 1)
+            if(events.Count > 0)
             {
                bw.Write(events.Count);
                bw.Write(currentStroke);
