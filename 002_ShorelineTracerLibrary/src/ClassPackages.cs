@@ -240,8 +240,9 @@ namespace Shoreline_Tracer_Library
 
         /// <summary>
         /// Reads the shoreline-file that ClassShorelineCache wrote: the header N, W, S, E
-        /// (millionths of a degree), z, file name, source name and shoreline count, then the
-        /// closed flag and runs of (count, stroked, count (lat, lon)) up to a count of -1.
+        /// (millionths of a degree), z, file name, source name and shoreline count, then per
+        /// shoreline the closed flag, runs of (count, stroked, count (lat, lon)) up to a count of
+        /// -1, and "EOD".
         /// </summary>
         private static void InsertShoreline(string shorelineFile, string fileName, string folder)
         {
@@ -258,7 +259,7 @@ namespace Shoreline_Tracer_Library
                 z = br.ReadByte();
                 _ = br.ReadString();
                 name = br.ReadString();
-                if (br.ReadByte() > 0)
+                for (int n = br.ReadByte(); n > 0; --n)
                 {
                     _ = br.ReadBoolean();
                     int count;
@@ -267,6 +268,7 @@ namespace Shoreline_Tracer_Library
                         _ = br.ReadBoolean();
                         for (int i = 0; i < count; ++i) points.Add((br.ReadInt32(), br.ReadInt32()));
                     }
+                    _ = br.ReadString();
                 }
             }
 

@@ -201,9 +201,9 @@ namespace Shoreline_Tracer.Classes
                   // We won't know the 'shoreline count' until we first
                   // process the src-file.
 
-                  int nShorelines = 0;  // The number of 'end's found in the src file.
+                  int nShorelines = 0;  // The number of paths ('end's) found in the src file.
                   string[] xx;
-                  int i1 = 0;  // Prior line index
+                  int i1 = 0;  // Prior line index: of the last point or counted END
 
                   int c = 0;  // Coordinate count
 
@@ -222,14 +222,14 @@ namespace Shoreline_Tracer.Classes
                      {
                         if(fileLines[i].Trim().ToUpper()=="END")
                         {
-                           // i1 stays at 0, so only an END that matches line 0 counts as a path
+                           // An END with no point since the last END (or the start) is a path
                            // with no points. Such an END is blanked so the write loop skips it
                            // too.
-                           if(fileLines[i1].Trim().ToUpper() == "END")
+                           if(fileLines[i1].Trim().ToUpper() is "END" or "")
                            {
                               fileLines[i]=""; // ignore a path that doesn't have any coordinates
                            }
-                           else ++nShorelines;
+                           else { ++nShorelines; i1 = i; }
                         }
                         else
                         {
@@ -254,6 +254,7 @@ namespace Shoreline_Tracer.Classes
                                  if(maxLon < lon) maxLon = lon;
 
                                  ++c;
+                                 i1 = i;
                               }
                               else
                               {
@@ -279,6 +280,9 @@ namespace Shoreline_Tracer.Classes
                         "ClassShorelineCache.ConvertCsvShorelines: Could not find a shoreline 'END' in " +
                         "file:\r\n\r\n'" + srcFile + "'");
                   }
+
+                  // Points after the last END are written as a path too.
+                  if(fileLines[i1].Trim().ToUpper() != "END") ++nShorelines;
 
                   // A box with no height or no width gives equal corners, so every file name and
                   // header would describe an empty area.
@@ -365,14 +369,16 @@ namespace Shoreline_Tracer.Classes
                               if(a == "END")
                               {
                                  //--------------------------------
+                                 int nCoordinates = 0;
                                  try
                                  {
                                     // On an END, the points gathered so far are written as one
-                                    // path, and then the scan of the file stops.
-                                    int nCoordinates = ConvertShoreline(srcFile, bw, (byte)z, coordinates);
+                                    // path, and the scan goes on to the next path.
+                                    nCoordinates = ConvertShoreline(srcFile, bw, (byte)z, coordinates);
 
                                     // ConvertShoreline returns 0 after closing the writer when the
-                                    // path is too short. The half-written file is then deleted.
+                                    // path is too short. The half-written file is then deleted, so
+                                    // this level gets no file.
                                     if(nCoordinates > 0)
                                     {
                                        Log.Write($"Saved: '{filename}' points {nCoordinates}");
@@ -395,10 +401,11 @@ namespace Shoreline_Tracer.Classes
                                     throw new Exception(e.Message + "\r\n\r\n'" + srcFile + "'");
                                  }
 
-                                 // Cleared so that the next z level starts gathering points from
-                                 // an empty list.
+                                 // Cleared so that the next path, or the next z level, starts
+                                 // gathering points from an empty list.
                                  coordinates.Clear();
-                                 break; // foreach line
+                                 if(nCoordinates == 0) break; // foreach line
+                                 continue;
                               }
 
                               xx=fileLines[s].Split(',');
@@ -749,7 +756,7 @@ namespace Shoreline_Tracer.Classes
 
                            byte nShorelines = br.ReadByte();
 
-                           if(nShorelines > 0)
+                           for(int n = 0; n < nShorelines; ++n)
                            {
                               // The fill is used only when the path is closed and area fill is
                               // checked in the main window.
@@ -826,7 +833,7 @@ namespace Shoreline_Tracer.Classes
 
                               if(EOD != "EOD") Log.Write($"Expected EOD and not '{EOD}'");
 
-                           } // end if there were shorelines
+                           } // next shoreline
                         }
                      }
                   }
@@ -947,7 +954,7 @@ namespace Shoreline_Tracer.Classes
 
                   byte nShorelines = br.ReadByte();
 
-                  if(nShorelines > 0)
+                  for(int n = 0; n < nShorelines; ++n)
                   {
                      bool closed = br.ReadBoolean() &&
                                    MainWindow.Object.xbShorelineAreaFill.IsChecked.Value;
@@ -1016,7 +1023,7 @@ namespace Shoreline_Tracer.Classes
 
                      if(EOD != "EOD") Log.Write($"Expected EOD and not '{EOD}'");
 
-                  } // end if there were shorelines
+                  } // next shoreline
                }
             }
             catch(Exception e)
