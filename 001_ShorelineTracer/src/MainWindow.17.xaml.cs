@@ -279,7 +279,7 @@ namespace Shoreline_Tracer
             }
 
             [UserScopedSetting()]
-            [DefaultSettingValue("22")]
+            [DefaultSettingValue("18")]
             public byte MaxZ
             {
                 get { return ((byte)this["MaxZ"]); }
@@ -287,7 +287,7 @@ namespace Shoreline_Tracer
             }
 
             [UserScopedSetting()]
-            [DefaultSettingValue("0")]
+            [DefaultSettingValue("10")]
             public byte MinZ
             {
                 get { return ((byte)this["MinZ"]); }

@@ -451,6 +451,9 @@ namespace Shoreline_Tracer
             tbShorelineCacheShorelineRectangleWidth.Text = DefaultSettings.ShorelineCacheShorelineRectangleLineWidth.ToString();
             tbShorelineCacheRectangleWidth.Text = DefaultSettings.ShorelineCacheRectangleLineWidth.ToString();
 
+            // Both are read before either box is set: each box's TextChanged saves the pair.
+            (tbMaxZ.Text, tbMinZ.Text) = (DefaultSettings.MaxZ.ToString(), DefaultSettings.MinZ.ToString());
+
             tbMaxDownloadsNotFound.Text = DefaultSettings.MaxDownloadsNotFound.ToString();
             tbDownloadArraySizeX.Text = DefaultSettings.DownloadArraySizeX.ToString();
             tbDownloadArraySizeY.Text = DefaultSettings.DownloadArraySizeY.ToString();
