@@ -671,8 +671,13 @@ namespace Shoreline_Tracer
             {
                 try
                 {
+                    // EnableAddShorelines(false) unchecks the draw box, whose handler saves
+                    // PackageDraw = false; the setting from before the add is put back for
+                    // EnableAddShorelines(true), which checks the box from it.
+                    bool packageDraw = DefaultSettings.PackageDraw;
                     EnableAddShorelines(false);
                     await PackageAddShorelines();
+                    DefaultSettings.PackageDraw = packageDraw;
                     EnableAddShorelines(true);
                 }
                 catch (Exception ex)

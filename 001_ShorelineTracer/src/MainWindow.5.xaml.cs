@@ -228,7 +228,7 @@ public partial class MainWindow : Window
                     {
                         // A failed draw turns the cache-drawing setting off, so the same error is
                         // not raised on every redraw.
-                        settings.SetBool("DrawShorelineCache", false);
+                        DefaultSettings.ShorelineCacheDraw = false;
                         MB.OK(this, E1.Message, "Could not draw the 'Shoreline-Cache' shorelines");
                     }
                 }
@@ -427,7 +427,7 @@ public partial class MainWindow : Window
                     {
                         // A failure turns package drawing off in settings, so it does not repeat
                         // on each redraw.
-                        settings.SetBool("DrawPackage", false);
+                        DefaultSettings.PackageDraw = false;
                         MB.OK(this, E1.Message, "Could not draw the 'Package' shorelines");
                     }
 

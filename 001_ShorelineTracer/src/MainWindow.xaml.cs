@@ -472,6 +472,9 @@ namespace Shoreline_Tracer
 				// dispatcher handler.
 				ClassShorelineCache.New(ss);
 
+				// Stored as Open does, so the next start reopens the new cache.
+				DefaultSettings.ShorelineCacheOpen = ClassShorelineCache.IsOpen;
+
 				tbShorelineCache.Text = ss;
 
 				// Drawing is turned on directly, without updating
