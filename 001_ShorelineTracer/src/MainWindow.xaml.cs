@@ -429,6 +429,15 @@ namespace Shoreline_Tracer
 			dialog.ShowDialog();
 		}
 
+		/// <summary>
+		/// Shows the reused window whose selected csv-files the redraw draws while it is visible.
+		/// </summary>
+		private void ShorelineCache_DrawSelectedCsvFiles(object c, RoutedEventArgs _1)
+		{
+			wndDrawSelectedCsvFiles.Owner = this;
+			wndDrawSelectedCsvFiles.Show();
+		}
+
 		private async void ShorelineCache_Show(object c, RoutedEventArgs _1)
 		{
 			if (IsReady)
