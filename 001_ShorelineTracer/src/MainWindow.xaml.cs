@@ -429,6 +429,15 @@ namespace Shoreline_Tracer
 			dialog.ShowDialog();
 		}
 
+		/// <summary>
+		/// Shows the reused window whose selected csv-files the redraw draws while it is visible.
+		/// </summary>
+		private void ShorelineCache_DrawSelectedCsvFiles(object c, RoutedEventArgs _1)
+		{
+			wndDrawSelectedCsvFiles.Owner = this;
+			wndDrawSelectedCsvFiles.Show();
+		}
+
 		private async void ShorelineCache_Show(object c, RoutedEventArgs _1)
 		{
 			if (IsReady)
@@ -471,6 +480,9 @@ namespace Shoreline_Tracer
 				// No try/catch here, unlike Open, so an exception from New propagates to the
 				// dispatcher handler.
 				ClassShorelineCache.New(ss);
+
+				// Stored as Open does, so the next start reopens the new cache.
+				DefaultSettings.ShorelineCacheOpen = ClassShorelineCache.IsOpen;
 
 				tbShorelineCache.Text = ss;
 
