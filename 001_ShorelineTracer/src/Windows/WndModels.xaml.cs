@@ -189,6 +189,7 @@ namespace Shoreline_Tracer.Windows
 
             ClassData.SetTileScale(scale);
             MainWindow.Object.ClassDataChanged();
+            MainWindow.Object.UpdateTrainerClassifierMenus();
         }
 
         private void ComboBox_ScanSizeChanged(object c, SelectionChangedEventArgs _1)
@@ -202,6 +203,7 @@ namespace Shoreline_Tracer.Windows
                 ClassData.SetScanSize(width, height);
                 tbScanSize.Text = scanSize;
                 MainWindow.Object.ClassDataChanged();
+                MainWindow.Object.UpdateTrainerClassifierMenus();
             }
         }
 
@@ -212,6 +214,7 @@ namespace Shoreline_Tracer.Windows
             ClassData.ScanMode = rbScanWSL.IsChecked == true ? SCANMODE.WSL : SCANMODE.WL;
             ClassData.IsModified = true;
             MainWindow.Object.ClassDataChanged();
+            MainWindow.Object.UpdateTrainerClassifierMenus();
         }
 
         private void RadioButton_ModelTypeChanged(object c, RoutedEventArgs _1)
