@@ -40,7 +40,7 @@ namespace Shoreline_Tracer_Library
         public static byte LineWidth { get; set; } = 2;
         public static double AreaOpacity { get; set; } = 0.5;
 
-        public static string Architecture { get; set; } = "";
+        public static string Architecture { get; set; } = "ResnetV2101";
         public static float LearningRate { get; set; } = 0.01f;
         public static int BatchSize { get; set; } = 10;
         public static int Epochs { get; set; } = 200;

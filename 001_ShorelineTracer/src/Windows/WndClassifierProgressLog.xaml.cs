@@ -244,10 +244,11 @@ namespace Shoreline_Tracer.Windows
 
     private async void Button_Stop(object c, RoutedEventArgs _)
     {
-      // Close only hides the window. The job is stopped only when the owner is the classifier
-      // window.
+      // Close only hides the window. The owner's job is stopped: the classifier's, or the
+      // trainer's training, as the trainer's Stop does.
       Close();
       if (Owner is WndClassifier) await MainWindow.Object.ClassifierStop();
+      else if (Owner is WndTrainer) MainWindow.Object.TrainerStop();
     }
 
     private void Timer_UpdateControls(object c, EventArgs _)
