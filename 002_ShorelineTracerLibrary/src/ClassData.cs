@@ -473,18 +473,20 @@ namespace Shoreline_Tracer_Library
         /// </summary>
         /// <param name="W"></param>
         /// <param name="H"></param>
-        public static void SetScanSize(short W, short H)
+        /// <returns>False, leaving the size as it was, when W or H is outside the limits.</returns>
+        public static bool SetScanSize(short W, short H)
         {
             // Width and height are the only way to change the scan size outside Load, because
             // their setters are private.
             if (W < MinScanSize || W > MaxScanSize || H < MinScanSize || H > MaxScanSize)
             {
                 Log.Write(true, "@E09.003", $"Cannot set the scan-size 'W#H#'. Invalid 'W{W}H{H}'.\r\n{Environment.StackTrace}");
-                return;
+                return false;
             }
             ScanHeight = H;
             ScanWidth = W;
             IsModified = true;
+            return true;
         }
 
         /// <summary>

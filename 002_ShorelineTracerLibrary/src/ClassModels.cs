@@ -60,6 +60,26 @@ namespace Shoreline_Tracer_Library
         }
 
         /// <summary>
+        /// Selects the model class '{Doc}\Model-Classes\{modelClass}' and creates, where missing,
+        /// its folder and below it the macro-model folder 'Z{scale}' and the micro-model folders
+        /// 'W{w}H{h}\{WL|WSL}' of the current tile scale, scan size and scan mode, and returns that
+        /// scan-mode folder. Throws without a document folder or a class name, or when a folder
+        /// cannot be created.
+        /// </summary>
+        public static string CreateModelFolders(string modelClass)
+        {
+            string classesFolder = GetMacroModelClassesFolder();
+            if (classesFolder == "" || string.IsNullOrWhiteSpace(modelClass)) throw new Exception("ClassModels.CreateModelFolders: The document folder or the model-class name is undefined.");
+            string folder = SelectedMacroModelClassFolder = $"{classesFolder}\\{modelClass.Trim()}";
+            // Each level is created by the path that its folder rule tests.
+            foreach (string level in new[] { "", $"\\Z{ClassData.TileScale}", $"\\W{ClassData.ScanWidth}H{ClassData.ScanHeight}", ClassData.ScanMode == SCANMODE.WSL ? "\\WSL" : "\\WL" })
+            {
+                ClassGlobal.CreateDirectory(folder += level);
+            }
+            return folder;
+        }
+
+        /// <summary>
         /// Gets the macro-model folder, the class' tile-scale folder 'Z{scale}', or "".
         /// </summary>
         public static string GetMacroModelFolder()

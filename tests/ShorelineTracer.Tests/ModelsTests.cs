@@ -5,6 +5,7 @@ using Xunit;
 
 namespace ShorelineTracer.Tests;
 
+[Collection("Document folder")]
 public class ModelsTests : IDisposable {
     private readonly string root = Directory.CreateTempSubdirectory("models").FullName;
 
@@ -45,6 +46,23 @@ public class ModelsTests : IDisposable {
         ClassModels.QualifiedMicroModels["b.zip"] = (0.9, 5);
         ClassModels.SaveQualifiedMicroModels();
         Assert.Equal(new[] { "0.900 5 b.zip", "0.700 3 a.zip" }, File.ReadAllLines($"{classFolder}\\Qualified micro-models.list"));
+    }
+
+    [Fact]
+    public void ModelFolders_AreCreatedWhereTheTrainerFindsThem_ForAScanSizeWithinItsLimits() {
+        ClassGlobal.SetDocumentFolder(root);
+        ClassData.SetTileScale(15);
+        Assert.True(ClassData.SetScanSize(32, 24));
+        Assert.False(ClassData.SetScanSize(256, 24));
+        ClassData.ScanMode = SCANMODE.WSL;
+        string classFolder = $"{root}\\Model-Classes\\Bay", scanMode = $"{classFolder}\\Z15\\W32H24\\WSL";
+        Assert.Equal(scanMode, ClassModels.CreateModelFolders(" Bay"));
+
+        // The folders the trainer's rules test: the class (menuTrainer), 'Z#' (the macro-model), 'W#H#' and its scan mode (a micro-model).
+        Assert.Equal(classFolder, ClassModels.GetMacroModelClassFolder());
+        Assert.All(new[] { $"{classFolder}\\Z15", $"{classFolder}\\Z15\\W32H24", scanMode }, folder => Assert.True(Directory.Exists(folder)));
+        Assert.Throws<Exception>(() => ClassModels.CreateModelFolders(""));
+        ClassGlobal.SetDocumentFolder("");
     }
 
     [Fact]

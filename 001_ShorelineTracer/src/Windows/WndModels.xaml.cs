@@ -45,24 +45,18 @@ namespace Shoreline_Tracer.Windows
         public WndModels()
         {
             InitializeComponent();
+            InitializeTileScales();
         }
 
         /// <summary>
-        /// Lists the tile scales of the tile cache, its folders '{cache}\{z}', and selects the
-        /// current one.
+        /// Lists the tile scales a model folder 'Z{scale}' can name, 0 to MaxScale as the main
+        /// window's download zoom boxes list them, and selects the current one.
         /// </summary>
         public void InitializeTileScales()
         {
-            List<byte> scales = new();
-            foreach (string folder in Directory.GetDirectories(ClassData.GetTileCacheFolder()))
-            {
-                if (byte.TryParse(Path.GetFileName(folder), out byte scale)) scales.Add(scale);
-            }
-            scales.Sort();
-
             isUpdating = true;
             cbTileScale.Items.Clear();
-            foreach (byte scale in scales) cbTileScale.Items.Add(scale);
+            for (byte scale = 0; scale <= ClassMercatorProjection.MaxScale; scale++) cbTileScale.Items.Add(scale);
             cbTileScale.SelectedItem = ClassData.TileScale;
             isUpdating = false;
         }
@@ -103,7 +97,8 @@ namespace Shoreline_Tracer.Windows
             }
             string scanSize = $"W{ClassData.ScanWidth}H{ClassData.ScanHeight}";
             cbScanSize.SelectedItem = cbScanSize.Items.Contains(scanSize) ? scanSize : null;
-            tbScanSize.Text = cbScanSize.SelectedItem is null ? "" : scanSize;
+            // Without a listed size the box keeps the size typed for new model folders.
+            if (cbScanSize.SelectedItem is not null) tbScanSize.Text = scanSize;
             isUpdating = false;
 
             UpdateTheModelRadioButtons();
@@ -140,8 +135,9 @@ namespace Shoreline_Tracer.Windows
         }
 
         /// <summary>
-        /// A scan mode can be chosen where its folder exists, a micro-model where the scan-size
-        /// folder exists; the checked buttons show the current scan mode and model type.
+        /// A micro-model can be chosen where the scan-size folder exists; a scan mode always, as
+        /// Button_CreateModelFolders creates its folder. The checked buttons show the current scan
+        /// mode and model type.
         /// </summary>
         public void UpdateTheModelRadioButtons()
         {
@@ -149,8 +145,6 @@ namespace Shoreline_Tracer.Windows
             string scanSizeFolder = ClassData.GetScanSizeFolder();
             bool scanSizeExists = Directory.Exists(scanSizeFolder);
 
-            rbScanWL.IsEnabled = scanSizeExists && Directory.Exists(scanSizeFolder + "\\WL");
-            rbScanWSL.IsEnabled = scanSizeExists && Directory.Exists(scanSizeFolder + "\\WSL");
             rbScanWL.IsChecked = ClassData.ScanMode == SCANMODE.WL;
             rbScanWSL.IsChecked = ClassData.ScanMode == SCANMODE.WSL;
 
@@ -196,15 +190,52 @@ namespace Shoreline_Tracer.Windows
         {
             if (isUpdating || cbScanSize.SelectedItem is not string scanSize) return;
 
-            // "W32H24" gives width 32 and height 24.
-            int h = scanSize.IndexOf('H');
-            if (h > 1 && short.TryParse(scanSize[1..h], out short width) && short.TryParse(scanSize[(h + 1)..], out short height))
+            if (SetScanSize(scanSize))
             {
-                ClassData.SetScanSize(width, height);
                 tbScanSize.Text = scanSize;
                 MainWindow.Object.ClassDataChanged();
                 MainWindow.Object.UpdateTrainerClassifierMenus();
             }
+        }
+
+        /// <summary>
+        /// Sets the scan size a 'W#H#' folder name gives, "W32H24" width 32 and height 24; false
+        /// when the text is no such name or the size is outside the limits SetScanSize keeps.
+        /// </summary>
+        private static bool SetScanSize(string scanSize)
+        {
+            int h = scanSize.IndexOf('H');
+            return h > 1 && short.TryParse(scanSize[1..h], out short width) && short.TryParse(scanSize[(h + 1)..], out short height) && ClassData.SetScanSize(width, height);
+        }
+
+        /// <summary>
+        /// Defines the model: the class named in the new model-class box, or else the selected one,
+        /// and below it the folders of the selected tile scale, the scan size in the scan-size box
+        /// and the scan mode, created where missing. The zip-files of another class do not belong
+        /// to it, so they are cleared as when a class is selected.
+        /// </summary>
+        private void Button_CreateModelFolders(object c, RoutedEventArgs _1)
+        {
+            try
+            {
+                if (!SetScanSize(tbScanSize.Text.Trim()))
+                {
+                    MB.OK(this, $"Expected a scan size from 'W{ClassData.MinScanSize}H{ClassData.MinScanSize}' to 'W{ClassData.MaxScanSize}H{ClassData.MaxScanSize}': '{tbScanSize.Text}'", "Could not create the model folders");
+                    return;
+                }
+                string classFolder = ClassModels.GetMacroModelClassFolder();
+                _ = ClassModels.CreateModelFolders(string.IsNullOrWhiteSpace(tbNewModelClass.Text) ? cbModelClass.SelectedItem as string : tbNewModelClass.Text);
+                if (ClassModels.GetMacroModelClassFolder() != classFolder) ClassModels.MacroModelZipFile = ClassModels.MicroModelZipFile = "";
+                tbNewModelClass.Text = "";
+            }
+            catch (Exception ex)
+            {
+                Log.Write(true, "@E45.003", ex.Message);
+                MB.OK(this, ex.Message, "Could not create the model folders");
+            }
+            MainWindow.Object.TheModelClassChanged();
+            MainWindow.Object.ClassDataChanged();
+            MainWindow.Object.ZipFileChanged();
         }
 
         private void RadioButton_ScanModeChanged(object c, RoutedEventArgs _1)
