@@ -238,6 +238,15 @@ namespace Shoreline_Tracer.Windows
             MainWindow.Object.ZipFileChanged();
         }
 
+        /// <summary>
+        /// Makes the model class' example image: the shoreline clicked in the plot, centred and
+        /// oriented, is written to the class' tile-scale folder for the macro-model images view.
+        /// </summary>
+        private async void Button_CreateMacroModelImage(object c, RoutedEventArgs _1)
+        {
+            await MainWindow.Object.CreateMacroModelImage();
+        }
+
         private void RadioButton_ScanModeChanged(object c, RoutedEventArgs _1)
         {
             if (isUpdating) return;
