@@ -220,7 +220,7 @@ namespace Shoreline_Tracer_Library
             GroupName = "";
             SessionGroupFolder = "";
             ReturnPathDataFile = "";
-            islandSequence = false;
+            // The island flag stays, as the schedule window's check box keeps its tick; Open sets it from the file.
             IsOpen = false;
             IsModified = false;
         }

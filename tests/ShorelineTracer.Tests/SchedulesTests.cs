@@ -38,6 +38,7 @@ public class SchedulesTests : IDisposable {
 
         ClassSchedules.Close();
         Assert.Empty(ClassSchedules.Shorelines);
+        Assert.True(ClassSchedules.IslandSequence); // as the check box, which a New island then saves
         Assert.Equal(file, ClassSchedules.ScheduleFile);
         Assert.True(await ClassSchedules.Open(ClassSchedules.ScheduleFile));
         Assert.True(ClassSchedules.IsOpen);
