@@ -398,6 +398,7 @@ namespace Shoreline_Tracer.Windows
                                 // Saving writes the schedule list, including the new csv, to the
                                 // schedule's json file.
                                 await ClassSchedules.Save();
+                                await MainWindow.Object.WndSchedules.LoadForm();
                             }
                             catch (Exception ex)
                             {
@@ -496,6 +497,7 @@ namespace Shoreline_Tracer.Windows
 
                 // The schedule is saved once, after all the files, through the schedules window.
                 await MainWindow.Object.WndSchedules.ScheduleSave();
+                await MainWindow.Object.WndSchedules.LoadForm();
             }
         }
 

@@ -224,7 +224,7 @@ namespace Shoreline_Tracer.Windows
                     // when the same shoreline is selected on the next pass. That event loads the
                     // shoreline through ComboBox_ShorelinesChanged.
                     cbShorelineFiles.SelectedIndex = -1;
-                    cbShorelineFiles.SelectedIndex = iShoreline;
+                    cbShorelineFiles.SelectedItem = shorelines[iShoreline];
 
                     // The selection-change handler runs asynchronously. This waits until it has
                     // finished, so the values read below belong to the newly selected shoreline.
@@ -232,9 +232,8 @@ namespace Shoreline_Tracer.Windows
                     {
                         await ClassGlobal.Delay("@D59.005", 100);
                     }
-                    string shorelineName = (string)cbShorelineFiles.SelectedItem;
-                    // The indexer throws if shorelineName is absent. A null value is only logged,
-                    // and the shoreline is skipped.
+                    string shorelineName = shorelines[iShoreline];
+                    // A null value is only logged, and the shoreline is skipped.
                     scheduleShoreline = ClassSchedules.Shorelines[shorelineName];
                     if (scheduleShoreline == null)
                     {

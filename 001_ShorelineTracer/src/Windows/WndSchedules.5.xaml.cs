@@ -399,7 +399,7 @@ namespace Shoreline_Tracer.Windows
         /// The keys are copied to a list first, so the loop works on a fixed snapshot of the
         /// dictionary.
         /// </summary>
-        async Task LoadForm()
+        public async Task LoadForm()
         {
             List<string> keys = new List<string>();
             foreach (string key in Shoreline_Tracer_Library.ClassSchedules.Shorelines.Keys) { keys.Add(key); }

@@ -652,8 +652,8 @@ namespace Shoreline_Tracer.Windows
             OpenShorelineFileDialog.InitialDirectory = sf;
             if (OpenShorelineFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                // The list box is refilled only with the chosen files, while the schedule keeps
-                // its earlier entries and gains the new ones.
+                // The chosen files are gathered in the list box, then the schedule, which keeps
+                // its earlier entries and gains the new ones, refills it.
                 cbShorelineFiles.Items.Clear();
                 foreach (string fp in OpenShorelineFileDialog.FileNames)
                 {
@@ -669,6 +669,7 @@ namespace Shoreline_Tracer.Windows
                         }
                     }
                 }
+                await LoadForm();
 
                 bnShorelinesClear.IsEnabled = ClassSchedules.Shorelines.Count > 0;
                 bnScheduleSaveAs.IsEnabled = ClassSchedules.Shorelines.Count > 0;
