@@ -494,6 +494,9 @@ namespace Shoreline_Tracer.Windows
 
                             MB.OK(this, "WARNING:\r\n\r\nIf the shoreline's new start-point has changed the schedule's sequence, then you will need to manually edit the schedule and move the shoreline to the correct position in the sequence.", "The shoreline start-point location has changed");
 
+                            // Reopened, so that the schedule's key and combo item go by the new name.
+                            await ReopenSchedule();
+
                             // Leaves the retry loop after a completed move; every other path
                             // through the loop ends at the "try again" question.
                             break;
