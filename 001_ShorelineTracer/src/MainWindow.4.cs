@@ -340,6 +340,7 @@ namespace Shoreline_Tracer
         // whether saved indexes are skipped to or written.
         StartMethod:
 
+            this.ShouldTerminate = false;
             this.IsEnabled = false;
             this.menuTileShowIndexes.IsChecked = true;
             this.menuTileShowRectangles.IsChecked = true;
@@ -630,6 +631,10 @@ namespace Shoreline_Tracer
                                                 await this.RedrawAllAsync();
 
                                                 await this.DownloadTiles(lat, lon, rx, ry);
+                                                if (this.ShouldTerminate)
+                                                {
+                                                    goto EndMethod;
+                                                }
                                                 // Once the not-found limit is reported, this zoom
                                                 // pass stops; the following zooms and shorelines
                                                 // still run.

@@ -580,8 +580,7 @@ namespace Shoreline_Tracer.Windows
                     MB.OK(this, "There are no shorelines defined.", "Could not download the tiles");
                 return;
             }
-            Show();
-            Hide();
+            MainWindow.Object.popupDownloadShorelineMissingTiles.IsOpen = true;
         }
         public async Task UpdateProgress(bool fromStart)
         {

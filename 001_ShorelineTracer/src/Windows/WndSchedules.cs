@@ -529,6 +529,7 @@ namespace Shoreline_Tracer.Windows
         private void Button_StopDownloadingTiles(object c, RoutedEventArgs _1)
         {
             menuOptions.IsSubmenuOpen = false;
+            MainWindow.Object.ShouldTerminate = true;
         }
 
         private async void Button_RenameShorelines(object c, RoutedEventArgs _1)
