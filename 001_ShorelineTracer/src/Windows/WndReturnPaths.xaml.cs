@@ -129,6 +129,8 @@ namespace Shoreline_Tracer.Windows
 
         private void Window_Loaded(object c, RoutedEventArgs _1)
         {
+            // Until a close saves its position, the window keeps the CenterOwner placement.
+            if (DefaultSettings.StartupLocation != WindowStartupLocation.Manual) return;
             Left = DefaultSettings.Left;
             Top = DefaultSettings.Top;
             (Top, Left) = ClassGlobal.MoveInToDisplay(Top, Left, ActualWidth, ActualHeight);

@@ -562,8 +562,7 @@ namespace Shoreline_Tracer.Windows
         {
             // Settings -> Window
             DefaultSettings.Reload();
-            // With the default 0 height and width, the first use gets a zero-sized window unless
-            // WPF applies its minimums.
+            // The default height and width are the XAML's, for the first use.
             Height = DefaultSettings.Height;
             Width = DefaultSettings.Width;
             Left = DefaultSettings.Left;
@@ -601,7 +600,7 @@ namespace Shoreline_Tracer.Windows
             }
 
             [UserScopedSetting]
-            [DefaultSettingValue("0")]
+            [DefaultSettingValue("300")]
             public double Height
             {
                 get { return (double)this["Height"]; }
@@ -609,7 +608,7 @@ namespace Shoreline_Tracer.Windows
             }
 
             [UserScopedSetting]
-            [DefaultSettingValue("0")]
+            [DefaultSettingValue("420")]
             public double Width
             {
                 get { return (double)this["Width"]; }
