@@ -387,9 +387,6 @@ namespace Shoreline_Tracer
                 Log.Write(true, "@E01.328", ex.Message);
             }
 
-            // The 'Drawing Sequence' menu item opens the sequence initialized here.
-            menuPlotDrawingSequence.IsEnabled = true;
-
             string tilecachefolder = ClassData.GetTileCacheFolder();
 
             // Tile scales and the menu are initialized only when the tile cache exists. A missing
