@@ -558,6 +558,10 @@ namespace Shoreline_Tracer
         {
           try
           {
+            // The session's data, trace and settings are saved as a close saves them, once the window
+            // is ready; the start-up's update and folder prompts come before its bounds are set.
+            if (IsReady) await ShouldSaveSettings();
+
             // The settings go first, as the shutdown below saves none: the new start reads the mode
             // the documents window set from them.
             DefaultSettings.Save();
