@@ -508,8 +508,8 @@ namespace Shoreline_Tracer.Windows
                 // the window.
                 Close();
 
-                // Restart with the new session
-                if ( ClassSession.Exists() || ClassSession.Current.ToLower() == "undefined" )
+                // Restart with the new session, also when Yes closed this one: a start alone leaves it running
+                if ( result == MessageBoxResult.Yes || ClassSession.Exists() || ClassSession.Current.ToLower() == "undefined" )
                 {
                     await MainWindow.Object.RestartShorelineTracer( session );
                     return true;
