@@ -1041,8 +1041,8 @@ namespace Shoreline_Tracer.Windows
             if ( !Directory.Exists( GetDocumentFolder() ) )
             {
                 base.Activate();
-                // Cancel shuts the program down, while OK only sets ShouldRestart; the caller
-                // decides what follows.
+                // Cancel shuts the program down, while OK restarts it; the new start asks for the
+                // folder.
                 if ( !MB.OkCancel( this , "The Shoreline Tracer's document folder ?\r\n" +
                     "The folder has been deleted or renamed.\r\n\r\n" +
                     "'" + ClassGlobal.GetDocumentFolder() + "'\r\n\r\n" +
@@ -1054,7 +1054,7 @@ namespace Shoreline_Tracer.Windows
                 }
                 else
                 {
-                    MainWindow.Object.ShouldRestart = true;
+                    await RestartShorelineTracer( ClassSession.Current );
                     return false;
                 }
             }
