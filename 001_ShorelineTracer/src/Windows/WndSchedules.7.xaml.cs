@@ -494,6 +494,9 @@ namespace Shoreline_Tracer.Windows
 
                             MB.OK(this, "WARNING:\r\n\r\nIf the shoreline's new start-point has changed the schedule's sequence, then you will need to manually edit the schedule and move the shoreline to the correct position in the sequence.", "The shoreline start-point location has changed");
 
+                            // Reopened, so that the schedule's key and combo item go by the new name.
+                            await ReopenSchedule();
+
                             // Leaves the retry loop after a completed move; every other path
                             // through the loop ends at the "try again" question.
                             break;
@@ -652,8 +655,8 @@ namespace Shoreline_Tracer.Windows
             OpenShorelineFileDialog.InitialDirectory = sf;
             if (OpenShorelineFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                // The list box is refilled only with the chosen files, while the schedule keeps
-                // its earlier entries and gains the new ones.
+                // The chosen files are gathered in the list box, then the schedule, which keeps
+                // its earlier entries and gains the new ones, refills it.
                 cbShorelineFiles.Items.Clear();
                 foreach (string fp in OpenShorelineFileDialog.FileNames)
                 {
@@ -669,6 +672,7 @@ namespace Shoreline_Tracer.Windows
                         }
                     }
                 }
+                await LoadForm();
 
                 bnShorelinesClear.IsEnabled = ClassSchedules.Shorelines.Count > 0;
                 bnScheduleSaveAs.IsEnabled = ClassSchedules.Shorelines.Count > 0;
