@@ -565,9 +565,8 @@ namespace Shoreline_Tracer.Windows
                                         item.Draw = true;
                                         item.FilePath = folder;
                                         item.SetFileName();
-                                        // Downloads and the Models window go by the chosen folder at once.
+                                        // Downloads go by the chosen folder at once.
                                         STL.ClassData.SetTileCacheFolder(folder);
-                                        MainWindow.Object.WndModels.InitializeTileScales();
                                         // Picking a folder saves the sequence immediately, before
                                         // the redraw.
                                         DrawingSequence?.FileSave();
