@@ -83,7 +83,7 @@ namespace Shoreline_Tracer.Classes
         ///         
         /// A default drawing sequence file name is:
         /// 
-        ///     My Documents/Shoreline Tracer/Drawing sequences/Default drawing sequence.dds
+        ///     My Documents/Shoreline Tracer/Drawing sequences/Data Drawing Sequence.dds
         ///     
         /// If this file does not exist, the installation drawing sequence
         /// and data provider attribution files are loaded.
@@ -115,7 +115,7 @@ namespace Shoreline_Tracer.Classes
             // is used instead.
             if (string.IsNullOrWhiteSpace(filepath))
             {
-                filepath = folder + "\\Default drawing sequence.dds";
+                filepath = folder + "\\Data Drawing Sequence.dds";
             }
 
             // Collection changed event
@@ -754,9 +754,8 @@ namespace Shoreline_Tracer.Classes
 
             try
             {
-                // The imported defaults are saved under a different name from the 'Default drawing
-                // sequence.dds' that Initialize looks for; SetDrawingSequenceFile records this new
-                // path instead.
+                // The imported defaults are saved as the default file that Initialize looks for;
+                // SetDrawingSequenceFile records this path.
                 installation_path = ClassGlobal.GetDocumentFolder() + @"\Drawing sequences\Data Drawing Sequence.dds";
 
                 // Save the drawing sequence to the folder  

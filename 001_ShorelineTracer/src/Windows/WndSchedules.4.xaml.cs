@@ -627,6 +627,9 @@ namespace Shoreline_Tracer.Windows
 				Shoreline_Tracer_Library.ClassSchedules.IsTracing = false;
 				Shoreline_Tracer_Library.ClassData.IsTracing = false;
 
+				// The run disabled Close; the open schedule has it again.
+				bnScheduleClose.IsEnabled = true;
+
 				await MainWindow.Object.SetPlotOrientation0();
 
 				WndScheduleMessage wndScheduleMessage = new() { Owner = MainWindow.Object };
