@@ -471,6 +471,9 @@ namespace Shoreline_Tracer.Classes
                            {
                               throw new Exception(e.Message + "\r\n\r\n'" + srcFile + "'");
                            }
+
+                           // Cleared as on an END, so the next z level starts from an empty list.
+                           coordinates.Clear();
                         }
                      } // using filestream foreach maxScale
                   } // Next z
