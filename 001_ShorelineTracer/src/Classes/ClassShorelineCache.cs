@@ -343,6 +343,8 @@ namespace Shoreline_Tracer.Classes
                         else continue;
                      }
 
+                     int nSaved = nConverted; // paths saved before this level
+
                      using(var bw = new BinaryWriter(File.Create(zPath)))
                      {
                         // Header order is the read order in GetBoundry and Draw: N, W, S, E, z
@@ -376,24 +378,12 @@ namespace Shoreline_Tracer.Classes
                                     // path, and the scan goes on to the next path.
                                     nCoordinates = ConvertShoreline(srcFile, bw, (byte)z, coordinates);
 
-                                    // ConvertShoreline returns 0 after closing the writer when the
-                                    // path is too short. The half-written file is then deleted, so
-                                    // this level gets no file.
+                                    // ConvertShoreline returns 0 when the path is too short, and
+                                    // ends it as an empty path, so it is left out of this level.
                                     if(nCoordinates > 0)
                                     {
                                        Log.Write($"Saved: '{filename}' points {nCoordinates}");
                                        ++nConverted;
-                                    }
-                                    else
-                                    {
-                                       try
-                                       {
-                                          File.Delete(zPath);
-                                       }
-                                       catch(Exception ex)
-                                       {
-                                          Log.Write($"ClassShorelineCache.ConvertShoreline: {ex.Message}\r\n'{zPath}'");
-                                       }
                                     }
                                  }
                                  catch(Exception e)
@@ -404,7 +394,6 @@ namespace Shoreline_Tracer.Classes
                                  // Cleared so that the next path, or the next z level, starts
                                  // gathering points from an empty list.
                                  coordinates.Clear();
-                                 if(nCoordinates == 0) break; // foreach line
                                  continue;
                               }
 
@@ -455,17 +444,6 @@ namespace Shoreline_Tracer.Classes
                                  Log.Write($"Saved: '{filename}' points {nCoordinates}");
                                  ++nConverted;
                               }
-                              else
-                              {
-                                 try
-                                 {
-                                    File.Delete(zPath);
-                                 }
-                                 catch(Exception ex)
-                                 {
-                                    Log.Write($"ClassShorelineCache.ConvertShoreline: {ex.Message}\r\n'{zPath}'");
-                                 }
-                              }
                            }
                            catch(Exception e)
                            {
@@ -476,6 +454,19 @@ namespace Shoreline_Tracer.Classes
                            coordinates.Clear();
                         }
                      } // using filestream foreach maxScale
+
+                     // A level where every path was too short holds no path, so it gets no file.
+                     if(nConverted == nSaved)
+                     {
+                        try
+                        {
+                           File.Delete(zPath);
+                        }
+                        catch(Exception ex)
+                        {
+                           Log.Write($"ClassShorelineCache.ConvertShoreline: {ex.Message}\r\n'{zPath}'");
+                        }
+                     }
                   } // Next z
 
                   return nConverted;
@@ -500,8 +491,8 @@ namespace Shoreline_Tracer.Classes
       /// <summary>
       /// Writes one path: a closed flag, then runs of points with the same stroke state (Int32
       /// count, bool stroked, count pairs of Int32 lat and lon), and ends with -1 and "EOD".
-      /// Returns 0 after closing the writer when fewer than 3 points are given, or fewer than 2
-      /// remain after filtering.
+      /// Returns 0 when fewer than 3 points are given, or fewer than 2 remain after filtering;
+      /// the path is then written empty (a flag, -1 and "EOD"), so the header's count still holds.
       /// </summary>
       public static int ConvertShoreline(string srcfile, BinaryWriter bw, byte tz, List<ClassShorelineCoordinate> coordinates)
       {
@@ -509,7 +500,9 @@ namespace Shoreline_Tracer.Classes
 
          if(coordinates.Count < 3)
          {
-            bw.Close();
+            bw.Write(false);
+            bw.Write(-1);
+            bw.Write("EOD");
             return 0;
          }
 
@@ -568,7 +561,8 @@ namespace Shoreline_Tracer.Classes
 
                if(filtered.Count < 2)
                {
-                  bw.Close();
+                  bw.Write(-1);
+                  bw.Write("EOD");
                   return 0;
                }
             }
@@ -584,7 +578,8 @@ namespace Shoreline_Tracer.Classes
          {
             if(filtered.Count < 2)
             {
-               bw.Close();
+               bw.Write(-1);
+               bw.Write("EOD");
                return 0;
             }
 
