@@ -452,6 +452,8 @@ namespace Shoreline_Tracer
 
             // Both are read before either box is set: each box's TextChanged saves the pair.
             (tbMaxZ.Text, tbMinZ.Text) = (DefaultSettings.MaxZ.ToString(), DefaultSettings.MinZ.ToString());
+            // Set here too: a box whose text is already the setting raises no TextChanged.
+            (ClassShorelineCache.MaxZ, ClassShorelineCache.MinZ) = (DefaultSettings.MaxZ, DefaultSettings.MinZ);
 
             tbMaxDownloadsNotFound.Text = DefaultSettings.MaxDownloadsNotFound.ToString();
             tbDownloadArraySizeX.Text = DefaultSettings.DownloadArraySizeX.ToString();
