@@ -601,7 +601,7 @@ namespace Shoreline_Tracer
                     if (ClassPackages.IsOpen is true)
                     {
                         DefaultSettings.ShorelinePackageFile = file;
-                        ShowPackageShorelines = true;
+                        DefaultSettings.PackageDraw = true;
                         tbPackage.Text = file;
                         await RedrawAllAsync();
                     }
