@@ -551,6 +551,10 @@ namespace Shoreline_Tracer
                 {
                     ClassPackages.CreatePackage(ShorelinePackageFolderBrowser.SelectedPath);
 
+                    // Saved and drawn as Package_Open does, so the next start reopens it.
+                    DefaultSettings.ShorelinePackageFile = ClassPackages.ShorelinePackageDbFile;
+                    DefaultSettings.PackageDraw = true;
+
                     MB.OK(this, "Add selected 'Shoreline-Cache' shoreline-files to the package.\r\n\r\n'" + ShorelinePackageFolderBrowser.SelectedPath + "'\r\n\r\n"
                         + "To add shorelines to the package, select the 'Packages' menu 'Add shorelines' command.", "Created the shorelines package database spdb-file");
                 }
