@@ -570,12 +570,12 @@ public partial class WndShorelineCsvFileImageViewer : Window
 
             if (ShouldTerminate) { return; }
 
-            // Add a gray background plot, so we know there is something to see
+            // Add a background plot in the chosen colour, so we know there is something to see
             try
             {
                 Rectangle rectangle2 = new()
                 {
-                    Fill = new SolidColorBrush(DefaultSettings.PlotBackground = Colors.LightGray),
+                    Fill = new SolidColorBrush(DefaultSettings.PlotBackground),
                     Height = canvasTiles.ActualHeight,
                     Width = canvasTiles.ActualWidth,
                 };
@@ -708,7 +708,7 @@ public partial class WndShorelineCsvFileImageViewer : Window
                                             // a new list.
                                             if (Clat == Plat && Clon == Plon)
                                             {
-                                                if (IsClosed(Coordinates)) { closedCount++; } else { openCount++; }
+                                                _ = IsClosed(Coordinates);
 
                                                 // The list is stored as is, and Coordinates gets a
                                                 // new instance next, so later points never reach a
@@ -737,7 +737,7 @@ public partial class WndShorelineCsvFileImageViewer : Window
                     // counted.
                     if (Coordinates.Count > 0)
                     {
-                        if (IsClosed(Coordinates)) { closedCount++; } else { openCount++; }
+                        _ = IsClosed(Coordinates);
 
                         Shorelines.Add(Coordinates);
                         Coordinates = new ();
