@@ -335,8 +335,8 @@ namespace Shoreline_Tracer.Windows
 
                 int N = itemIndexes.Count;
 
-                // i advances only when ProcessItem reports no removal. The indexes were captured
-                // before any removal, so after one they refer to shifted positions.
+                // i advances only when ProcessItem reports no removal. On a removal its index is
+                // dropped and the later ones shift down, so each still names its own item.
                 for (int i = 0; i < N;)
                 {
                     if (lbTileNotFound.Items[itemIndexes[i]] is not null)
@@ -368,6 +368,17 @@ namespace Shoreline_Tracer.Windows
                         if (await ProcessItem(tileCacheFolder, item, i, N) is false)
                         {
                             ++i;
+                        }
+                        else
+                        {
+                            itemIndexes.RemoveAt(i);
+
+                            for (int j = i; j < itemIndexes.Count; j++)
+                            {
+                                --itemIndexes[j];
+                            }
+
+                            --N;
                         }
 
                         lbItem.IsSelected = false;
