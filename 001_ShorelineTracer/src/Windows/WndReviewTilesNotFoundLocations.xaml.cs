@@ -537,8 +537,12 @@ namespace Shoreline_Tracer.Windows
 
         private void Window_Loaded(object c, RoutedEventArgs _1)
         {
-            Height = DefaultSettings.Height;
-            Width = DefaultSettings.Width;
+            // The zero defaults mean no size was saved yet, so the window keeps its own size.
+            if (DefaultSettings.Height > 0 && DefaultSettings.Width > 0)
+            {
+                Height = DefaultSettings.Height;
+                Width = DefaultSettings.Width;
+            }
             Left = DefaultSettings.Left;
             Top = DefaultSettings.Top;
 
