@@ -755,7 +755,8 @@ namespace Shoreline_Tracer
             }
             else { menuSolidColorTiles.Header = $"Solid color tile images"; }
 
-            menuBadTiles.IsEnabled = false;
+            // The replacement item sits in this submenu, so the submenu is enabled with it.
+            menuBadTiles.IsEnabled = menuDownloadReplacementTiles.IsEnabled;
             if ((temp = BadTiles.Count()) > 0)
             {
                 menuDownloadReplacementTiles.IsEnabled = true;
