@@ -531,6 +531,7 @@ namespace Shoreline_Tracer
                                 }
 
                                 this.WndWebView.ClearDownloadCounts();
+                                ClassData.NotifyMaximumTilesNotFound = false;
 
                                 // A short pause between zoom passes, likely so the UI can update
                                 // before the next pass.
@@ -747,6 +748,7 @@ namespace Shoreline_Tracer
             this.menuTileShowIndexes.IsChecked = showIndexes;
 
             this.WndWebView.ClearDownloadCounts();
+            ClassData.IsDownloadingShorelineMissingTiles = false;
 
             SetActivityNotification("", 1);
             this.ShouldTerminate = false;

@@ -417,9 +417,10 @@ namespace Shoreline_Tracer
                     TotalTilesNotFound++;
                     CurrentTilesNotFound++;
 
-                    // Over the limit, a shoreline missing-tiles run only raises a notification;
-                    // otherwise the user may stop or raise the limit by 100, e.g. 500 becomes 600.
-                    if (TotalTilesNotFound > ClassData.MaxDownloadsNotFound)
+                    // Over the limit, a shoreline missing-tiles run, counting each zoom pass, only
+                    // raises a notification; otherwise the user may stop or raise the limit by
+                    // 100, e.g. 500 becomes 600.
+                    if ((ClassData.IsDownloadingShorelineMissingTiles ? CurrentTilesNotFound : TotalTilesNotFound) > ClassData.MaxDownloadsNotFound)
                     {
                         if (ClassData.IsDownloadingShorelineMissingTiles)
                         {

@@ -74,7 +74,7 @@ namespace Shoreline_Tracer_Library
         public static byte MinScanSteps { get; private set; } = 3;
         // The maximum traversal distance in any direction.
         public static byte MaxScanSteps { get; private set; } = 64;
-        public static bool IsDownloadingShorelineMissingTiles { get; set; } = true;
+        public static bool IsDownloadingShorelineMissingTiles { get; set; } = false;
         // If true, will notify the user when the threshold is reached.
         public static bool NotifyMaximumTilesNotFound { get; set; } = false;
         // Maximum consecutive 404 errors before either notifying the user or
