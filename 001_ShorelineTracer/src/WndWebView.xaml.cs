@@ -589,10 +589,10 @@ namespace Shoreline_Tracer
 
                 TotalTileErrors++;
                 CurrentTileErrors++;
-                // When the count display reports false, stopping is not requested from here.
+                // When the count display reports false, the user chose to stop.
                 if (!MainWindow.Object.DownloadCountShow())
                 {
-                    shouldTerminate = false;
+                    shouldTerminate = true;
                 }
 
                 return shouldTerminate;
@@ -863,7 +863,12 @@ namespace Shoreline_Tracer
             }
             tbStatus.Text = text;
 
-            _ = MainWindow.Object.DownloadCountShow();
+            if (!MainWindow.Object.DownloadCountShow())
+            {
+                ShouldTerminate = true;
+                IsDownloadBusy = false;
+                return false;
+            }
             MainWindow.Object.SetActivityNotification($"Downloading: {z}z {x}x {y}y", 1);
 
             TotalTileRequests++;
