@@ -199,6 +199,10 @@ namespace Shoreline_Tracer
             ShouldTerminate = false;
             FoundNewVersion = false;
 
+            // The last download's tile is cleared, so no version page is saved as that tile.
+            dstFile = "";
+            tile = "";
+
             // The registered version must be an integer, because found versions are compared to it
             // below.
             if (!int.TryParse(ClassData.TileVersion, out int oldVersion))
