@@ -717,7 +717,7 @@ namespace Shoreline_Tracer_Library
                         // As in Load, "END" ends the session data. Only the listed keys are
                         // copied, so other settings keep their current values.
                         if (line.Trim().ToUpper() == "END") return;
-                        string[] values = line.Split('=');
+                        string[] values = line.Split('=', 2);
                         if (values.Length == 2)
                         {
                             string name = values[0].Trim();
@@ -1024,10 +1024,9 @@ namespace Shoreline_Tracer_Library
                     // "END" in any case and with surrounding spaces stops reading. Lines after it
                     // are never applied.
                     if (line.Trim().ToUpper() == "END") break;
-                    // A line is used only if it splits into exactly two parts. Any value that
-                    // itself contains '=' gives three or more parts, so that whole line is skipped
-                    // and the current value stays.
-                    string[] values = line.Split('=');
+                    // A line is split at its first '=' only, so a value such as a URL may itself
+                    // contain '='. A line with no '=' is skipped.
+                    string[] values = line.Split('=', 2);
                     if (values.Length == 2)
                     {
                         string name = values[0].Trim();

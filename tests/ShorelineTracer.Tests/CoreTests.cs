@@ -98,6 +98,23 @@ public class CoreTests : IDisposable {
     }
 
     [Fact]
+    public async Task Session_Data_Reloads_An_Edited_Tile_URL_Format_Whose_Value_Holds_Equals_Signs() {
+        string prior = ClassData.GetTileURL(), file = Path.Combine(documentFolder, "Session.data");
+        const string url = "https://tiles{S}.example.com/t?v={V}&x={X}&y={Y}&z={Z}";
+        ClassData.SetTileURL(url);
+        Assert.True(await ClassData.Save(file));
+
+        ClassData.SetTileURL(prior);
+        await ClassData.Load(file);
+        Assert.Equal(url, ClassData.GetTileURL());
+
+        ClassData.SetTileURL(prior);
+        ClassData.CopySession(File.ReadAllLines(file));
+        Assert.Equal(url, ClassData.GetTileURL());
+        ClassData.SetTileURL(prior);
+    }
+
+    [Fact]
     public void A_Session_Locked_By_One_Holder_Refuses_A_Second() {
         const string session = "(12.500000,-3.250000)";
         string reason = "";
