@@ -593,10 +593,12 @@ namespace Shoreline_Tracer
 
                 TotalTileErrors++;
                 CurrentTileErrors++;
-                // When the count display reports false, the user chose to stop.
+                // When the count display reports false, the user chose to stop: as in the catch
+                // below, the stop is set here, and no second question asks to go on.
                 if (!MainWindow.Object.DownloadCountShow())
                 {
-                    shouldTerminate = true;
+                    ShouldTerminate = true;
+                    return false;
                 }
 
                 return shouldTerminate;
