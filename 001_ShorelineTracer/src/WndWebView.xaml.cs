@@ -199,6 +199,10 @@ namespace Shoreline_Tracer
             ShouldTerminate = false;
             FoundNewVersion = false;
 
+            // The last download's tile is cleared, so no version page is saved as that tile.
+            dstFile = "";
+            tile = "";
+
             // The registered version must be an integer, because found versions are compared to it
             // below.
             if (!int.TryParse(ClassData.TileVersion, out int oldVersion))
@@ -417,9 +421,10 @@ namespace Shoreline_Tracer
                     TotalTilesNotFound++;
                     CurrentTilesNotFound++;
 
-                    // Over the limit, a shoreline missing-tiles run only raises a notification;
-                    // otherwise the user may stop or raise the limit by 100, e.g. 500 becomes 600.
-                    if (TotalTilesNotFound > ClassData.MaxDownloadsNotFound)
+                    // Over the limit, a shoreline missing-tiles run, counting each zoom pass, only
+                    // raises a notification; otherwise the user may stop or raise the limit by
+                    // 100, e.g. 500 becomes 600.
+                    if ((ClassData.IsDownloadingShorelineMissingTiles ? CurrentTilesNotFound : TotalTilesNotFound) > ClassData.MaxDownloadsNotFound)
                     {
                         if (ClassData.IsDownloadingShorelineMissingTiles)
                         {
@@ -588,10 +593,12 @@ namespace Shoreline_Tracer
 
                 TotalTileErrors++;
                 CurrentTileErrors++;
-                // When the count display reports false, stopping is not requested from here.
+                // When the count display reports false, the user chose to stop: as in the catch
+                // below, the stop is set here, and no second question asks to go on.
                 if (!MainWindow.Object.DownloadCountShow())
                 {
-                    shouldTerminate = false;
+                    ShouldTerminate = true;
+                    return false;
                 }
 
                 return shouldTerminate;
@@ -862,7 +869,12 @@ namespace Shoreline_Tracer
             }
             tbStatus.Text = text;
 
-            _ = MainWindow.Object.DownloadCountShow();
+            if (!MainWindow.Object.DownloadCountShow())
+            {
+                ShouldTerminate = true;
+                IsDownloadBusy = false;
+                return false;
+            }
             MainWindow.Object.SetActivityNotification($"Downloading: {z}z {x}x {y}y", 1);
 
             TotalTileRequests++;
