@@ -269,6 +269,9 @@ namespace Shoreline_Tracer
 
 			InitializeComponent();
 
+			// The tile layer turns with rotateTransform; its CenterX/CenterY hold the plot centre.
+			canvasTiles.RenderTransform = rotateTransform;
+
 			// The download zoom boxes hold the scales 0 to MaxScale, so an index is its scale.
 			for (byte z = 0; z <= ClassMercatorProjection.MaxScale; z++)
 			{
