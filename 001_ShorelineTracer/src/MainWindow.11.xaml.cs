@@ -539,6 +539,10 @@ namespace Shoreline_Tracer
             centerY = canvasTiles.ActualHeight / 2.0;
             centerX = canvasTiles.ActualWidth / 2.0;
 
+            // The 256 x 256 orient box is centred on the plot again, as Window_Loaded first placed it.
+            iModelClassR.X = (int)(centerX - 128);
+            iModelClassR.Y = (int)(centerY - 128);
+
             rotateTransform.CenterX = centerX;
             rotateTransform.CenterY = centerY;
 
