@@ -471,12 +471,12 @@ namespace Shoreline_Tracer
             if (coordinates.Count == 0 || ShouldTerminate || IsCancelled()) return;
 
             PointCollection points = new();
-            List<Point> dots = new();
+            List<(Point XY, Point LonLat)> dots = new();
             foreach (ClassShorelineCoordinate coordinate in coordinates)
             {
                 if (!DrawingData.GetXY(coordinate.Lat, coordinate.Lon, MP.Scale, out double x, out double y)) continue;
                 points.Add(new Point(x, y));
-                if (coordinate.Stroke) { dots.Add(new Point(x, y)); }
+                if (coordinate.Stroke) { dots.Add((new Point(x, y), new Point(coordinate.Lon, coordinate.Lat))); }
             }
             points.Freeze();
 
@@ -494,11 +494,12 @@ namespace Shoreline_Tracer
             if (!drawPoints) return;
 
             Brush pointBrush = new SolidColorBrush(pointColor);
-            foreach (Point point in dots)
+            foreach ((Point point, Point lonLat) in dots)
             {
                 if (point.X < 0 || point.Y < 0 || point.X > canvasTiles.ActualWidth || point.Y > canvasTiles.ActualHeight) continue;
 
-                Ellipse dot = new() { Fill = pointBrush, Width = pointSize, Height = pointSize };
+                // GetShorelineLatLon reads the picked dot's (longitude, latitude) from its Tag.
+                Ellipse dot = new() { Fill = pointBrush, Width = pointSize, Height = pointSize, Tag = lonLat };
                 Canvas.SetLeft(dot, point.X - pointSize / 2);
                 Canvas.SetTop(dot, point.Y - pointSize / 2);
                 canvasOverlay.Children.Add(dot);
