@@ -123,11 +123,12 @@ namespace Shoreline_Tracer_Library
 
         /// <summary>
         /// Gets the folder of the images a micro-model classifies while tracing, creating it, or ""
-        /// when the scan-mode folder is undefined. Throws if it cannot be created.
+        /// when the scan-mode folder is undefined. Throws if it cannot be created. In calibration
+        /// the scan-mode folder is the calibration one, which is created when missing.
         /// </summary>
         public static string GetMicroModelScannedImagesFolder()
         {
-            string scanModeFolder = ClassData.GetScanModeFolder();
+            string scanModeFolder = ClassMode.Current == MODE.Calibration ? ClassCalibration.GetCalibrationScanModeFolder() : ClassData.GetScanModeFolder();
             if (scanModeFolder == "") return "";
             string folder = $"{scanModeFolder}\\Scanned Images";
             _ = Directory.CreateDirectory(folder);
