@@ -912,8 +912,10 @@ namespace Shoreline_Tracer
 
             if (WndTrainer.xbJitter.IsChecked == true)
             {
-                // The jitter runs only while augmenting, as it does from the trainer's Augment.
+                // The jitter runs only while augmenting, as it does from the trainer's Augment. The
+                // trainer's Select commands stopped its adding of images, which set its ShouldTerminate.
                 ClassData.IsAugmenting = true;
+                WndTrainer.ShouldTerminate = false;
                 await WndTrainer.CreateJitteredImages(pointsW.Count > 0, pointsS.Count > 0, pointsL.Count > 0);
                 ClassData.IsAugmenting = false;
             }

@@ -134,7 +134,7 @@ namespace Shoreline_Tracer.Windows
             Log.Write(true, "@E65.001", $"TrainingImageWatcher_Error: {ex.Message}");
         }
 
-        private bool ShouldTerminate { get; set; }
+        public bool ShouldTerminate { get; set; }
         public bool IsCreatingTrainingImages { get; private set; } = false;
         public bool IsTrainingImageModified { get; set; }
         public ushort DrawScanRectangleDelay { get; private set; }
