@@ -279,8 +279,9 @@ namespace Shoreline_Tracer
           // The marker is centred on the point using its current rendered size. On the first add,
           // ActualWidth and ActualHeight can still be zero before layout, so the marker may be
           // placed off-centre.
-          System.Windows.Controls.Canvas.SetTop(SelectedShorelinePoint, GetShorelinePoint(XY)!.Value.Y - (SelectedShorelinePoint.ActualHeight / 2.0));
-          System.Windows.Controls.Canvas.SetLeft(SelectedShorelinePoint, GetShorelinePoint(XY)!.Value.X - (SelectedShorelinePoint.ActualWidth / 2.0));
+          Point dotXY = GetShorelinePoint(XY)!.Value;
+          System.Windows.Controls.Canvas.SetTop(SelectedShorelinePoint, dotXY.Y - (SelectedShorelinePoint.ActualHeight / 2.0));
+          System.Windows.Controls.Canvas.SetLeft(SelectedShorelinePoint, dotXY.X - (SelectedShorelinePoint.ActualWidth / 2.0));
           foreach (ClassShoreline SS in ClassShorelineTrace.Shorelines)
           {
             foreach (string p in SS.Points)
@@ -324,8 +325,9 @@ namespace Shoreline_Tracer
           if (!shorelinePointLL.HasValue) { canvasOverlay.Children.Remove(SelectedShorelinePoint); return; }
           ShowMouseCursorText(null, null, false);
           if (!canvasOverlay.Children.Contains(SelectedShorelinePoint)) { canvasOverlay.Children.Add(SelectedShorelinePoint); }
-          System.Windows.Controls.Canvas.SetTop(SelectedShorelinePoint, GetShorelinePoint(XY)!.Value.Y - (SelectedShorelinePoint.ActualHeight / 2.0));
-          System.Windows.Controls.Canvas.SetLeft(SelectedShorelinePoint, GetShorelinePoint(XY)!.Value.X - (SelectedShorelinePoint.ActualWidth / 2.0));
+          Point dotXY = GetShorelinePoint(XY)!.Value;
+          System.Windows.Controls.Canvas.SetTop(SelectedShorelinePoint, dotXY.Y - (SelectedShorelinePoint.ActualHeight / 2.0));
+          System.Windows.Controls.Canvas.SetLeft(SelectedShorelinePoint, dotXY.X - (SelectedShorelinePoint.ActualWidth / 2.0));
           foreach (ClassShoreline SS in ClassShorelineTrace.Shorelines)
           {
             foreach (string p in SS.Points)
@@ -368,8 +370,9 @@ namespace Shoreline_Tracer
           if (!shorelinePointLL.HasValue) { canvasOverlay.Children.Remove(SelectedShorelinePoint); return; }
           ShowMouseCursorText(null, null, false);
           if (!canvasOverlay.Children.Contains(SelectedShorelinePoint)) { canvasOverlay.Children.Add(SelectedShorelinePoint); }
-          System.Windows.Controls.Canvas.SetTop(SelectedShorelinePoint, GetShorelinePoint(XY)!.Value.Y - (SelectedShorelinePoint.ActualHeight / 2.0));
-          System.Windows.Controls.Canvas.SetLeft(SelectedShorelinePoint, GetShorelinePoint(XY)!.Value.X - (SelectedShorelinePoint.ActualWidth / 2.0));
+          Point dotXY = GetShorelinePoint(XY)!.Value;
+          System.Windows.Controls.Canvas.SetTop(SelectedShorelinePoint, dotXY.Y - (SelectedShorelinePoint.ActualHeight / 2.0));
+          System.Windows.Controls.Canvas.SetLeft(SelectedShorelinePoint, dotXY.X - (SelectedShorelinePoint.ActualWidth / 2.0));
           foreach (ClassShoreline SS in ClassShorelineTrace.Shorelines)
           {
             foreach (string p in SS.Points)
