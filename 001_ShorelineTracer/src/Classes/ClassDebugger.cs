@@ -314,14 +314,13 @@ namespace Shoreline_Tracer.Classes
                 {
                     try
                     {
-                        // The foreach casts each DebuggedProcesses item to
-                        // System.Diagnostics.Process; if an item is not of that type the cast
-                        // throws and the catch below skips the instance.
-                        foreach (Process trackedProcess in visualStudioInstance.Debugger.DebuggedProcesses)
+                        // Each DebuggedProcesses item is an automation process; a match on its
+                        // process id returns the Visual Studio process that is debugging it.
+                        foreach (EnvDTE.Process trackedProcess in visualStudioInstance.Debugger.DebuggedProcesses)
                         {
-                            if (trackedProcess.Id == applicationProcess.Id)
+                            if (trackedProcess.ProcessID == applicationProcess.Id)
                             {
-                                return trackedProcess;
+                                return visualStudioProcess;
                             }
                         }
                     }
