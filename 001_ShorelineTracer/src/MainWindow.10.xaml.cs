@@ -144,7 +144,9 @@ namespace Shoreline_Tracer
                 catch (Exception ex)
                 {
                     ClassGlobal.Log.Write("CreateTrainingImages: " + ex.Message);
+                    IsCreatingTrainingImages = false;
                     IsEnabled = true;
+                    MB.OK(this, ex.Message, "Could not create the training images");
                 }
 
                 goto end;
@@ -220,7 +222,7 @@ namespace Shoreline_Tracer
             {
                 SetActivityNotification("Rotate the image around the (0,0) point", 1);
                 trainingImageMode = TrainingImageMode.Orient;
-                // Both branches set IsRotatingImage to true. Orient 0 is applied and the view
+                // Only this branch sets IsRotatingImage to true. Orient 0 is applied and the view
                 // redrawn whichever branch ran.
                 ClassCalibration.IsRotatingImage = true;
             }
@@ -228,7 +230,7 @@ namespace Shoreline_Tracer
             else
             {
                 SetActivityNotification("", 1);
-                ClassCalibration.IsRotatingImage = true;
+                ClassCalibration.IsRotatingImage = false;
                 try
                 {
                     await SetPlotOrientation0();
