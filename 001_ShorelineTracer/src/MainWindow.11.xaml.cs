@@ -109,8 +109,7 @@ namespace Shoreline_Tracer
             // Cancel is set first so that any early return below leaves the window open. Only the
             // final step clears it.
             e.Cancel = true;
-            // Input is turned off while shutting down. Only the training-decline path turns it
-            // back on; the tracing and schedule decline paths leave the window disabled.
+            // Input is turned off while shutting down. Each decline path below turns it back on.
             IsEnabled = false;
 
             SetActivityNotification("Shutdown requested . . .");
@@ -142,6 +141,7 @@ namespace Shoreline_Tracer
                 if (MB.No(this, "The Classifier is tracing the shoreline." + "\r\n\r\n" + "To close the program, stop tracing the shoreline.\r\n\r\nDo you want to stop tracing now?", "Could not close the Shoreline Tracer"))
                 {
                     SetActivityNotification("");
+                    IsEnabled = true;
                     return;
                 }
 
@@ -170,6 +170,7 @@ namespace Shoreline_Tracer
                     "Could not close the Shoreline Tracer"))
                 {
                     SetActivityNotification("");
+                    IsEnabled = true;
                     return;
                 }
             }
