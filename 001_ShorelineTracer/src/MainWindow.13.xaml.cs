@@ -223,9 +223,9 @@ namespace Shoreline_Tracer
         try { ClassShorelineTrace.Load(this, LoadedTempFile); GetShorelineLength(); }
         catch (Exception e1) { Log.Write(true, "@E01.389", $"Could not reload the csv-file: '{LoadedTempFile}'. {e1.Message}"); }
       }
-      // After the reload, the shorelines are cleared anyway, so the working set is left empty and
-      // only the start-point list remains.
-      ClassShorelineTrace.Shorelines.Clear();
+      // Without a file to reload, the shorelines of the last scanned file are cleared, so the
+      // working set is left empty and only the start-point list remains.
+      else { ClassShorelineTrace.Shorelines.Clear(); }
 
       bnGetStartPointList.IsEnabled = true;
       SetActivityNotification($"", 1);
