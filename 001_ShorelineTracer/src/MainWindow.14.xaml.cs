@@ -91,8 +91,8 @@ namespace Shoreline_Tracer
                     return;
                 }
 
-                // This Shift-click branch does not return, so the same click still reaches the
-                // mode checks below.
+                // This Shift-click branch consumes the click and returns, so the same click does
+                // not reach the mode checks below.
                 if (IsScheduledShorelineTracingSequenceStarted && Keyboard.Modifiers == ModifierKeys.Shift)
                 {
                     if (!GetTileXYfromWorldPoint(p, out tpx, out tpy)) return;
@@ -114,6 +114,7 @@ namespace Shoreline_Tracer
                         GetShorelineTracingDirection(DIRECTION_ANGLE.StartPoint);
                         ShouldTerminate = false;
                     }
+                    return;
                 }
 
                 if (ImageTraceType == ImageTraceType.MacroTrace)
