@@ -1173,9 +1173,9 @@ public partial class MainWindow : Window
                         }
 
                         SetStatus("Classifying the scanned images . . .");
-                        // On scan-lines after the first, this shows a modal box that blocks
-                        // tracing until it is dismissed.
-                        if (iScanline > 0) 
+                        // On scan-lines after the first, a trace that is not scheduled shows a
+                        // modal box that blocks tracing until it is dismissed.
+                        if (iScanline > 0 && ClassSchedules.IsTracing == false) 
                         {
                             MB.OK(this, $"Classify scan-line {iScanline} ", "CHKPNT - scanline N");
                         }
