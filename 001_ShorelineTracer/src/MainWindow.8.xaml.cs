@@ -441,7 +441,7 @@ namespace Shoreline_Tracer
                     //  create and save the L image
                     //  -----------------------------
                     //  save as a PNG file
-                    file = folderS + @"\Image " + name + ".png";
+                    file = folderL + @"\Image " + name + ".png";
 
                     if (File.Exists(file) == false)
                     {
