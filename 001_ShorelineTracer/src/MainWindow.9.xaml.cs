@@ -64,8 +64,8 @@ namespace Shoreline_Tracer
             WndSchedules.Hide();
 
 
-            // Disabled during the switch. Some failures below return early and skip the re-enable
-            // at the end, leaving this window disabled.
+            // Disabled during the switch. Failures below that return early re-enable it before
+            // returning.
             WndDocuments.IsEnabled = false;
             WndSchedules.ClearSessionData();
             try
@@ -147,7 +147,7 @@ namespace Shoreline_Tracer
                                 }
                                 else { WndModels.cbTileScale.SelectedIndex = -1; }
                             }
-                            catch (Exception ex) { Log.Write(true, "@E01.245", "SetModeSamples @ ClassData.Load: " + ex.Message); return; }
+                            catch (Exception ex) { Log.Write(true, "@E01.245", "SetModeSamples @ ClassData.Load: " + ex.Message); WndDocuments.IsEnabled = true; return; }
                         }
 
 
@@ -158,7 +158,7 @@ namespace Shoreline_Tracer
                             // loaded. The preferences file alone does not enable loading the
                             // traced shoreline.
                             try { ClassShorelineTracerData.Load(file2); loaded = true; }
-                            catch (Exception ex) { Log.Write(true, "@E01.246", ex.Message + " '" + file2 + "'"); return; }
+                            catch (Exception ex) { Log.Write(true, "@E01.246", ex.Message + " '" + file2 + "'"); WndDocuments.IsEnabled = true; return; }
                         }
 
 
