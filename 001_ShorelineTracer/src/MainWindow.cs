@@ -374,10 +374,16 @@ namespace Shoreline_Tracer {
 				double x3 = mp.X;
 				double y3 = mp.Y;
 				// For a vertical or horizontal segment, the pointer is projected by fixing one
-				// axis, without checking that it lies within the segment's ends.
+				// axis, when it lies within the segment's ends and within the hit distance.
 				if (x == x2) {
+					if (Math.Abs(mp.X - x) > num || mp.Y < Math.Min(y, y2) || mp.Y > Math.Max(y, y2)) {
+						continue;
+					}
 					x3 = x;
 				} else if (y == y2) {
+					if (Math.Abs(mp.Y - y) > num || mp.X < Math.Min(x, x2) || mp.X > Math.Max(x, x2)) {
+						continue;
+					}
 					y3 = y;
 				} else if (!ClassMercatorProjection.PointToSegmentIntercept(mp.X, mp.Y, x, y, x2, y2, ref x3, ref y3)) {
 					continue;
