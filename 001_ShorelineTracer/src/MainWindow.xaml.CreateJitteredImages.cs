@@ -299,9 +299,9 @@ namespace Shoreline_Tracer
 
                     // save white image
                     if (StartAngle < 0) StartAngle += 360;
-                    // The name uses lat.lon with a dot between them, and the A value is not
+                    // The name uses lat,lon with a comma between them, and the A value is not
                     // zero-padded.
-                    string savefile = $"{folderW}\\Image A{(int)StartAngle} ({lat:F6}.{lon:F6}) R{(int)angle}.png";
+                    string savefile = $"{folderW}\\Image A{(int)StartAngle} ({lat:F6},{lon:F6}) R{(int)angle}.png";
 
                     if (!File.Exists(savefile))
                     {
@@ -326,7 +326,7 @@ namespace Shoreline_Tracer
 
                     // save gray image
                     if (StartAngle < 0) StartAngle += 360;
-                    savefile = $"{folderS}\\Image A{(int)StartAngle} ({lat:F6}.{lon:F6}) R{(int)angle}.png";
+                    savefile = $"{folderS}\\Image A{(int)StartAngle} ({lat:F6},{lon:F6}) R{(int)angle}.png";
 
                     if (!File.Exists(savefile))
                     {
@@ -349,7 +349,7 @@ namespace Shoreline_Tracer
 
                     // save black image
                     if (StartAngle < 0) StartAngle += 360;
-                    savefile = $"{folderL}\\Image A{(int)StartAngle} ({lat:F6}.{lon:F6}) R{(int)angle}.png";
+                    savefile = $"{folderL}\\Image A{(int)StartAngle} ({lat:F6},{lon:F6}) R{(int)angle}.png";
 
                     if (!File.Exists(savefile))
                     {
@@ -458,7 +458,7 @@ namespace Shoreline_Tracer
 
                     // save original image in M
                     if (StartAngle < 0) StartAngle += 360;
-                    string savefile = $"{folderM}\\Image A{(int)StartAngle} ({lat:F6}.{lon:F6}) R{(int)angle}.png";
+                    string savefile = $"{folderM}\\Image A{(int)StartAngle} ({lat:F6},{lon:F6}) R{(int)angle}.png";
 
                     if (!File.Exists(savefile))
                     {
@@ -481,7 +481,7 @@ namespace Shoreline_Tracer
 
                     // create unknown image and save in U
                     if (StartAngle < 0) StartAngle += 360;
-                    savefile = $"{folderU}\\Image A{(int)StartAngle} ({lat:F6}.{lon:F6}) R{(int)angle}.png";
+                    savefile = $"{folderU}\\Image A{(int)StartAngle} ({lat:F6},{lon:F6}) R{(int)angle}.png";
 
                     if (!File.Exists(savefile))
                     {
