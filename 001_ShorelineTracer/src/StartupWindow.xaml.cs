@@ -256,16 +256,16 @@ namespace Shoreline_Tracer
               // clear the WebView out of the way.
               await ClearWebView();
               string folder = ClassData.GetTileCacheFolder();
-              for (int iX = 0; iX < nx; iX++)
+              for (int iX = 0; iX < nx && !ShouldTerminate; iX++)
               {
                 if (txMin + iX <= xyMax)
                 {
-                  for (int iY = 0; iY < ny; iY++)
+                  for (int iY = 0; iY < ny && !ShouldTerminate; iY++)
                   {
                     if (tyMin + iY <= xyMax)
                     {
-                      // The loop repeats a tile only while ShouldDownloadTile is true and both the
-                      // connection-stopped and terminate flags are set; the retry counter is
+                      // The loop repeats a tile only while ShouldDownloadTile is true, the
+                      // connection-stopped flag is set and the terminate flag is clear; the retry counter is
                       // shared across all tiles, so after five retries in total no tile is retried
                       // again.
                       while
@@ -278,7 +278,7 @@ namespace Shoreline_Tracer
                           (int)(tyMin + iY)
                         )
                         && WndWebView.ConnectionStopped
-                        && ShouldTerminate
+                        && !ShouldTerminate
                       )
                       {
                         if (++retries < 5)
