@@ -552,6 +552,7 @@ namespace Shoreline_Tracer.Windows
                         SetRateText("");
                         return true;
                     }
+                    IsClassifierInitialized = false;
                     return false;
                 }
                 catch (Exception ex)
