@@ -41,7 +41,7 @@ namespace Shoreline_Tracer
 
       string folder = ClassData.GetSessionsFolder();
 
-      string[] csvFiles = Directory.GetFiles(folder, "*.csv", SearchOption.AllDirectories);
+      string[] csvFiles = Directory.Exists(folder) ? Directory.GetFiles(folder, "*.csv", SearchOption.AllDirectories) : Array.Empty<string>();
 
       if (csvFiles.Count() == 0)
       {
@@ -109,7 +109,7 @@ namespace Shoreline_Tracer
 
       string folder = ClassData.GetSessionsFolder();
 
-      string[] csvFiles = Directory.GetFiles(folder, "*.csv", SearchOption.AllDirectories);
+      string[] csvFiles = Directory.Exists(folder) ? Directory.GetFiles(folder, "*.csv", SearchOption.AllDirectories) : Array.Empty<string>();
 
       if (csvFiles.Count() == 0)
       {

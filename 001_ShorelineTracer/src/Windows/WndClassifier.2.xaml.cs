@@ -339,7 +339,7 @@ namespace Shoreline_Tracer.Windows
                 // Raising the minimum above the maximum pulls the maximum up to match. Setting
                 // that text raises the max box's changed handler before this value is stored.
                 if (value > SaveImageMaxP)
-                    tbSaveImageMaxP.Text = value.ToString("F1");
+                    tbSaveImageMaxP.Text = value.ToString();
 
                 DefaultSettings.SaveImageMinP = value;
                 SaveImageMinP = value;
@@ -361,7 +361,7 @@ namespace Shoreline_Tracer.Windows
                 // This mirrors the minimum handler: lowering the maximum below the minimum pushes
                 // the minimum down to match.
                 if (value < SaveImageMinP)
-                    tbSaveImageMinP.Text = value.ToString("F1");
+                    tbSaveImageMinP.Text = value.ToString();
 
                 DefaultSettings.SaveImageMaxP = value;
                 SaveImageMaxP = value;
@@ -483,9 +483,9 @@ namespace Shoreline_Tracer.Windows
             {
                 Cursor = Cursors.Wait;
 
-                // GetFiles throws if the Sessions folder is missing, and the wait cursor would
-                // then stay on.
-                string[] sessionFiles = Directory.GetFiles(ClassData.GetSessionsFolder(), "*.csv", SearchOption.AllDirectories);
+                // A missing Sessions folder is treated as a folder without csv-files.
+                string sessionsFolder = ClassData.GetSessionsFolder();
+                string[] sessionFiles = Directory.Exists(sessionsFolder) ? Directory.GetFiles(sessionsFolder, "*.csv", SearchOption.AllDirectories) : Array.Empty<string>();
                 if (sessionFiles.Length == 0)
                 {
                     Cursor = Cursors.Arrow;

@@ -269,7 +269,7 @@ public partial class WndDrawSelectedCsvFiles : Window
             // The file list is read again on every show, but the list view is rebuilt only in
             // Window_Loaded and Button_Select. After the first show, new files appear only after
             // Select is pressed.
-            csvFiles = Directory.GetFiles(sessonsFolder, "*.csv", SearchOption.AllDirectories);
+            csvFiles = Directory.Exists(sessonsFolder) ? Directory.GetFiles(sessonsFolder, "*.csv", SearchOption.AllDirectories) : Array.Empty<string>();
 
             // With no files the list stays empty; only the message is shown.
             if (csvFiles.Length == 0)
