@@ -103,9 +103,10 @@ namespace Shoreline_Tracer.Windows
 				// Text after the last "END" becomes a segment too. The whitespace filter below
 				// drops it when it is blank.
 				string[] shorelines = text.Split("END", StringSplitOptions.None);
-				if (shorelines.Length < 1)
+				if (shorelines.Length < 2)
 				{
-					throw new Exception("$Could not find the shoreline 'END' in: '{file}'");
+					++noEND;
+					throw new Exception($"Could not find the shoreline 'END' in: '{file}'");
 				} // if
 
 				//  Get the [To-Land & To-Sea shorelines] of image 
