@@ -104,6 +104,8 @@ namespace Shoreline_Tracer.Windows
                               {
                                    bnDelete.IsEnabled = true;
 
+                                   adding = false;
+
                                    EnableSourceData();
 
                                    tbAttributionName.Text = attribution.Name;
@@ -423,8 +425,8 @@ namespace Shoreline_Tracer.Windows
           private void Button_Add (object _1, RoutedEventArgs _2)
           {
                // While adding is true, edits to the note or URL enable Add rather than Commit. It
-               // is reset only at the end of a completed add, so an early return below keeps the
-               // Add path active.
+               // is reset at the end of a completed add or when an existing provider is selected,
+               // so an early return below keeps the Add path active until then.
                adding = true;
 
                var name = tbAttributionName.Text.Trim();
@@ -668,7 +670,7 @@ namespace Shoreline_Tracer.Windows
                tbAttributionNote.Width = w1;
                tbAttributionURL.Width = w1;
 
-               listViewScrollView.Height = w2;
+               listViewScrollView.Height = Math.Max(0, w2);
                listViewScrollView.Width = ActualWidth - 27;
                // 18 leaves room for the vertical scroll bar.
                listView.Width = listViewScrollView.Width - 18; // Adjust for the scroll-bar.
