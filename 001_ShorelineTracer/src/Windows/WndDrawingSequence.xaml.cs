@@ -527,9 +527,9 @@ namespace Shoreline_Tracer.Windows
                     {
                         foreach (STO.ClassDrawingSequenceItem thisItem in DrawingSequence.ObservableCollection)
                         {
-                            // The current item is matched back to the collection by FilePath, so
-                            // rows sharing a path resolve to the first of them.
-                            if (thisItem.FilePath == item.FilePath)
+                            // The current item is matched back to the collection by reference,
+                            // so rows sharing a path resolve to the selected one.
+                            if (ReferenceEquals(thisItem, item))
                             {
                                 found = true;
                                 item = thisItem;
@@ -744,9 +744,9 @@ namespace Shoreline_Tracer.Windows
             {
                 foreach (STO.ClassDrawingSequenceItem sequenceItem in DrawingSequence.ObservableCollection)
                 {
-                    // The row to delete is found by FilePath, so with duplicate paths the first
-                    // matching row is removed, which may not be the selected one.
-                    if (sequenceItem.FilePath == item.FilePath)
+                    // The row to delete is found by reference, so with duplicate paths the
+                    // selected row is the one removed.
+                    if (ReferenceEquals(sequenceItem, item))
                     {
                         string source = string.IsNullOrWhiteSpace(sequenceItem.FilePath) ? "Undefined." : sequenceItem.FilePath;
                         if (!STL.MB.Yes(this, $"Selected: '{sequenceItem.Name}'\r\n\r\nFile Type: '{sequenceItem.FileType}'\r\nPath: '{source}'\r\n\r\n" +
