@@ -165,7 +165,7 @@ namespace Shoreline_Tracer.Windows
         private void TextBox_Lat(object sender, System.Windows.Controls.TextChangedEventArgs args)
         {
             tbLat.Background = Brushes.White;
-            if (string.IsNullOrWhiteSpace(tbLat.Text))
+            if (string.IsNullOrWhiteSpace(tbLat.Text) || tbLat.Text.Trim() == "-")
                 return;
 
             /////
@@ -205,7 +205,7 @@ namespace Shoreline_Tracer.Windows
         private void TextBox_Lon(object sender, System.Windows.Controls.TextChangedEventArgs args)
         {
             tbLon.Background = Brushes.White;
-            if (string.IsNullOrWhiteSpace(tbLon.Text))
+            if (string.IsNullOrWhiteSpace(tbLon.Text) || tbLon.Text.Trim() == "-")
                 return;
             // Range is -180 up to but not including 180, so 180 itself is rejected while -180 is
             // accepted.
