@@ -119,8 +119,10 @@ namespace Shoreline_Tracer.Windows
             if (byte.TryParse(z, out byte t) && 0 <= t && t <= ClassMercatorProjection.MaxScale)
             {
                 // Changing the zoom resets the stored tile position, because a tile number from
-                // one zoom is not valid at another. The box text is left as it is.
+                // one zoom is not valid at another. The tile boxes are cleared as well.
                 TX = TY = 0;
+                tbTX.Text = "";
+                tbTY.Text = "";
                 settings.SetByte("TZ", TZ = t);
                 // For example, zoom 3 gives 8 tiles per axis. The tooltips and checks allow 0
                 // through 8 inclusive.
