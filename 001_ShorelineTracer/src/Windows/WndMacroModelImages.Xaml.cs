@@ -153,10 +153,12 @@ namespace Shoreline_Tracer.Windows
                 lbImages.Items.Clear(); // clean'n'reset ListBox
 
                 // Each file is decoded in full at load with the image cache ignored. The file is
-                // then not held open, and edits to it on disk are picked up. A path that is not an
-                // absolute URI makes new Uri throw.
+                // then not held open, and edits to it on disk are picked up. A file that cannot be
+                // read, or a path that is not an absolute URI, is logged and left out of the list.
                 foreach (string path in ImageFilePaths)
                 {
+                    try
+                    {
                     System.Windows.Media.Imaging.BitmapImage bitmapImage = new();
                     bitmapImage.BeginInit();
                     bitmapImage.CreateOptions = BitmapCreateOptions.IgnoreImageCache;
@@ -169,6 +171,11 @@ namespace Shoreline_Tracer.Windows
                         Source = bitmapImage,
                     };
                     lbImages.Items.Add(image);
+                    }
+                    catch (Exception err)
+                    {
+                        Log.Write(severity: true, "@E44.003", $"MainWindow.Window_Loaded: {path}: {err.Message}");
+                    }
                 }
             }
             Cursor = Cursors.Arrow;
