@@ -214,7 +214,7 @@ namespace Shoreline_Tracer.Windows
         private void Window_SizeChanged(object c, SizeChangedEventArgs _)
         {
             double height = ActualHeight - buttons.ActualHeight;
-            tbMessage.Height = height - 66;
+            tbMessage.Height = Math.Max(0, height - 66);
         }
 
         private void Window_Closing(object c, CancelEventArgs _)

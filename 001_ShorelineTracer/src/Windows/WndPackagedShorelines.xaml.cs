@@ -176,7 +176,7 @@ namespace Shoreline_Tracer.Windows
             // The ListView height is the dock panel minus the button row and its vertical margins;
             // LastChildFill is false, so the ListView does not fill that space by itself.
             double height = dockPanel.ActualHeight;
-            listView.Height = height - buttons.ActualHeight - buttons.Margin.Top - buttons.Margin.Bottom;
+            listView.Height = Math.Max(0, height - buttons.ActualHeight - buttons.Margin.Top - buttons.Margin.Bottom);
         }
 
         /// <summary>

@@ -220,7 +220,7 @@ public partial class WndSearch
 
         // ** Resize controls **
         listBox.Width  = ActualWidth  - 26;
-        listBox.Height = height;
+        listBox.Height = Math.Max(0, height);
 
         tbKey.Width = width;
     }

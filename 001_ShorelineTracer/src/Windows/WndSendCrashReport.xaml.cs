@@ -107,7 +107,7 @@ namespace Shoreline_Tracer.Windows
 		}
 
 		private void Window_SizeChanged   (object c, SizeChangedEventArgs _1)
-		{  Viewer.Height = ActualHeight - (preface.ActualHeight + buttons.ActualHeight + 71); }
+		{  Viewer.Height = Math.Max(0, ActualHeight - (preface.ActualHeight + buttons.ActualHeight + 71)); }
 		#endregion
 
 		private void Window_Closed(object? _1, EventArgs _2) { Crashes.NotifyUserConfirmation(UserConfirmation.DontSend); }

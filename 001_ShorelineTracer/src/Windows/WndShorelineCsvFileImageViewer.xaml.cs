@@ -1286,7 +1286,7 @@ public partial class WndShorelineCsvFileImageViewer : Window
         double h = ActualHeight - (menu.ActualHeight + 100);
         double w = ActualWidth - 4;
 
-        grid.Height = h;
+        grid.Height = Math.Max(0, h);
         grid.Width = w;
 
         IsResizing = false;
