@@ -74,6 +74,8 @@ namespace Shoreline_Tracer.Windows
       { // Changing shorelines resets the following values
         if (cbSessionFiles.SelectedItem is ComboBoxItem item && item.Tag is string path)
         {
+          // The counts of the current file, put back when the change is not made.
+          int priorMaxPoints = MaxPoints, priorMaxShorelines = MaxShorelines;
           try
           { // Verify the csv-file exists
             if (File.Exists(path))
@@ -84,24 +86,24 @@ namespace Shoreline_Tracer.Windows
 
               // Reset the shoreline and point lengths
               MainWindow.Object.GetShorelineLength();
-              // This uses the current ShorelineIndex in the new file. If the new file has fewer
-              // shorelines, the indexer throws and the catch reverts the choice.
-              MaxPoints     = ClassShorelineTrace.Shorelines[ShorelineIndex].Points.Count;
+              // This uses shoreline 0, the index that changing the file resets to.
+              MaxPoints     = ClassShorelineTrace.Shorelines[0].Points.Count;
               MaxShorelines = ClassShorelineTrace.Shorelines.Count;
             }
             else
             {
               _ = MB.OK(this, $"Could not find the selected file:\r\n'{path}'", "Cannot resume from the selected csv-file");
-              // SelectedItem holds ComboBoxItems while SelectedFile is a path string, so this
-              // assignment matches no item.
-              cbSessionFiles.SelectedItem = SelectedFile;
+              // The previous file is reselected by name.
+              SelectPreviousFile();
               return;
             }
           }
           catch (Exception exc)
           {
             _ = MB.OK(this, $"{exc.Message}\r\n'{SelectedFile}'", "Cannot resume from the selected csv-file");
-            cbSessionFiles.SelectedItem = SelectedFile;
+            // The selected file may have been loaded before the fault.
+            ReloadPreviousFile();
+            SelectPreviousFile();
             return;
           }
 
@@ -161,8 +163,11 @@ namespace Shoreline_Tracer.Windows
           }
           else
           {
-            // On refusal, the previous file is reselected by name. IsReady is cleared so the
-            // reselection does not ask again.
+            // On refusal, the previous file is loaded again, its counts are put back and it is
+            // reselected by name. IsReady is cleared so the reselection does not ask again.
+            ReloadPreviousFile();
+            MaxPoints     = priorMaxPoints;
+            MaxShorelines = priorMaxShorelines;
             IsReady = false;
             fileName = Path.GetFileNameWithoutExtension(SelectedFile);
             foreach (var item2 in cbSessionFiles.Items)
@@ -178,6 +183,37 @@ namespace Shoreline_Tracer.Windows
           }
         }
       }
+    }
+
+
+    private void ReloadPreviousFile()
+    {
+      try
+      {
+        _ = ClassShorelineTrace.Load(this, SelectedFile);
+        MainWindow.Object.GetShorelineLength();
+      }
+      catch (Exception exc)
+      {
+        _ = MB.OK(this, $"{exc.Message}\r\n'{SelectedFile}'", "Cannot resume from the selected csv-file");
+      }
+    }
+
+
+    private void SelectPreviousFile()
+    {
+      IsReady = false;
+      fileName = Path.GetFileNameWithoutExtension(SelectedFile);
+      foreach (var item in cbSessionFiles.Items)
+      {
+        if (item is ComboBoxItem item2
+              && item2.Content is string sh && sh == fileName)
+        {
+          cbSessionFiles.SelectedItem = item2;
+          break;
+        }
+      }
+      IsReady = true;
     }
 
 
@@ -214,6 +250,8 @@ namespace Shoreline_Tracer.Windows
 
             tbTileScale.Text    = $"{MinZ}";
             tbPointIndex.Text   = "0";
+            MaxPoints           = ClassShorelineTrace.Shorelines[si].Points.Count;
+            tbPointIndexMax.Text = $"{MaxPoints}";
 
             ShorelineIndex      = si;
             TileScale           = MinZ;
@@ -222,7 +260,11 @@ namespace Shoreline_Tracer.Windows
             return;
           }
           else
+          {
+            IsReady = false;
             tbShorelineIndex.Text = $"{ShorelineIndex}";
+            IsReady = true;
+          }
         }
         else
           tbShorelineIndex.Background = System.Windows.Media.Brushes.Pink;
@@ -276,6 +318,11 @@ namespace Shoreline_Tracer.Windows
             // the other handlers, nothing is written to Resume here.
             tbShorelineIndex.Text   = "0";
             tbPointIndex.Text       = "0";
+            if (MaxShorelines > 0)
+            {
+              MaxPoints             = ClassShorelineTrace.Shorelines[0].Points.Count;
+              tbPointIndexMax.Text  = $"{MaxPoints}";
+            }
 
             ShorelineIndex          = 0;
             PointIndex              = 0;
@@ -284,7 +331,11 @@ namespace Shoreline_Tracer.Windows
             return;
           }
           else
+          {
+            IsReady = false;
             tbTileScale.Text = $"{TileScale}";
+            IsReady = true;
+          }
         }
         else
           tbTileScale.Background = System.Windows.Media.Brushes.Pink;
