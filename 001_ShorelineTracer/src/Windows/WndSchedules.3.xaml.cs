@@ -590,6 +590,8 @@ namespace Shoreline_Tracer.Windows
                             {
                                 MainWindow.Object.SetPlotCenter(lat, lon);
                             }
+
+                            return true;
                         }
                         else
                         {
