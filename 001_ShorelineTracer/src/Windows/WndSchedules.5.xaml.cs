@@ -318,7 +318,7 @@ namespace Shoreline_Tracer.Windows
             { // Cancel the operation
                 updatingScheduleWait.Visibility = Visibility.Hidden;
                 bdVerifying.Visibility = Visibility.Hidden;
-                bnVerifyAll.Tag = null;
+                bnVerifyAll.Tag = false; // Cancelling: stays set until the running loop ends.
                 return;
             }
 
@@ -350,7 +350,7 @@ namespace Shoreline_Tracer.Windows
             foreach (var item in cbShorelineFiles.Items)
             {
                 string filename = (string)item;
-                if (bnVerifyAll.Tag == null) { break; } // canceled
+                if (!(bnVerifyAll.Tag is true)) { break; } // canceled
 
                 pbProgressShoreline.Value = ++ifile;
                 // Clearing the selection first means the change handler fires even when this file
