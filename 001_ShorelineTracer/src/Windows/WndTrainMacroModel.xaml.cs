@@ -573,6 +573,7 @@ namespace Shoreline_Tracer.Windows {
             clear.IsEnabled    = false;
 
             Int32 traceCount = MainWindow.Object.MacroTrainingImageList.Count;
+            clear.IsEnabled    = ( traceCount > 0 );
             if ( traceCount > 0 ) {
                trace.Content = $"Trace and add shorelines to existing {traceCount} locations...";
             } else {
