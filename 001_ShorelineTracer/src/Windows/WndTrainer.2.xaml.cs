@@ -435,7 +435,7 @@ namespace Shoreline_Tracer.Windows
 
                     // Files already carrying the " N" suffix are outputs of an earlier run. They
                     // are skipped so normalized images are never normalized again.
-                    if (fnW.Contains(" N"))
+                    if (Path.GetFileName(fnW).Contains(" N"))
                         continue;
 
                     // The name is built by replacing ".png", so any earlier ".png" inside the path
@@ -461,7 +461,7 @@ namespace Shoreline_Tracer.Windows
                     bi.UriSource = new Uri(fnW);
                     bi.EndInit();
 
-                    if (Normalize(bi))
+                    if (Normalize(bi, out BitmapSource normalizedSource))
                         ++normalizedW;
                     else
                         ++notNormalizedW;
@@ -470,7 +470,7 @@ namespace Shoreline_Tracer.Windows
                     {
                         // write the file as a normalized image.
                         PngBitmapEncoder pbe = new PngBitmapEncoder();
-                        pbe.Frames.Add(BitmapFrame.Create(bi));
+                        pbe.Frames.Add(BitmapFrame.Create(normalizedSource));
 
                         using FileStream fs = File.Create(bnW);
                         pbe.Save(fs);
@@ -497,7 +497,7 @@ namespace Shoreline_Tracer.Windows
                         return;
                     }
 
-                    if (fnL.Contains(" N"))
+                    if (Path.GetFileName(fnL).Contains(" N"))
                         continue;
 
                     string bnL = fnL.Replace(".png", " N.png");
@@ -515,7 +515,7 @@ namespace Shoreline_Tracer.Windows
                     bi.UriSource = new Uri(fnL);
                     bi.EndInit();
 
-                    if (Normalize(bi))
+                    if (Normalize(bi, out BitmapSource normalizedSource))
                         ++normalizedL;
                     else
                         ++notNormalizedL;
@@ -524,7 +524,7 @@ namespace Shoreline_Tracer.Windows
                     {
                         // write the file as a normalized image.
                         PngBitmapEncoder pbe = new PngBitmapEncoder();
-                        pbe.Frames.Add(BitmapFrame.Create(bi));
+                        pbe.Frames.Add(BitmapFrame.Create(normalizedSource));
 
                         using FileStream fs = File.Create(bnL);
                         pbe.Save(fs);
@@ -647,12 +647,13 @@ namespace Shoreline_Tracer.Windows
             }
         }
         
-        private static bool Normalize(BitmapImage bi)
+        private static bool Normalize(BitmapImage bi, out BitmapSource normalizedSource)
         {
             if (bi == null)
                 throw new Exception("Normalize: The BitmapImage value is null.");
             
             bool done = false;
+            normalizedSource = bi;
 
             int iHeight = bi.PixelHeight;  // image height in pixels.
             int iWidth = bi.PixelWidth;    // image width in pixels.
@@ -731,8 +732,9 @@ namespace Shoreline_Tracer.Windows
                             Pixels[i] = (byte)(Pixels[i++] * myFactor);
                         }
 
-                        // Only the local Pixels array is modified here. The BitmapImage passed in
-                        // is not rebuilt from it.
+                        // The modified Pixels are rebuilt into a new bitmap for the caller to write.
+                        normalizedSource = BitmapSource.Create(
+                            iWidth, iHeight, bi.DpiX, bi.DpiY, bi.Format, bi.Palette, Pixels, iPitch);
                         done = true;
                     }
                     catch (Exception ex)
