@@ -826,10 +826,8 @@ namespace Shoreline_Tracer.Windows
             {
                 if (int.TryParse(s.Trim(), out int angle))
                 {
-                    // This accepts only -60..60 and skips zero, while AreValidRotationAngles
-                    // accepts up to ±80, so angles with magnitude 61..80 pass validation but are
-                    // dropped here without notice.
-                    if (angle != 0 && -60 <= angle && angle <= 60)
+                    // This accepts -80..80 and skips zero, matching AreValidRotationAngles.
+                    if (angle != 0 && -80 <= angle && angle <= 80)
                     {
                         rotationAngles.Add(angle);
                     }
