@@ -611,19 +611,22 @@ public void ClassDataChanged()
     if (string.IsNullOrWhiteSpace(sv)) { ClassData.JitterList.Clear(); return; }
 
     string[] values = sv.Split(',', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries);
+    List<byte> jitters = new List<byte>();
     foreach (string s in values)
     {// allow empty strings
      if (string.IsNullOrWhiteSpace(s)) { continue; }
 
-      // Each value must lie within MinJitter and MaxJitter. Values already in the list are kept,
-      // and a value already present is not added twice.
+      // Each value must lie within MinJitter and MaxJitter. The list is replaced by the values in
+      // the box, and a value already present is not added twice.
       if (byte.TryParse(s.Trim(), out byte v) && ClassData.MinJitter <= v && v <= ClassData.MaxJitter)
-      { if (!ClassData.JitterList.Contains(v)) { ClassData.JitterList.Add(v); }
+      { if (!jitters.Contains(v)) { jitters.Add(v); }
        }
       else { tbJitterList.Background = System.Windows.Media.Brushes.Pink;
              return;
            }
     }
+
+    ClassData.JitterList = jitters;
 
     // The settings keep the raw text rather than the parsed list.
     DefaultSettings.JitterList = tbJitterList.Text.Trim();
