@@ -206,7 +206,11 @@ namespace Shoreline_Tracer.Windows
                                     {
                                         try
                                         {
-                                            await MainWindow.Object.CopyImage(a, lat, lon, folderS, name);
+                                            // WL mode has no S folder, so S items are left out.
+                                            if (NewScanMode == "WSL")
+                                            {
+                                                await MainWindow.Object.CopyImage(a, lat, lon, folderS, name);
+                                            }
                                         }
                                         catch (Exception ex)
                                         {
