@@ -127,9 +127,6 @@ namespace Shoreline_Tracer.Windows
             if (double.TryParse(tbAugmentSince.Text.Trim(), out double since) && 0.1 <= since)
             {
                 sinceHoursAgo = since;
-                // Rewriting the text raises this handler again. The value then parses to the same
-                // figure, so the loop stops after one pass. For example, "2" becomes "2.0".
-                tbAugmentSince.Text = $"{since:F1}";
                 DefaultSettings.AugmentSinceHoursAgo = since;
             }
             else
