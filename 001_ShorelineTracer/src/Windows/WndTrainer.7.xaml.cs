@@ -209,8 +209,8 @@ namespace Shoreline_Tracer.Windows
                 // image: M and U for macro; W, S and L for WSL; W and L for WL. For example, with
                 // WSL and S=0 the button stays disabled even if W and L have images.
                 if ((ClassModels.TypeModel == TypeModel.Macro && nM > 0 && nU > 0) ||
-                    (ClassData.ScanMode == SCANMODE.WSL && nS > 0 && nL > 0 && nW > 0) || 
-                    (ClassData.ScanMode == SCANMODE.WL && nL > 0 && nW > 0))
+                    (ClassModels.TypeModel != TypeModel.Macro && ClassData.ScanMode == SCANMODE.WSL && nS > 0 && nL > 0 && nW > 0) || 
+                    (ClassModels.TypeModel != TypeModel.Macro && ClassData.ScanMode == SCANMODE.WL && nL > 0 && nW > 0))
                 {
                     ((Button)bnTrainingStart).IsEnabled = true;
 
