@@ -55,11 +55,10 @@ public partial class WndUpdateProgress : System.Windows.Window
         }
 
         /// <summary>
-        /// The default height of 4 is far below the XAML height of 400, so on first show the window
-        /// is a thin strip until the user resizes it.
+        /// The default height matches the XAML height of 400.
         /// </summary>
         [System.Configuration.UserScopedSetting]
-        [System.Configuration.DefaultSettingValue("4")]
+        [System.Configuration.DefaultSettingValue("400")]
         // ReSharper disable once UnusedMember.Global
         public double Height
         {
