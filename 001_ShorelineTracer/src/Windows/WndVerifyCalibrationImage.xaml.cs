@@ -95,6 +95,8 @@ namespace Shoreline_Tracer.Windows
             // Closing is cancelled and the window hidden instead, so the instance can be shown
             // again.
             e.Cancel = true;
+            if (Status == VerifyImageStatus.Waiting)
+                Status = VerifyImageStatus.Closed;
 
             // After the first close the stored position is used rather than CenterScreen.
             DefaultSettings.StartupLocation = WindowStartupLocation.Manual;

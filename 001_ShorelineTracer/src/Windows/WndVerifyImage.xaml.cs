@@ -111,6 +111,8 @@ namespace Shoreline_Tracer.Windows
             // Closing is cancelled and the window hidden instead, so the instance and its Status
             // stay usable.
             e.Cancel = true;
+            if (Status == VerifyImageStatus.Waiting)
+                Status = VerifyImageStatus.Closed;
 
             // After the first close the stored position is used rather than CenterScreen.
             DefaultSettings.StartupLocation = WindowStartupLocation.Manual;
