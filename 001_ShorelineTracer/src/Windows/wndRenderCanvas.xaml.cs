@@ -84,6 +84,7 @@ namespace Shoreline_Tracer.Windows
 					if(renderedCanvas.Width != canvas.ActualWidth || renderedCanvas.Height != canvas.ActualHeight)
 						renderedCanvas = new RenderTargetBitmap((int)canvas.ActualWidth, (int)canvas.ActualHeight, 96, 96, PixelFormats.Default);
 
+					renderedCanvas.Clear();
 					renderedCanvas.Render(canvas);
 				}
 				catch(Exception exc)
@@ -167,7 +168,7 @@ namespace Shoreline_Tracer.Windows
 			// The image fills what remains below the control row and separator, less a fixed
 			// 68-pixel allowance; with a 300 high window and a 30 high control row the image gets
 			// 202.
-			image.Height = height - (topStuffHeight + 60 + 8);
+			image.Height = Math.Max(0, height - (topStuffHeight + 60 + 8));
 			image.Width = width - 30;
 		}
 
