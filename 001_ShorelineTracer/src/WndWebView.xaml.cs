@@ -747,8 +747,6 @@ namespace Shoreline_Tracer
                 return true;
             }
 
-            dstFile = dstfile;
-
             // Only one download runs at a time; later callers poll every 100 ms until
             // IsDownloadBusy is cleared.
             while (IsDownloadBusy && !ShouldTerminate)
@@ -767,9 +765,14 @@ namespace Shoreline_Tracer
             {
                 await ClassGlobal.Delay("@D74.030", 30);
             }
+            if (ShouldTerminate)
+            {
+                return false;
+            }
 
             TileNotFound = false;
             IsDownloadBusy = true;
+            dstFile = dstfile;
             // Clears a stop left over from an earlier call, so a call that passed the waits runs
             // afresh.
             ShouldTerminate = false;
@@ -895,12 +898,12 @@ namespace Shoreline_Tracer
 
             try
             {
-                // First waits until NavigationStarting records the request, then until the
-                // completion handler removes it; without the first loop the second could end
-                // before the navigation starts.
-                while (Navigating.Count == 0 && !ShouldTerminate)
+                // First waits, at most 100 polls of 50 ms, until NavigationStarting records the
+                // request, then until the completion handler removes it; without the first loop
+                // the second could end before the navigation starts.
+                for (int i = 0; i < 100 && Navigating.Count == 0 && !ShouldTerminate; i++)
                 {
-                    await ClassGlobal.Delay("@D74.032", 30);
+                    await ClassGlobal.Delay("@D74.032", 50);
                 }
 
                 while (Navigating.Count > 0 && !ShouldTerminate)
@@ -1251,10 +1254,10 @@ namespace Shoreline_Tracer
                                             await ClassGlobal.DelayFor("@D74.039", 50);
                                         }
                                     }
-                                    // The capture is bounded by a timeout in seconds; WaitAsync
+                                    // The capture is bounded by a timeout in milliseconds; WaitAsync
                                     // throws TimeoutException when it expires, which the retry
                                     // branch below handles.
-                                    await webView.CoreWebView2.CapturePreviewAsync(CoreWebView2CapturePreviewImageFormat.Png, imageStream).WaitAsync(new TimeSpan(0, 0, timeout));
+                                    await webView.CoreWebView2.CapturePreviewAsync(CoreWebView2CapturePreviewImageFormat.Png, imageStream).WaitAsync(TimeSpan.FromMilliseconds(timeout));
                                     await ClassGlobal.Delay("@D74.040", 100);
                                     try { imageStream.Close(); } catch { }
 
@@ -1299,8 +1302,8 @@ namespace Shoreline_Tracer
                                     {
                                         int ms = (int)Math.Ceiling(msRetry);
                                         // The timeout starts at 999 and is raised to the elapsed
-                                        // milliseconds of the failed try when that is larger, but
-                                        // it is still used as seconds in the TimeSpan above.
+                                        // milliseconds of the failed try when that is larger, and
+                                        // it is used as milliseconds in the TimeSpan above.
                                         if (++timeout < ms)
                                         {
                                             timeout = ms;
@@ -1324,6 +1327,7 @@ namespace Shoreline_Tracer
                             catch (Exception err)
                             {
                                 busy = false;
+                                try { File.Delete(dstFile); } catch { }
 
                                 TotalTileErrors++;
                                 CurrentTileErrors++;
@@ -1504,10 +1508,10 @@ namespace Shoreline_Tracer
                         return;
                     }
 
-                    // This check stops work when the default download dialog is not open.
-                    if (!webView.CoreWebView2.IsDefaultDownloadDialogOpen)
+                    // This check stops work when the default download dialog is open.
+                    if (webView.CoreWebView2.IsDefaultDownloadDialogOpen)
                     {
-                        _ = MB.OK(this, "webView.CoreWebView2.IsDefaultDownloadDialogOpen is false.",
+                        _ = MB.OK(this, "webView.CoreWebView2.IsDefaultDownloadDialogOpen is true.",
                             "CHKPNT - WndWebView");
                         ShouldTerminate = true;
                         return;
