@@ -305,9 +305,9 @@ namespace Shoreline_Tracer_Library
 
         public static Brush GetWaterColor()
         {
-            // A new brush is built only when the colour differs from the cached brush, so the
-            // cached brush is not changed.
-            if (WaterColor != ((SolidColorBrush)WaterColorBrush).Color)
+            // A new brush is built when there is no cached brush or the colour differs from it, so
+            // the cached brush is not changed.
+            if (WaterColorBrush is not SolidColorBrush cachedWater || WaterColor != cachedWater.Color)
                 return new SolidColorBrush(WaterColor);
 
             return WaterColorBrush;
@@ -315,7 +315,7 @@ namespace Shoreline_Tracer_Library
 
         public static Brush GetLandColor()
         {
-            if (LandColor != ((SolidColorBrush)LandColorBrush).Color)
+            if (LandColorBrush is not SolidColorBrush cachedLand || LandColor != cachedLand.Color)
                 return new SolidColorBrush(LandColor);
 
             return LandColorBrush;
