@@ -96,14 +96,15 @@ namespace Shoreline_Tracer_Library
                     {
                         if (col < 0)
                         {
-                            // Brings columns below -extent back by one world width before the
+                            int wrapCol = col;
+                            // Brings columns below -extent back by whole world widths before the
                             // modulo, so startX lands in 0..extent-1.
-                            if (col < -extent)
+                            while (wrapCol < -extent)
                             {
-                                col += extent;
+                                wrapCol += extent;
                             }
                             //makes it a positive value
-                            startX = (extent + col) % extent;
+                            startX = (extent + wrapCol) % extent;
                         }
                         else
                         {
