@@ -84,19 +84,19 @@ namespace Shoreline_Tracer_Library
                     string ucline = line.ToUpper();
                     if (ucline.Contains("RA="))
                     {
-                        // values[0] is the text before "RA=", so the width and height are at [2]
-                        // and [3]. Note that values[3] is read when only three parts exist.
+                        // values[0] is the text before "RA=", so the width and height are at [1]
+                        // and [2].
                         string[] values = ucline.Split(new string[] { "RA=", "," }, StringSplitOptions.TrimEntries);
                         if (values.Length > 2)
                         {
                             int w, h;
-                            if (int.TryParse(values[2], out w))
+                            if (int.TryParse(values[1], out w))
                             {
                                 // Width and height must each be between 1 and 32766 to fit the
                                 // UInt16 properties.
                                 if (w > 0 && w < Int16.MaxValue)
                                 {
-                                    if (int.TryParse(values[3], out h))
+                                    if (int.TryParse(values[2], out h))
                                     {
                                         if (h > 0 && h < Int16.MaxValue)
                                         {
