@@ -1,4 +1,4 @@
-// Out of the build: older copies of three enums that MainWindow.19.xaml.cs defines as the code uses them.
+// Out of the build: older copies of three enums that MainWindow.Enums.cs defines as the code uses them.
 namespace Shoreline_Tracer
 {
 	public partial class MainWindow
