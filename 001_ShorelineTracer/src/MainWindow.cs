@@ -98,11 +98,10 @@ namespace Shoreline_Tracer {
 			string[] files = Directory.GetFiles(srcFolder, "*.cs");
 			List<string> list = new List<string> { "@E", "@D" };
 			List<string> list2 = new List<string>();
-			string[] array = files;
 			int i;
 			string text2;
-			for (i = 0; i < array.Length; i++) {
-				text2 = array[i];
+			for (i = 0; i < files.Length; i++) {
+				text2 = files[i];
 				// Suppression, assembly-info and generated (.g.cs, .g.i.cs) files are left alone.
 				if (!text2.ToLower().Contains("GlobalSuppressions", StringComparison.InvariantCultureIgnoreCase) && !text2.ToLower().Contains("assembly", StringComparison.InvariantCultureIgnoreCase) && !text2.ToLower().Contains(".g.i.cs", StringComparison.InvariantCultureIgnoreCase) && !text2.ToLower().Contains(".g.cs", StringComparison.InvariantCultureIgnoreCase)) {
 					list2.Add(text2);
@@ -126,8 +125,7 @@ namespace Shoreline_Tracer {
 					}
 					try {
 						bool flag = false;
-						array = array2;
-						foreach (string text6 in array) {
+						foreach (string text6 in array2) {
 							// Blank lines become a bare CRLF. The whole file is rewritten with
 							// CRLF endings, and whitespace on blank lines is dropped.
 							if (string.IsNullOrWhiteSpace(text6)) {
@@ -148,7 +146,6 @@ namespace Shoreline_Tracer {
 									break;
 								}
 								string text7 = "";
-								string text8;
 								if (num3 <= -1) {
 									num3 = -1;
 								} else {
@@ -159,11 +156,10 @@ namespace Shoreline_Tracer {
 											num3 = -1;
 										} else {
 											text7 = text6.Substring(num3, num);
-											text8 = text7;
 											// Every character of the code must be a digit, quote,
 											// dot or '#'. This also accepts placeholder "##.###"
 											// text.
-											foreach (char c in text8) {
+											foreach (char c in text7) {
 												if (!text5.Contains(c)) {
 													num3 = -1;
 													break;
@@ -178,8 +174,7 @@ namespace Shoreline_Tracer {
 								}
 								if (num3 > -1) {
 									string text9 = text6.Substring(0, num3);
-									text8 = text6;
-									text2 = text8.Substring(num3 + num, text8.Length - (num3 + num));
+									text2 = text6.Substring(num3 + num, text6.Length - (num3 + num));
 									flag = true;
 									// A code must contain exactly one dot.
 									if (text7.Split('.').Length != 2) {
@@ -295,7 +290,7 @@ namespace Shoreline_Tracer {
 				}
 				ClassCoordinate classCoordinate = ClassSchedules.StartPointCoordinates[key2];
 				// Points that project outside the visible tile canvas cannot be hit.
-				if (!DrawingData.GetXY(classCoordinate.lat, classCoordinate.lon, (int)MP.Scale, out var x, out var y) || y > canvasTiles.ActualHeight || x > canvasTiles.ActualWidth || x < 0.0 || y < 0.0) {
+				if (!DrawingData.GetXY(classCoordinate.lat, classCoordinate.lon, MP.Scale, out var x, out var y) || y > canvasTiles.ActualHeight || x > canvasTiles.ActualWidth || x < 0.0 || y < 0.0) {
 					continue;
 				}
 				// The hit box is ±5 px around the point, truncated to whole pixels. Example: x =
@@ -335,7 +330,7 @@ namespace Shoreline_Tracer {
 					int num2 = list.Count;
 					for (int j = 0; j < num2; j++) {
 						ClassCoordinate classCoordinate = list[j];
-						if (!DrawingData.GetXY(classCoordinate.lat, classCoordinate.lon, (int)MP.Scale, out var x, out var y) || y > canvasTiles.ActualHeight || x > canvasTiles.ActualWidth || x < 0.0 || y < 0.0) {
+						if (!DrawingData.GetXY(classCoordinate.lat, classCoordinate.lon, MP.Scale, out var x, out var y) || y > canvasTiles.ActualHeight || x > canvasTiles.ActualWidth || x < 0.0 || y < 0.0) {
 							continue;
 						}
 						int num3 = (int)(x - num);
@@ -368,7 +363,7 @@ namespace Shoreline_Tracer {
 			for (int num2 = 1; num2 < ClassReturnPaths.ReturnPath.Count; i++, num2++) {
 				ClassCoordinate classCoordinate = ClassReturnPaths.ReturnPath[i];
 				ClassCoordinate classCoordinate2 = ClassReturnPaths.ReturnPath[num2];
-				if (!DrawingData.GetXY(classCoordinate.lat, classCoordinate.lon, (int)MP.Scale, out var x, out var y) || !DrawingData.GetXY(classCoordinate2.lat, classCoordinate2.lon, (int)MP.Scale, out var x2, out var y2)) {
+				if (!DrawingData.GetXY(classCoordinate.lat, classCoordinate.lon, MP.Scale, out var x, out var y) || !DrawingData.GetXY(classCoordinate2.lat, classCoordinate2.lon, MP.Scale, out var x2, out var y2)) {
 					continue;
 				}
 				double x3 = mp.X;
@@ -394,12 +389,12 @@ namespace Shoreline_Tracer {
 				Canvas.SetLeft(HighlightSelectedPoint, x3 - num / 2.0);
 				Canvas.SetTop(HighlightSelectedPoint, y3 - num / 2.0);
 				GetPlotCenter(out var lat, out var lon);
-				ClassTilePosition classTilePosition = ClassTiles.WorldToTilePos(lat, lon, (int)MP.Scale);
+				ClassTilePosition classTilePosition = ClassTiles.WorldToTilePos(lat, lon, MP.Scale);
 				// Converts the pixel offset from the plot center into tiles at 256 px per tile.
 				// Example: 128 px to the right adds 0.5 to the tile X.
 				classTilePosition.X += (x3 - centerX) / 256.0;
 				classTilePosition.Y += (y3 - centerY) / 256.0;
-				ClassCoordinate classCoordinate3 = ClassTiles.TileToWorldPos(classTilePosition.X, classTilePosition.Y, (int)MP.Scale);
+				ClassCoordinate classCoordinate3 = ClassTiles.TileToWorldPos(classTilePosition.X, classTilePosition.Y, MP.Scale);
 				returnLinePoint = classCoordinate3.lat.ToString("F6") + "," + classCoordinate3.lon.ToString("F6");
 				rp.X = x3;
 				rp.Y = y3;
@@ -412,7 +407,7 @@ namespace Shoreline_Tracer {
 			double num = 5.0;
 			returnLinePoint = "";
 			foreach (ClassCoordinate item in ClassReturnPaths.ReturnPath) {
-				if (!DrawingData.GetXY(item.lat, item.lon, (int)MP.Scale, out var x, out var y) || y > canvasTiles.ActualHeight || x > canvasTiles.ActualWidth || x < 0.0 || y < 0.0) {
+				if (!DrawingData.GetXY(item.lat, item.lon, MP.Scale, out var x, out var y) || y > canvasTiles.ActualHeight || x > canvasTiles.ActualWidth || x < 0.0 || y < 0.0) {
 					continue;
 				}
 				int num2 = (int)(x - num);
@@ -444,7 +439,7 @@ namespace Shoreline_Tracer {
 			foreach (string key in ClassSchedules.StartPointCoordinates.Keys) {
 				num++;
 				ClassCoordinate classCoordinate = ClassSchedules.StartPointCoordinates[key];
-				if (!DrawingData.GetXY(classCoordinate.lat, classCoordinate.lon, (int)MP.Scale, out var x, out var y) || y > canvasTiles.ActualHeight || x > canvasTiles.ActualWidth || x < 0.0 || y < 0.0) {
+				if (!DrawingData.GetXY(classCoordinate.lat, classCoordinate.lon, MP.Scale, out var x, out var y) || y > canvasTiles.ActualHeight || x > canvasTiles.ActualWidth || x < 0.0 || y < 0.0) {
 					continue;
 				}
 				int num3 = (int)(x - num2);
