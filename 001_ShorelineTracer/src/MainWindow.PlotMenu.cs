@@ -520,9 +520,9 @@ namespace Shoreline_Tracer
                         // Ends the nested shoreline and point loops in one jump so the "could not
                         // find" message below is skipped, whether the user confirmed the retrace
                         // or declined it.
-                        goto ExitRetraceShororline;
+                        goto ExitRetraceShoreline;
                       }
-                      else { goto ExitRetraceShororline; }
+                      else { goto ExitRetraceShoreline; }
                     }
                   }
                 }
@@ -530,7 +530,7 @@ namespace Shoreline_Tracer
             }
             MB.OK(this, $"Could not find the start or end point in the shorelines.", "Could not retrace the shoreline section");
           }
-        ExitRetraceShororline:
+        ExitRetraceShoreline:
           RetraceP1 = null;
           RetraceP2 = null;
         }

@@ -11,10 +11,10 @@ namespace Shoreline_Tracer_Library
         /// Searches all subfolders. The extension test is case-sensitive, so ".JPG" and ".PNG"
         /// files are skipped.
         /// </summary>
-        public static IEnumerable<(string imagePath, string label)> LoadImagesFromDirectory(string folder, bool useFolderNameasLabel)
+        public static IEnumerable<(string imagePath, string label)> LoadImagesFromDirectory(string folder, bool useFolderNameAsLabel)
             => Directory.GetFiles(folder, "*", searchOption: SearchOption.AllDirectories)
                 .Where(x => Path.GetExtension(x) is ".jpg" or ".png")
-                    .Select<string, (string, string)>(useFolderNameasLabel ? imagePath => (imagePath, Directory.GetParent(imagePath).Name) : imagePath => (imagePath, GetLeadingLetters(Path.GetFileName(imagePath))));
+                    .Select<string, (string, string)>(useFolderNameAsLabel ? imagePath => (imagePath, Directory.GetParent(imagePath).Name) : imagePath => (imagePath, GetLeadingLetters(Path.GetFileName(imagePath))));
 
         /// <summary>
         /// Reads every file fully into memory as it is enumerated, so large folders cost memory in

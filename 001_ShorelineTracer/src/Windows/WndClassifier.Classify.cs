@@ -63,13 +63,13 @@ namespace Shoreline_Tracer.Windows
       if (string.IsNullOrWhiteSpace(text))
         {
         this.SetStatus($"Undefined scan-line (x,y)-offsets.");
-        SetScanlinPointsText("");
+        SetScanlinePointsText("");
         return false;
         }
       if (!text.Contains("END"))
         {
         this.SetStatus($"Scanline: Could not find a scan-line 'END'.");
-        SetScanlinPointsText("");
+        SetScanlinePointsText("");
         return false;
         }
       // Each text between "END" markers is a separate scan-line. Empty pieces, such as the one
@@ -78,7 +78,7 @@ namespace Shoreline_Tracer.Windows
       if (lsTokens.Length == 0)
         {
         this.SetStatus($"Scanline: Could not find a scan-line 'END'.");
-        SetScanlinPointsText("");
+        SetScanlinePointsText("");
         return false;
         }
 
@@ -110,7 +110,7 @@ namespace Shoreline_Tracer.Windows
               if (!short.TryParse(tok2[0].Trim(), out short x) || x < -256 || 256 < x || !short.TryParse(tok2[1].Trim(), out short y) || y < -128 || 128 < y)
                 {
                 this.SetStatus($"Scanline: Invalid (dx,dy) '{item}' value.");
-                SetScanlinPointsText("");
+                SetScanlinePointsText("");
                 return false;
                 }
               if (x == 0) hasZeroX = true;
@@ -121,7 +121,7 @@ namespace Shoreline_Tracer.Windows
             else
               {
               this.SetStatus($"Scanline: Invalid line item '{item}'. Expected a 'dx,dx' value.");
-              SetScanlinPointsText("");
+              SetScanlinePointsText("");
               return false;
               }
             }
@@ -129,14 +129,14 @@ namespace Shoreline_Tracer.Windows
         else
           {
           this.SetStatus($"Scanline: Expected at least three (3) 'dx,dy' values: -dx,dy 0,0 +dx,dy");
-          SetScanlinPointsText("");
+          SetScanlinePointsText("");
           return false;
           }
         int count = points.Count;
         if (count < 3)
           {
           this.SetStatus($"Scanline: The (dx,dy) count is less than two (3) scan-steps. -dx,dy 0,0 +dx,dy");
-          SetScanlinPointsText("");
+          SetScanlinePointsText("");
           return false;
           }
         // This accepts a zero in either coordinate of any point. It does not require a literal 0,0
@@ -144,7 +144,7 @@ namespace Shoreline_Tracer.Windows
         if (!(hasZeroX || hasZeroY))
           {
           this.SetStatus("Scanline: The (dx,dy) must have at least one (0,0): -dx,dx . . . 0,0 . . . +dx,dy");
-          SetScanlinPointsText("");
+          SetScanlinePointsText("");
           return false;
           }
         // The first and last points must not be the centre, so the centre always has offsets on
@@ -152,13 +152,13 @@ namespace Shoreline_Tracer.Windows
         if (points[0].X == 0 && points[0].Y == 0)
           {
           this.SetStatus("Scanline: Missing the 0,0 left half: -dx,dy . . . 0,0 . . . +dx,dy");
-          SetScanlinPointsText("");
+          SetScanlinePointsText("");
           return false;
           }
         if (points[^1].X == 0 && points[^1].Y == 0)
           {
           this.SetStatus("Scanline: Missing the 0,0 right half: -dx,dy . . . 0,0 . . . +dx,dy");
-          SetScanlinPointsText("");
+          SetScanlinePointsText("");
           return false;
           }
         // The first point must have x of zero or less and the last x of zero or more. Example:
@@ -166,7 +166,7 @@ namespace Shoreline_Tracer.Windows
         if (points[0].X > 0 || points[^1].X < 0)
           {
           this.SetStatus("Scanline: The min-X must be less than zero and the max-X must be greater then zero. -dx,dy . . . 0,0 . . . +dx,dy");
-          SetScanlinPointsText("");
+          SetScanlinePointsText("");
           return false;
           }
         }

@@ -303,7 +303,7 @@ namespace Shoreline_Tracer.Windows
     }
 
 
-    private void Help_TilCache( object c, RoutedEventArgs _1 )
+    private void Help_TileCache( object c, RoutedEventArgs _1 )
     {
       try
       {

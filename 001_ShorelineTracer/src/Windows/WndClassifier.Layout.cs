@@ -234,7 +234,7 @@ namespace Shoreline_Tracer.Windows
             MenuItem menuHelp = new MenuItem { Header = "Help" };
             menuHelp.SubmenuOpened += Help_MenuOpened;
             foreach ((string header, RoutedEventHandler click) in new (string, RoutedEventHandler)[] { ("Classifier", Help_Classifier),
-                ("Document folders", Help_Document), ("Tile-cache folder", Help_TilCache), ("Trainer", Help_Trainer), ("World", Help_World),
+                ("Document folders", Help_Document), ("Tile-cache folder", Help_TileCache), ("Trainer", Help_Trainer), ("World", Help_World),
                 ("Plot", Help_Plot), ("Tiles", Help_Tiles), ("View", Help_View), ("Content", Help_Content), ("About", Help_About) })
             {
                 MenuItem item = new MenuItem { Header = header };
@@ -293,7 +293,7 @@ namespace Shoreline_Tracer.Windows
             bnMultiScanlineAdd = CreateButton("Add", Profile_MultiScanlineAdd);
             bnMultiScanlineRemove = CreateButton("Remove", Profile_MultiScanlineRemove);
             cbMultiScanlineList = new ComboBox { MinWidth = 60, Margin = new Thickness(2) };
-            cbMultiScanlineList.SelectionChanged += ComboBox_MultiScanlistListChanged;
+            cbMultiScanlineList.SelectionChanged += ComboBox_MultiScanlineListChanged;
             tbMultiScanlineOffsets = CreateTextBox(TextBox_MultiScanlineOffsetChanged);
             bnProfileCreate5 = CreateButton("Create", Profile_Create);
 

@@ -782,7 +782,7 @@ namespace Shoreline_Tracer.Windows
                     }
                 }
             }
-            SetScanlinPointsText(text);
+            SetScanlinePointsText(text);
             if (IsValidScanlineProfile())
             {
                 Profile_SaveAs(c, _1);

@@ -270,7 +270,7 @@ namespace Shoreline_Tracer.Windows
         /// enabled only when scan-lines are loaded, and the box shows only when its checkbox is
         /// ticked.
         /// </summary>
-        public void SetScanlinPointsText(string text = "")
+        public void SetScanlinePointsText(string text = "")
         {
             tbScanlinePoints.Text = text.Trim();
             // Tested on the raw text, so whitespace-only text is treated as empty, matching the
@@ -361,13 +361,13 @@ namespace Shoreline_Tracer.Windows
                     }
 
                     tbScanlineFile.Background = null;
-                    SetScanlinPointsText(ClassScanlines.ScanlineTextLines);
+                    SetScanlinePointsText(ClassScanlines.ScanlineTextLines);
                 }
                 catch (Exception e)
                 {
                     tbScanlineFile.Background = Brushes.Pink;
                     Log.Write(true, "@E28.024", e.Message);
-                    SetScanlinPointsText();
+                    SetScanlinePointsText();
                     return false;
                 }
                 return true;
@@ -376,7 +376,7 @@ namespace Shoreline_Tracer.Windows
             tbScanlineFile.Text        = "Undefined scan-line file.";
             SetStatus("The Scan-line Profile is undefined.");
             tbScanlineFile.Background = Brushes.Pink;
-            SetScanlinPointsText();
+            SetScanlinePointsText();
             return false;
         }
         /// <summary>

@@ -143,7 +143,7 @@ public partial class WndClassifier :  Window
             {
                 tbScanlineProfilePath.Text = "Undefined scan-line file.";
 
-                SetScanlinPointsText("");
+                SetScanlinePointsText("");
 
                 bnSaveShoreline.IsEnabled = false;
                 bnEditPopup.IsEnabled = false;

@@ -807,7 +807,7 @@ namespace Shoreline_Tracer.Windows
             }
         }
 
-        private void ComboBox_MultiScanlistListChanged(object c, SelectionChangedEventArgs _)
+        private void ComboBox_MultiScanlineListChanged(object c, SelectionChangedEventArgs _)
         {
             // The Remove button is usable only while a scanline is selected; SelectedIndex is -1
             // when nothing is selected.

@@ -708,7 +708,7 @@ namespace Shoreline_Tracer.Windows
 
           #endregion Enumerators
 
-          #region Methodss
+          #region Methods
 
           #endregion Methods
 

@@ -264,12 +264,12 @@ public partial class WndDrawSelectedCsvFiles : Window
                 Top = area.Bottom - Math.Min(100, ActualHeight);
 
             // Get files.
-            string? sessonsFolder = ClassData.GetSessionsFolder();
+            string? sessionsFolder = ClassData.GetSessionsFolder();
 
             // The file list is read again on every show, but the list view is rebuilt only in
             // Window_Loaded and Button_Select. After the first show, new files appear only after
             // Select is pressed.
-            csvFiles = Directory.Exists(sessonsFolder) ? Directory.GetFiles(sessonsFolder, "*.csv", SearchOption.AllDirectories) : Array.Empty<string>();
+            csvFiles = Directory.Exists(sessionsFolder) ? Directory.GetFiles(sessionsFolder, "*.csv", SearchOption.AllDirectories) : Array.Empty<string>();
 
             // With no files the list stays empty; only the message is shown.
             if (csvFiles.Length == 0)
@@ -278,7 +278,7 @@ public partial class WndDrawSelectedCsvFiles : Window
                     (
                     this,
                     "Could not find any csv-files in the 'Sessions' folder:" +
-                      "\r\n\r\n'" + sessonsFolder + "'",
+                      "\r\n\r\n'" + sessionsFolder + "'",
                     "Could not draw the csv-file shorelines"
                     );
 

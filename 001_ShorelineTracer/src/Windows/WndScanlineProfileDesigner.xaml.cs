@@ -98,7 +98,7 @@ namespace Shoreline_Tracer.Windows
                     text += $"{X} ";
                 }
                 text += "END\r\n";
-                wndClassifier.SetScanlinPointsText(text);
+                wndClassifier.SetScanlinePointsText(text);
                 ClassScanlines.List.Add(scanlines);
             }
         }

@@ -640,13 +640,13 @@ public partial class WndShorelineCsvFileImageViewer : Window
                         // were already folded to \n, so no line keeps a stray \r.
                         try
                         {
-                            for (int latLonNumner = 0; latLonNumner < latLonText.Length; latLonNumner++)
+                            for (int latLonNumber = 0; latLonNumber < latLonText.Length; latLonNumber++)
                             {
                                 if (ShouldTerminate) { return false; }
                             
                                 bool pointVisible = true;
 
-                                string lltext = latLonText[latLonNumner].ToUpper();
+                                string lltext = latLonText[latLonNumber].ToUpper();
 
                                 // Lines containing SCALE are skipped whole, whatever else they
                                 // hold.

@@ -28,7 +28,7 @@ namespace Shoreline_Tracer.Windows {
         Button bnTrainerAugment = new() { Content = "Augment..." };
         Button bnTrainerDelete = new() { Content = "Delete..." };
         Button bnView = new() { Content = "View..." };
-        Button bnSwitchToClassfier = new() { Content = "Classifier..." };
+        Button bnSwitchToClassifier = new() { Content = "Classifier..." };
         TextBox tbTileScale = new() { IsReadOnly = true, ToolTip = "Tile scale" };
         TextBox tbScanSize = new() { IsReadOnly = true, ToolTip = "Scan size" };
         TextBox tbScanMode = new() { IsReadOnly = true, ToolTip = "Scan mode" };
@@ -182,8 +182,8 @@ namespace Shoreline_Tracer.Windows {
             bnTrainerAugment.Click += Trainer_AugmentOpen;
             bnTrainerDelete.Click += Trainer_DeleteOpen;
             bnView.Click += Trainer_ViewOpen;
-            bnSwitchToClassfier.Click += Button_SwitchToClassifier;
-            AddChildren(spControls, bnOrient, bnTrainerSelect, bnTrainerAugment, bnTrainerDelete, bnView, bnSwitchToClassfier);
+            bnSwitchToClassifier.Click += Button_SwitchToClassifier;
+            AddChildren(spControls, bnOrient, bnTrainerSelect, bnTrainerAugment, bnTrainerDelete, bnView, bnSwitchToClassifier);
 
             tbStepSize.TextChanged += TextBox_StepSizeChanged;
             HookToggle(xbShowTrainingImageCounts, CheckBox_ShowTrainingImageCounts);

@@ -40,7 +40,7 @@ namespace Shoreline_Tracer.Windows
                     ClassData.IsTraining = true;
                     imagesProcessed = 0;
 
-                    bnSwitchToClassfier.IsEnabled = false;
+                    bnSwitchToClassifier.IsEnabled = false;
                     bnReviewTrainingImages.Background = Brushes.LightGreen;
                     bnReviewTrainingImages.Content = "Review images...";
                     bnReviewTrainingImages.IsEnabled = false;
@@ -231,7 +231,7 @@ namespace Shoreline_Tracer.Windows
                 // magnifiers, whichever path returned.
                 SetProgress("Total elapsed time = " + ClassData.GetElapsedTime(trainingStartTime));
                 MainWindow.Object.wndImageMagnifier.Hide();
-                bnSwitchToClassfier.IsEnabled = true;
+                bnSwitchToClassifier.IsEnabled = true;
                 WndImageMagnifierOrient.Hide();
             }
         }

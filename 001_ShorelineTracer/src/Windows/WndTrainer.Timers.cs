@@ -59,7 +59,7 @@ namespace Shoreline_Tracer.Windows
 
             ((Button)bnClearWSL).IsEnabled = MainWindow.Object.CanClearTheTrainingImageSelectionList("WSL");
 
-            ((Button)bnSwitchToClassfier).IsEnabled = File.Exists(ClassModels.MicroModelZipFile);
+            ((Button)bnSwitchToClassifier).IsEnabled = File.Exists(ClassModels.MicroModelZipFile);
 
             ((Button)bnTrainMacroModel).Visibility = Visibility.Hidden;
             ((Border)bdModelClass).Visibility = Visibility.Visible;
@@ -192,7 +192,7 @@ namespace Shoreline_Tracer.Windows
 
                 ((ContentControl)bnTrainingStart).Content = "Start training . . .";
 
-                ((Button)bnSwitchToClassfier).IsEnabled = File.Exists(ClassModels.MicroModelZipFile);
+                ((Button)bnSwitchToClassifier).IsEnabled = File.Exists(ClassModels.MicroModelZipFile);
 
                 if (Directory.Exists(modelParentFolder))
                 {

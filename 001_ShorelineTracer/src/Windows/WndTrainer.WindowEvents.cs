@@ -212,7 +212,7 @@ namespace Shoreline_Tracer.Windows
                 // The window stays disabled until the macro-folder check passes; if the check
                 // fails, the window closes without ever having been enabled.
                 IsEnabled = false;
-                bnSwitchToClassfier.IsEnabled = File.Exists(ClassModels.GetModelZipFile());
+                bnSwitchToClassifier.IsEnabled = File.Exists(ClassModels.GetModelZipFile());
 
                 // The scan controls apply only to the micro model.
                 spControls.IsEnabled = (ClassModels.TypeModel == TypeModel.Micro);
