@@ -275,10 +275,10 @@ namespace Shoreline_Tracer.Windows
 
             menuEvaluateArchitectures.IsEnabled = true;
 
-            var midas = tbArchitectures.Text.Split(',', StringSplitOptions.TrimEntries);
-            if (midas.Length > 0)
+            var architectureNames = tbArchitectures.Text.Split(',', StringSplitOptions.TrimEntries);
+            if (architectureNames.Length > 0)
             {
-                foreach (var midas1 in midas)
+                foreach (var architectureName in architectureNames)
                 {
                     // Only the first four Architecture enum values are accepted. Names must match
                     // ToString() exactly, including case, and unknown names are dropped silently.
@@ -286,7 +286,7 @@ namespace Shoreline_Tracer.Windows
                     {
                         Microsoft.ML.Vision.ImageClassificationTrainer.Architecture a = (Microsoft.ML.Vision.ImageClassificationTrainer.Architecture)i;
 
-                        if ((midas1 == a.ToString()) && (!EvaluateArchitectures.Contains(a)))
+                        if ((architectureName == a.ToString()) && (!EvaluateArchitectures.Contains(a)))
                         {
                             EvaluateArchitectures.Add(a);
                             break;
