@@ -137,18 +137,18 @@ namespace Shoreline_Tracer_Library
 
         public static string GetCalibrationScanModeFolder()
         {
-            string robotSizeFolder = GetCalibrationScanSizeFolder();
+            string calibrationScanSizeFolder = GetCalibrationScanSizeFolder();
 
             // An empty parent path fails Directory.Exists, so a failure at any level returns ""
             // from every level below it.
-            if (Directory.Exists(robotSizeFolder))
+            if (Directory.Exists(calibrationScanSizeFolder))
             {
-                string robotScanModeFolder = robotSizeFolder + "\\WSL";
+                string calibrationScanModeFolder = calibrationScanSizeFolder + "\\WSL";
                 try
                 {
                     // CreateDirectory does nothing when the folder already exists, so no existence
                     // check is needed here.
-                    Directory.CreateDirectory(robotScanModeFolder);
+                    Directory.CreateDirectory(calibrationScanModeFolder);
                 }
                 catch (Exception ex)
                 {
@@ -159,7 +159,7 @@ namespace Shoreline_Tracer_Library
                     );
                 }
 
-                return robotScanModeFolder;
+                return calibrationScanModeFolder;
             }
 
             return "";
