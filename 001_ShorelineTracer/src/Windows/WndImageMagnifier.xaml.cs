@@ -4,7 +4,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using Shoreline_Tracer.Classes;
-using MW = Shoreline_Tracer_Library;
+using Shoreline_Tracer_Library;
 
 namespace Shoreline_Tracer.Windows
 {
@@ -13,8 +13,8 @@ namespace Shoreline_Tracer.Windows
     /// </summary>
     public partial class WndImageMagnifier : Window
     {
-        private readonly MW.ClassLog Log = new("WndImageMagnifier");
-        protected MW.ClassSettings settings = new();
+        private readonly ClassLog Log = new("WndImageMagnifier");
+        protected ClassSettings settings = new();
         protected Settings DefaultSettings = new();
         /// <summary>
         /// Per-user window placement, stored through ApplicationSettingsBase so it survives
@@ -293,7 +293,7 @@ namespace Shoreline_Tracer.Windows
             DefaultSettings.Reload();
             Left = DefaultSettings.Left;
             Top = DefaultSettings.Top;
-            (Top, Left) = MW.ClassGlobal.MoveInToDisplay(Top, Left, ActualWidth, ActualHeight);
+            (Top, Left) = ClassGlobal.MoveInToDisplay(Top, Left, ActualWidth, ActualHeight);
             WindowStartupLocation = DefaultSettings.StartupLocation;
             IsReady = true;
         }

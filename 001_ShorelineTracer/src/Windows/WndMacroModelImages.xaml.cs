@@ -3,7 +3,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using Shoreline_Tracer.Classes;
-using MW = Shoreline_Tracer_Library;
+using Shoreline_Tracer_Library;
 
 namespace Shoreline_Tracer.Windows
 {
@@ -12,7 +12,7 @@ namespace Shoreline_Tracer.Windows
     /// </summary>
     public partial class WndMacroModelImages : Window
     {
-        private readonly MW.ClassLog Log = new("WndMacroModelImages");
+        private readonly ClassLog Log = new("WndMacroModelImages");
         public string MacroModelName = "Undefined Macro-Model.";
         public string[]? ImageFilePaths { get; set; }
 
@@ -104,7 +104,7 @@ namespace Shoreline_Tracer.Windows
             // the window really closes.
             if (IsVisible)
             {
-                MW.ClassData.IsModified = true;
+                ClassData.IsModified = true;
                 DefaultSettings.StartupLocation = WindowStartupLocation.Manual;
                 // Switching to Normal before reading the size keeps a maximized height from being
                 // stored as the restored height.
@@ -129,7 +129,7 @@ namespace Shoreline_Tracer.Windows
                 Height = DefaultSettings.Height;
                 Left = DefaultSettings.Left;
                 Top = DefaultSettings.Top;
-                (Top, Left) = MW.ClassGlobal.MoveInToDisplay(Top, Left, ActualWidth, ActualHeight);
+                (Top, Left) = ClassGlobal.MoveInToDisplay(Top, Left, ActualWidth, ActualHeight);
                 WindowStartupLocation = DefaultSettings.StartupLocation;
             }
             catch (Exception err)
