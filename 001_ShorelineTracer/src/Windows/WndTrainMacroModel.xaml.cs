@@ -10,7 +10,7 @@ using System.Windows.Threading;
 
 using Shoreline_Tracer_Library;
 
-using S = Shoreline_Tracer.Classes.ClassHelp;
+using Shoreline_Tracer.Classes;
 
 namespace Shoreline_Tracer.Windows {
    public partial class WndTrainMacroModel : Window {
@@ -65,7 +65,7 @@ namespace Shoreline_Tracer.Windows {
                return;
             }
 
-            S.Show ( "WndTrainMacroModel" );
+            ClassHelp.Show ( "WndTrainMacroModel" );
             e.Handled = true;
          } catch ( Exception e1 ) {
             Log.Write ( true, "@E70.001", $"{nameof ( Keyboard_PreviewKeyDown )}: {e1.Message}" );
