@@ -6,15 +6,11 @@ using System.Text.Json;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Shapes;
-using system = System;
-using sysIO = System.IO;
 
 using Shoreline_Tracer_Library;
 
 using Microsoft.Web.WebView2.Wpf;
 using Microsoft.Web.WebView2.Core;
-
-using Windows = System.Windows;
 
 using Microsoft.AppCenter;
 using Microsoft.AppCenter.Analytics;
@@ -34,7 +30,7 @@ namespace Shoreline_Tracer
         /// data (csv-file, shoreline index, tile scale, point index) is saved as it goes, so an
         /// interrupted run can restart near where it stopped.
         /// </summary>
-        private async void Tiles_DownloadShorelineMissingTiles(object c, system.Windows.RoutedEventArgs _1)
+        private async void Tiles_DownloadShorelineMissingTiles(object c, RoutedEventArgs _1)
         {
             this.menuTiles.IsSubmenuOpen = false;
 
@@ -219,11 +215,11 @@ namespace Shoreline_Tracer
                     // below treats an empty name as "start every file from shoreline 0".
                     if (string.IsNullOrWhiteSpace(resumeFile))
                     {
-                        dFileName = sysIO.Path.GetFileNameWithoutExtension(lsCsvFilenames[0]);
+                        dFileName = System.IO.Path.GetFileNameWithoutExtension(lsCsvFilenames[0]);
                     }
                     else
                     {
-                        dFileName = sysIO.Path.GetFileNameWithoutExtension(resumeFile);
+                        dFileName = System.IO.Path.GetFileNameWithoutExtension(resumeFile);
                     }
 
                     s =
@@ -268,7 +264,7 @@ namespace Shoreline_Tracer
 
             string cacheFolder = ClassData.GetTileCacheFolder();
 
-            if (sysIO.Directory.Exists(cacheFolder) == false)
+            if (Directory.Exists(cacheFolder) == false)
             {
                 MB.OK(this, $"Folder: '{cacheFolder}'", "Could not find the tile-cache folder");
                 goto EndMethod;
@@ -409,7 +405,7 @@ namespace Shoreline_Tracer
                         }
                     }
 
-                    string fileName = sysIO.Path.GetFileNameWithoutExtension(csvFile);
+                    string fileName = System.IO.Path.GetFileNameWithoutExtension(csvFile);
 
                     s = $"Get missing tiles from session {iCsvFile:N0} of {nCsvFiles:N0}: {fileName}";
                     this.WndWebView.RecordDownload(s);
@@ -817,7 +813,7 @@ namespace Shoreline_Tracer
             string s = "";
             string documentsFolder = ClassGlobal.GetDocumentFolder();
 
-            if (sysIO.Directory.Exists(documentsFolder) == false)
+            if (Directory.Exists(documentsFolder) == false)
             {
                 MB.OK(this, $"Could not find the 'Shoreline Tracer' document folder: '" + documentsFolder + "'", "Could not find the bad tiles");
                 return;
@@ -831,7 +827,7 @@ namespace Shoreline_Tracer
                 return;
             }
 
-            if (sysIO.Directory.Exists(tileCacheFolder) == false)
+            if (Directory.Exists(tileCacheFolder) == false)
             {
                 MB.OK(this, $"Could not find the 'Tile-Cache' folder: '" + tileCacheFolder + "'", "Could not find the bad tiles");
                 return;
@@ -925,7 +921,7 @@ namespace Shoreline_Tracer
         /// ShouldTerminate for the running replacement and returns. Otherwise each list is
         /// processed in turn: transparent, solid color, then unknown.
         /// </summary>
-        private async void Tiles_DownloadReplacementTiles(object c, system.Windows.RoutedEventArgs _1)
+        private async void Tiles_DownloadReplacementTiles(object c, RoutedEventArgs _1)
         {
             if ((string)this.menuDownloadReplacementTiles.Header == "Stop replacing bad tiles")
             {
@@ -1159,7 +1155,7 @@ namespace Shoreline_Tracer
                 {
                     try
                     {
-                        sysIO.File.Delete(fileName);
+                        File.Delete(fileName);
                         this.BadTransparentTiles.Remove(t);
 
                         okCount++;
