@@ -101,9 +101,9 @@ namespace Shoreline_Tracer
                     // The fractional part of a tile coordinate times 256 gives the pixel inside a
                     // 256-pixel tile. For example, tpx = 12.75 gives 192. The % 256 keeps the
                     // value inside a byte. Only this pixel pair is shown in tilexy.
-                    double sht = 256 * (tpx - (int)tpx), swd = 256 * (tpy - (int)tpy);
-                    byte stlx = (byte)((int)sht % 256), stly = (byte)((int)swd % 256);
-                    tilexy.Text = $"({stlx},{stly})";
+                    double pixelX = 256 * (tpx - (int)tpx), pixelY = 256 * (tpy - (int)tpy);
+                    byte tilePixelX = (byte)((int)pixelX % 256), tilePixelY = (byte)((int)pixelY % 256);
+                    tilexy.Text = $"({tilePixelX},{tilePixelY})";
 
                     // The direction prompt starts only when the start point was accepted and no
                     // stop point is being added.
@@ -345,8 +345,8 @@ namespace Shoreline_Tracer
                         // Get the last point of the saved shoreline in the class
                         if (ClassShorelineTrace.Shoreline.Points.Count > 0)
                         {
-                            var p2str = ClassShorelineTrace.Shoreline.Points[ClassShorelineTrace.Shoreline.Points.Count - 1];
-                            var arr = p2str.Split(",");
+                            var lastPoint = ClassShorelineTrace.Shoreline.Points[ClassShorelineTrace.Shoreline.Points.Count - 1];
+                            var arr = lastPoint.Split(",");
                             if (arr.Length == 2 && ClassGlobal.GetLatLon(arr[0], arr[1], out lat1, out lon1))
                             {
                                 try
@@ -370,7 +370,7 @@ namespace Shoreline_Tracer
                                 }
                                 catch (Exception E)
                                 {
-                                    Log.Write(true, "@E01.399", $"MainWindow.Plot_MouseLeftButtonUp SelectShorelineTracerDirection: Invalid (lat,lon) in item '{p2str}'\r\n" + E.Message);
+                                    Log.Write(true, "@E01.399", $"MainWindow.Plot_MouseLeftButtonUp SelectShorelineTracerDirection: Invalid (lat,lon) in item '{lastPoint}'\r\n" + E.Message);
                                     return;
                                 }
                             }
@@ -710,9 +710,9 @@ namespace Shoreline_Tracer
                 if (menuClickedDownloadTiles.IsChecked == true)
                 {
                     // You can download tiles without a built cache
-                    var fnb = ClassData.GetTileCacheFolder();
+                    var tileCacheFolder = ClassData.GetTileCacheFolder();
 
-                    if (Directory.Exists(fnb))
+                    if (Directory.Exists(tileCacheFolder))
                     {
                         GetPlotLatLon(p.X, p.Y, out double lat2, out double lon2);
                         ClassTilePosition fnp = ClassTiles.WorldToTilePos(lat2, lon2, MP.Scale, false);
@@ -740,7 +740,7 @@ namespace Shoreline_Tracer
                         // The web view is cleared before the download, which may use it.
                         await ClearWebView();
                         WndWebView.ShouldTerminate = false;
-                        if (await ShouldDownloadTile(fnb, MP.Scale, x, y))
+                        if (await ShouldDownloadTile(tileCacheFolder, MP.Scale, x, y))
                         {
                             ShouldTerminate = false;
                             await RedrawAllAsync();
