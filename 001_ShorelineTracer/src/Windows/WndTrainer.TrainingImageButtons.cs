@@ -801,16 +801,16 @@ namespace Shoreline_Tracer.Windows
                                             {
                                                 // The name of the parent folder, W, S or L, is shown
                                                 // in the progress text.
-                                                string ffold = Path.GetFileName(Path.GetDirectoryName(file));
+                                                string classFolderName = Path.GetFileName(Path.GetDirectoryName(file));
 
                                                 string _timeLeft = ClassData.GetEstimatedTimeRemaining(ifile, nfiles, (DateTime.Now - t0).TotalSeconds);
 
                                                 // The percentage uses integer division. File 3 of 40
                                                 // shows 7%.
-                                                string xstr = $"Creating rotated {ffold}-files:  {ifile} / {nfiles} {(100 * ifile) / nfiles}%{_timeLeft}: {Path.GetFileNameWithoutExtension(file)}";
+                                                string progressText = $"Creating rotated {classFolderName}-files:  {ifile} / {nfiles} {(100 * ifile) / nfiles}%{_timeLeft}: {Path.GetFileNameWithoutExtension(file)}";
 
-                                                SetAugmenting(xstr);
-                                                SetStatus(xstr);
+                                                SetAugmenting(progressText);
+                                                SetStatus(progressText);
 
                                                 // Checked after the status update and before the
                                                 // rotation, so a stop leaves the last file shown
@@ -820,9 +820,9 @@ namespace Shoreline_Tracer.Windows
                                                     goto LASTLINE;
                                                 }
 
-                                                xstr = $"Creating rotated {ffold}-files: {ifile} / {nfiles} {(100 * ifile) / nfiles}%{_timeLeft}";
+                                                progressText = $"Creating rotated {classFolderName}-files: {ifile} / {nfiles} {(100 * ifile) / nfiles}%{_timeLeft}";
 
-                                                MainWindow.Object.SetActivityNotification(xstr);
+                                                MainWindow.Object.SetActivityNotification(progressText);
                                                 await MainWindow.Object.CreateRotatedImages(file, angles);
                                             }
                                         }
