@@ -60,8 +60,8 @@ namespace Shoreline_Tracer.Windows
 
             try
             {
-                string adaPath = "C:\\Windows\\Media\\tada.wav";
-                if (!File.Exists(adaPath))
+                string soundPath = "C:\\Windows\\Media\\tada.wav";
+                if (!File.Exists(soundPath))
                 {
                     try
                     {
@@ -75,26 +75,26 @@ namespace Shoreline_Tracer.Windows
                                 string[] files = Directory.GetFiles( folder, "tada.wav", SearchOption.AllDirectories);
                                 if (0 < files.Length)
                                 {
-                                    adaPath = files[0];
+                                    soundPath = files[0];
                                     break;
                                 }
                             } catch {}
                         }
                     } catch {}
 
-                    if (!File.Exists(adaPath))
+                    if (!File.Exists(soundPath))
                     {
                         // Last fallback is an mp3 beside the executable. It is played only if the
                         // exists check below passes.
-                        adaPath = Path.GetDirectoryName(Environment.GetCommandLineArgs()[0]) + "\\Ta Da.mp3";
+                        soundPath = Path.GetDirectoryName(Environment.GetCommandLineArgs()[0]) + "\\Ta Da.mp3";
                     }
                 }
 
 
 
-                if (File.Exists(adaPath))
+                if (File.Exists(soundPath))
                 {
-                    player.Open(new Uri(adaPath, UriKind.RelativeOrAbsolute));
+                    player.Open(new Uri(soundPath, UriKind.RelativeOrAbsolute));
                     // Handlers are attached after Open and before Play. Both close the player so
                     // the file is released once playback ends or fails.
                     player.MediaFailed += Player_MediaFailed;
