@@ -385,8 +385,8 @@ namespace Shoreline_Tracer
                         if (!GetTileXYfromWorldPoint(p, out tpx, out tpy)) return;
 
                         ClassCoordinate rrc = ClassTiles.TileToWorldPos(tpx, tpy, MP.Scale);
-                        tlon = rrc.lon;
-                        tlat = rrc.lat;
+                        testPointLon = rrc.lon;
+                        testPointLat = rrc.lat;
                         double ht_ = 256 * (tpx - (int)tpx), wd_ = 256 * (tpy - (int)tpy);
                         byte tlx = (byte)((int)ht_ % 256), tly = (byte)((int)wd_ % 256);
                         tilexy.Text = $"({tlx},{tly})";
@@ -409,12 +409,12 @@ namespace Shoreline_Tracer
                         DirectionType = DIRECTION_ANGLE.None;
                         WaitDirection.Set();
                         // This position comes from plot coordinates, not from the tile conversion.
-                        // The bearing runs from the stored test point (tlat, tlon) to this click.
+                        // The bearing runs from the stored test point (testPointLat, testPointLon) to this click.
                         GetPlotLatLon(p.X, p.Y, out lat1, out lon1);
 
                         try
                         {
-                            deg = ClassMercatorProjection.GetBearing(tlat, tlon, lat1, lon1);
+                            deg = ClassMercatorProjection.GetBearing(testPointLat, testPointLon, lat1, lon1);
 
                             canvasOverlay.Children.Remove(startPointDirectionLine);
                             ClassShorelineTracerData.ResumeTracingAngle = deg;

@@ -303,7 +303,7 @@ namespace Shoreline_Tracer
             if (ShouldTerminate || !WaitDirection.WaitOne(0) || double.IsNaN(angle)) return;
 
             ShouldTestScan = true;
-            await StartTracingShoreline(new ClassShorelineStartPoint(tlat, tlon) { Angle = angle }, null);
+            await StartTracingShoreline(new ClassShorelineStartPoint(testPointLat, testPointLon) { Angle = angle }, null);
             ShouldTestScan = false;
         }
 

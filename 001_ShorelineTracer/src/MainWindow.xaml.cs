@@ -208,8 +208,8 @@ namespace Shoreline_Tracer
 		private double totalKilometers = 0;
 		private double totalNauticalMiles = 0;
 
-		private double tlat = 0;
-		private double tlon = 0;
+		private double testPointLat = 0;
+		private double testPointLon = 0;
 
 		private readonly Point mousePointNote = new Point(0, 0);
 		private readonly Point mousePoint = new Point(0, 0);
