@@ -264,7 +264,7 @@ namespace Shoreline_Tracer
     {
       try
       {
-        WLL = worldLL.Text;
+        rightClickLatLon = worldLL.Text;
         Point XY = e.GetPosition(canvasOverlay);
         // Each edit mode is one-shot: it is reset to None before any lookup, so the next
         // right-click acts normally even if no shoreline matches.

@@ -274,12 +274,12 @@ namespace Shoreline_Tracer {
         }
 
         private void Tiles_CopyLatLonCoordinate(object c, RoutedEventArgs _1) {
-            // WLL holds the lat/lon text under the cursor; nothing is copied when it is blank or
+            // rightClickLatLon holds the lat/lon text under the cursor; nothing is copied when it is blank or
             // does not parse.
-            if(string.IsNullOrWhiteSpace(WLL)) {
+            if(string.IsNullOrWhiteSpace(rightClickLatLon)) {
                 return;
             }
-            if(ClassGlobal.GetLatLon(WLL, out var lat, out var lon)) {
+            if(ClassGlobal.GetLatLon(rightClickLatLon, out var lat, out var lon)) {
                 // Six decimals and "lat,lon" order, for example "12.345678,-45.678901". The
                 // current culture's decimal separator is used.
                 var text = $"{lat:F6},{lon:F6}";
@@ -380,8 +380,8 @@ namespace Shoreline_Tracer {
         private void Tiles_GotoTileLocation(object c, RoutedEventArgs _1) {
             var folder = ClassData.GetTileCacheFolder();
             if(Directory.Exists(folder)) {
-                // WLL holds the lat/lon under the right-click that opened the canvas menu.
-                ClassGlobal.GetLatLon(WLL, out var lat, out var lon);
+                // rightClickLatLon holds the lat/lon under the right-click that opened the canvas menu.
+                ClassGlobal.GetLatLon(rightClickLatLon, out var lat, out var lon);
                 // The tile X index at the current scale names the column folder:
                 // <cache>\<scale>\<x>.
                 var xy = ClassTiles.WorldToTilePos(lat, lon, (int)MP.Scale);

@@ -198,7 +198,7 @@ namespace Shoreline_Tracer
 		private string reportText = string.Empty;
 		private string stackTrace = string.Empty;
 
-		private string WLL = string.Empty;
+		private string rightClickLatLon = string.Empty;
 
 		private double ModelEvaluationAngle = 0;
 
