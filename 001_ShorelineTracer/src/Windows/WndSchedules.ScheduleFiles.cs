@@ -503,7 +503,7 @@ namespace Shoreline_Tracer.Windows
 
 			if (wndResetStartPoints.IsVisible == true)
 			{
-				if (wndResetStartPoints.xbAutoSelectNext.IsChecked.Value == true) // #281
+				if (wndResetStartPoints.xbAutoSelectNext.IsChecked.Value == true)
 				{
 					wndResetStartPoints.SelectNextReset();
 				}
@@ -538,7 +538,7 @@ namespace Shoreline_Tracer.Windows
 
 			// Setting NaN makes IsValidResumeAngle fail for an open trace until a new angle is
 			// captured below.
-			Shoreline_Tracer_Library.ClassShorelineTracerData.ResumeTracingAngle = double.NaN; // If not a 'quick view', #165
+			Shoreline_Tracer_Library.ClassShorelineTracerData.ResumeTracingAngle = double.NaN; // If not a 'quick view'
 
 			if (Shoreline_Tracer_Library.ClassShorelineTrace.Shoreline.Points.Count > 1)
 			{
@@ -603,7 +603,7 @@ namespace Shoreline_Tracer.Windows
 			{
 				if (wndTracingResets.xbAutoSelectNext.IsChecked.Value == true)
 				{
-					wndTracingResets.SelectNextReset(); // #365
+					wndTracingResets.SelectNextReset();
 				}
 			}
 

@@ -426,7 +426,7 @@ public partial class WndShorelineCsvFileImageViewer : Window
     }
     // Shoreline -----------------------------------------------------------------
  
-    // 9) Window methods -----------------------------------------------------------
+    // Window methods -----------------------------------------------------------
     private void CreateMouseZR()
     {
         // The ZR marker is built once and hidden; DrawMouseItems adds it to the overlay only while

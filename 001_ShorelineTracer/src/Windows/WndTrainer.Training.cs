@@ -19,7 +19,7 @@ namespace Shoreline_Tracer.Windows
         private void CheckBox_FilterWRG(object c, RoutedEventArgs _1) { if (IsReady) { DefaultSettings.FilterWRG = xbFilterWRG.IsChecked!.Value; popupTrainerAugment.IsOpen = true; } }
         private void CheckBox_FilterWRB(object c, RoutedEventArgs _1) { if (IsReady) { DefaultSettings.FilterWRB = xbFilterWRB.IsChecked!.Value; popupTrainerAugment.IsOpen = true; } }
 
-        #region 10.W.21 Validation --------------------------------------------
+        #region Validation --------------------------------------------
 
         private void Keyboard_PreviewKeyDown(object c, KeyEventArgs e)
         {
@@ -97,9 +97,9 @@ namespace Shoreline_Tracer.Windows
             return false;
         }
 
-        #endregion 10.W.21 Validation
+        #endregion Validation
 
-        #region 10.W.22 Training -----------------------------------------------
+        #region Training -----------------------------------------------
 
         /// <summary>
         /// Evaluates that model against a test dataset for its performance metrics 
@@ -928,7 +928,7 @@ namespace Shoreline_Tracer.Windows
             await MainWindow.Object.ShouldOrientImage(false);
             WndImageMagnifierOrient.Hide();
         }
-        #endregion 10.W.22 Training
+        #endregion Training
 
     }
 }
