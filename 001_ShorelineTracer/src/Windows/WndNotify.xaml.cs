@@ -37,8 +37,8 @@ namespace Shoreline_Tracer.Windows
         public WndNotify(string title, string message, bool error = false, bool reviewSamples = false)
         {
             InitializeComponent();
-            if (reviewSamples) ((Button)bnReviewSamples).Visibility = Visibility.Visible;
-            else ((Button)bnReviewSamples).Visibility = Visibility.Collapsed;
+            if (reviewSamples) bnReviewSamples.Visibility = Visibility.Visible;
+            else bnReviewSamples.Visibility = Visibility.Collapsed;
 
             // Line endings are made bare "\n" so the read-only text box wraps one break per line;
             // "\r\n" goes first, or each pair would become two breaks.
@@ -53,11 +53,11 @@ namespace Shoreline_Tracer.Windows
 
             if (error == true)
             {
-                ((Control)tbMessage).Background = Brushes.Pink;
+                tbMessage.Background = Brushes.Pink;
             }
             else
             {
-                ((Control)tbMessage).Background = Brushes.Azure;
+                tbMessage.Background = Brushes.Azure;
             }
         }
 
@@ -176,12 +176,12 @@ namespace Shoreline_Tracer.Windows
                 {
                     MainWindow.Object.TrainerStop();
                     await MainWindow.Object.ClassifierStop();
-                    ((Control)tbMessage).Background = Brushes.Pink;
+                    tbMessage.Background = Brushes.Pink;
                     SystemSounds.Exclamation.Play();
                 }
                 else
                 {
-                    ((Control)tbMessage).Background = Brushes.Azure;
+                    tbMessage.Background = Brushes.Azure;
                     SystemSounds.Beep.Play();
                 }
 

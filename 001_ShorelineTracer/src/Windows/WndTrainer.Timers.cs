@@ -32,49 +32,49 @@ namespace Shoreline_Tracer.Windows
             EnableEvaluationStart();
 
             // The trainer controls are hidden whenever the stop-augmenting button is visible.
-            if (((Button)bnStopAugmenting).IsVisible)
+            if (bnStopAugmenting.IsVisible)
             {
-                ((StackPanel)spTrainerControls).Visibility = Visibility.Hidden;
+                spTrainerControls.Visibility = Visibility.Hidden;
             }
             else
             {
-                ((StackPanel)spTrainerControls).Visibility = Visibility.Visible;
+                spTrainerControls.Visibility = Visibility.Visible;
             }
 
-            ((Button)bnCreateSelectedTrainingImages).IsEnabled = MainWindow.Object.CanCreateTheTrainingImageSelection();
+            bnCreateSelectedTrainingImages.IsEnabled = MainWindow.Object.CanCreateTheTrainingImageSelection();
             
-            if (((Button)bnCreateSelectedTrainingImages).IsEnabled)
+            if (bnCreateSelectedTrainingImages.IsEnabled)
             {                
                 int w = MainWindow.Object.TrainingImagePointsW.List.Count;
                 int s = MainWindow.Object.TrainingImagePointsS.List.Count;
                 int l = MainWindow.Object.TrainingImagePointsL.List.Count;
 
-                ((ContentControl)bnCreateSelectedTrainingImages).Content = $"Create training images W={w}, S={s}, L={l} ...";
+                bnCreateSelectedTrainingImages.Content = $"Create training images W={w}, S={s}, L={l} ...";
             }
             else
             {
-                ((ContentControl)bnCreateSelectedTrainingImages).Content = $"Create selected training images...";
+                bnCreateSelectedTrainingImages.Content = $"Create selected training images...";
             }
 
 
-            ((Button)bnClearWSL).IsEnabled = MainWindow.Object.CanClearTheTrainingImageSelectionList("WSL");
+            bnClearWSL.IsEnabled = MainWindow.Object.CanClearTheTrainingImageSelectionList("WSL");
 
-            ((Button)bnSwitchToClassfier).IsEnabled = File.Exists(ClassModels.MicroModelZipFile);
+            bnSwitchToClassfier.IsEnabled = File.Exists(ClassModels.MicroModelZipFile);
 
-            ((Button)bnTrainMacroModel).Visibility = Visibility.Hidden;
-            ((Border)bdModelClass).Visibility = Visibility.Visible;
+            bnTrainMacroModel.Visibility = Visibility.Hidden;
+            bdModelClass.Visibility = Visibility.Visible;
 
             if (ClassData.IsTraining)
             {
                 if (ClassModels.TypeModel == TypeModel.Macro)
                 {
-                    ((TextBlock)tbModelClass).Text = $"Training the Macro-Model-Class";
-                    ((TextBlock)tbModelClass).Background =Brushes.Orange;
+                    tbModelClass.Text = $"Training the Macro-Model-Class";
+                    tbModelClass.Background =Brushes.Orange;
                 }
                 else
                 {
-                    ((TextBlock)tbModelClass).Text = $"Training the Micro-Model-Class";
-                    ((TextBlock)tbModelClass).Background = Brushes.Yellow;
+                    tbModelClass.Text = $"Training the Micro-Model-Class";
+                    tbModelClass.Background = Brushes.Yellow;
                 }
             }
             else
@@ -84,65 +84,65 @@ namespace Shoreline_Tracer.Windows
                 // from the reset above.
                 if (ClassModels.TypeModel == TypeModel.Macro)
                 {
-                    ((Button)bnTrainMacroModel).Visibility = Visibility.Visible;
-                    ((Border)bdModelClass).Visibility = Visibility.Collapsed;
+                    bnTrainMacroModel.Visibility = Visibility.Visible;
+                    bdModelClass.Visibility = Visibility.Collapsed;
                 }
                 else
                 {
-                    ((TextBlock)tbModelClass).Text = $"Train the Micro-Model-Class";
-                    ((TextBlock)tbModelClass).Background = Brushes.Yellow;
+                    tbModelClass.Text = $"Train the Micro-Model-Class";
+                    tbModelClass.Background = Brushes.Yellow;
                 }
             }
 
             int ts = ClassData.TileScale;
-            ((TextBox)tbTileScale).Text = $"{ts:D2}";
+            tbTileScale.Text = $"{ts:D2}";
             
             // Macro models always show a fixed 256 by 256 scan size; micro models show the
             // configured size. The checked cast throws OverflowException if a configured size is
             // above 32767 instead of showing a wrapped negative number.
             short scanW = checked((short)(ClassModels.TypeModel != TypeModel.Macro ? ClassData.ScanWidth : 256));
             short h = checked((short)(ClassModels.TypeModel != TypeModel.Macro ? ClassData.ScanHeight : 256));
-            ((TextBox)tbScanSize).Text = $"W{scanW}H{h}";
+            tbScanSize.Text = $"W{scanW}H{h}";
 
             if (ClassData.ScanMode == SCANMODE.WSL)
             {
-                ((TextBox)tbScanMode).Text = "WSL";
+                tbScanMode.Text = "WSL";
             }
             else if (ClassData.ScanMode == SCANMODE.WL)
             {
-                ((TextBox)tbScanMode).Text = "WL";
+                tbScanMode.Text = "WL";
             }
             else
             {
-                ((TextBox)tbScanMode).Text = "??";
+                tbScanMode.Text = "??";
             }
 
             if (ClassData.IsTraining)
             {
-                ((StackPanel)spControls).IsEnabled = false;
+                spControls.IsEnabled = false;
                 
-                ((Button)bnReviewPredictionErrors).Visibility = Visibility.Collapsed;
+                bnReviewPredictionErrors.Visibility = Visibility.Collapsed;
 
-                ((Button)bnTrainingStart).Background = Brushes.Pink;
-                ((ContentControl)bnTrainingStart).Content = "Stop training";
+                bnTrainingStart.Background = Brushes.Pink;
+                bnTrainingStart.Content = "Stop training";
 
-                ((Button)bnTrainerSettings).IsEnabled = false;
-                ((Button)bnTrainingStart).IsEnabled = true;
+                bnTrainerSettings.IsEnabled = false;
+                bnTrainingStart.IsEnabled = true;
 
-                ((ComboBox)cbTrainingImageLocations).IsEnabled = false;
-                ((ComboBox)cbTrainingImageLocations).Background = null;
+                cbTrainingImageLocations.IsEnabled = false;
+                cbTrainingImageLocations.Background = null;
             }
             else
             {
                 string modelParentFolder = ClassModels.GetMacroModelClassFolder();
 
-                ((StackPanel)spControls).IsEnabled = Directory.Exists(modelParentFolder) && ClassModels.TypeModel == TypeModel.Micro;
+                spControls.IsEnabled = Directory.Exists(modelParentFolder) && ClassModels.TypeModel == TypeModel.Micro;
 
-                ((Button)bnTrainerSettings).IsEnabled = true;
+                bnTrainerSettings.IsEnabled = true;
                 
-                if (((Window)wndReviewTrainerPredictionResults).IsVisible)
+                if (wndReviewTrainerPredictionResults.IsVisible)
                 {
-                    ((Button)bnReviewPredictionErrors).Visibility = Visibility.Collapsed;
+                    bnReviewPredictionErrors.Visibility = Visibility.Collapsed;
                 }
                 else
                 {
@@ -151,17 +151,17 @@ namespace Shoreline_Tracer.Windows
 
                     if (predictionErrors.Count>0 || File.Exists(errorListFile))
                     {
-                        ((Button)bnReviewPredictionErrors).Visibility = Visibility.Visible;
-                        ((ContentControl)bnReviewPredictionErrors).Content= "Errors...";
+                        bnReviewPredictionErrors.Visibility = Visibility.Visible;
+                        bnReviewPredictionErrors.Content= "Errors...";
                     }
                     else if (predictionWarnings.Count>0 || File.Exists(warningListFile))
                     {
-                        ((Button)bnReviewPredictionErrors).Visibility = Visibility.Visible;
-                        ((ContentControl)bnReviewPredictionErrors).Content = "Warnings...";
+                        bnReviewPredictionErrors.Visibility = Visibility.Visible;
+                        bnReviewPredictionErrors.Content = "Warnings...";
                     }
                     else
                     {
-                        ((Button)bnReviewPredictionErrors).Visibility = Visibility.Collapsed;
+                        bnReviewPredictionErrors.Visibility = Visibility.Collapsed;
                     }
 
                     if (ClassModels.TypeModel == TypeModel.Macro)
@@ -170,18 +170,18 @@ namespace Shoreline_Tracer.Windows
                         // macro counts are zero, so it keeps whatever state it had before.
                         if (nM > 0 || nU > 0)
                         {
-                            ((Button)bnReviewTrainingImages).IsEnabled = true;
+                            bnReviewTrainingImages.IsEnabled = true;
                         }
                     }
                     else
                     {
                         if (nS > 0 || nL > 0 || nW > 0)
                         {
-                            ((Button)bnReviewTrainingImages).IsEnabled = true;
+                            bnReviewTrainingImages.IsEnabled = true;
                         }
                         else
                         {
-                            ((Button)bnReviewTrainingImages).IsEnabled = false;
+                            bnReviewTrainingImages.IsEnabled = false;
                         }
                     }
                 }
@@ -190,9 +190,9 @@ namespace Shoreline_Tracer.Windows
                 // "no model yet" colour below.
                 bool modelZipsExist = false;
 
-                ((ContentControl)bnTrainingStart).Content = "Start training . . .";
+                bnTrainingStart.Content = "Start training . . .";
 
-                ((Button)bnSwitchToClassfier).IsEnabled = File.Exists(ClassModels.MicroModelZipFile);
+                bnSwitchToClassfier.IsEnabled = File.Exists(ClassModels.MicroModelZipFile);
 
                 if (Directory.Exists(modelParentFolder))
                 {
@@ -212,35 +212,35 @@ namespace Shoreline_Tracer.Windows
                     (ClassModels.TypeModel != TypeModel.Macro && ClassData.ScanMode == SCANMODE.WSL && nS > 0 && nL > 0 && nW > 0) || 
                     (ClassModels.TypeModel != TypeModel.Macro && ClassData.ScanMode == SCANMODE.WL && nL > 0 && nW > 0))
                 {
-                    ((Button)bnTrainingStart).IsEnabled = true;
+                    bnTrainingStart.IsEnabled = true;
 
                     // Priority order: while the prediction review window is open, start stays
                     // disabled even though the counts allow it; next, modified images ask for a
                     // retrain (orange); next, existing models (yellow); otherwise a fresh start
                     // (light green).
-                    if (((Window)wndReviewTrainerPredictionResults).IsVisible)
+                    if (wndReviewTrainerPredictionResults.IsVisible)
                     {
-                        ((Button)bnTrainingStart).Background = null;
-                        ((Button)bnTrainingStart).IsEnabled = false;
+                        bnTrainingStart.Background = null;
+                        bnTrainingStart.IsEnabled = false;
                     }
                     else if (IsTrainingImageModified)
                     {
-                        ((Button)bnTrainingStart).Background = Brushes.Orange;
-                        ((ContentControl)bnTrainingStart).Content = "Retrain now...";
+                        bnTrainingStart.Background = Brushes.Orange;
+                        bnTrainingStart.Content = "Retrain now...";
                     }
                     else if (modelZipsExist)
                     {
-                        ((Button)bnTrainingStart).Background = Brushes.Yellow;
+                        bnTrainingStart.Background = Brushes.Yellow;
                     }
                     else
                     {
-                        ((Button)bnTrainingStart).Background = Brushes.LightGreen;
+                        bnTrainingStart.Background = Brushes.LightGreen;
                     }
                 }
                 else
                 {
-                    ((Button)bnTrainingStart).IsEnabled = false;
-                    ((Button)bnTrainingStart).Background = null;
+                    bnTrainingStart.IsEnabled = false;
+                    bnTrainingStart.Background = null;
                 }
 
                 if (ClassModels.TypeModel == TypeModel.Macro)
@@ -249,31 +249,31 @@ namespace Shoreline_Tracer.Windows
                     // never reset to disabled in this branch.
                     if (nM > 0 || nU > 0)
                     {
-                        ((ComboBox)cbTrainingImageLocations).Background = Brushes.LightGreen;
-                        ((ComboBox)cbTrainingImageLocations).IsEnabled = true;
+                        cbTrainingImageLocations.Background = Brushes.LightGreen;
+                        cbTrainingImageLocations.IsEnabled = true;
 
-                        ((Button)bnReviewTrainingImages).IsEnabled = true;
+                        bnReviewTrainingImages.IsEnabled = true;
                     }
                 }
                 else
                 {
                     if ((nS > 0 || nL > 0 || nW > 0))
                     {
-                        ((ComboBox)cbTrainingImageLocations).Background = Brushes.LightGreen;
-                        ((ComboBox)cbTrainingImageLocations).IsEnabled = true;
+                        cbTrainingImageLocations.Background = Brushes.LightGreen;
+                        cbTrainingImageLocations.IsEnabled = true;
 
-                        ((Button)bnReviewTrainingImages).IsEnabled = true;
+                        bnReviewTrainingImages.IsEnabled = true;
                     }
                     else
                     {
-                        ((ComboBox)cbTrainingImageLocations).Background = null;
-                        ((ComboBox)cbTrainingImageLocations).IsEnabled = false;
+                        cbTrainingImageLocations.Background = null;
+                        cbTrainingImageLocations.IsEnabled = false;
 
-                        ((Button)bnReviewTrainingImages).IsEnabled = false;
+                        bnReviewTrainingImages.IsEnabled = false;
                     }
                 }
 
-                ((CheckBox)xbSaveRetrainedModels).IsEnabled = DefaultSettings.RetrainModels;
+                xbSaveRetrainedModels.IsEnabled = DefaultSettings.RetrainModels;
             }
             
             
@@ -290,7 +290,7 @@ namespace Shoreline_Tracer.Windows
             
             // Read after the hide above, so a count window for the other scan mode never keeps
             // ShowCounts true.
-            ShowCounts = ((Window)wndTrainingImageWSLCounts).IsVisible || ((Window)wndTrainingImageWLCounts).IsVisible || ((Window)wndTrainingImageMUCounts).IsVisible;
+            ShowCounts = wndTrainingImageWSLCounts.IsVisible || wndTrainingImageWLCounts.IsVisible || wndTrainingImageMUCounts.IsVisible;
 
             ShouldEnableTrainerControls();
 
@@ -316,11 +316,11 @@ namespace Shoreline_Tracer.Windows
         /// </summary>
         private async void View_TrainingImageLocations(object c, RoutedEventArgs _1)
         {
-            ((Selector)cbSelectedTrainingImageLocations).SelectedItem = "none";
+            cbSelectedTrainingImageLocations.SelectedItem = "none";
 
             // SelectedItem is null when nothing is selected, and that null is passed straight on
             // to the drawing call.
-            string fileName = (string)((Selector)cbTrainingImageLocations).SelectedItem;
+            string fileName = (string)cbTrainingImageLocations.SelectedItem;
 
             await MainWindow.Object.ShouldDrawSelectedTrainingImageLocations(fileName);
         }
@@ -331,7 +331,7 @@ namespace Shoreline_Tracer.Windows
         /// </summary>
         private void TextBox_ScanDrawDelayChanged(object c, RoutedEventArgs _1)
         {
-            ((Control)tbScanDrawDelay).Background = Brushes.White;
+            tbScanDrawDelay.Background = Brushes.White;
 
             if (!string.IsNullOrWhiteSpace(tbScanDrawDelay.Text))
             {
@@ -348,7 +348,7 @@ namespace Shoreline_Tracer.Windows
                 }
                 else
                 {
-                    ((Control)tbScanDrawDelay).Background = Brushes.Pink;
+                    tbScanDrawDelay.Background = Brushes.Pink;
                 }
             }
         }
@@ -357,16 +357,16 @@ namespace Shoreline_Tracer.Windows
         {
             // IsChecked.Value throws if the toggle is in its indeterminate (null) state; a
             // two-state checkbox is assumed.
-            DefaultSettings.ViewAugmentImage = ((ToggleButton)xbViewAugmentedImage).IsChecked.Value;
+            DefaultSettings.ViewAugmentImage = xbViewAugmentedImage.IsChecked.Value;
         }
         private void View_JustSavedImage(object c, RoutedEventArgs _1)
         {
-            DefaultSettings.ViewJustSavedImage = ((ToggleButton)xbViewJustSavedImages).IsChecked.Value;
+            DefaultSettings.ViewJustSavedImage = xbViewJustSavedImages.IsChecked.Value;
         }
 
         private void View_PresavedImage(object c, RoutedEventArgs _1)
         {
-            DefaultSettings.ViewPresavedImage = ((ToggleButton)xbViewPresavedImage).IsChecked.Value;
+            DefaultSettings.ViewPresavedImage = xbViewPresavedImage.IsChecked.Value;
         }
         #endregion
     }
