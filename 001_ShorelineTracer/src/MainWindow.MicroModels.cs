@@ -166,8 +166,8 @@ namespace Shoreline_Tracer
 
                 // current *VESSEL* tile position
                 double tlat = lat, tlon = lon;
-                ClassTilePosition tileXY = ClassTiles.WorldToTilePos(lat, lon, (int)MP.Scale, false);
-                ClassTilePosition centerTileXY = ClassTiles.WorldToTilePos(tlat, tlon, (int)MP.Scale, false);
+                ClassTilePosition tileXY = ClassTiles.WorldToTilePos(lat, lon, MP.Scale, false);
+                ClassTilePosition centerTileXY = ClassTiles.WorldToTilePos(tlat, tlon, MP.Scale, false);
 
                 angle = ModelEvaluationAngle;
 

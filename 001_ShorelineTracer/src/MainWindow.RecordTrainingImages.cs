@@ -70,7 +70,7 @@ namespace Shoreline_Tracer
 
                         if (!GetTileXYfromWorldPoint(rp, out ptX, out ptY)) return;
 
-                        var latlon = ClassTiles.TileToWorldPos(ptX, ptY, (int)MP.Scale);
+                        var latlon = ClassTiles.TileToWorldPos(ptX, ptY, MP.Scale);
                         lon = latlon.lon;
                         lat = latlon.lat;
 
@@ -114,7 +114,7 @@ namespace Shoreline_Tracer
 
                         if (!GetTileXYfromWorldPoint(rp, out ptX, out ptY)) return;
 
-                        var latlon = ClassTiles.TileToWorldPos(ptX, ptY, (int)MP.Scale);
+                        var latlon = ClassTiles.TileToWorldPos(ptX, ptY, MP.Scale);
                         lon = latlon.lon;
                         lat = latlon.lat;
 
@@ -158,7 +158,7 @@ namespace Shoreline_Tracer
 
                         if (!GetTileXYfromWorldPoint(rp, out ptX, out ptY)) return;
 
-                        var latlon = ClassTiles.TileToWorldPos(ptX, ptY, (int)MP.Scale);
+                        var latlon = ClassTiles.TileToWorldPos(ptX, ptY, MP.Scale);
                         lon = latlon.lon;
                         lat = latlon.lat;
 
@@ -207,7 +207,7 @@ namespace Shoreline_Tracer
 
                         if (!GetTileXYfromWorldPoint(rp, out ptX, out ptY)) return;
 
-                        var latlon = ClassTiles.TileToWorldPos(ptX, ptY, (int)MP.Scale);
+                        var latlon = ClassTiles.TileToWorldPos(ptX, ptY, MP.Scale);
                         lon = latlon.lon;
                         lat = latlon.lat;
 
@@ -251,7 +251,7 @@ namespace Shoreline_Tracer
 
                         if (!GetTileXYfromWorldPoint(rp, out ptX, out ptY)) return;
 
-                        var latlon = ClassTiles.TileToWorldPos(ptX, ptY, (int)MP.Scale);
+                        var latlon = ClassTiles.TileToWorldPos(ptX, ptY, MP.Scale);
                         lon = latlon.lon;
                         lat = latlon.lat;
 
@@ -296,7 +296,7 @@ namespace Shoreline_Tracer
 
                         if (!GetTileXYfromWorldPoint(rp, out ptX, out ptY)) return;
 
-                        var latlon = ClassTiles.TileToWorldPos(ptX, ptY, (int)MP.Scale);
+                        var latlon = ClassTiles.TileToWorldPos(ptX, ptY, MP.Scale);
 
                         var lon = latlon.lon;
                         var lat = latlon.lat;

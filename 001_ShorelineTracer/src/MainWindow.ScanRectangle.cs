@@ -49,7 +49,7 @@ namespace Shoreline_Tracer
             double xx = px / 256D;
             double yy = py / 256D;
 
-            var Coordinates = ClassTiles.TileToWorldPos(xx, yy, (int)MP.Scale);
+            var Coordinates = ClassTiles.TileToWorldPos(xx, yy, MP.Scale);
 
             lon = Coordinates.lon;
             lat = Coordinates.lat;

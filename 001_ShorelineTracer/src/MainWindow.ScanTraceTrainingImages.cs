@@ -666,7 +666,7 @@ namespace Shoreline_Tracer
         private bool IsFinishedTracing(ClassShorelineStartPoint startPoint, ClassShorelineStopPoint stopPoint, ClassTilePosition tpStopPoint,
             double pLat, double pLon, byte stopDistance, byte stepSize, ref int distance, ref int priorDistance, ref bool converged, ref string DTG)
         {
-            ClassTilePosition tp = ClassTiles.WorldToTilePos(pLat, pLon, (int)MP.Scale);
+            ClassTilePosition tp = ClassTiles.WorldToTilePos(pLat, pLon, MP.Scale);
             double dx = 256 * (tp.X - tpStopPoint.X);
             double dy = 256 * (tp.Y - tpStopPoint.Y);
             distance = (int)Math.Round(Math.Sqrt(dx * dx + dy * dy));

@@ -190,14 +190,14 @@ public partial class MainWindow : Window
             ClassTilePosition tpStopPoint;
             if (stopPoint is not null)
             {
-                tpStopPoint = ClassTiles.WorldToTilePos((double)stopPoint.Lat, (double)stopPoint.Lon, (int)MP.Scale);
+                tpStopPoint = ClassTiles.WorldToTilePos((double)stopPoint.Lat, (double)stopPoint.Lon, MP.Scale);
             }
             else
             {
                 // Without a stop point, tracing stops on returning to the start point, as for a
                 // closed coastline.
                 stopPoint = new ClassShorelineStopPoint(startPoint.Lat, startPoint.Lon);
-                tpStopPoint = ClassTiles.WorldToTilePos(stopPoint.Lat, stopPoint.Lon, (int)MP.Scale);
+                tpStopPoint = ClassTiles.WorldToTilePos(stopPoint.Lat, stopPoint.Lon, MP.Scale);
             }
 
             ScanEP.Width = (double)ClassShorelineTracerData.PointSize;
@@ -305,7 +305,7 @@ public partial class MainWindow : Window
                 await SetPlotOrientation0();
 
                 // Resume tracing angle should have a value, but may not.
-                ClassTiles.WorldToTilePos(lat, lon, (int)MP.Scale);
+                ClassTiles.WorldToTilePos(lat, lon, MP.Scale);
 
                 Cursor = Cursors.Arrow;
 

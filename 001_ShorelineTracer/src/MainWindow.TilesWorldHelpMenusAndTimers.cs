@@ -384,7 +384,7 @@ namespace Shoreline_Tracer {
                 ClassGlobal.GetLatLon(WLL, out var lat, out var lon);
                 // The tile X index at the current scale names the column folder:
                 // <cache>\<scale>\<x>.
-                var xy = ClassTiles.WorldToTilePos(lat, lon, (int)MP.Scale);
+                var xy = ClassTiles.WorldToTilePos(lat, lon, MP.Scale);
                 var path = $"{folder}\\{MP.Scale}\\{(int)xy.X}";
                 if(Directory.Exists(path)) {
                     try {
