@@ -190,7 +190,7 @@ public partial class MainWindow : Window
             ClassTilePosition tpStopPoint;
             if (stopPoint is not null)
             {
-                tpStopPoint = ClassTiles.WorldToTilePos((double)stopPoint.Lat, (double)stopPoint.Lon, MP.Scale);
+                tpStopPoint = ClassTiles.WorldToTilePos(stopPoint.Lat, stopPoint.Lon, MP.Scale);
             }
             else
             {

@@ -1081,8 +1081,8 @@ public partial class WndShorelineCsvFileImageViewer : Window
 
                                 TP = Shoreline_Tracer_Library.ClassTiles.WorldToTilePos(csc.Lat, csc.Lon, z);
 
-                                double px = 256.0 * (double)TP.X + CtrX;
-                                double py = 256.0 * (double)TP.Y + CtrY;
+                                double px = 256.0 * TP.X + CtrX;
+                                double py = 256.0 * TP.Y + CtrY;
                             
                                 // Successive points that fall in the same whole pixel are dropped.
                                 // For example, x 12.3 and 12.9 both truncate to 12, which keeps
