@@ -74,14 +74,14 @@ namespace Shoreline_Tracer
     {
       ShouldTerminate = false;
       ClassReturnPaths.CreateReturnPath = true;
-      SetActivityNotification("Create multi-shoreline shared return path", 1);
+      SetActivityNotification("Create multi-shoreline shared return path", ActivityType.ShortDuration);
       while (ClassReturnPaths.CreateReturnPath && !ShouldTerminate)
       {
         await ClassGlobal.Delay("@D01.225",1000);
       }
       await RedrawAllAsync();
 
-      SetActivityNotification("",1);
+      SetActivityNotification("",ActivityType.ShortDuration);
     }
     public void ShowModelClassR(int x, int y)
     {
@@ -133,7 +133,7 @@ namespace Shoreline_Tracer
     {
       if (ClassShorelineTrace.IsModified)
       {
-        SetActivityNotification("Saving the shoreline trace ... please wait", 1);
+        SetActivityNotification("Saving the shoreline trace ... please wait", ActivityType.ShortDuration);
 
         WndClassifier.bnSaveShorelineNow.IsEnabled = false;
         WndClassifier.bnSaveShoreline.IsEnabled = false;
@@ -146,12 +146,12 @@ namespace Shoreline_Tracer
           Log.Write(true,"@E01.226", "SaveShoreline: " + ex.Message);
           WndClassifier.bnSaveShorelineNow.IsEnabled = false;
           WndClassifier.bnSaveShoreline.IsEnabled = false;
-          SetActivityNotification("",1);
+          SetActivityNotification("",ActivityType.ShortDuration);
           return false;
         }
         WndClassifier.bnSaveShorelineNow.IsEnabled = false;
         WndClassifier.bnSaveShoreline.IsEnabled = false;
-        SetActivityNotification("",1);
+        SetActivityNotification("",ActivityType.ShortDuration);
       }
       return true;
     }
@@ -197,7 +197,7 @@ namespace Shoreline_Tracer
     public void AddShorelineClosureLines()
     {
       ReturnLineState = ReturnLineState.GetStopPoint;
-      SetActivityNotification("Select the shoreline stop-point.", 1);
+      SetActivityNotification("Select the shoreline stop-point.", ActivityType.ShortDuration);
       Focus();
       Activate();
       canvasVertical.Focus();
@@ -245,7 +245,7 @@ namespace Shoreline_Tracer
           // Confirm an Internet connection before downloading
           if (!await ClassInternet.ConnectionExists())
           {
-            SetActivityNotification("Download tiles . . . waiting for Internet. Press escape [Esc] key.", 1);
+            SetActivityNotification("Download tiles . . . waiting for Internet. Press escape [Esc] key.", ActivityType.ShortDuration);
             await WaitForInternet();
           }
           if (!ShouldTerminate)
@@ -314,7 +314,7 @@ namespace Shoreline_Tracer
       ClassData.DownloadTilesNow = false;
 
       WndWebView.ClearDownloadCounts();
-      SetActivityNotification("",1);
+      SetActivityNotification("",ActivityType.ShortDuration);
       DownloadCountClose();
 
       await RedrawAllAsync();
@@ -380,7 +380,7 @@ namespace Shoreline_Tracer
     }
     public void ScheduledShorelineTracingSequenceAddStopPoint()
     {
-      SetActivityNotification("Add the Scheduled Shoreline Tracing Stop-Point", 1);
+      SetActivityNotification("Add the Scheduled Shoreline Tracing Stop-Point", ActivityType.ShortDuration);
       IsScheduledShorelineTracingSequenceStarted = true;
       ClassSchedules.AddStopPoint = true;
 
@@ -388,18 +388,18 @@ namespace Shoreline_Tracer
     }
     public async void ScheduledShorelineTracingSequenceAppend()
     {
-      SetActivityNotification("Scheduled Shoreline Tracing Sequence Started", 1);
+      SetActivityNotification("Scheduled Shoreline Tracing Sequence Started", ActivityType.ShortDuration);
       IsScheduledShorelineTracingSequenceStarted = true;
       while (IsScheduledShorelineTracingSequenceStarted)
       {
         await ClassGlobal.Delay("@D01.229",1000);
       }
-      SetActivityNotification("", 1);
+      SetActivityNotification("", ActivityType.ShortDuration);
     }
     public void ScheduledShorelineTracingSequenceStop()
     {
       IsScheduledShorelineTracingSequenceStarted = false;
-      SetActivityNotification("", 1);
+      SetActivityNotification("", ActivityType.ShortDuration);
     }
     public async Task DrawScanlineProfile(ClassScanline scanline)
     {
@@ -635,11 +635,11 @@ namespace Shoreline_Tracer
     {
       if (string.IsNullOrWhiteSpace(text))
       {
-        SetActivityNotification("", 1);
+        SetActivityNotification("", ActivityType.ShortDuration);
       }
       else
       {
-        SetActivityNotification(text, 1);
+        SetActivityNotification(text, ActivityType.ShortDuration);
       }
     }
     public async Task ShouldUpdateVersion2()

@@ -244,7 +244,7 @@ namespace Shoreline_Tracer
             }
 
             //  clear the activity notification
-            SetActivityNotification("", 1);
+            SetActivityNotification("", ActivityType.ShortDuration);
 
             //  replace message to completed
             string s1 = "Completed creating the training images.\r\n\r\n";
@@ -507,7 +507,7 @@ namespace Shoreline_Tracer
             }
 
             //  clear the activity notification
-            SetActivityNotification("", 1);
+            SetActivityNotification("", ActivityType.ShortDuration);
 
             //  replace message to completed
             string s1 = "Completed creating the training images.\r\n\r\n";
@@ -692,7 +692,7 @@ namespace Shoreline_Tracer
             //  the shoreline and make this the center
             SelectModelClassImageLocation = true;
 
-            SetActivityNotification("Click the Model-Class image point", 1);
+            SetActivityNotification("Click the Model-Class image point", ActivityType.ShortDuration);
 
             // A new manual-reset handle is created for each call, so a signal left over from an
             // earlier selection cannot end this wait.
@@ -706,7 +706,7 @@ namespace Shoreline_Tracer
 
                 SelectModelClassImageLocation = false;
 
-                SetActivityNotification("", 1);
+                SetActivityNotification("", ActivityType.ShortDuration);
                 wndImageMagnifier.Hide();
                 OrientModelClassImage = false;
 
@@ -725,7 +725,7 @@ namespace Shoreline_Tracer
             }
             else
             {
-                SetActivityNotification("", 1);
+                SetActivityNotification("", ActivityType.ShortDuration);
 
                 //  give time to remove the hide()
                 await ClassGlobal.Delay("@D01.239", 500);
@@ -755,7 +755,7 @@ namespace Shoreline_Tracer
 
                     SelectModelClassImageLocation = false;
 
-                    SetActivityNotification("", 1);
+                    SetActivityNotification("", ActivityType.ShortDuration);
                     wndImageMagnifier.Hide();
 
                     // The trainer orientation is reset to zero once the image has been written.
@@ -778,7 +778,7 @@ namespace Shoreline_Tracer
         {
             ClassShorelineTracerData.RemoveStartPoint(true);
 
-            SetActivityNotification("", 1);
+            SetActivityNotification("", ActivityType.ShortDuration);
 
             SetStartPoint = false;
 

@@ -593,7 +593,7 @@ namespace Shoreline_Tracer
 
             var text = "Trace the " + pairType + " training images or press [Esc]";
 
-            SetActivityNotification(text, 1);
+            SetActivityNotification(text, ActivityType.ShortDuration);
             SetTraceShoreline(text);
             SetStatus(text);
         }
@@ -612,7 +612,7 @@ namespace Shoreline_Tracer
 
             var text = "Click only " + type + " training images, or press [Enter] or [Esc]";
 
-            SetActivityNotification(text, 1);
+            SetActivityNotification(text, ActivityType.ShortDuration);
             SetTraceShoreline(text);
             SetStatus(text);
         }
@@ -758,7 +758,7 @@ namespace Shoreline_Tracer
         // MARKING AN ARBITRARY SHORELINE SEGMENT AS INCORRECT.
         public void RetraceShorelineData(bool enabled)
         {
-            if (enabled) { SetActivityNotification("Select shoreline retrace start and end points.", 1); WndClassifier.menuEditRetraceShorelineData.Background = Brushes.Yellow; WndClassifier.menuEditRetraceShorelineData.Content = "Stop retracing"; canvasContextMenu.ContextMenu = null; retraceMode = RetraceMode.P1; Activate(); Focus(); }
+            if (enabled) { SetActivityNotification("Select shoreline retrace start and end points.", ActivityType.ShortDuration); WndClassifier.menuEditRetraceShorelineData.Background = Brushes.Yellow; WndClassifier.menuEditRetraceShorelineData.Content = "Stop retracing"; canvasContextMenu.ContextMenu = null; retraceMode = RetraceMode.P1; Activate(); Focus(); }
             else { WndClassifier.menuEditRetraceShorelineData.Background = Brushes.LightGreen; WndClassifier.menuEditRetraceShorelineData.Content = "Retrace section..."; canvasContextMenu.ContextMenu = canvasMenu; retraceMode = RetraceMode.None; SetActivityNotification(""); }
         }
         /// <summary>

@@ -127,13 +127,13 @@ namespace Shoreline_Tracer
                     IsEnabled = false;
                     IsCreatingTrainingImages = true;
                     CreateTrainingImageMode = TRACESHORELINE.CreatingShorelineImages;
-                    SetActivityNotification("Creating the training images . . . please wait", 1);
+                    SetActivityNotification("Creating the training images . . . please wait", ActivityType.ShortDuration);
 
                     await CreateTrainingImages(TrainingImagePointsW.List, TrainingImagePointsS.List, TrainingImagePointsL.List);
 
                     CreateTrainingImageMode = TRACESHORELINE.None; 
                     IsCreatingTrainingImages = false;
-                    SetActivityNotification("", 1);
+                    SetActivityNotification("", ActivityType.ShortDuration);
                     wndImageMagnifier.Hide();
                     // Clear terminate that might have been caused by pressing the cancel key
                     ShouldTerminate = false;
@@ -153,7 +153,7 @@ namespace Shoreline_Tracer
             }
 
             // result is MB.Result.No
-            end: CreateTrainingImageMode = TRACESHORELINE.None; SetActivityNotification("", 1); ShouldTerminate = false; ScanClear(); await RedrawAsync();
+            end: CreateTrainingImageMode = TRACESHORELINE.None; SetActivityNotification("", ActivityType.ShortDuration); ShouldTerminate = false; ScanClear(); await RedrawAsync();
         }
 
         public async Task OrientTileImages(double angle)
@@ -220,7 +220,7 @@ namespace Shoreline_Tracer
             // rotate the image orientation
             if (orient is true)
             {
-                SetActivityNotification("Rotate the image around the (0,0) point", 1);
+                SetActivityNotification("Rotate the image around the (0,0) point", ActivityType.ShortDuration);
                 trainingImageMode = TrainingImageMode.Orient;
                 // Only this branch sets IsRotatingImage to true. Orient 0 is applied and the view
                 // redrawn whichever branch ran.
@@ -229,7 +229,7 @@ namespace Shoreline_Tracer
 
             else
             {
-                SetActivityNotification("", 1);
+                SetActivityNotification("", ActivityType.ShortDuration);
                 ClassCalibration.IsRotatingImage = false;
                 try
                 {
@@ -267,7 +267,7 @@ namespace Shoreline_Tracer
                 await StopAddingImages();
                 OrientModelClassImage = true;
                 trainingImageMode = TrainingImageMode.Orient;
-                SetActivityNotification("Orient shoreline vertically W|L", 1);
+                SetActivityNotification("Orient shoreline vertically W|L", ActivityType.ShortDuration);
                 await OrientTileImages(0);
 
                 try 
@@ -287,7 +287,7 @@ namespace Shoreline_Tracer
                     await Delay("@D01.308", 1000);
                 }
 
-                SetActivityNotification("", 1);
+                SetActivityNotification("", ActivityType.ShortDuration);
             }
 
             // None
@@ -295,7 +295,7 @@ namespace Shoreline_Tracer
             {
                 await SetPlotOrientation0();
                 await OrientTileImages(0);
-                SetActivityNotification("", 1);
+                SetActivityNotification("", ActivityType.ShortDuration);
             }
 
             // Delete the terminate that was caused by pressing the cancel key
@@ -397,7 +397,7 @@ namespace Shoreline_Tracer
         public async Task SetPlotOrientation0()
         {
             ShowMouseCursorText(null, null, false);
-            SetActivityNotification("", 1);
+            SetActivityNotification("", ActivityType.ShortDuration);
             trainingImageMode = TrainingImageMode.None;
             rotateTransform.CenterX = centerX;
             rotateTransform.CenterY = centerY;
@@ -765,7 +765,7 @@ namespace Shoreline_Tracer
 
             if (OpenShorelineCacheFileDialog.ShowDialog() is System.Windows.Forms.DialogResult.OK)
             {
-                SetActivityNotification("Creating the 'Shoreline Package' ... please wait", 1);
+                SetActivityNotification("Creating the 'Shoreline Package' ... please wait", ActivityType.ShortDuration);
                 timerFlipFlop.Start();
                 OpenShorelineCacheFileDialog.Title = fileTitle;
                 ClassPackages.TilesAdded = 0;
@@ -816,7 +816,7 @@ namespace Shoreline_Tracer
 
                 int shorelineCount = ClassPackages.GetListOfFileNames().Count;
                 int tileCount = ClassPackages.GetTotalTileCount();
-                SetActivityNotification("", 1);
+                SetActivityNotification("", ActivityType.ShortDuration);
 
                 MB.OK(this, $"Added {shorelinesAdded} of {N:N0} selected shorelines.\r\n\r\n"
                     + $"Added {ClassPackages.TilesAdded} new tiles with shoreline points.\r\n\r\n"

@@ -166,7 +166,7 @@ namespace Shoreline_Tracer
       // once across all files.
       ClassShorelineTrace.ShorelineStartPointList.Clear();
 
-      SetActivityNotification($"Getting a list of all shoreline starting-points . . . please wait", 1);
+      SetActivityNotification($"Getting a list of all shoreline starting-points . . . please wait", ActivityType.ShortDuration);
 
       string MODEL_CLASSES_PATH = ClassData.GetSessionsFolder();
       if (string.IsNullOrWhiteSpace(MODEL_CLASSES_PATH)) { Cursor = Cursors.Arrow; MB.OK(this, $"The 'Model-Classes' folder is undefined.", "Could not list the shoreline starting-points"); }
@@ -228,7 +228,7 @@ namespace Shoreline_Tracer
       else { ClassShorelineTrace.Shorelines.Clear(); }
 
       bnGetStartPointList.IsEnabled = true;
-      SetActivityNotification($"", 1);
+      SetActivityNotification($"", ActivityType.ShortDuration);
       SetStatus("");
       Cursor = Cursors.Arrow;
     }

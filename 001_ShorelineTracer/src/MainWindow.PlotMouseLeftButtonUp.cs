@@ -134,7 +134,7 @@ namespace Shoreline_Tracer
                 {
                     ShowMouseCursorText(); // Clear
                     wndImageMagnifier.Hide();
-                    SetActivityNotification("", 1);
+                    SetActivityNotification("", ActivityType.ShortDuration);
                     ImageTraceType = ImageTraceType.None;
                     try
                     {
@@ -152,7 +152,7 @@ namespace Shoreline_Tracer
                     {
                         if (ClassShorelineTracerData.StartPoint != null)
                         {
-                            SetActivityNotification("", 1);
+                            SetActivityNotification("", ActivityType.ShortDuration);
                             SetStartPoint = false;
                             ShowMouseCursorText(); // Clear
                             return;
@@ -166,7 +166,7 @@ namespace Shoreline_Tracer
                     byte tlx = (byte)((int)ht_ % 256), tly = (byte)((int)wd_ % 256);
                     tilexy.Text = $"({tlx},{tly})";
 
-                    SetActivityNotification("", 1);
+                    SetActivityNotification("", ActivityType.ShortDuration);
 
                     // During calibration the click sets the calibration start point instead of the
                     // tracing start point, and no direction prompt follows.
@@ -200,7 +200,7 @@ namespace Shoreline_Tracer
                     // If a stop point already exists, the click only leaves stop-point mode.
                     if (ClassShorelineTracerData.StopPoint != null)
                     {
-                        SetActivityNotification("", 1);
+                        SetActivityNotification("", ActivityType.ShortDuration);
                         ShowMouseCursorText(); // Clear
                         SetStopPoint = false;
                         return;
@@ -213,7 +213,7 @@ namespace Shoreline_Tracer
                     byte tlx = (byte)((int)ht_ % 256), tly = (byte)((int)wd_ % 256);
                     tilexy.Text = $"({tlx},{tly})";
 
-                    SetActivityNotification("", 1);
+                    SetActivityNotification("", ActivityType.ShortDuration);
 
                     SetStopPoint = false;
                     ClassShorelineTracerData.SetStopPoint(lat, lon);
@@ -541,7 +541,7 @@ namespace Shoreline_Tracer
                             ClassReturnPaths.SelectedStopPoint = stopPoint;
                             if (await AddReturnLinePoint(stopPoint))
                             {
-                                SetActivityNotification("Select the return line points on the return path.", 1);
+                                SetActivityNotification("Select the return line points on the return path.", ActivityType.ShortDuration);
                                 // The prior point becomes the last point before being cleared, so
                                 // a chain can be continued from where it ended.
                                 ClassReturnPaths.LastReturnLinePoint = ClassReturnPaths.PriorReturnLinePoint;
@@ -575,7 +575,7 @@ namespace Shoreline_Tracer
                             {
                                 if (await AddReturnLinePoint(returnLinePoint))
                                 {
-                                    SetActivityNotification("Select the start-point.", 1);
+                                    SetActivityNotification("Select the start-point.", ActivityType.ShortDuration);
                                     ReturnLineState = ReturnLineState.GetStartPoint;
                                     await RedrawAsync();
                                     return;
@@ -586,7 +586,7 @@ namespace Shoreline_Tracer
                             {
                                 if (await AddReturnLinePoint(returnLinePoint))
                                 {
-                                    SetActivityNotification("Select the start-point or a point on the return path.", 1);
+                                    SetActivityNotification("Select the start-point or a point on the return path.", ActivityType.ShortDuration);
                                     ReturnLineState = ReturnLineState.GetReturnLinePointOrStartPoint;
                                     ClassReturnPaths.PriorReturnLinePoint = returnLinePoint;
                                     await RedrawAsync();
@@ -596,7 +596,7 @@ namespace Shoreline_Tracer
 
                             if (await AddReturnLinePoint(pathPoint))
                             {
-                                SetActivityNotification("Select the start-point or a point on the return path.", 1);
+                                SetActivityNotification("Select the start-point or a point on the return path.", ActivityType.ShortDuration);
                                 ReturnLineState = ReturnLineState.GetReturnLinePointOrStartPoint;
                                 await RedrawAsync();
                                 return;
@@ -609,7 +609,7 @@ namespace Shoreline_Tracer
                     // point.
                     ClassReturnPaths.SelectedStopPoint = "";
                     ReturnLineState = ReturnLineState.None;
-                    SetActivityNotification("", 1);
+                    SetActivityNotification("", ActivityType.ShortDuration);
                     ShowMouseCursorText(); // Clear
                     return;
                 }
@@ -746,7 +746,7 @@ namespace Shoreline_Tracer
                             await RedrawAllAsync();
                         }
 
-                        SetActivityNotification("", 1);
+                        SetActivityNotification("", ActivityType.ShortDuration);
                     }
                     // A non-null Tag marks download mode as started from the button as a one-shot,
                     // so it ends after this click.
@@ -839,7 +839,7 @@ namespace Shoreline_Tracer
                     // Releases the task waiting for the orientation click. The angle is already in
                     // ModelEvaluationAngle when it wakes.
                     WaitShouldOrientImage.Set(); // await semaphore
-                    SetActivityNotification("", 1);
+                    SetActivityNotification("", ActivityType.ShortDuration);
                     wndImageMagnifier.Hide();
                     ScanClear();
 

@@ -308,7 +308,7 @@ namespace Shoreline_Tracer
                             }
                             Canvas.SetTop(ModelClassR, iModelClassR.Y);
                             Canvas.SetLeft(ModelClassR, iModelClassR.X);
-                            SetActivityNotification("Orient shoreline vertically W|L", 1);
+                            SetActivityNotification("Orient shoreline vertically W|L", ActivityType.ShortDuration);
                             if (e.LeftButton == MouseButtonState.Pressed)
                             {
                                 Point rotatedPosition2 = GetRotatedPosition(e, canvasTiles);
@@ -359,7 +359,7 @@ namespace Shoreline_Tracer
                             iScanR.Y = (int)(centerY - (iScanR.Height / 2));
                             ScanAdd(ScanR);
                         }
-                        SetActivityNotification("Orient shoreline vertically W|L", 1);
+                        SetActivityNotification("Orient shoreline vertically W|L", ActivityType.ShortDuration);
                         if (e.LeftButton == MouseButtonState.Pressed)
                         {
                             Point rotatedPosition3 = GetRotatedPosition(e, canvasTiles);
@@ -638,27 +638,27 @@ namespace Shoreline_Tracer
                             // the return path.
                             if (ReturnLineState == ReturnLineState.GetStopPoint && IsShorelineStopPoint(position, out name))
                             {
-                                SetActivityNotification("Selected stop-point '" + name + "'.", 1);
+                                SetActivityNotification("Selected stop-point '" + name + "'.", ActivityType.ShortDuration);
                             }
                             else if (ReturnLineState == ReturnLineState.GetStartPoint || ReturnLineState == ReturnLineState.GetReturnLinePoint || ReturnLineState == ReturnLineState.GetReturnLinePointOrStartPoint)
                             {
                                 if (IsShorelineStartPoint(position, out name))
                                 {
-                                    SetActivityNotification("Selected start-point '" + name + "'.", 1);
+                                    SetActivityNotification("Selected start-point '" + name + "'.", ActivityType.ShortDuration);
                                 }
                                 else if (IsPointOnReturnPath(position, out _, out var point))
                                 {
                                     if (IsReturnLinePoint(point, out name))
                                     {
-                                        SetActivityNotification("Selected return line point '" + name + "'.", 1);
+                                        SetActivityNotification("Selected return line point '" + name + "'.", ActivityType.ShortDuration);
                                     }
                                     else if (IsReturnPathPoint(point, out name))
                                     {
-                                        SetActivityNotification("Selected return path point '" + name + "'.", 1);
+                                        SetActivityNotification("Selected return path point '" + name + "'.", ActivityType.ShortDuration);
                                     }
                                     else
                                     {
-                                        SetActivityNotification("Select return path point.", 1);
+                                        SetActivityNotification("Select return path point.", ActivityType.ShortDuration);
                                     }
                                 }
                             }
@@ -968,12 +968,12 @@ namespace Shoreline_Tracer
                             // hint disappears on the next move after the click.
                             if (ClassShorelineTracerData.StopPoint != null)
                             {
-                                SetActivityNotification("", 1);
+                                SetActivityNotification("", ActivityType.ShortDuration);
                                 SetStopPoint = false;
                                 return;
                             }
                             ShowMouseCursorText(new Point?(position), "Add the stop-point\r\non the shoreline edge.");
-                            SetActivityNotification("Click the shoreline stop-point", 1);
+                            SetActivityNotification("Click the shoreline stop-point", ActivityType.ShortDuration);
                         }
                         else if (SetStartPoint)
                         {
@@ -982,17 +982,17 @@ namespace Shoreline_Tracer
                             if (ClassSchedules.GetShorelineStartPoint)
                             {
                                 ShowMouseCursorText(new Point?(position), "Add the start-point\r\non the shoreline edge.");
-                                SetActivityNotification("Click the shoreline start-point", 1);
+                                SetActivityNotification("Click the shoreline start-point", ActivityType.ShortDuration);
                             }
                             else if (ClassShorelineTracerData.StartPoint != null)
                             {
-                                SetActivityNotification("", 1);
+                                SetActivityNotification("", ActivityType.ShortDuration);
                                 SetStartPoint = false;
                             }
                             else
                             {
                                 ShowMouseCursorText(new Point?(position), "Add the start-point\r\non the shoreline edge.");
-                                SetActivityNotification("Click the shoreline start-point", 1);
+                                SetActivityNotification("Click the shoreline start-point", ActivityType.ShortDuration);
                             }
                         }
                         else if (IsScheduledShorelineTracingSequenceStarted)

@@ -302,7 +302,7 @@ namespace Shoreline_Tracer
             menuClickedNone.IsChecked = true;
 
             ShowMouseCursorText();
-            SetActivityNotification("", 1);
+            SetActivityNotification("", ActivityType.ShortDuration);
         }
 
         /// <summary>
@@ -659,12 +659,12 @@ namespace Shoreline_Tracer
 
             while (!ClassInternet.IsConnected && !ShouldTerminate)
             {
-                SetActivityNotification("Waiting for the Internet. To exit, press the escape [Esc] key.", 1);
+                SetActivityNotification("Waiting for the Internet. To exit, press the escape [Esc] key.", ActivityType.ShortDuration);
                 await ClassGlobal.Delay("@D01.430", 3000);
             }
 
             IsWaitingForInternet = false;
-            SetActivityNotification("", 1);
+            SetActivityNotification("", ActivityType.ShortDuration);
         }
 
         #endregion
@@ -779,7 +779,7 @@ namespace Shoreline_Tracer
         private void ClearResumeMessages()
         {
             ShowMouseCursorText();
-            SetActivityNotification("", 1);
+            SetActivityNotification("", ActivityType.ShortDuration);
         }
 
         #endregion

@@ -561,7 +561,7 @@ namespace Shoreline_Tracer
 
             string message = $"Jittering {T} {0} of {nfiles} files, 0% done. . .";
             WndTrainer.SetAugmenting(message);
-            SetActivityNotification(message, 1);
+            SetActivityNotification(message, ActivityType.ShortDuration);
 
             // keep only the files that are not jittered
             List<string> list = new();
@@ -635,7 +635,7 @@ namespace Shoreline_Tracer
                         dmsg = ClassData.GetEstimatedTimeRemaining(ifile, nfiles, (DateTime.Now - t0).TotalSeconds);
                         message = $"Jittering {T} {ifile} of {nfiles} files, {percent}% done {dmsg} . . .";
                         WndTrainer.SetAugmenting(message);
-                        SetActivityNotification(message, 1);
+                        SetActivityNotification(message, ActivityType.ShortDuration);
                         tj = DateTime.Now;
                     }
 

@@ -498,7 +498,7 @@ public partial class MainWindow : Window
           bnDownloadListClear.IsEnabled = false;
           bnDownloadTracedTiles.Background = Brushes.Pink;
           bnDownloadTracedTiles.Content = "Stop downloading tiles";
-          SetActivityNotification("Downloading missing tiles . . . please wait.", 1);
+          SetActivityNotification("Downloading missing tiles . . . please wait.", ActivityType.ShortDuration);
           byte plotScale = MP.Scale;
           // The current view is saved first because every traced spot moves the plot centre and
           // scale; both are put back once the loop ends or is cancelled.
@@ -524,13 +524,13 @@ public partial class MainWindow : Window
                 // The scale is set before the download so the tile array around the spot is
                 // fetched at zoom z.
                 await SetPlotScale(z, true); 
-                SetActivityNotification($"Downloading z='{z}' at: '({lat:F6},{lon:F6})'.", 1);
+                SetActivityNotification($"Downloading z='{z}' at: '({lat:F6},{lon:F6})'.", ActivityType.ShortDuration);
                 await DownloadTiles(lat, lon, xSteps, ySteps);
               }
             }
           }
           SetPlotCenter(clat, clon);
-          SetActivityNotification("", 1);
+          SetActivityNotification("", ActivityType.ShortDuration);
           await SetPlotScale(plotScale, true);
 
           if (bnDownloadTracedTiles.Tag == null) Shoreline_Tracer_Library.MB.OK(this, "The download was cancelled.", "Download traced tiles");

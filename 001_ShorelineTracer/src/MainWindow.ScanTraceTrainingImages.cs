@@ -288,14 +288,14 @@ namespace Shoreline_Tracer
             WaitDirection.Reset();
             GetTestStartPoint = true;
             DirectionType = DIRECTION_ANGLE.TestPoint;
-            SetActivityNotification("Click the test scan point on the shoreline edge", 1);
+            SetActivityNotification("Click the test scan point on the shoreline edge", ActivityType.ShortDuration);
 
             while (DirectionType != DIRECTION_ANGLE.None && !ShouldTerminate && !IsShuttingDown)
             {
                 await ClassGlobal.Delay("@D01.504", 20);
             }
 
-            SetActivityNotification("", 1);
+            SetActivityNotification("", ActivityType.ShortDuration);
 
             // Only the direction click sets WaitDirection, and it stores the angle as the resume
             // angle.
@@ -598,9 +598,9 @@ namespace Shoreline_Tracer
             DirectionType = directionType;
             WaitDirection.Reset();
 
-            if (directionType == DIRECTION_ANGLE.ResumePoint) { SetActivityNotification("Click the resume direction", 1); }
-            else if (directionType == DIRECTION_ANGLE.Test) { SetActivityNotification("Click the test scan direction", 1); }
-            else { SetActivityNotification("Click the start direction", 1); }
+            if (directionType == DIRECTION_ANGLE.ResumePoint) { SetActivityNotification("Click the resume direction", ActivityType.ShortDuration); }
+            else if (directionType == DIRECTION_ANGLE.Test) { SetActivityNotification("Click the test scan direction", ActivityType.ShortDuration); }
+            else { SetActivityNotification("Click the start direction", ActivityType.ShortDuration); }
 
             if (directionType != DIRECTION_ANGLE.StartPoint && directionType != DIRECTION_ANGLE.ResumePoint) return true;
 
@@ -611,7 +611,7 @@ namespace Shoreline_Tracer
                 canvasOverlay.Children.Remove(startPointDirectionLine);
             }
 
-            SetActivityNotification("", 1);
+            SetActivityNotification("", ActivityType.ShortDuration);
             return isGiven;
         }
 
@@ -901,7 +901,7 @@ namespace Shoreline_Tracer
                 {
                     if (!ClassGlobal.GetLatLon(points[i], out double lat, out double lon)) continue;
 
-                    SetActivityNotification($"Creating the {imageType} training image {i + 1} of {points.Count} . . .", 1);
+                    SetActivityNotification($"Creating the {imageType} training image {i + 1} of {points.Count} . . .", ActivityType.ShortDuration);
                     string name = $"Image A{angle:D3} ({lat:F6},{lon:F6}).png";
                     await CopyImage(angle, lat, lon, classFolder, name);
                     files.Add($"{classFolder}\\{name}");

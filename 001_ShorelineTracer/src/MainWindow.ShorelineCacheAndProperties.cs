@@ -130,7 +130,7 @@ namespace Shoreline_Tracer
         EnableCsvToShorelineConverter(true);
         IsCreatingTileCache = false;
 
-        SetActivityNotification("", 1);
+        SetActivityNotification("", ActivityType.ShortDuration);
 
         Cursor = Cursors.Arrow;
         await RedrawAsync();
@@ -144,7 +144,7 @@ namespace Shoreline_Tracer
         EnableCsvToShorelineConverter(true);
         IsCreatingTileCache = false;
 
-        SetActivityNotification("", 1);
+        SetActivityNotification("", ActivityType.ShortDuration);
 
         Cursor = Cursors.Arrow;
         await RedrawAsync();
@@ -169,7 +169,7 @@ namespace Shoreline_Tracer
         EnableCsvToShorelineConverter(true);
         IsCreatingTileCache = false;
 
-        SetActivityNotification("", 1);
+        SetActivityNotification("", ActivityType.ShortDuration);
 
         Cursor = Cursors.Arrow;
         await RedrawAsync();
@@ -183,7 +183,7 @@ namespace Shoreline_Tracer
       // converted with the same choice.
       bool replace = wndConvert.xbReplaceFiles.IsChecked.Value;
 
-      SetActivityNotification("Creating 'Shoreline-Cache' ... please wait", 1);
+      SetActivityNotification("Creating 'Shoreline-Cache' ... please wait", ActivityType.ShortDuration);
 
       // Starts the flip-flop timer for the duration of the conversion. Nothing in the loop below
       // ever stops it.
@@ -233,7 +233,7 @@ namespace Shoreline_Tracer
               EnableCsvToShorelineConverter(true);
               IsCreatingTileCache = false;
 
-              SetActivityNotification("", 1);
+              SetActivityNotification("", ActivityType.ShortDuration);
 
               Cursor = Cursors.Arrow;
               await RedrawAsync();
@@ -253,7 +253,7 @@ namespace Shoreline_Tracer
 
       // === End the conversion ===============================
 
-      SetActivityNotification("", 1);
+      SetActivityNotification("", ActivityType.ShortDuration);
 
       // Reports the selection total, the failure count and the number of created files in one
       // message. The created count may exceed the number of selected files, because one csv-file
@@ -270,7 +270,7 @@ namespace Shoreline_Tracer
       EnableCsvToShorelineConverter(true);
       IsCreatingTileCache = false;
 
-      SetActivityNotification("", 1);
+      SetActivityNotification("", ActivityType.ShortDuration);
 
       Cursor = Cursors.Arrow;
       await RedrawAsync();

@@ -654,7 +654,7 @@ namespace Shoreline_Tracer
                                         // iPoint is below nPoints here, so the percentage ranges
                                         // from 0 to 99.
                                         SetStatus($"Session {iCsvFile:N0} to {nCsvFiles:N0}, shoreline {iShoreline + 1:N0} to {nShorelines:N0}, Z {tileScale} to {maxZ} at {100 * iPoint / nPoints}%, file: {fileName}");
-                                        SetActivityNotification("Checking the shoreline for missing tiles . . . please wait", 1);
+                                        SetActivityNotification("Checking the shoreline for missing tiles . . . please wait", ActivityType.ShortDuration);
                                     }
 
                                     iPoint++;
@@ -750,7 +750,7 @@ namespace Shoreline_Tracer
             this.WndWebView.ClearDownloadCounts();
             ClassData.IsDownloadingShorelineMissingTiles = false;
 
-            SetActivityNotification("", 1);
+            SetActivityNotification("", ActivityType.ShortDuration);
             this.ShouldTerminate = false;
             DownloadCountClose();
             SetStatus("ready");
@@ -903,7 +903,7 @@ namespace Shoreline_Tracer
             this.BadSolidColorTiles.Create();
             this.BadTiles.Create();
 
-            SetActivityNotification(title, 1);
+            SetActivityNotification(title, ActivityType.ShortDuration);
             SetStatus(title);
 
             try

@@ -632,7 +632,7 @@ namespace Shoreline_Tracer {
                 if((maximum > 0) && (spoints > 0)) {
                     var percent = (100 * index) / maximum;
                     var spercent = (100 * spoint) / spoints;
-                    SetActivityNotification($"Packaging shoreline S {index} of {maximum}, {percent}%, P {spoint} of {spoints}, {spercent}%, T {tadded}", 1);
+                    SetActivityNotification($"Packaging shoreline S {index} of {maximum}, {percent}%, P {spoint} of {spoints}, {spercent}%, T {tadded}", ActivityType.ShortDuration);
                 }
                 SetStatus(packagingProgress);
                 return;

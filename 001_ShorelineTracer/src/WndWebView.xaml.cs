@@ -718,7 +718,7 @@ namespace Shoreline_Tracer
             // window is stopping.
             while (!ClassInternet.IsConnected && !ShouldTerminate && !MainWindow.Object.ShouldTerminate)
             {
-                MainWindow.Object.SetActivityNotification($"Waiting for the Internet. To exit, press the escape [Esc] key.", 1);
+                MainWindow.Object.SetActivityNotification($"Waiting for the Internet. To exit, press the escape [Esc] key.", MainWindow.ActivityType.ShortDuration);
                 await ClassGlobal.Delay("@D74.028", 3000);
             }
             // A stop of the main window is passed on so all local waiting loops end too.
@@ -878,7 +878,7 @@ namespace Shoreline_Tracer
                 IsDownloadBusy = false;
                 return false;
             }
-            MainWindow.Object.SetActivityNotification($"Downloading: {z}z {x}x {y}y", 1);
+            MainWindow.Object.SetActivityNotification($"Downloading: {z}z {x}x {y}y", MainWindow.ActivityType.ShortDuration);
 
             TotalTileRequests++;
             RecentTileRequests++;
@@ -924,7 +924,7 @@ namespace Shoreline_Tracer
                 }
             }
 
-            MainWindow.Object.SetActivityNotification("", 1);
+            MainWindow.Object.SetActivityNotification("", MainWindow.ActivityType.ShortDuration);
 
             // A stop set during the navigation makes the result false even though a file may
             // exist.

@@ -400,7 +400,7 @@ namespace Shoreline_Tracer.Windows
                 MainWindow.Object.Activate();
 
                 MainWindow.Object.DrawScheduleShorelines = false;
-                MainWindow.Object.SetActivityNotification("Starting shoreline tracing . . .", 1);
+                MainWindow.Object.SetActivityNotification("Starting shoreline tracing . . .", MainWindow.ActivityType.ShortDuration);
 
                 SetStatus("Starting shoreline tracing . . .");
 

@@ -472,7 +472,7 @@ namespace Shoreline_Tracer.Windows
 						Log.Write(true, "@E59.052", e.Message);
 					}
 
-					MainWindow.Object.SetActivityNotification("", 1);
+					MainWindow.Object.SetActivityNotification("", MainWindow.ActivityType.ShortDuration);
 				}
 			}
 
@@ -571,7 +571,7 @@ namespace Shoreline_Tracer.Windows
 						Log.Write(true, "@E59.054", e.Message);
 					}
 
-					MainWindow.Object.SetActivityNotification("", 1);
+					MainWindow.Object.SetActivityNotification("", MainWindow.ActivityType.ShortDuration);
 				}
 			}
 

@@ -406,7 +406,7 @@ namespace Shoreline_Tracer.Windows
             if (!IsAugmenting)
                 return;
 
-            MainWindow.Object.SetActivityNotification("Normalizing the training images . . . please wait", 1);
+            MainWindow.Object.SetActivityNotification("Normalizing the training images . . . please wait", MainWindow.ActivityType.ShortDuration);
 
             string folder = GetTrainingImagesFolder();
 
@@ -416,7 +416,7 @@ namespace Shoreline_Tracer.Windows
                 string folderL = folder + @"\L";
 
                 // Normalize the W folder.
-                MainWindow.Object.SetActivityNotification("Normalizing training images 'W' . . . please wait", 1);
+                MainWindow.Object.SetActivityNotification("Normalizing training images 'W' . . . please wait", MainWindow.ActivityType.ShortDuration);
                 string[] imagesW = Directory.GetFiles(folderW, "*.png");
                 int count, total = imagesW.Length;
 
@@ -429,7 +429,7 @@ namespace Shoreline_Tracer.Windows
                     // written so far are kept.
                     if (!IsAugmenting)
                     {
-                        MainWindow.Object.SetActivityNotification("", 1);
+                        MainWindow.Object.SetActivityNotification("", MainWindow.ActivityType.ShortDuration);
                         return;
                     }
 
@@ -450,7 +450,7 @@ namespace Shoreline_Tracer.Windows
                     // The count includes skipped files, so the progress message reflects position
                     // in the list and not how many images were written.
                     if ((count % 100) == 0)
-                        MainWindow.Object.SetActivityNotification($"Normalizing training images 'W' {count} of {total} . . . please wait", 1);
+                        MainWindow.Object.SetActivityNotification($"Normalizing training images 'W' {count} of {total} . . . please wait", MainWindow.ActivityType.ShortDuration);
 
                     BitmapImage bi = new BitmapImage();
                     bi.BeginInit();
@@ -485,7 +485,7 @@ namespace Shoreline_Tracer.Windows
                 total = Directory.GetFiles(folderL, "*.png").Length;
                 count = 0;
 
-                MainWindow.Object.SetActivityNotification("Normalizing training images 'L' . . . please wait", 1);
+                MainWindow.Object.SetActivityNotification("Normalizing training images 'L' . . . please wait", MainWindow.ActivityType.ShortDuration);
 
                 foreach (string fnL in Directory.EnumerateFiles(folderL, "*.png"))
                 {
@@ -493,7 +493,7 @@ namespace Shoreline_Tracer.Windows
 
                     if (!IsAugmenting)
                     {
-                        MainWindow.Object.SetActivityNotification("", 1);
+                        MainWindow.Object.SetActivityNotification("", MainWindow.ActivityType.ShortDuration);
                         return;
                     }
 
@@ -506,7 +506,7 @@ namespace Shoreline_Tracer.Windows
                         continue;
                     
                     if ((count % 100) == 0)
-                        MainWindow.Object.SetActivityNotification($"Normalizing training images 'L' {count} of {total} . . . please wait", 1);
+                        MainWindow.Object.SetActivityNotification($"Normalizing training images 'L' {count} of {total} . . . please wait", MainWindow.ActivityType.ShortDuration);
 
                     BitmapImage bi = new BitmapImage();
                     bi.BeginInit();
@@ -535,7 +535,7 @@ namespace Shoreline_Tracer.Windows
                     }
                 }
 
-                MainWindow.Object.SetActivityNotification("", 1);
+                MainWindow.Object.SetActivityNotification("", MainWindow.ActivityType.ShortDuration);
             }
         }
 
