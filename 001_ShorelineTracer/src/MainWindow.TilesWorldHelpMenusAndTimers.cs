@@ -384,7 +384,7 @@ namespace Shoreline_Tracer {
                 ClassGlobal.GetLatLon(rightClickLatLon, out var lat, out var lon);
                 // The tile X index at the current scale names the column folder:
                 // <cache>\<scale>\<x>.
-                var xy = ClassTiles.WorldToTilePos(lat, lon, (int)MP.Scale);
+                var xy = ClassTiles.WorldToTilePos(lat, lon, MP.Scale);
                 var path = $"{folder}\\{MP.Scale}\\{(int)xy.X}";
                 if(Directory.Exists(path)) {
                     try {
@@ -632,7 +632,7 @@ namespace Shoreline_Tracer {
                 if((maximum > 0) && (spoints > 0)) {
                     var percent = (100 * index) / maximum;
                     var spercent = (100 * spoint) / spoints;
-                    SetActivityNotification($"Packaging shoreline S {index} of {maximum}, {percent}%, P {spoint} of {spoints}, {spercent}%, T {tadded}", 1);
+                    SetActivityNotification($"Packaging shoreline S {index} of {maximum}, {percent}%, P {spoint} of {spoints}, {spercent}%, T {tadded}", ActivityType.ShortDuration);
                 }
                 SetStatus(packagingProgress);
                 return;
