@@ -162,9 +162,9 @@ namespace Shoreline_Tracer
                     if (!GetTileXYfromWorldPoint(p, out tpx, out tpy)) return;
                     ClassCoordinate rrc = ClassTiles.TileToWorldPos(tpx, tpy, MP.Scale);
                     double lon = rrc.lon, lat = rrc.lat;
-                    double ht_ = 256 * (tpx - (int)tpx), wd_ = 256 * (tpy - (int)tpy);
-                    byte tlx = (byte)((int)ht_ % 256), tly = (byte)((int)wd_ % 256);
-                    tilexy.Text = $"({tlx},{tly})";
+                    double pixelX = 256 * (tpx - (int)tpx), pixelY = 256 * (tpy - (int)tpy);
+                    byte tilePixelX = (byte)((int)pixelX % 256), tilePixelY = (byte)((int)pixelY % 256);
+                    tilexy.Text = $"({tilePixelX},{tilePixelY})";
 
                     SetActivityNotification("", ActivityType.ShortDuration);
 
@@ -209,9 +209,9 @@ namespace Shoreline_Tracer
                     if (!GetTileXYfromWorldPoint(p, out tpx, out tpy)) return;
                     ClassCoordinate rrc = ClassTiles.TileToWorldPos(tpx, tpy, MP.Scale);
                     double lon = rrc.lon, lat = rrc.lat;
-                    double ht_ = 256 * (tpx - (int)tpx), wd_ = 256 * (tpy - (int)tpy);
-                    byte tlx = (byte)((int)ht_ % 256), tly = (byte)((int)wd_ % 256);
-                    tilexy.Text = $"({tlx},{tly})";
+                    double pixelX = 256 * (tpx - (int)tpx), pixelY = 256 * (tpy - (int)tpy);
+                    byte tilePixelX = (byte)((int)pixelX % 256), tilePixelY = (byte)((int)pixelY % 256);
+                    tilexy.Text = $"({tilePixelX},{tilePixelY})";
 
                     SetActivityNotification("", ActivityType.ShortDuration);
 
@@ -387,9 +387,9 @@ namespace Shoreline_Tracer
                         ClassCoordinate rrc = ClassTiles.TileToWorldPos(tpx, tpy, MP.Scale);
                         testPointLon = rrc.lon;
                         testPointLat = rrc.lat;
-                        double ht_ = 256 * (tpx - (int)tpx), wd_ = 256 * (tpy - (int)tpy);
-                        byte tlx = (byte)((int)ht_ % 256), tly = (byte)((int)wd_ % 256);
-                        tilexy.Text = $"({tlx},{tly})";
+                        double pixelX = 256 * (tpx - (int)tpx), pixelY = 256 * (tpy - (int)tpy);
+                        byte tilePixelX = (byte)((int)pixelX % 256), tilePixelY = (byte)((int)pixelY % 256);
+                        tilexy.Text = $"({tilePixelX},{tilePixelY})";
 
                         GetTestStartPoint = false;
 
