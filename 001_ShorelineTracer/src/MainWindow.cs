@@ -19,7 +19,7 @@ namespace Shoreline_Tracer {
 		[Conditional("DEBUG")]
 		private void RenumberErrorCodes() {
 			SetStatus("Renumber all ##.### messages . . .");
-			SetActivityNotification("Renumber all ##.### messages . . .", 1);
+			SetActivityNotification("Renumber all ##.### messages . . .", ActivityType.ShortDuration);
 			string processPath = Environment.ProcessPath;
 			string projectFolder;
 			int binIndex;
@@ -76,7 +76,7 @@ namespace Shoreline_Tracer {
 					break;
 				}
 			}
-			SetActivityNotification("", 1);
+			SetActivityNotification("", ActivityType.ShortDuration);
 			if (ShouldTerminate) {
 				SetStatus("Renumbering did not complete.");
 				Activate();
@@ -116,7 +116,7 @@ namespace Shoreline_Tracer {
 					int codeWidth = 6;
 					int codeCount = 0;
 					SetStatus($"Renumber {prefix:D2}.###: {Path.GetFileName(sourceFile)}");
-					SetActivityNotification(tbStatus.Text, 1);
+					SetActivityNotification(tbStatus.Text, ActivityType.ShortDuration);
 					string newText = "";
 					string codeCharacters = "0123456789\".#";
 					string[] lines = File.ReadAllLines(sourceFile);
