@@ -734,7 +734,7 @@ namespace Shoreline_Tracer_Library
                                     case "TileScale":
                                         // The tile scale is limited to 0..MaxScale of the Mercator
                                         // projection, with 0 for bad input.
-                                        TileScale = GetByte(value, 0, (byte)ClassMercatorProjection.MaxScale);
+                                        TileScale = GetByte(value, 0, ClassMercatorProjection.MaxScale);
                                         break;
                                     case "ScanWidth":
                                         ScanWidth = GetShort(value, MinScanSize, MaxScanSize);
@@ -1066,7 +1066,7 @@ namespace Shoreline_Tracer_Library
                                     PlotLon = GetPlotLon(value);
                                     break;
                                 case "TileScale":
-                                    TileScale = GetByte(value, 0, (byte)ClassMercatorProjection.MaxScale);
+                                    TileScale = GetByte(value, 0, ClassMercatorProjection.MaxScale);
                                     break;
                                 case "ScanWidth":
                                     ScanWidth = GetShort(value, MinScanSize, MaxScanSize);

@@ -37,7 +37,7 @@ namespace Shoreline_Tracer.Windows
         /// </summary>
         private void ListView_SelectionChanged(object c, SelectionChangedEventArgs _)
         {
-            ((UIElement)bnRemoveShorelines).IsEnabled = (listView.SelectedItems.Count > 0);
+            bnRemoveShorelines.IsEnabled = (listView.SelectedItems.Count > 0);
         }
 
         private void Keyboard_PreviewKeyDown(object c, KeyEventArgs e)
@@ -104,7 +104,7 @@ namespace Shoreline_Tracer.Windows
                     $"Do you really want to remove the shoreline{s}?",
                     $"Verify: Remove '{selectedCount}' shoreline{s} from the package"))
                 {
-                    ((UIElement)bnRemoveShorelines).IsEnabled = false;
+                    bnRemoveShorelines.IsEnabled = false;
                     // Get the shorelines selected.
                     foreach (ListViewItem n in listView.SelectedItems)
                     {
