@@ -101,9 +101,9 @@ namespace Shoreline_Tracer
                     // The fractional part of a tile coordinate times 256 gives the pixel inside a
                     // 256-pixel tile. For example, tpx = 12.75 gives 192. The % 256 keeps the
                     // value inside a byte. Only this pixel pair is shown in tilexy.
-                    double sht = 256 * (tpx - (int)tpx), swd = 256 * (tpy - (int)tpy);
-                    byte stlx = (byte)((int)sht % 256), stly = (byte)((int)swd % 256);
-                    tilexy.Text = $"({stlx},{stly})";
+                    double pixelX = 256 * (tpx - (int)tpx), pixelY = 256 * (tpy - (int)tpy);
+                    byte tilePixelX = (byte)((int)pixelX % 256), tilePixelY = (byte)((int)pixelY % 256);
+                    tilexy.Text = $"({tilePixelX},{tilePixelY})";
 
                     // The direction prompt starts only when the start point was accepted and no
                     // stop point is being added.
@@ -134,7 +134,7 @@ namespace Shoreline_Tracer
                 {
                     ShowMouseCursorText(); // Clear
                     wndImageMagnifier.Hide();
-                    SetActivityNotification("", 1);
+                    SetActivityNotification("", ActivityType.ShortDuration);
                     ImageTraceType = ImageTraceType.None;
                     try
                     {
@@ -152,7 +152,7 @@ namespace Shoreline_Tracer
                     {
                         if (ClassShorelineTracerData.StartPoint != null)
                         {
-                            SetActivityNotification("", 1);
+                            SetActivityNotification("", ActivityType.ShortDuration);
                             SetStartPoint = false;
                             ShowMouseCursorText(); // Clear
                             return;
@@ -162,11 +162,11 @@ namespace Shoreline_Tracer
                     if (!GetTileXYfromWorldPoint(p, out tpx, out tpy)) return;
                     ClassCoordinate rrc = ClassTiles.TileToWorldPos(tpx, tpy, MP.Scale);
                     double lon = rrc.lon, lat = rrc.lat;
-                    double ht_ = 256 * (tpx - (int)tpx), wd_ = 256 * (tpy - (int)tpy);
-                    byte tlx = (byte)((int)ht_ % 256), tly = (byte)((int)wd_ % 256);
-                    tilexy.Text = $"({tlx},{tly})";
+                    double pixelX = 256 * (tpx - (int)tpx), pixelY = 256 * (tpy - (int)tpy);
+                    byte tilePixelX = (byte)((int)pixelX % 256), tilePixelY = (byte)((int)pixelY % 256);
+                    tilexy.Text = $"({tilePixelX},{tilePixelY})";
 
-                    SetActivityNotification("", 1);
+                    SetActivityNotification("", ActivityType.ShortDuration);
 
                     // During calibration the click sets the calibration start point instead of the
                     // tracing start point, and no direction prompt follows.
@@ -200,7 +200,7 @@ namespace Shoreline_Tracer
                     // If a stop point already exists, the click only leaves stop-point mode.
                     if (ClassShorelineTracerData.StopPoint != null)
                     {
-                        SetActivityNotification("", 1);
+                        SetActivityNotification("", ActivityType.ShortDuration);
                         ShowMouseCursorText(); // Clear
                         SetStopPoint = false;
                         return;
@@ -209,11 +209,11 @@ namespace Shoreline_Tracer
                     if (!GetTileXYfromWorldPoint(p, out tpx, out tpy)) return;
                     ClassCoordinate rrc = ClassTiles.TileToWorldPos(tpx, tpy, MP.Scale);
                     double lon = rrc.lon, lat = rrc.lat;
-                    double ht_ = 256 * (tpx - (int)tpx), wd_ = 256 * (tpy - (int)tpy);
-                    byte tlx = (byte)((int)ht_ % 256), tly = (byte)((int)wd_ % 256);
-                    tilexy.Text = $"({tlx},{tly})";
+                    double pixelX = 256 * (tpx - (int)tpx), pixelY = 256 * (tpy - (int)tpy);
+                    byte tilePixelX = (byte)((int)pixelX % 256), tilePixelY = (byte)((int)pixelY % 256);
+                    tilexy.Text = $"({tilePixelX},{tilePixelY})";
 
-                    SetActivityNotification("", 1);
+                    SetActivityNotification("", ActivityType.ShortDuration);
 
                     SetStopPoint = false;
                     ClassShorelineTracerData.SetStopPoint(lat, lon);
@@ -345,8 +345,8 @@ namespace Shoreline_Tracer
                         // Get the last point of the saved shoreline in the class
                         if (ClassShorelineTrace.Shoreline.Points.Count > 0)
                         {
-                            var p2str = ClassShorelineTrace.Shoreline.Points[ClassShorelineTrace.Shoreline.Points.Count - 1];
-                            var arr = p2str.Split(",");
+                            var lastPoint = ClassShorelineTrace.Shoreline.Points[ClassShorelineTrace.Shoreline.Points.Count - 1];
+                            var arr = lastPoint.Split(",");
                             if (arr.Length == 2 && ClassGlobal.GetLatLon(arr[0], arr[1], out lat1, out lon1))
                             {
                                 try
@@ -370,7 +370,7 @@ namespace Shoreline_Tracer
                                 }
                                 catch (Exception E)
                                 {
-                                    Log.Write(true, "@E01.399", $"MainWindow.Plot_MouseLeftButtonUp SelectShorelineTracerDirection: Invalid (lat,lon) in item '{p2str}'\r\n" + E.Message);
+                                    Log.Write(true, "@E01.399", $"MainWindow.Plot_MouseLeftButtonUp SelectShorelineTracerDirection: Invalid (lat,lon) in item '{lastPoint}'\r\n" + E.Message);
                                     return;
                                 }
                             }
@@ -385,11 +385,11 @@ namespace Shoreline_Tracer
                         if (!GetTileXYfromWorldPoint(p, out tpx, out tpy)) return;
 
                         ClassCoordinate rrc = ClassTiles.TileToWorldPos(tpx, tpy, MP.Scale);
-                        tlon = rrc.lon;
-                        tlat = rrc.lat;
-                        double ht_ = 256 * (tpx - (int)tpx), wd_ = 256 * (tpy - (int)tpy);
-                        byte tlx = (byte)((int)ht_ % 256), tly = (byte)((int)wd_ % 256);
-                        tilexy.Text = $"({tlx},{tly})";
+                        testPointLon = rrc.lon;
+                        testPointLat = rrc.lat;
+                        double pixelX = 256 * (tpx - (int)tpx), pixelY = 256 * (tpy - (int)tpy);
+                        byte tilePixelX = (byte)((int)pixelX % 256), tilePixelY = (byte)((int)pixelY % 256);
+                        tilexy.Text = $"({tilePixelX},{tilePixelY})";
 
                         GetTestStartPoint = false;
 
@@ -409,12 +409,12 @@ namespace Shoreline_Tracer
                         DirectionType = DIRECTION_ANGLE.None;
                         WaitDirection.Set();
                         // This position comes from plot coordinates, not from the tile conversion.
-                        // The bearing runs from the stored test point (tlat, tlon) to this click.
+                        // The bearing runs from the stored test point (testPointLat, testPointLon) to this click.
                         GetPlotLatLon(p.X, p.Y, out lat1, out lon1);
 
                         try
                         {
-                            deg = ClassMercatorProjection.GetBearing(tlat, tlon, lat1, lon1);
+                            deg = ClassMercatorProjection.GetBearing(testPointLat, testPointLon, lat1, lon1);
 
                             canvasOverlay.Children.Remove(startPointDirectionLine);
                             ClassShorelineTracerData.ResumeTracingAngle = deg;
@@ -541,7 +541,7 @@ namespace Shoreline_Tracer
                             ClassReturnPaths.SelectedStopPoint = stopPoint;
                             if (await AddReturnLinePoint(stopPoint))
                             {
-                                SetActivityNotification("Select the return line points on the return path.", 1);
+                                SetActivityNotification("Select the return line points on the return path.", ActivityType.ShortDuration);
                                 // The prior point becomes the last point before being cleared, so
                                 // a chain can be continued from where it ended.
                                 ClassReturnPaths.LastReturnLinePoint = ClassReturnPaths.PriorReturnLinePoint;
@@ -575,7 +575,7 @@ namespace Shoreline_Tracer
                             {
                                 if (await AddReturnLinePoint(returnLinePoint))
                                 {
-                                    SetActivityNotification("Select the start-point.", 1);
+                                    SetActivityNotification("Select the start-point.", ActivityType.ShortDuration);
                                     ReturnLineState = ReturnLineState.GetStartPoint;
                                     await RedrawAsync();
                                     return;
@@ -586,7 +586,7 @@ namespace Shoreline_Tracer
                             {
                                 if (await AddReturnLinePoint(returnLinePoint))
                                 {
-                                    SetActivityNotification("Select the start-point or a point on the return path.", 1);
+                                    SetActivityNotification("Select the start-point or a point on the return path.", ActivityType.ShortDuration);
                                     ReturnLineState = ReturnLineState.GetReturnLinePointOrStartPoint;
                                     ClassReturnPaths.PriorReturnLinePoint = returnLinePoint;
                                     await RedrawAsync();
@@ -596,7 +596,7 @@ namespace Shoreline_Tracer
 
                             if (await AddReturnLinePoint(pathPoint))
                             {
-                                SetActivityNotification("Select the start-point or a point on the return path.", 1);
+                                SetActivityNotification("Select the start-point or a point on the return path.", ActivityType.ShortDuration);
                                 ReturnLineState = ReturnLineState.GetReturnLinePointOrStartPoint;
                                 await RedrawAsync();
                                 return;
@@ -609,7 +609,7 @@ namespace Shoreline_Tracer
                     // point.
                     ClassReturnPaths.SelectedStopPoint = "";
                     ReturnLineState = ReturnLineState.None;
-                    SetActivityNotification("", 1);
+                    SetActivityNotification("", ActivityType.ShortDuration);
                     ShowMouseCursorText(); // Clear
                     return;
                 }
@@ -710,9 +710,9 @@ namespace Shoreline_Tracer
                 if (menuClickedDownloadTiles.IsChecked == true)
                 {
                     // You can download tiles without a built cache
-                    var fnb = ClassData.GetTileCacheFolder();
+                    var tileCacheFolder = ClassData.GetTileCacheFolder();
 
-                    if (Directory.Exists(fnb))
+                    if (Directory.Exists(tileCacheFolder))
                     {
                         GetPlotLatLon(p.X, p.Y, out double lat2, out double lon2);
                         ClassTilePosition fnp = ClassTiles.WorldToTilePos(lat2, lon2, MP.Scale, false);
@@ -740,13 +740,13 @@ namespace Shoreline_Tracer
                         // The web view is cleared before the download, which may use it.
                         await ClearWebView();
                         WndWebView.ShouldTerminate = false;
-                        if (await ShouldDownloadTile(fnb, MP.Scale, x, y))
+                        if (await ShouldDownloadTile(tileCacheFolder, MP.Scale, x, y))
                         {
                             ShouldTerminate = false;
                             await RedrawAllAsync();
                         }
 
-                        SetActivityNotification("", 1);
+                        SetActivityNotification("", ActivityType.ShortDuration);
                     }
                     // A non-null Tag marks download mode as started from the button as a one-shot,
                     // so it ends after this click.
@@ -839,7 +839,7 @@ namespace Shoreline_Tracer
                     // Releases the task waiting for the orientation click. The angle is already in
                     // ModelEvaluationAngle when it wakes.
                     WaitShouldOrientImage.Set(); // await semaphore
-                    SetActivityNotification("", 1);
+                    SetActivityNotification("", ActivityType.ShortDuration);
                     wndImageMagnifier.Hide();
                     ScanClear();
 

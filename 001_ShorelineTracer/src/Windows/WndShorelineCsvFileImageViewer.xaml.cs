@@ -426,7 +426,7 @@ public partial class WndShorelineCsvFileImageViewer : Window
     }
     // Shoreline -----------------------------------------------------------------
  
-    // 9) Window methods -----------------------------------------------------------
+    // Window methods -----------------------------------------------------------
     private void CreateMouseZR()
     {
         // The ZR marker is built once and hidden; DrawMouseItems adds it to the overlay only while
@@ -640,13 +640,13 @@ public partial class WndShorelineCsvFileImageViewer : Window
                         // were already folded to \n, so no line keeps a stray \r.
                         try
                         {
-                            for (int latLonNumner = 0; latLonNumner < latLonText.Length; latLonNumner++)
+                            for (int latLonNumber = 0; latLonNumber < latLonText.Length; latLonNumber++)
                             {
                                 if (ShouldTerminate) { return false; }
                             
                                 bool pointVisible = true;
 
-                                string lltext = latLonText[latLonNumner].ToUpper();
+                                string lltext = latLonText[latLonNumber].ToUpper();
 
                                 // Lines containing SCALE are skipped whole, whatever else they
                                 // hold.
@@ -1081,8 +1081,8 @@ public partial class WndShorelineCsvFileImageViewer : Window
 
                                 TP = Shoreline_Tracer_Library.ClassTiles.WorldToTilePos(csc.Lat, csc.Lon, z);
 
-                                double px = 256.0 * (double)TP.X + CtrX;
-                                double py = 256.0 * (double)TP.Y + CtrY;
+                                double px = 256.0 * TP.X + CtrX;
+                                double py = 256.0 * TP.Y + CtrY;
                             
                                 // Successive points that fall in the same whole pixel are dropped.
                                 // For example, x 12.3 and 12.9 both truncate to 12, which keeps

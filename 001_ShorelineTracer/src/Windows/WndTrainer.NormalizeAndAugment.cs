@@ -40,7 +40,7 @@ namespace Shoreline_Tracer.Windows
                     ClassData.IsTraining = true;
                     imagesProcessed = 0;
 
-                    bnSwitchToClassfier.IsEnabled = false;
+                    bnSwitchToClassifier.IsEnabled = false;
                     bnReviewTrainingImages.Background = Brushes.LightGreen;
                     bnReviewTrainingImages.Content = "Review images...";
                     bnReviewTrainingImages.IsEnabled = false;
@@ -231,7 +231,7 @@ namespace Shoreline_Tracer.Windows
                 // magnifiers, whichever path returned.
                 SetProgress("Total elapsed time = " + ClassData.GetElapsedTime(trainingStartTime));
                 MainWindow.Object.wndImageMagnifier.Hide();
-                bnSwitchToClassfier.IsEnabled = true;
+                bnSwitchToClassifier.IsEnabled = true;
                 WndImageMagnifierOrient.Hide();
             }
         }
@@ -275,10 +275,10 @@ namespace Shoreline_Tracer.Windows
 
             menuEvaluateArchitectures.IsEnabled = true;
 
-            var midas = tbArchitectures.Text.Split(',', StringSplitOptions.TrimEntries);
-            if (midas.Length > 0)
+            var architectureNames = tbArchitectures.Text.Split(',', StringSplitOptions.TrimEntries);
+            if (architectureNames.Length > 0)
             {
-                foreach (var midas1 in midas)
+                foreach (var architectureName in architectureNames)
                 {
                     // Only the first four Architecture enum values are accepted. Names must match
                     // ToString() exactly, including case, and unknown names are dropped silently.
@@ -286,7 +286,7 @@ namespace Shoreline_Tracer.Windows
                     {
                         Microsoft.ML.Vision.ImageClassificationTrainer.Architecture a = (Microsoft.ML.Vision.ImageClassificationTrainer.Architecture)i;
 
-                        if ((midas1 == a.ToString()) && (!EvaluateArchitectures.Contains(a)))
+                        if ((architectureName == a.ToString()) && (!EvaluateArchitectures.Contains(a)))
                         {
                             EvaluateArchitectures.Add(a);
                             break;
@@ -406,7 +406,7 @@ namespace Shoreline_Tracer.Windows
             if (!IsAugmenting)
                 return;
 
-            MainWindow.Object.SetActivityNotification("Normalizing the training images . . . please wait", 1);
+            MainWindow.Object.SetActivityNotification("Normalizing the training images . . . please wait", MainWindow.ActivityType.ShortDuration);
 
             string folder = GetTrainingImagesFolder();
 
@@ -416,7 +416,7 @@ namespace Shoreline_Tracer.Windows
                 string folderL = folder + @"\L";
 
                 // Normalize the W folder.
-                MainWindow.Object.SetActivityNotification("Normalizing training images 'W' . . . please wait", 1);
+                MainWindow.Object.SetActivityNotification("Normalizing training images 'W' . . . please wait", MainWindow.ActivityType.ShortDuration);
                 string[] imagesW = Directory.GetFiles(folderW, "*.png");
                 int count, total = imagesW.Length;
 
@@ -429,7 +429,7 @@ namespace Shoreline_Tracer.Windows
                     // written so far are kept.
                     if (!IsAugmenting)
                     {
-                        MainWindow.Object.SetActivityNotification("", 1);
+                        MainWindow.Object.SetActivityNotification("", MainWindow.ActivityType.ShortDuration);
                         return;
                     }
 
@@ -450,7 +450,7 @@ namespace Shoreline_Tracer.Windows
                     // The count includes skipped files, so the progress message reflects position
                     // in the list and not how many images were written.
                     if ((count % 100) == 0)
-                        MainWindow.Object.SetActivityNotification($"Normalizing training images 'W' {count} of {total} . . . please wait", 1);
+                        MainWindow.Object.SetActivityNotification($"Normalizing training images 'W' {count} of {total} . . . please wait", MainWindow.ActivityType.ShortDuration);
 
                     BitmapImage bi = new BitmapImage();
                     bi.BeginInit();
@@ -485,7 +485,7 @@ namespace Shoreline_Tracer.Windows
                 total = Directory.GetFiles(folderL, "*.png").Length;
                 count = 0;
 
-                MainWindow.Object.SetActivityNotification("Normalizing training images 'L' . . . please wait", 1);
+                MainWindow.Object.SetActivityNotification("Normalizing training images 'L' . . . please wait", MainWindow.ActivityType.ShortDuration);
 
                 foreach (string fnL in Directory.EnumerateFiles(folderL, "*.png"))
                 {
@@ -493,7 +493,7 @@ namespace Shoreline_Tracer.Windows
 
                     if (!IsAugmenting)
                     {
-                        MainWindow.Object.SetActivityNotification("", 1);
+                        MainWindow.Object.SetActivityNotification("", MainWindow.ActivityType.ShortDuration);
                         return;
                     }
 
@@ -506,7 +506,7 @@ namespace Shoreline_Tracer.Windows
                         continue;
                     
                     if ((count % 100) == 0)
-                        MainWindow.Object.SetActivityNotification($"Normalizing training images 'L' {count} of {total} . . . please wait", 1);
+                        MainWindow.Object.SetActivityNotification($"Normalizing training images 'L' {count} of {total} . . . please wait", MainWindow.ActivityType.ShortDuration);
 
                     BitmapImage bi = new BitmapImage();
                     bi.BeginInit();
@@ -535,7 +535,7 @@ namespace Shoreline_Tracer.Windows
                     }
                 }
 
-                MainWindow.Object.SetActivityNotification("", 1);
+                MainWindow.Object.SetActivityNotification("", MainWindow.ActivityType.ShortDuration);
             }
         }
 
