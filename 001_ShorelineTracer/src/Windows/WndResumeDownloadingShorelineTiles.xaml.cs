@@ -168,18 +168,7 @@ namespace Shoreline_Tracer.Windows
             ReloadPreviousFile();
             MaxPoints     = priorMaxPoints;
             MaxShorelines = priorMaxShorelines;
-            IsReady = false;
-            fileName = Path.GetFileNameWithoutExtension(SelectedFile);
-            foreach (var item2 in cbSessionFiles.Items)
-            {
-              if (item2 is ComboBoxItem item3
-                    && item3.Content is string sh && sh == fileName)
-              {
-                cbSessionFiles.SelectedItem = item3;
-                break;
-              }
-            }
-            IsReady = true;
+            SelectPreviousFile();
           }
         }
       }
