@@ -773,9 +773,6 @@ namespace Shoreline_Tracer
             TileNotFound = false;
             IsDownloadBusy = true;
             dstFile = dstfile;
-            // Clears a stop left over from an earlier call, so a call that passed the waits runs
-            // afresh.
-            ShouldTerminate = false;
 
             // Checked again because the file may have been written while this call was waiting.
             if (File.Exists(dstFile))
