@@ -514,12 +514,10 @@ namespace Shoreline_Tracer.Classes
             }
             else
             {
-                // Clear the viewport
+                // The items are read into a list first, so a failed read keeps the current sequence
+                // and its saved path.
+                List<ClassDrawingSequenceItem> items = new();
 
-                FileClose();
-
-                // FileClose has already emptied the collection, so a failed read leaves an empty
-                // or partly filled sequence and an empty saved path.
                 try
                 {
                     // Open the binary file
@@ -602,20 +600,26 @@ namespace Shoreline_Tracer.Classes
                                 catch (Exception exc)
                                 {
                                     Log.Write(true, "@E03.009", exc.Message);
-                                    // This path returns false without showing the message box and
-                                    // without saving the file path, leaving a partial collection.
+                                    // This path returns false without showing the message box,
+                                    // and the current sequence stays.
                                     return false;
                                 }
 
-                                // Adding raises CollectionChanged, which can set Modified; it is
-                                // reset to false only after the whole file has loaded.
-                                ObservableCollection.Add(item); // Notify property changed   
+                                items.Add(item);
                             }
                         }
                     }
 
                     if (error.Length == 0)
                     {
+                        // Clear the viewport
+
+                        FileClose();
+
+                        // Adding raises CollectionChanged, which can set Modified; it is reset to
+                        // false only after the whole file has loaded.
+                        foreach (ClassDrawingSequenceItem item in items) ObservableCollection.Add(item); // Notify property changed
+
                         // Save the drawing sequence file path, not the data
 
                         ClassData.SetDrawingSequenceFile(filepath);
@@ -786,10 +790,6 @@ namespace Shoreline_Tracer.Classes
 
                 bool foundVersion = false;
 
-                // The collection is cleared before the version prompt, so declining the prompt
-                // still leaves the sequence empty.
-                ObservableCollection.Clear();
-
                 char[] separators = { '|' };
 
                 string[] lines = await System.IO.File.ReadAllLinesAsync(filepath);
@@ -827,6 +827,10 @@ namespace Shoreline_Tracer.Classes
                         return;
                     }
                 }
+
+                // The collection is cleared only after the version prompt, so declining the
+                // prompt keeps the current sequence.
+                ObservableCollection.Clear();
 
                 // Read the file
 
