@@ -30,9 +30,9 @@ namespace Shoreline_Tracer.Windows
 					}
 					else if (File.Exists(Shoreline_Tracer_Library.ClassSchedules.ScheduleFile) == true)
 					{
-						// Only a message is shown here; execution falls through and Open below
-						// still runs with the new file, replacing the current schedule.
+						// The current schedule stays open; the new file is not opened.
 						Shoreline_Tracer_Library.MB.OK(this, "To open a new schedule, please close the current schedule:\r\n\r\n'" + Shoreline_Tracer_Library.ClassSchedules.ScheduleFile + "'", "Could not open the schedule file");
+						return;
 					}
 				}
 
