@@ -663,9 +663,9 @@ namespace Shoreline_Tracer.Windows
                     if (!string.IsNullOrWhiteSpace(fp))
                     {
                         string Name = Path.GetFileNameWithoutExtension(fp);
-                        // Names are compared ignoring case, so a file picked twice, even with
-                        // different casing, is added once.
-                        if (!ClassContains.IgnoreCase(cbShorelineFiles.Items, Name))
+                        // Names are compared with the schedule's ignoring case, so a file already
+                        // scheduled or picked twice, even with different casing, is added once.
+                        if (!ClassContains.IgnoreCase(new List<string>(ClassSchedules.Shorelines.Keys), Name))
                         {
                             cbShorelineFiles.Items.Add(Name);
                             ClassSchedules.ShorelineAdd(new ClassScheduleShoreline(fp, false));
