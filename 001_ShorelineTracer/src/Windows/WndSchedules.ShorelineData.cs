@@ -299,7 +299,7 @@ public partial class WndSchedules
 	
 				if (File.Exists(fileZipTrain))
 				{
-					tbZipFile.Background           = null;
+					UpdateModel();
 	
 					// The displayed model class is the part of the path between "\Model-Classes\"
 					// and the first "\Z". If either marker is missing, the zip path and model
