@@ -989,12 +989,13 @@ public partial class WndShorelineCsvFileImageViewer : Window
                                     bool change = false;
 
                                     // Each side widens to the larger of the old box and this
-                                    // shoreline's box, so the result only ever grows.
-                                    if (LatMax < Boundary.North) { LatMax = Boundary.North; change = true; }
-                                    if (LatMin > Boundary.South) { LatMin = Boundary.South; change = true; }
+                                    // shoreline's box, so the result only ever grows. The box is
+                                    // rebuilt when this shoreline reaches past any side.
+                                    if (LatMax < Boundary.North) { LatMax = Boundary.North; } else { change = true; }
+                                    if (LatMin > Boundary.South) { LatMin = Boundary.South; } else { change = true; }
 
-                                    if (LonMax < Boundary.East) { LonMax = Boundary.East; change = true; }
-                                    if (LonMin > Boundary.West) { LonMin = Boundary.West; change = true; }
+                                    if (LonMax < Boundary.East) { LonMax = Boundary.East; } else { change = true; }
+                                    if (LonMin > Boundary.West) { LonMin = Boundary.West; } else { change = true; }
 
                                     if (change) { Boundary = new (LatMax, LonMin, LatMin, LonMax); }
                                 }
