@@ -384,6 +384,12 @@ namespace Shoreline_Tracer.Windows
                         lbItem.IsSelected = false;
                     }
                 }
+
+                // The items still listed are selected again, so a repeat reviews them once more.
+                foreach (int index in itemIndexes)
+                {
+                    ((ListBoxItem)lbTileNotFound.Items[index]).IsSelected = true;
+                }
             }
             while (lbTileNotFound.SelectedItems.Count > 0 && DefaultSettings.Repeat && ShouldTerminate is false);
 
