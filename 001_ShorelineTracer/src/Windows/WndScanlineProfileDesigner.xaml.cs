@@ -857,8 +857,8 @@ namespace Shoreline_Tracer.Windows
 
         /// <summary>
         /// A file dialog is offered only when the current profile file is missing and the scan-line
-        /// folder exists. The call blocks until Notepad exits, then re-reads the points from the
-        /// classifier's text box, not from the file.
+        /// folder exists. The call blocks until Notepad exits, then reloads the points from the
+        /// edited file.
         /// </summary>
         private void File_Edit(object sender, RoutedEventArgs e) {
             if (Owner is WndClassifier wndClassifier) {
@@ -874,10 +874,7 @@ namespace Shoreline_Tracer.Windows
                     try {
                         System.Diagnostics.Process p = System.Diagnostics.Process.Start("NotePad.exe", $@"""{filePath}""");
                         p.WaitForExit();
-                        string[]? lines = wndClassifier.tbScanlinePoints.Text.Split(' ', StringSplitOptions.None);
-                        GetScanlinesFromText(lines);
-                        DrawBothScanlines();
-                        IsModified = false;
+                        LoadScanlineProfile(filePath);
                     }
                     catch (Exception ex) { MB.OK(this, ex.Message, "Could not edit the scan-line"); }
                 }
