@@ -82,6 +82,11 @@ namespace Shoreline_Tracer.Classes
       /// </summary>
       public static bool FolderExists()
       {
+         if(!Directory.Exists(GetDocumentFolder() + @"\Shoreline-Cache"))
+         {
+            return false;
+         }
+
          foreach(string folder in Directory.EnumerateDirectories(GetDocumentFolder() + @"\Shoreline-Cache"))
          {
             return true;
