@@ -101,11 +101,10 @@ namespace Shoreline_Tracer.Classes
         }
 
         /// <summary>
-        /// Attaches the debugger of the given Visual Studio instance to attachToProcess. Because
-        /// this is async void, exceptions thrown after the first await reach the synchronization
-        /// context instead of the caller, and the caller cannot await completion.
+        /// Attaches the debugger of the given Visual Studio instance to attachToProcess. Failures
+        /// are thrown to the caller through the returned task.
         /// </summary>
-        public static async void AttachVisualStudioToProcess(Process visualStudioProcess, Process attachToProcess)
+        public static async System.Threading.Tasks.Task AttachVisualStudioToProcess(Process visualStudioProcess, Process attachToProcess)
         {
             // Holds the last caught exception between the catch block and the retry check below.
             object oNull = new(); // Placeholder object to make compiler happy.
