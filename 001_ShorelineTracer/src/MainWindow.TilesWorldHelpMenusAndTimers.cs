@@ -579,6 +579,7 @@ namespace Shoreline_Tracer {
                     } catch(Exception ex) {
                         Log.Write(true, "@E01.382", ex.Message);
                     }
+                    Cursor = Cursors.Arrow;
                 } else if(v == MessageBoxResult.No) {
                     // Answering "No" forgets the saved shape file list so the prompt does not come
                     // back.
