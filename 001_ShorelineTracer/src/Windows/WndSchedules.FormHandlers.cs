@@ -655,17 +655,16 @@ namespace Shoreline_Tracer.Windows
             OpenShorelineFileDialog.InitialDirectory = sf;
             if (OpenShorelineFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                // The chosen files are gathered in the list box, then the schedule, which keeps
-                // its earlier entries and gains the new ones, refills it.
-                cbShorelineFiles.Items.Clear();
+                // The chosen files join the list box, which holds the schedule's shorelines, then
+                // the schedule, which keeps its earlier entries and gains the new ones, refills it.
                 foreach (string fp in OpenShorelineFileDialog.FileNames)
                 {
                     if (!string.IsNullOrWhiteSpace(fp))
                     {
                         string Name = Path.GetFileNameWithoutExtension(fp);
-                        // Names are compared with the schedule's ignoring case, so a file already
-                        // scheduled or picked twice, even with different casing, is added once.
-                        if (!ClassContains.IgnoreCase(new List<string>(ClassSchedules.Shorelines.Keys), Name))
+                        // Names are compared ignoring case, so a file already scheduled or picked
+                        // twice, even with different casing, is added once.
+                        if (!ClassContains.IgnoreCase(cbShorelineFiles.Items, Name))
                         {
                             cbShorelineFiles.Items.Add(Name);
                             ClassSchedules.ShorelineAdd(new ClassScheduleShoreline(fp, false));
