@@ -82,12 +82,14 @@ namespace Shoreline_Tracer.Classes
       /// </summary>
       public static bool FolderExists()
       {
-         if(!Directory.Exists(GetDocumentFolder() + @"\Shoreline-Cache"))
+         string cacheFolder = GetDocumentFolder() + @"\Shoreline-Cache";
+
+         if(!Directory.Exists(cacheFolder))
          {
             return false;
          }
 
-         foreach(string folder in Directory.EnumerateDirectories(GetDocumentFolder() + @"\Shoreline-Cache"))
+         foreach(string folder in Directory.EnumerateDirectories(cacheFolder))
          {
             return true;
          }

@@ -861,7 +861,7 @@ namespace Shoreline_Tracer.Windows
         /// edited file.
         /// </summary>
         private void File_Edit(object sender, RoutedEventArgs e) {
-            if (Owner is WndClassifier wndClassifier) {
+            if (Owner is WndClassifier) {
                 string scanlineFolder = $@"{ClassScanlines.GetScanlineFolder()}";
                 string filePath = Shoreline_Tracer_Library.ClassShorelineTracerData.ScanlineProfileFile;
                 if (!File.Exists(filePath) && Directory.Exists(scanlineFolder))
